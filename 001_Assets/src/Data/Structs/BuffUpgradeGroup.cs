@@ -1,0 +1,7 @@
+[System.Serializable]
+public struct BuffUpgradeGroup
+{
+    public IApplyBuffs Buff;
+
+    public IUpgradeStats Upgrade;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public struct ExpVisuals
+{
+    public Sprite Sprite;
+    public Material Material;
+}

@@ -1,0 +1,33 @@
+using UnityEngine;
+
+public enum EGamepadInput
+{
+    None = 0,
+    ButtonSouth = 1,
+    ButtonNorth = 2,
+    ButtonEast = 3,
+    ButtonWest = 4,
+    StartButton = 5,
+    SelectButton = 6,
+    LeftTrigger = 7,
+    RightTrigger = 8,
+    LeftShoulder = 9,
+    RightShoulder = 10,
+    Dpad = 11,
+    DpadUp = 12,
+    DpadDown = 13,
+    DpadLeft = 14,
+    DpadRight = 15,
+    LeftStick = 16,
+    LeftStickUp = 17,
+    LeftStickDown = 18,
+    LeftStickLeft = 19,
+    LeftStickRight = 20,
+    RightStick = 21,
+    RightStickUp = 22,
+    RightStickDown = 23,
+    RightStickLeft = 24,
+    RightStickRight = 25,
+    LeftStickPress = 26,
+    RightStickPress = 27,
+}

@@ -1,0 +1,91 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+[RequireComponent(typeof(Slider))]
+public class PlayerHealthBar : MonoBehaviour
+{
+	[SerializeField]
+	private TextMeshProUGUI _healthText;
+
+	private Health _linkedHealth;
+
+	private Slider _healthBar;
+
+	private void Start()
+	{
+		_healthBar = GetComponent<Slider>();
+		if (GameDataTouchpoint.Instance != null)
+		{
+			GameDataTouchpoint.Instance.OnPreStartGame += PreGameStart;
+		}
+	}
+
+	private void OnDestroy()
+	{
+		if (_linkedHealth != null)
+		{
+			_linkedHealth.OnDamaged -= HealthChanged;
+			_linkedHealth.OnHealed -= HealthChanged;
+		}
+		if (GameDataTouchpoint.Instance != null)
+		{
+			GameDataTouchpoint.Instance.OnPreStartGame -= PreGameStart;
+		}
+		if (Hero.Instance != null)
+		{
+			Hero.Instance.PlayerStats.OnStatChanged -= OnStatChanged;
+		}
+	}
+
+	private void PreGameStart()
+	{
+		if (Hero.Instance != null)
+		{
+			_linkedHealth = Hero.Instance.HeroHealth;
+		}
+		if (_linkedHealth != null)
+		{
+			_linkedHealth.OnDamaged += HealthChanged;
+			_linkedHealth.OnHealed += HealthChanged;
+		}
+		Hero.Instance.PlayerStats.OnStatChanged += OnStatChanged;
+		HealthChanged();
+	}
+
+	private void OnStatChanged(ECharacterStatType type)
+	{
+		if (type == ECharacterStatType.MaxHealth)
+		{
+			HealthChanged();
+		}
+	}
+
+	private void HealthChanged()
+	{
+		if (_linkedHealth.MaxHealth != 0f)
+		{
+			float num = _linkedHealth.CurrentHealth / _linkedHealth.MaxHealth;
+			_healthBar.value = num;
+			if (_healthText != null)
+			{
+				float num2 = Mathf.Clamp(_linkedHealth.CurrentHealth, 0f, _linkedHealth.MaxHealth);
+				if (num2 < 1f && num2 > 0f)
+				{
+					num2 = 1f;
+				}
+				_healthText.SetText(Mathf.RoundToInt(num2).ToString() + " / " + Mathf.RoundToInt(_linkedHealth.MaxHealth));
+			}
+		}
+	}
+
+	private void HealthChanged(float a)
+	{
+		HealthChanged();
+	}
+
+	private void HealthChanged(float amount, bool crit, EStatusType status, GameObject a)
+	{
+		HealthChanged();
+	}
+}

@@ -1,0 +1,6 @@
+public interface IAmPickup
+{
+    EDropType GetDropType();
+    bool TryPickup();
+    void Cleanup();
+}

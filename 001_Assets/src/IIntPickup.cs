@@ -1,0 +1,4 @@
+public interface IIntPickup : IAmPickup
+{
+    int GetPickupValue();
+}

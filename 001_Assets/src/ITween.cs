@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface ITween
+{
+    void StartTween();
+    void StopTween();
+    bool IsTweening();
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class InputActionMapDropdownAttribute : PropertyAttribute
+{
+    public string inputAssetFieldName;
+
+    public InputActionMapDropdownAttribute(string inputAssetFieldName)
+    {
+        this.inputAssetFieldName = inputAssetFieldName;
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class InitializationContext
+{
+	public GameObject SourceObject;
+
+	public InitializationContext(GameObject sourceObject)
+	{
+		SourceObject = sourceObject;
+	}
+}

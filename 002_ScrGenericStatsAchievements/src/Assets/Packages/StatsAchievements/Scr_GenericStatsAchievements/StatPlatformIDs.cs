@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Peldedex.Achievements
+{
+    [System.Serializable]
+    public class StatPlatformIDs
+    {
+        public string InternalID;
+        public string SteamID;
+    }
+}

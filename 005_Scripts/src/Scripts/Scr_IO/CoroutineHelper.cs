@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CoroutineHelper : MonoBehaviour
+{
+  private void Awake()
+  {
+    DontDestroyOnLoad(this);
+  }
+}
