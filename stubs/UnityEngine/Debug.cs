@@ -1,0 +1,39 @@
+// Stand-in for Unity's Debug and the log side of Application (UnityEngine): writes to the console and raises
+// Application.logMessageReceived, as the player does.
+using System;
+
+namespace UnityEngine
+{
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
+    public static class Debug
+    {
+        /// <summary>Host side: where log lines go (the console by default; tests may collect them).</summary>
+        public static Action<string> Sink = Console.WriteLine;
+
+        static void Write(LogType type, string text, string stack)
+        {
+            Sink?.Invoke(type == LogType.Log ? text : $"[{type}] {text}");
+            Application.RaiseLog(text, stack ?? "", type);
+        }
+        public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null", Environment.StackTrace);
+        public static void Log(object message, Object context) => Log(message);
+        public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null", Environment.StackTrace);
+        public static void LogWarning(object message, Object context) => LogWarning(message);
+        public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null", Environment.StackTrace);
+        public static void LogError(object message, Object context) => LogError(message);
+        public static void LogException(Exception exception) => Write(LogType.Exception, $"{exception.GetType().Name}: {exception.Message}", exception.StackTrace);
+        public static void LogException(Exception exception, Object context) => LogException(exception);
+        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
+        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
+        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
+        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", Environment.StackTrace); }
+        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message?.ToString(), Environment.StackTrace); }
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
+        public static void Break() { }
+        public static bool isDebugBuild => true;
+    }
+}
