@@ -156,7 +156,7 @@ public class GameDataTouchpoint : MonoBehaviour {
     return GameData.StatStrings[statType];
   }
 
-  public Sprite GetImageForRarity(ERarity rarity, bool isWeapon) {
+  public Sprite GetImageForRarity(ERarity rarity, bool isWeapon = false) {
     if (isWeapon) {
       if (!GameData.RarityWeaponVisuals.ContainsKey(rarity)) {
         return null;

@@ -5,6 +5,7 @@ using DG.Tweening;
 public enum MusicState
 {
     Invalid = 0,
+    None = Invalid,
     HUB = 1,
     Combat1 = 2,
     Combat2 = 3,

@@ -24,6 +24,7 @@ public enum ENPCS
 public enum EInitializationStep : byte
 {
     Inactive = 0,
+    Null = Inactive,
     Started = 1,
     AntiSpill = 2,
     LoadingTargetScene = 3,

@@ -106,7 +106,7 @@ public class ImpishTricks : EnemyMoveToArea
     {
         MultiEnemyAttack enemyAttack = GetEnemyAttack();
                 
-        if (_awaitingFire && enemyAttack.EstimateAttack())
+        if (_awaitingFire && enemyAttack.EstimateAttack(MIN_DIFFICULTY))
         {
             if (_linkedAttack)
             {
@@ -133,7 +133,7 @@ public class ImpishTricks : EnemyMoveToArea
 
         enemyAttack.ClearEstimate();
         
-        if (!_awaitingFire && enemyAttack.EstimateAttack())
+        if (!_awaitingFire && enemyAttack.EstimateAttack(MIN_DIFFICULTY))
         {
             if (_stopRoutine != null)
             {

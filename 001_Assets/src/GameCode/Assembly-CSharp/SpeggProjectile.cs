@@ -48,7 +48,7 @@ public class SpeggProjectile : Projectile
 			}
 		}
 		base.EarlyInitialize(context);
-		StatisticsHelper.AddInt("SpeggsSummoned", 1, permanent: true);
+		StatisticsHelper.AddInt("SpeggsSummoned", 1, isTracked: true);
 		if (Hero.Instance != null)
 		{
 			Hero.Instance.PlayerSkills.SummonSpawned();

@@ -168,8 +168,8 @@ public class ApplyStatusEffect : MonoBehaviour, IApplyBuffs
         string result = string.Empty;
         I2.Loc.LocalizationParamsManager localizationParameterManager = GameDataTouchpoint.Instance.LocalizationParameterManager;
 
-        localizationParameterManager.SetParameterValue(EWeaponStatType.StatusTypes.ToString(), PlayerSkill.DisplayStringForWeaponType(EWeaponStatType.StatusTypes, (int)this._statusTypes, false), false);
-        result += GameDataTouchpoint.Instance.GetStringForWeaponStat(EWeaponStatType.StatusTypes, true, 0f).ToString() + "\n";
+        localizationParameterManager.SetParameterValue(EWeaponStatType.StatusTypes.ToString(), PlayerSkill.DisplayStringForWeaponType(EWeaponStatType.StatusTypes, (int)this._statusTypes), false);
+        result += GameDataTouchpoint.Instance.GetStringForWeaponStat(EWeaponStatType.StatusTypes, true).ToString() + "\n";
 
         BaseStat baseStat = new BaseStat((float)this._stacksToApply, 1f, 0f);
         foreach (Dictionary<EWeaponStatType, BaseUpgrade> dictionary in list)
@@ -180,8 +180,8 @@ public class ApplyStatusEffect : MonoBehaviour, IApplyBuffs
                 baseStat.UpdateAmount(baseUpgrade.ValueScalingMethod, baseUpgrade.GetLevelUpgrade(rarity).Amount, true);
             }
         }
-        localizationParameterManager.SetParameterValue(EWeaponStatType.StatusStacks.ToString(), PlayerSkill.DisplayStringForWeaponType(EWeaponStatType.StatusStacks, baseStat.GetAmount(), false), false);
-        result += GameDataTouchpoint.Instance.GetStringForWeaponStat(EWeaponStatType.StatusStacks, true, 0f).ToString() + "\n";
+        localizationParameterManager.SetParameterValue(EWeaponStatType.StatusStacks.ToString(), PlayerSkill.DisplayStringForWeaponType(EWeaponStatType.StatusStacks, baseStat.GetAmount()), false);
+        result += GameDataTouchpoint.Instance.GetStringForWeaponStat(EWeaponStatType.StatusStacks, true).ToString() + "\n";
         if (!string.IsNullOrEmpty(result) && !string.IsNullOrEmpty(this._headerDescription.mTerm))
         {
             result = StringHelper.AddColor(this._headerDescription.ToString(), "#43d18d") + "\n" + result;

@@ -202,7 +202,7 @@ public struct StatisticsHelper
         Peldedex.SaveData.SetInt(key, value);
     }
 
-    public static void AddInt(string key, int value, bool isTracked = true)
+    public static void AddInt(string key, int value = 1, bool isTracked = true)
     {
         int previousValue;
         if (StatisticsHelper.TryGetInt(key, out previousValue, isTracked))

@@ -38,13 +38,13 @@ public class UpdateDamageDone : MonoBehaviour
         this._linkedDamage = base.GetComponent<Damage>();
         this._linkedDamage.OnHit += this.OnHit;
 
-        if (_weaponType != EPlayerWeaponType.Invalid)
+        if (_weaponType != EPlayerWeaponType.None)
         {
             this._saveKey = "WeaponDamage" + ((int)this._weaponType).ToString();
             this._highestHitSaveKey = "HighestHitWeapon" + ((int)this._weaponType).ToString();
             return;
         }
-        if (_passiveType != EPlayerPassiveType.Invalid)
+        if (_passiveType != EPlayerPassiveType.None)
         {
             this._saveKey = "PassiveDamage" + ((int)this._passiveType).ToString();
             this._highestHitSaveKey = "HighestHitPassive" + ((int)this._passiveType).ToString();

@@ -143,7 +143,7 @@ public class EnemyHealth : Health
 
         if(damage.StatusTypes != EStatusType.None)
         {
-            for(EStatusType status = EStatusType.Poison; status <= EStatusType.Affliction; status = (EStatusType)((int)status * 2)) 
+            for(EStatusType status = EStatusType.Poison; status <= EStatusType.MidasTouch; status = (EStatusType)((int)status * 2)) 
             {
                 if(damage.StatusTypes.HasFlag(status))
                 {

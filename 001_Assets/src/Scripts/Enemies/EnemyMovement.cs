@@ -200,7 +200,7 @@ public class EnemyMovement : MonoBehaviour, IUseManualInitialization
 
         if (_knockback != null)
         {
-            _currentMove += _knockback.UpdateKnockback();
+            _currentMove += (Vector3)_knockback.UpdateKnockback();
 
             if (!_knockback.IsValid)
             {

@@ -162,7 +162,7 @@ public class PooledObjects : MonoBehaviour
         }
     }
 
-    public void AcquireObject(PoolableObjectReference poolableReference, InitializationContext context, UnityAction<ManuallyInitialized> callback)
+    public void AcquireObject(PoolableObjectReference poolableReference, InitializationContext context, UnityAction<ManuallyInitialized> callback = null)
     {
         if (!_activePools.ContainsKey(poolableReference))
         {

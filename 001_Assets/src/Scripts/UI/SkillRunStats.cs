@@ -19,7 +19,7 @@ public class SkillRunStats : MonoBehaviour
 
     public void Initialize(EPlayerPassiveType passiveType, LocalizedString name, ERarity rarity)
     {
-        if (passiveType != EPlayerPassiveType.Invalid)
+        if (passiveType != EPlayerPassiveType.None)
         {
             _damageKey = "PassiveDamage" + passiveType.ToString();
             _timeKey = "PassiveTime" + passiveType.ToString();
@@ -30,7 +30,7 @@ public class SkillRunStats : MonoBehaviour
 
     public void Initialize(EStatusType statusType, LocalizedString name)
     {
-        if (statusType != EStatusType.Invalid)
+        if (statusType != EStatusType.None)
         {
             _damageKey = "StatusDamage" + statusType.ToString();
         }
@@ -40,7 +40,7 @@ public class SkillRunStats : MonoBehaviour
 
     public void Initialize(EPlayerWeaponType weaponType, LocalizedString name, ERarity rarity)
     {
-        if (weaponType != EPlayerWeaponType.Invalid)
+        if (weaponType != EPlayerWeaponType.None)
         {
             _damageKey = "WeaponDamage" + weaponType.ToString();
             _timeKey = "WeaponTime" + weaponType.ToString();

@@ -21,7 +21,7 @@ public class SkillsRunStats : MonoBehaviour
 
         if (mainWeapon != null)
         {
-            yield return displayRef.InstantiateAddressable(_parent, false);
+            yield return AddressableLoadHelper.InstantiateAddressable(displayRef, _parent, false);
 
             GameObject display = displayRef.Result;
 
@@ -36,7 +36,7 @@ public class SkillsRunStats : MonoBehaviour
             {
                 Log.PostWarning($"The game object spawned does not have a {nameof(SkillRunStats)} component, destroying it");
 
-                display.ReleaseAddressableInstance();
+                AddressableLoadHelper.ReleaseAddressableInstance(display);
 
                 yield break;
             }
@@ -49,7 +49,7 @@ public class SkillsRunStats : MonoBehaviour
                 continue;
             }
 
-            yield return displayRef.InstantiateAddressable(_parent, false);
+            yield return AddressableLoadHelper.InstantiateAddressable(displayRef, _parent, false);
 
             GameObject display = displayRef.Result;
 
@@ -64,7 +64,7 @@ public class SkillsRunStats : MonoBehaviour
             {
                 Log.PostWarning($"The game object spawned does not have a {nameof(SkillRunStats)} component, destroying it");
 
-                display.ReleaseAddressableInstance();
+                AddressableLoadHelper.ReleaseAddressableInstance(display);
 
                 yield break;
             }
@@ -77,7 +77,7 @@ public class SkillsRunStats : MonoBehaviour
                 continue;
             }
 
-            yield return displayRef.InstantiateAddressable(_parent, false);
+            yield return AddressableLoadHelper.InstantiateAddressable(displayRef, _parent, false);
 
             GameObject display = displayRef.Result;
 
@@ -92,7 +92,7 @@ public class SkillsRunStats : MonoBehaviour
             {
                 Log.PostWarning($"The game object spawned does not have a {nameof(SkillRunStats)} component, destroying it");
 
-                display.ReleaseAddressableInstance();
+                AddressableLoadHelper.ReleaseAddressableInstance(display);
 
                 yield break;
             }
@@ -100,12 +100,12 @@ public class SkillsRunStats : MonoBehaviour
 
         foreach (EStatusType statusType in System.Enum.GetValues(typeof(EStatusType)))
         {
-            if (statusType == EStatusType.Invalid)
+            if (statusType == EStatusType.None)
             {
                 continue;
             }
 
-            yield return displayRef.InstantiateAddressable(_parent, false);
+            yield return AddressableLoadHelper.InstantiateAddressable(displayRef, _parent, false);
 
             GameObject display = displayRef.Result;
 
@@ -120,7 +120,7 @@ public class SkillsRunStats : MonoBehaviour
             {
                 Log.PostWarning($"The game object spawned does not have a {nameof(SkillRunStats)} component, destroying it");
 
-                display.ReleaseAddressableInstance();
+                AddressableLoadHelper.ReleaseAddressableInstance(display);
 
                 break;
             }

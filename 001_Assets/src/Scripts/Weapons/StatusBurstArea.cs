@@ -52,7 +52,7 @@ public class StatusBurstArea : AOE
                         float statusResist = 0f;
                         StatusEffect effect = health.GetStatus(status);
                         ECharacterStatType statResist = Health.GetStatForStatusResist(status); 
-                        if (statResist != ECharacterStatType.None)
+                        if (statResist != ECharacterStatType.Invalid)
                         {
                             statusResist = health.LinkedStats.GetBuffedStat(statResist).GetAmount();
                         }                        

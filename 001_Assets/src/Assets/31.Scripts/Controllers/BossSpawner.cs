@@ -405,7 +405,7 @@ public class BossSpawner : SerializedMonoBehaviour
         yield return new WaitUntil(() => bossCreated);
 
         Vector3 mainCameraPosLocal = MainCamera.Instance.transform.localPosition;
-        MainCamera.Instance.PanCameraToPosition(mainCameraPosLocal + (Vector3)bossFightDirection, (float)_cameraPanDuration.GetSeconds(), _cameraPanEase);
+        MainCamera.Instance.PanCameraToPosition(mainCameraPosLocal + (Vector3)bossFightDirection, (float)_cameraPanDuration.GetSeconds(), _cameraPanEase, true);
 
         yield return new WaitForBeatSecondsRealtime(_cameraPanDuration);
 
@@ -430,7 +430,7 @@ public class BossSpawner : SerializedMonoBehaviour
 
         yield return null;
 
-        MainCamera.Instance.PanCameraToPosition(mainCameraPosLocal, (float)_cameraPanReturnDuration.GetSeconds(), _cameraPanReturnEase);
+        MainCamera.Instance.PanCameraToPosition(mainCameraPosLocal, (float)_cameraPanReturnDuration.GetSeconds(), _cameraPanReturnEase, true);
 
         yield return new WaitForBeatSecondsRealtime(_cameraPanReturnDuration);
 

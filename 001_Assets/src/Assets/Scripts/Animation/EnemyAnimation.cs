@@ -123,7 +123,7 @@ public class EnemyAnimation : MonoBehaviour
             _animator.SetFloat(MOVEMENT_X, moveDirection.x);
             _animator.SetFloat(MOVEMENT_Y, moveDirection.y);
 
-            if (_trackLastViableInput && moveDirection != Vector2.zero)
+            if (_trackLastViableInput && moveDirection != Vector3.zero)
             {
                 _animator.SetFloat(LAST_MOVEMENT_X, moveDirection.x);
                 _animator.SetFloat(LAST_MOVEMENT_Y, moveDirection.y);

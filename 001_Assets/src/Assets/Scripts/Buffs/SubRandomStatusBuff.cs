@@ -134,7 +134,7 @@ public class SubRandomStatusBuff : SubWeaponBuff
                 }
             }
 
-            StatisticsHelper.AddInt("TriggerDownWithTheSickness", 1, gameplayRun: true);
+            StatisticsHelper.AddInt("TriggerDownWithTheSickness", 1, isTracked: true);
             int randomStatusIndex = UnityEngine.Random.Range(0, allowedStatus.Count);
 
             BaseStatUpgrade upgrade = new BaseStatUpgrade(EValueScalingMethod.Additive, (int)allowedStatus[randomStatusIndex]);

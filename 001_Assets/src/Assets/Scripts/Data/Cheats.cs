@@ -316,7 +316,7 @@ public class Cheats : MonoBehaviour
     {
         if (target != null && target.TryGetComponent<Health>(out var health))
         {
-            health.DoDotDamage(amount, crit);
+            health.DoDotDamage(amount, crit, EStatusType.None);
         }
     }
 

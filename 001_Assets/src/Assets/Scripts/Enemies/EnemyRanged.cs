@@ -77,7 +77,7 @@ public class EnemyRanged : Enemy
                                              new ProjectileContext(gameObject,
                                                                    _spawnPoint.position,
                                                                    Quaternion.identity,
-                                                                   finalStats: _weaponStats,
+                                                                   parent: null, linkedStats: _weaponStats, dynamicStats: null,
                                                                    target: _target,
                                                                    targetPosition: _target.position),
                                              Shoot);

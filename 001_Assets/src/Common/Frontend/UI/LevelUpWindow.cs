@@ -73,7 +73,7 @@ public class LevelUpWindow : UIWindow
 		}
 		foreach (SkillInformationDisplay optionDisplay in _optionDisplays)
 		{
-			optionDisplay.SetFXAllowed(allowed: false);
+			optionDisplay.SetFXAllowed(enabled: false);
 		}
 	}
 
@@ -95,7 +95,7 @@ public class LevelUpWindow : UIWindow
 		}
 		foreach (SkillInformationDisplay optionDisplay in _optionDisplays)
 		{
-			optionDisplay.SetFXAllowed(allowed: true);
+			optionDisplay.SetFXAllowed(enabled: true);
 		}
 	}
 
@@ -151,7 +151,7 @@ public class LevelUpWindow : UIWindow
 		}
 		else
 		{
-			if (!StatisticsHelper.TryGetInt("CurrentPlayerCharacter", out var value, breakOnError: true))
+			if (!StatisticsHelper.TryGetInt("CurrentPlayerCharacter", out var value, isTracked: true))
 			{
 				value = 0;
 			}

@@ -43,7 +43,7 @@ public class RunEndStatsWindow : UIWindow
 			return;
 		}
 		RunStatTracker runStats = GameDataTouchpoint.Instance.RunStats;
-		if (!StatisticsHelper.TryGetInt("CurrentPlayerCharacter", out var value, breakOnError: true))
+		if (!StatisticsHelper.TryGetInt("CurrentPlayerCharacter", out var value, isTracked: true))
 		{
 			value = 0;
 		}
@@ -110,7 +110,7 @@ public class RunEndStatsWindow : UIWindow
 		}
 		if (_difficultyText != null)
 		{
-			if (!StatisticsHelper.TryGetInt("CurrentDificulty", out var value3, breakOnError: true))
+			if (!StatisticsHelper.TryGetInt("CurrentDificulty", out var value3, isTracked: true))
 			{
 				value3 = 0;
 			}
@@ -140,13 +140,13 @@ public class RunEndStatsWindow : UIWindow
 
 	private void UpdateEnemiesKilled(string playerKey, int enemiesSlain)
 	{
-		StatisticsHelper.AddInt("AllEnemiesSlain", enemiesSlain, breakOnError: true);
-		StatisticsHelper.AddInt("AllEnemiesSlain" + playerKey, enemiesSlain, breakOnError: true);
+		StatisticsHelper.AddInt("AllEnemiesSlain", enemiesSlain, isTracked: true);
+		StatisticsHelper.AddInt("AllEnemiesSlain" + playerKey, enemiesSlain, isTracked: true);
 	}
 
 	private void UpdateElitesKilled(int elitesSlain)
 	{
-		StatisticsHelper.AddInt("AllEnemiesSlainElite", elitesSlain, breakOnError: true);
+		StatisticsHelper.AddInt("AllEnemiesSlainElite", elitesSlain, isTracked: true);
 	}
 
 	private void UpdateTierBossesKilled(RunStatTracker statTracker, int bossesKilled)
@@ -159,14 +159,14 @@ public class RunEndStatsWindow : UIWindow
 		{
 			statTracker.SetFloat("TierTwoBoss", 1f);
 		}
-		StatisticsHelper.AddInt("AllEnemiesSlainBosses", bossesKilled, breakOnError: true);
+		StatisticsHelper.AddInt("AllEnemiesSlainBosses", bossesKilled, isTracked: true);
 	}
 
 	private void UpdateCharacterKills(RunStatTracker statTracker, string playerKey)
 	{
 		int value = statTracker.GetValue("TotalDeathsKilled");
 		statTracker.AddFloat("TotalDeathsKilled" + playerKey, value);
-		StatisticsHelper.AddInt("TotalDeathsKilled" + playerKey, value, breakOnError: true);
+		StatisticsHelper.AddInt("TotalDeathsKilled" + playerKey, value, isTracked: true);
 	}
 
 	private void UpdateStatusEffectApplications(RunStatTracker statTracker)
@@ -190,10 +190,10 @@ public class RunEndStatsWindow : UIWindow
 	private void UpdateTime(RunStatTracker statTracker, string playerKey)
 	{
 		float timeSinceStart = PaceController.Instance.TimeSinceStart;
-		StatisticsHelper.AddInt("TimeWasted", (int)timeSinceStart, breakOnError: true);
+		StatisticsHelper.AddInt("TimeWasted", (int)timeSinceStart, isTracked: true);
 		string text = "TimeWasted" + playerKey;
 		timeSinceStart = PaceController.Instance.TimeSinceStart;
-		StatisticsHelper.AddInt(text, (int)timeSinceStart, breakOnError: true);
+		StatisticsHelper.AddInt(text, (int)timeSinceStart, isTracked: true);
 		statTracker.SetFloat("TimeWasted", timeSinceStart);
 		statTracker.SetFloat(text, timeSinceStart);
 	}
@@ -201,7 +201,7 @@ public class RunEndStatsWindow : UIWindow
 	private void UpdatePlayerStats(RunStatTracker statTracker, string playerKey)
 	{
 		int value = statTracker.GetValue("LevelsAquired");
-		StatisticsHelper.SetMaxInt("LevelsAquired" + playerKey, value, breakOnError: true);
+		StatisticsHelper.SetMaxInt("LevelsAquired" + playerKey, value, isTracked: true);
 		statTracker.SetFloat("LevelsAquired" + playerKey, value);
 		if (statTracker.TryGetFloat("DashesUsed", out var value2))
 		{
@@ -239,7 +239,7 @@ public class RunEndStatsWindow : UIWindow
 	{
 		if (statTracker.TryGetFloat(stat, out var value))
 		{
-			StatisticsHelper.AddInt(stat, (int)value, breakOnError: true);
+			StatisticsHelper.AddInt(stat, (int)value, isTracked: true);
 		}
 	}
 }

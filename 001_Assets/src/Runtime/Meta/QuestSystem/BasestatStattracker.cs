@@ -47,7 +47,7 @@ public class BasestatStattracker : MonoBehaviour
             // Initalize
             foreach (ECharacterStatType eCharacterStatType in System.Enum.GetValues(typeof(ECharacterStatType)))
             {
-                if (eCharacterStatType != ECharacterStatType.None)
+                if (eCharacterStatType != ECharacterStatType.Invalid)
                 {
                     UpdateCharacterRunStat(eCharacterStatType);
                 }

@@ -1,4 +1,5 @@
 using I2.Loc;
+using Peldedex;
 using System;
 using System.Collections;
 using System.Collections.Generic;

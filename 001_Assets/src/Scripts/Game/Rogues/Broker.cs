@@ -1,4 +1,5 @@
 using DG.Tweening.Plugins.Core.PathCore;
+using Peldedex;
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -44,7 +45,7 @@ public class Broker : MonoBehaviour
 
     private void Awake()
     {
-        if (!SaveData.TryGetFloat(BROKER_INTERNAL_TIME_KEY, ref _currentTime))
+        if (!SaveData.TryGetFloat(BROKER_INTERNAL_TIME_KEY, out _currentTime))
         {
             _currentTime = _refreshTime;
             RefreshShop();

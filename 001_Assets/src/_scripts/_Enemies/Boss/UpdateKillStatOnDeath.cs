@@ -68,7 +68,7 @@ public class UpdateKillStatOnDeath : MonoBehaviour
             // Get and track the damage information
             if (lastOrigin != null && lastOrigin.TryGetComponent(out UpdateDamageDone updateDamage))
             {
-                if (updateDamage.LinkedWeaponType != EWeapons.None)
+                if (updateDamage.LinkedWeaponType != EPlayerWeaponType.None)
                 {
                     newValue = 1;
 
@@ -85,7 +85,7 @@ public class UpdateKillStatOnDeath : MonoBehaviour
                     }
                 }
 
-                if (updateDamage.LinkedPassiveType != EPlayerPassives.None)
+                if (updateDamage.LinkedPassiveType != EPlayerPassiveType.None)
                 {
                     newValue = 1;
 

@@ -7,5 +7,8 @@ namespace Peldedex.UI
         LevelUp = 2,
         Tutorial = 3,
         Popup = 4,
+        Root = Main,
+        Screen = Main,
+        MainStack = Main,
     }
 }

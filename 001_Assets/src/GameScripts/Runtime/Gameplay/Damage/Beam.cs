@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class Beam : Damage
 {
-    private BeatSecondVariable _hitInterval = new BeatSecondVariable(0f, isBeat: true);
+    private BeatSecondVariable _hitInterval = new BeatSecondVariable(0f, isInBeats: true);
     private float _area;
     
     private List<Tuple<Collider2D, IDamageable>> _hitTargets = new List<Tuple<Collider2D, IDamageable>>();
@@ -36,7 +36,7 @@ public class Beam : Damage
                                           auraContext.DynamicStats.GetStat(EWeaponStatType.Damage)).GetAmount();
 
             _hitInterval = new BeatSecondVariable((auraContext.LinkedStats.GetBuffedStat(EWeaponStatType.HitInterval) +
-                                auraContext.DynamicStats.GetStat(EWeaponStatType.HitInterval)).GetAmount(), isBeat: true);
+                                auraContext.DynamicStats.GetStat(EWeaponStatType.HitInterval)).GetAmount(), isInBeats: true);
             
             _hitInterval = _hitInterval.GetOtherUnit();
         }

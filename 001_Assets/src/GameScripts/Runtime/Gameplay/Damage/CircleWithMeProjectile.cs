@@ -13,7 +13,7 @@ public class CircleWithMeProjectile : Projectile
         private float _range = 5.0f;
         
         [SerializeField]
-        private BeatSecondVariable _timeUntilSpawn = new BeatSecondVariable(0.5f, isBeat: true);
+        private BeatSecondVariable _timeUntilSpawn = new BeatSecondVariable(0.5f, isInBeats: true);
 
         private ProjectileContext _projectileContext;
         

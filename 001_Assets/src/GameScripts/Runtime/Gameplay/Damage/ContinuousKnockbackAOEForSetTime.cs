@@ -40,7 +40,7 @@ public class ContinuousKnockbackAOEForSetTime : Damage
             if(auraContext != null)
             {
                 _hitInterval = new BeatSecondVariable((auraContext.LinkedStats.GetBuffedStat(EWeaponStatType.HitInterval) +
-                                auraContext.DynamicStats.GetStat(EWeaponStatType.HitInterval)).GetAmount(), isBeat: true);
+                                auraContext.DynamicStats.GetStat(EWeaponStatType.HitInterval)).GetAmount(), isInBeats: true);
             
                 _hitInterval = _hitInterval.GetOtherUnit();
 

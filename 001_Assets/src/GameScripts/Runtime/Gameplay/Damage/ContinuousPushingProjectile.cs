@@ -20,7 +20,7 @@ public class ContinuousPushingProjectile : Projectile
             if(projectileContext != null)
             {
                 _hitInterval = new BeatSecondVariable((projectileContext.LinkedStats.GetBuffedStat(EWeaponStatType.HitInterval) +
-                                                       projectileContext.DynamicStats.GetStat(EWeaponStatType.HitInterval)).GetAmount(), isBeat: true);
+                                                       projectileContext.DynamicStats.GetStat(EWeaponStatType.HitInterval)).GetAmount(), isInBeats: true);
             
                 _hitInterval = _hitInterval.GetOtherUnit();
             }

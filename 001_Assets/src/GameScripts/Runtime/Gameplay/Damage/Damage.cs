@@ -49,7 +49,7 @@ public class Damage : MonoBehaviour, IUseManualInitialization
 
     protected Vector3 _initialScale = Vector3.zero;
 
-    protected BeatSecondVariable _lifeTime = new BeatSecondVariable(0, isBeat: true);
+    protected BeatSecondVariable _lifeTime = new BeatSecondVariable(0, isInBeats: true);
 
     public delegate void OnLifetimeEndedEvent();
     public OnLifetimeEndedEvent OnLifetimeEnded;
@@ -105,7 +105,7 @@ public class Damage : MonoBehaviour, IUseManualInitialization
             bool hasDynamicStats = initialization.DynamicStats != null;
             
             _lifeTime = new BeatSecondVariable((hasDynamicStats ? initialization.LinkedStats.GetBuffedStat(EWeaponStatType.Lifetime) + initialization.DynamicStats.GetStat(EWeaponStatType.Lifetime) : 
-                initialization.LinkedStats.GetBuffedStat(EWeaponStatType.Lifetime)).GetAmount(), isBeat: true);
+                initialization.LinkedStats.GetBuffedStat(EWeaponStatType.Lifetime)).GetAmount(), isInBeats: true);
             
             _lifeTime = _lifeTime.GetOtherUnit();
 
@@ -163,7 +163,7 @@ public class Damage : MonoBehaviour, IUseManualInitialization
         
         transform.SetParent(_parent);
         
-        _lifeTime = new BeatSecondVariable(1e6f, isBeat: true);
+        _lifeTime = new BeatSecondVariable(1e6f, isInBeats: true);
 
         enabled = false;
     }

@@ -1,5 +1,6 @@
 using FMODUnity;
 using I2.Loc;
+using Peldedex.UI;
 using System;
 using System.Collections.Generic;
 using TMPro;

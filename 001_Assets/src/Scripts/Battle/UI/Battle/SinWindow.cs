@@ -52,7 +52,7 @@ public class SinWindow : UIWindow
 
     public void Initialize(ESin sin, UnityAction NextWindowOpenAction, bool firstDialogue)
     {
-        if (sin != ESin.None)
+        if (sin != ESin.Invalid)
         {
             SinSCO sinSCO = GameDataTouchpoint.Instance.GetSCOForSin(sin);
             _sinImage.sprite = sinSCO.SinVisual;

@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine.AddressableAssets;
 using Peldedex.UI;
 using Peldedex.Addressables;
+using Peldedex.Logs;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Events;

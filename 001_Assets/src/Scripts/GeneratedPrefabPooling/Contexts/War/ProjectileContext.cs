@@ -11,7 +11,7 @@ public class DamageContext : InitializationContext
     public InitialStats LinkedStats;
     public StatModifications<EWeaponStatType> DynamicStats;
 
-    public DamageContext(GameObject sourceObject, Vector2 position, Quaternion rotation, Transform parent, InitialStats linkedStats, StatModifications<EWeaponStatType> dynamicStats) 
+    public DamageContext(GameObject sourceObject, Vector2 position, Quaternion rotation, Transform parent, InitialStats linkedStats, StatModifications<EWeaponStatType> dynamicStats = null) 
         : base(sourceObject)
     {
         Position = position;

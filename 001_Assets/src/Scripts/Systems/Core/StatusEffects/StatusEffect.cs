@@ -11,8 +11,8 @@ public class StatusEffect
     // Local variables
     public EStatusType StatusType;
 
-    protected BeatSecondVariable _statusDuration = null;
-    public BeatSecondVariable StatusRemainingDuration = null;
+    protected BeatSecondVariable _statusDuration;
+    public BeatSecondVariable StatusRemainingDuration;
     protected const float PERCENT_MODIFICATION = 0.01f;
 
     protected RunStatTracker _runStatTracker = null;

@@ -70,7 +70,7 @@ public class WeaponUISubSlotController : WeaponUISlotController, IDropHandler
 		WeaponUISubSlotController dragController = draggable.SlotController;
 
 		// weapon type and rarity check
-		if (_draggableWeapon != draggable && _linkedWeapon != null && _linkedWeapon.WeaponType != EWeaponType.None && _linkedWeapon.WeaponType == dragController._linkedWeapon.WeaponType && _linkedWeapon.CanBeUpgraded())
+		if (_draggableWeapon != draggable && _linkedWeapon != null && _linkedWeapon.WeaponType != EPlayerWeaponType.None && _linkedWeapon.WeaponType == dragController._linkedWeapon.WeaponType && _linkedWeapon.CanBeUpgraded())
 		{
 			// add up rarities
 			_linkedWeapon.ChangeRarity((ERarity)((int)_linkedWeapon.Rarity + (int)dragController._linkedWeapon.Rarity));

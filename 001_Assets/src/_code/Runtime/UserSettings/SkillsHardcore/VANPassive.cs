@@ -153,7 +153,7 @@ public class VANPassive : StackingPlayerPassive
         foreach (var echaracterstattype in _statsToTryBuff)
         {
             var weapon = PlayerSkills.CharacterToWeaponStat(echaracterstattype);
-            if (weapon == EWeaponStatType.None) continue;
+            if (weapon == EWeaponStatType.Invalid) continue;
             
             /* fetch upgrade */
             var upgrade = _stats.GetBuffedStat(weapon).GetStatUpgrade() ?? _stats.GetBaseStat(weapon).GetStatUpgrade();

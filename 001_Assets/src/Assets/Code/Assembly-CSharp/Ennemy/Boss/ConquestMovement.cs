@@ -97,7 +97,7 @@ public class ConquestMovement : EnemyMovement
     {
         _currentTeleportCooldown = _teleportCooldown.GetSeconds();
         Vector2 teleportDirection = BossSpawner.Instance.BossFightPosition - (Vector2)Hero.Instance.transform.position;
-        _enemyAnimation.PlayAnimation("Vanish", animationMustCompleteBeforeNext: false);
+        _enemyAnimation.PlayAnimation("Vanish", forceStart: false);
         _enemyAnimation.LockRotation = true;
         SpawnTeleportFX(_onVanishSFX);
         base.SpeedIntensity = 0f;
@@ -107,7 +107,7 @@ public class ConquestMovement : EnemyMovement
         teleportDirection.Normalize();
         float distance = Random.Range(_teleportRangeFromCenter.x, _teleportRangeFromCenter.y);
         base.transform.position = teleportDirection * distance + BossSpawner.Instance.BossFightPosition;
-        _enemyAnimation.PlayAnimation("Appear", animationMustCompleteBeforeNext: false);
+        _enemyAnimation.PlayAnimation("Appear", forceStart: false);
         SpawnTeleportFX(_onAppearSFX);
         if (_targetTransform != null)
         {

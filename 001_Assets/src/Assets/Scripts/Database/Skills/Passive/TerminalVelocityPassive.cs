@@ -263,7 +263,7 @@ public class TerminalVelocityPassive : StackingPlayerPassive
 		foreach (ECharacterStatType stat in _statsToTryBuff)
 		{
 			EWeaponStatType weaponStatType = stat == ECharacterStatType.MovementSpeed ? EWeaponStatType.Movement : PlayerSkills.CharacterToWeaponStat(stat);
-			if (stat != ECharacterStatType.MovementSpeed && weaponStatType == EWeaponStatType.None)
+			if (stat != ECharacterStatType.MovementSpeed && weaponStatType == EWeaponStatType.Invalid)
 			{
 				continue;
 			}

@@ -119,7 +119,7 @@ public class FeintAttackPassive : PlayerPassive
             if (applyPlayerStats)
             {
                 ECharacterStatType characterType = PlayerSkills.WeaponToCharacterStat(statType);
-                if (characterType != ECharacterStatType.None)
+                if (characterType != ECharacterStatType.Invalid)
                 {
                     characterStat = playerStats.GetBuffedStat(characterType);
                 }

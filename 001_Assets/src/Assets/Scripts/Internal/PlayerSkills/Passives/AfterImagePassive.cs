@@ -295,7 +295,7 @@ public class AfterImagePassive : StackingPlayerPassive
                 if (applyPlayerStats)
                 {
                     ECharacterStatType playerStatType = PlayerSkills.WeaponToCharacterStat(stat);
-                    if (playerStatType != ECharacterStatType.None)
+                    if (playerStatType != ECharacterStatType.Invalid)
                     {
                         playerStat = playerWeaponStats.GetBuffedStat(playerStatType);
                     }

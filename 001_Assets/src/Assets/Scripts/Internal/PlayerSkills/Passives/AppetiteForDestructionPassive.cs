@@ -259,7 +259,7 @@ public class AppetiteForDestructionPassive : StackingPlayerPassive
         foreach (ECharacterStatType buffType in _statsToTryBuff)
         {
             EWeaponStatType weaponStatType = buffType == ECharacterStatType.MovementSpeed ? EWeaponStatType.Movement : PlayerSkills.CharacterToWeaponStat(buffType);
-            if (buffType != ECharacterStatType.MovementSpeed && weaponStatType == EWeaponStatType.None)
+            if (buffType != ECharacterStatType.MovementSpeed && weaponStatType == EWeaponStatType.Invalid)
             {
                 continue;
             }

@@ -355,7 +355,7 @@ public class ImpermenencePassive : StackingPlayerPassive
             else
             {
                 EWeaponStatType wepStat = PlayerSkills.CharacterToWeaponStat(stat);
-                if (wepStat == EWeaponStatType.None)
+                if (wepStat == EWeaponStatType.Invalid)
                 {
                     continue;
                 }

@@ -392,7 +392,7 @@ public class KickstartMyHeartPassive : StackingPlayerPassive
 
                 default:
                     wepStat = PlayerSkills.CharacterToWeaponStat(stat);
-                    if (wepStat == EWeaponStatType.None)
+                    if (wepStat == EWeaponStatType.Invalid)
                     {
                         continue;
                     }

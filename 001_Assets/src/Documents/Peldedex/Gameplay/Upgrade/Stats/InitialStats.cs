@@ -142,7 +142,7 @@ public class BaseStatUpgrade
     }
 
 
-    public BaseStatUpgrade(float baseAmount, float multipyAmount, float additiveAmount)
+    public BaseStatUpgrade(float baseAmount, float multipyAmount, float additiveAmount = 0f)
     {
         _baseAmount = baseAmount;
         _multiplyAmount = multipyAmount;
@@ -241,6 +241,18 @@ public class StatModifications<T> where T : System.Enum
     public bool ContainsStat(T type)
     {
         return _stats.ContainsKey(type);
+    }
+
+    public BaseStat GetStat(T type)
+    {
+        return _stats.TryGetValue(type, out var stat) ? stat : new BaseStat();
+    }
+
+    public void UpdateStat(T type, BaseStatUpgrade upgrade)
+    {
+        var stat = new BaseStat(GetStat(type));
+        stat.UpdateAmount(upgrade);
+        _stats[type] = stat;
     }
 
     public void Clear()

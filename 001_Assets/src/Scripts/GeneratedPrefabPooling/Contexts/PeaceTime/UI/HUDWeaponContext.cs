@@ -7,7 +7,7 @@ public class VFXContext : InitializationContext
     public Vector3 Scale;
     public Transform Parent;
 
-    public VFXContext(GameObject sourceObject, Vector3 position, Quaternion rotation, Vector3 scale, Transform parent)
+    public VFXContext(GameObject sourceObject, Vector3 position, Quaternion rotation, Vector3 scale, Transform parent = null)
         : base(sourceObject)
     {
         Position = position;
