@@ -212,7 +212,7 @@ public class RunEndStatsWindow : UIWindow
 			statTracker.SetFloat("CritsTriggered" + playerKey, value3);
 		}
 		bool flag = false;
-		PlayerActive[] activeWeapons = Hero.Instance.PlayerSkills.ActiveWeapons;
+		var activeWeapons = Hero.Instance.PlayerSkills.ActiveWeapons;
 		foreach (PlayerActive playerActive in activeWeapons)
 		{
 			if (playerActive == null)
