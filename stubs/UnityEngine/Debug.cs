@@ -22,7 +22,14 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null", Environment.StackTrace);
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogException(Exception exception) => Write(LogType.Exception, $"{exception.GetType().Name}: {exception.Message}", exception.StackTrace);
+        /// <summary>Host side: how many stack frames an exception's line shows (0: none).</summary>
+        public static int ExceptionFrames = 3;
+        public static void LogException(Exception exception)
+        {
+            var frames = (exception.StackTrace ?? "").Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            var where = ExceptionFrames > 0 && frames.Length > 0 ? " @" + string.Join(" <", System.Linq.Enumerable.Take(frames, ExceptionFrames)).Replace("   at ", " ") : "";
+            Write(LogType.Exception, $"{exception.GetType().Name}: {exception.Message}{where}", exception.StackTrace);
+        }
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));

@@ -1,0 +1,18 @@
+// Stand-in host API: data assets as the editor makes them: fields are set first, then the asset is loaded (Awake, OnEnable).
+using System;
+using UnityEngine;
+
+namespace StandIn
+{
+    public static class Assets
+    {
+        public static T Create<T>(string name, Action<T> fill = null) where T : ScriptableObject
+        {
+            var asset = (T)Activator.CreateInstance(typeof(T), true);
+            asset.name = name;
+            fill?.Invoke(asset);
+            Engine.AwakenAsset(asset);
+            return asset;
+        }
+    }
+}
