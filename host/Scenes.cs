@@ -28,6 +28,8 @@ namespace Host
 
         /// <summary>Player assets: the character list that PlayerSpawner spawns from, and the GameData of the run.</summary>
         static partial void MakePlayerAssets(ref PlayerCharacterList characters, ref GameData gameData);
+        /// <summary>The skills of the run: the sins' weapons, abilities, buffs and passives in the GameData pools.</summary>
+        static partial void AddSkills(GameData gameData);
         /// <summary>Windows, HUD and level-up flow of a scene.</summary>
         static partial void AddUI(Rig rig);
         /// <summary>The hub's own objects: NPCs, start portal, teleporters.</summary>
@@ -47,6 +49,7 @@ namespace Host
             MakePlayerAssets(ref _characters, ref _gameData);
             _gameData ??= Make.Asset<GameData>("GameData", d => { d.SinPool = new System.Collections.Generic.List<SinSCO>(); d.BPM = (int)BootScene.CombatBpm; });
             _characters ??= Make.Asset<PlayerCharacterList>("Characters");
+            AddSkills(_gameData);
             Make.AddressableAsset("GameData", _gameData);
 
             StandIn.Scenes.Register("LoadingScreen", () => new GameObject("Loading Screen"));
