@@ -37,6 +37,7 @@ namespace Host
         public static void Boot()
         {
             Engine.Reset();
+            Statics.Restart(typeof(GameState).Assembly);
             BootScene.Build();
             Engine.Step();
         }

@@ -16,6 +16,8 @@ namespace Tests
         {
             UnityEngine.Application.Root = DataFolder;
             UnityEngine.Random.InitState(1234);
+            Peldedex.IO.FileAccessAssistant.Initialize();
+            Peldedex.SaveData.ClearData();
             Host.Game.Boot();
         }
 

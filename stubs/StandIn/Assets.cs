@@ -8,7 +8,7 @@ namespace StandIn
     {
         public static T Create<T>(string name, Action<T> fill = null) where T : ScriptableObject
         {
-            var asset = (T)Activator.CreateInstance(typeof(T), true);
+            var asset = (T)Cloner.CreateLike(typeof(T));
             asset.name = name;
             fill?.Invoke(asset);
             Engine.AwakenAsset(asset);

@@ -335,6 +335,10 @@ namespace StandIn
             Frame++;
             Time.Advance(dt);
 
+            // Start comes before a behaviour's first FixedUpdate, as in Unity
+            foreach (var c in ActiveComponents())
+                if (!c._started && c is MonoBehaviour) { c._started = true; Call(c, "Start"); }
+
             // fixed steps on scaled time
             Time._fixedAccumulator += dt * Time.timeScale;
             while (Time._fixedAccumulator >= Time.fixedDeltaTime)

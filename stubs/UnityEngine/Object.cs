@@ -14,6 +14,7 @@ namespace UnityEngine
     {
         static int _nextId = 1;
         [NonSerialized] internal int _id = _nextId++;
+        internal static int NextId() => _nextId++;
         [NonSerialized] internal bool _destroyed;
         [NonSerialized] internal string _name;
         [NonSerialized] public HideFlags hideFlags;

@@ -8,7 +8,7 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type)
         {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            var so = (ScriptableObject)StandIn.Cloner.CreateLike(type);
             so.name = "";
             StandIn.Engine.AwakenAsset(so);
             return so;

@@ -39,6 +39,7 @@ public class SceneLoader : MonoBehaviour
 
         FileAccessAssistant.Initialize();
         SaveData.LoadSaveData();
+        this.PostLog("Save data loaded");
     }
 
     private void Start()
@@ -97,6 +98,7 @@ public class SceneLoader : MonoBehaviour
         Scene destinationScene = SceneManager.GetSceneByName(sceneType.ToString());
         SceneManager.SetActiveScene(destinationScene);
         PooledObjects.Instance.SceneToSpawnIn = destinationScene;
+        this.PostLog($"{sceneType} loaded");
 
         if (FMODMusicPlayer.Instance != null)
         {
@@ -123,6 +125,7 @@ public class SceneLoader : MonoBehaviour
         if (gameDataTouchpoint != null)
         {
             gameDataTouchpoint.StartGame();
+            this.PostLog($"{sceneType} game started");
         }
 
         CurrentLoadingState = EInitializationStep.Complete;

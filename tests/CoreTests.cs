@@ -1,0 +1,105 @@
+using System.IO;
+using Host;
+using Peldedex;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // The start and the run's plumbing: boot, scenes, game data, music, pooling, coroutines.
+    public class CoreTests : Session
+    {
+        static bool HubLoaded() => SceneLoader.SceneType == ESceneType.HUB && SceneLoader.CurrentLoadingState == EInitializationStep.Complete;
+
+        // Job 2: the scene's touchpoint loads the GameData through Addressables, and the loader prepares then starts the game.
+        [Fact]
+        public void BootLoadsTheHubAndStartsItsGame()
+        {
+            bool prepared = false, started = false;
+            Assert.True(RunUntil(() =>
+            {
+                if (GameDataTouchpoint.Instance != null && !prepared)
+                {
+                    GameDataTouchpoint.Instance.OnPreStartGame += () => prepared = true;
+                    GameDataTouchpoint.Instance.OnStartGame += () => started = prepared;
+                    prepared = started = false;
+                }
+                return HubLoaded();
+            }));
+            Assert.NotNull(GameDataTouchpoint.Instance.GameData);
+            Assert.True(started);
+            Assert.False(GameDataTouchpoint.Instance.IsPreGame);
+        }
+
+        // Job 58: the music plays at the registered tempo and its beats are published; the state follows the scene.
+        [Fact]
+        public void MusicPublishesBeatsAtTheTempoOfTheSection()
+        {
+            Assert.True(RunUntil(HubLoaded));
+            int beats = 0;
+            FMODMusicPlayer.Instance.OnBeatEvent += () => beats++;
+            Engine.Run(6f);
+            Assert.Equal((int)Host.BootScene.HubBpm, FMODMusicPlayer.Instance.BPM);
+            Assert.InRange(beats, 9, 11);
+
+            FMODMusicPlayer.Instance.SwitchMusic(MusicState.Combat1);
+            Engine.Run(1f);
+            Assert.Equal((int)Host.BootScene.CombatBpm, FMODMusicPlayer.Instance.BPM);
+        }
+
+        // Job 60 through the start: the loader reads the save at boot, and quitting writes it.
+        [Fact]
+        public void SaveIsLoadedAtBootAndWrittenOnQuit()
+        {
+            Assert.True(RunUntil(HubLoaded));
+            SaveData.SetInt("RunCount", 5);
+            Application.Quit();
+
+            SaveData.SetInt("RunCount", 0);
+            Host.Game.Boot();
+            Assert.Equal(5, SaveData.GetInt("RunCount"));
+        }
+    
+        // Job 73: a pre-warmed pool hands out an initialized object, takes it back when it soft-destroys, and reuses it.
+        [Fact]
+        public void PoolHandsOutAndReusesItsObjects()
+        {
+            Assert.True(RunUntil(HubLoaded));
+            var prefab = Host.Make.Prefab("Orb", go =>
+            {
+                var visual = go.Child("Visual");
+                go.Add<DisableWhenWaitingInPool>(("_objectsToToggle", new System.Collections.Generic.List<GameObject> { visual }));
+                go.Add<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(0.5f, false)));
+            }, typeof(ManuallyInitialized));
+            var orb = Host.Make.Poolable("Test/Orb", prefab, 1);
+            PooledObjects.Instance.AddToStartingPool(orb);
+            Assert.True(RunUntil(() => !PooledObjects.Instance.IsUpdatingPool));
+
+            ManuallyInitialized first = null, second = null;
+            PooledObjects.Instance.AcquireObject(orb, new InitializationContext(null), o => first = o);
+            Assert.NotNull(first);
+            Assert.True(first.transform.GetChild(0).gameObject.activeSelf);
+
+            Engine.Run(1f);
+            Assert.False(first.transform.GetChild(0).gameObject.activeSelf);
+            PooledObjects.Instance.AcquireObject(orb, new InitializationContext(null), o => second = o);
+            Assert.Same(first, second);
+        }
+
+        // Job 77: plain objects run coroutines through the shared behaviour, and can stop them.
+        [Fact]
+        public void CoroutinesRunForPlainObjects()
+        {
+            int ticks = 0;
+            System.Collections.IEnumerator Count() { while (true) { ticks++; yield return null; } }
+            var routine = CoroutinesForNonBehaviours.StartThisCoroutine(Count());
+            Engine.Run(0.1f);
+            CoroutinesForNonBehaviours.StopThisCoroutine(routine);
+            int stopped = ticks;
+            Engine.Run(0.1f);
+            Assert.True(stopped > 1);
+            Assert.Equal(stopped, ticks);
+        }
+    }
+}
