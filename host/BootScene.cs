@@ -38,6 +38,9 @@ namespace Host
                 root.Child("EventSystem").Add<EventSystem>();
                 root.Child("GameState").Add<GameState>();
                 root.Child("Log").Add<Log>();
+                var overlay = root.Child("On Screen Log");
+                overlay.Add<OnScreenLogGUI>();
+                overlay.Add<DisableByBuildType>(("_disableConfiguration", EBuildType.Retail));
                 MakeInput(root);
                 root.Child("PooledObjects").Add<PooledObjects>();
                 root.Child("FMOD Banks").Add<FMODAddressableBankLoader>(

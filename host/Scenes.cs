@@ -95,6 +95,7 @@ namespace Host
             tutorial.Add<Canvas>(("sortingOrder", 20));
             tutorial.Add<UICanvas>(("_canvasType", ECanvasType.Tutorial), ("_windowStack", tutorial.Add<UIWindowStack>()));
             rig.Hud = rig.Canvas.Child("HUD", typeof(RectTransform));
+            rig.Hud.Add<DisableBySceneLoaded>(("_sceneType", ESceneType.HUB));
             Current = rig;
             return rig;
         }

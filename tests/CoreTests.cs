@@ -101,5 +101,15 @@ namespace Tests
             Assert.True(stopped > 1);
             Assert.Equal(stopped, ticks);
         }
+    
+        // Job 70: objects gated by build type or scene are off where they don't belong: the debug log overlay in this
+        // retail build, the in-run HUD in the hub.
+        [Fact]
+        public void GatedObjectsAreOffWhereTheyDontBelong()
+        {
+            Assert.True(RunUntil(HubLoaded));
+            Assert.False(Object.FindAnyObjectByType<Peldedex.Logs.OnScreenLogGUI>(FindObjectsInactive.Include).gameObject.activeSelf);
+            Assert.False(Host.Scenes.Current.Hud.activeSelf);
+        }
     }
 }

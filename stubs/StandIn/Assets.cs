@@ -10,6 +10,7 @@ namespace StandIn
         {
             var asset = (T)Cloner.CreateLike(typeof(T));
             asset.name = name;
+            Cloner.FillSerializedDefaults(asset);
             fill?.Invoke(asset);
             Engine.AwakenAsset(asset);
             return asset;

@@ -164,9 +164,15 @@ namespace StandIn
             switch (o)
             {
                 case GameObject go:
-                    foreach (var child in go.transform._children.ToArray()) DestroyNow(child.gameObject);
-                    foreach (var c in go._components.ToArray()) DestroyComponent(c);
-                    go._destroyed = true;
+                    // Unity disables, then destroys, a whole hierarchy before any of its components is gone.
+                    var all = go.SelfAndDescendants(true).SelectMany(g => g._components).Where(c => !c._destroyed).ToArray();
+                    if (go.IsLive)
+                    {
+                        foreach (var c in all) { Disable(c); if (c is MonoBehaviour mb) StopAllCoroutines(mb); CancelInvoke(c as MonoBehaviour, null); }
+                        foreach (var c in all) if (c._awoken) Call(c, "OnDestroy");
+                    }
+                    foreach (var g in go.SelfAndDescendants(true).ToArray()) g._destroyed = true;
+                    foreach (var c in all) c._destroyed = true;
                     go.transform._parent?._children.Remove(go.transform);
                     break;
                 case Transform t:

@@ -71,6 +71,7 @@ namespace UnityEngine
                     else if (rt != null && !typeof(Transform).IsAssignableFrom(rt) && GetComponent(rt) == null && !rt.IsAbstract) AddComponent(rt);
                 }
             var c = (Component)Activator.CreateInstance(type, true);
+            StandIn.Cloner.FillSerializedDefaults(c);
             Attach(c);
             if (IsLive && activeInHierarchy) StandIn.Engine.Awaken(c);
             return c;

@@ -10,6 +10,7 @@ namespace UnityEngine
         {
             var so = (ScriptableObject)StandIn.Cloner.CreateLike(type);
             so.name = "";
+            StandIn.Cloner.FillSerializedDefaults(so);
             StandIn.Engine.AwakenAsset(so);
             return so;
         }

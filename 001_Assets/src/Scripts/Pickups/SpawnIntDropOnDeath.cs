@@ -7,7 +7,7 @@ public class SpawnIntDropOnDeath : SpawnOnDeath
 
 	public override void SpawnDrop(GameObject lastOrigin)
 	{
-		DropDataInt dropData = _data;
+		DropDataInt dropData = _data != null ? new DropDataInt(_data) : null;
 
 		if (_data != null && _data.DropType == EDropType.EXP && _linkedHealth.AffectedByStatus(EStatusType.Devilrus))
 		{

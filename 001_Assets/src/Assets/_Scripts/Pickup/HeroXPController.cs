@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.Events;
 
 [RequireComponent(typeof(CircleCollider2D))]
-public class HeroXPController : MonoBehaviour
+public class HeroXPController : Sirenix.OdinInspector.SerializedMonoBehaviour
 {
     #region Variables
 
@@ -439,7 +439,7 @@ public class HeroXPController : MonoBehaviour
     /// <summary>
     /// Chances of rarity
     /// </summary>
-    Dictionary<ERarity, float> _rarityChances;
+    [SerializeField] Dictionary<ERarity, float> _rarityChances;
 
     #endregion
 

@@ -60,6 +60,18 @@ public class UIWindow : MonoBehaviour
 		yield return _canvasGroup.DOFade(1f, _openDuration).SetUpdate(true).WaitForCompletion();
 	}
 
+	/// <summary>
+	///     Closes the window when it is the top of its canvas' stack, for the window's own buttons
+	/// </summary>
+	public void Close()
+	{
+		UICanvas canvas = GetComponentInParent<UICanvas>();
+		if (canvas != null)
+		{
+			canvas.WindowStack.TryBackIfTopWindow(this);
+		}
+	}
+
 	public virtual void OpenComplete()
 	{
 		SetCanvasInteractable(!IsHidden);

@@ -12,6 +12,8 @@ namespace Peldedex.UI
         [SerializeField] private ECanvasType _canvasType = ECanvasType.Main;
         [SerializeField] private UIWindowStack _windowStack;
 
+        public UIWindowStack WindowStack => _windowStack;
+
         private static readonly Dictionary<ECanvasType, UICanvas> _canvases = new Dictionary<ECanvasType, UICanvas>();
 
         public static UICanvas GetCanvas(ECanvasType canvasType)

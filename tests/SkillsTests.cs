@@ -1,0 +1,229 @@
+// The skills of a run (jobs 17-21, 23-25, 27): weapons, abilities, grid buffs, rarity and passives, added as the
+// level-up applies a picked card (PlayerSkills.AddWeapon/AddPassive, upgrades through HeroXPController.SelectChoice)
+// and fired by the beat clock.
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using Peldedex.UI;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class SkillsTests : Session
+    {
+        static PlayerSkills Skills_ => Hero.Instance.PlayerSkills;
+
+        static UIWindow Top => UICanvas.GetCanvasWindowStack(ECanvasType.Main)?.TopWindow;
+        static bool Ready(UIWindow w) => w != null && w.GetComponent<CanvasGroup>().interactable;
+
+        /// <summary>In a quiet run: the hero kept alive by the console's invincibility (true damage still hurts), auto-aim off,
+        /// the waves held and cleared as during a boss fight; the run's first level-up is clicked through (first card, first
+        /// free slot) and what it placed is discarded from the grid, so the grid starts empty and nothing pauses the beats.</summary>
+        static void Run()
+        {
+            InRun();
+            Cheats.SetInvincible(true);
+            Assert.True(RunUntil(() => InputDistributor.Instance.GetInputs() != EInputType.None), "inputs never enabled");
+            BootScene.AutoAim.CurrentValue = false;
+            EnemySpawner.Instance.SpawningEnabled = false;
+            EnemySpawner.Instance.DestoyAllEnemies();
+            for (int level = 0; level < 10 && RunUntil(() => Ready(Top) && Top is SinWindow or LevelUpWindow, level == 0 ? 3 : 1); level++)
+            {
+                if (Top is SinWindow) { UIInput.Click("Continue"); Assert.True(RunUntil(() => Ready(Top) && Top is LevelUpWindow, 2)); }
+                var choices = Top;
+                Assert.True(UIInput.Click("Card 1"));
+                if (RunUntil(() => Top is LevelUpWindow w && w != choices && Ready(w), 2))
+                {
+                    var slots = Top;
+                    UIInput.Click(Top.GetComponentsInChildren<LockInSkillButton>().First(b => b.name.StartsWith("Slot") && b.Button.interactable));
+                    RunUntil(() => Top != slots, 2);
+                }
+            }
+            Assert.True(RunUntil(() => Top == null && !PaceController.Instance.IsPaused, 3), "the level-ups did not close: " + string.Join(", ", UIInput.Look()));
+            for (int i = 0; i < PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT; i++)
+                if (Skills_.ActiveWeapons[i] != null) Skills_.RemoveWeapon(i); // the HUD's discard
+        }
+
+        /// <summary>What the level-up applies once the player picked a card (new skills through PlayerSkills, upgrades through HeroXPController.SelectChoice).</summary>
+        static PlayerActive AddWeapon(string name, int slot, ERarity rarity = ERarity.Common)
+        {
+            Skills_.AddWeapon(Skills.Weapons[name], true, slot, rarity);
+            Assert.True(RunUntil(() => Skills_.ActiveWeapons[slot] != null, 2), name + " was not added");
+            return Skills_.ActiveWeapons[slot];
+        }
+
+        static T AddPassive<T>(string name) where T : PlayerPassive
+        {
+            int count = Skills_.Passives.Count;
+            Skills_.AddPassive(Skills.Passives[name]);
+            Assert.True(RunUntil(() => Skills_.Passives.Count > count, 2), name + " was not added");
+            return Assert.IsType<T>(Skills_.Passives.Last());
+        }
+
+        /// <summary>A sturdy target on the enemies' layer, next to the hero; records the hits it takes (origin name, amount, crit).</summary>
+        static List<(string origin, float amount, bool crit)> TargetNextToHero(Vector2 offset)
+        {
+            var hits = new List<(string, float, bool)>();
+            using (Engine.BuildingScene())
+            {
+                var go = new GameObject("Target") { layer = Skills.EnemyLayer };
+                go.transform.position = Hero.Instance.transform.position + (Vector3)offset;
+                go.Add<Rigidbody2D>(("bodyType", RigidbodyType2D.Kinematic));
+                go.Add<CircleCollider2D>(("m_Radius", 0.5f));
+                var stats = go.Add<CharacterStats>(("_baseStats", new Dictionary<ECharacterStatType, BaseStat> { [ECharacterStatType.MaxHealth] = new BaseStat(1e7f) }));
+                var health = go.Add<Health>(("_linkedStats", stats), ("_renderers", new List<SpriteRenderer>()));
+                health.OnDamaged += (amount, crit, _, origin) => hits.Add((origin != null ? origin.name : "", amount, crit));
+            }
+            return hits;
+        }
+
+        [Fact] // job 17
+        public void SkillsJoinTheGridAndFireOnTheirBeatColumn()
+        {
+            Run();
+            Assert.Equal(PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT, Skills_.ActiveWeapons.Count);
+            var thrash = AddWeapon("Thrash", 4); // column 1
+            var fired = new List<int>();
+            Skills_.OnWeaponFired += (main, weapon) => { if (weapon == thrash) fired.Add(Skills_.WeaponIndex); };
+            Assert.True(RunUntil(() => fired.Count >= 2, 6));
+            Assert.All(fired, column => Assert.Equal(1, column));
+
+            Skills_.SwapWeapons(4, 10); // the HUD's drag and drop: to column 3
+            Assert.Equal(3, Skills_.GetWeaponBeatIndex(thrash));
+            fired.Clear();
+            Assert.True(RunUntil(() => fired.Count >= 1, 4));
+            Assert.Equal(3, fired[0]);
+        }
+
+        [Fact] // job 18
+        public void EveryAttackWeaponFiresItsPayload()
+        {
+            Run();
+            var hits = TargetNextToHero(new Vector2(1, 0));
+            var names = Skills.Weapons.Where(w => w.Value.heroWeapon.WeaponTags.HasFlag(EPlayerWeaponTags.Weapon)).Select(w => w.Key).ToList();
+            var shot = new HashSet<string>();
+            for (int i = 0; i < names.Count; i++)
+            {
+                var weapon = AddWeapon(names[i], i);
+                string name = names[i];
+                weapon.OnPostShoot += _ => shot.Add(name);
+            }
+            Assert.True(RunUntil(() => shot.Count == names.Count, 8), "silent: " + string.Join(", ", names.Except(shot)));
+            Assert.Contains(hits, h => h.origin.StartsWith("Thrash") && h.amount > 0);
+        }
+
+        [Fact] // job 19
+        public void AbilitiesForceFireAndTradeHealth()
+        {
+            Run();
+            var thrash = AddWeapon("Thrash", 4);  // column 1, fired by its own beat...
+            AddWeapon("Fury Of The Storm", 1);    // ...and forced from column 0 (shape: the column to its right)
+            int shots = 0;
+            thrash.OnPostShoot += _ => shots++;
+            var bonded = AddWeapon("Bonded By Blood", 7); // column 2: pays health each time
+            float paid = 0;
+            Hero.Instance.HeroHealth.OnDamaged += (amount, _, _, origin) => { if (origin == bonded.gameObject) paid += amount; };
+            int beats = 0;
+            PaceController.Instance.BeatEvent.AddListener(() => beats++);
+            Assert.True(RunUntil(() => beats >= 8, 8));
+            Assert.True(shots >= 4, $"thrash fired {shots} times in 8 beats");
+            Assert.True(paid > 0, "Bonded By Blood took no health");
+        }
+
+        [Fact] // job 20
+        public void AbilityBuffsItsNeighboursAndTheMainWeapon()
+        {
+            Run();
+            var near = AddWeapon("Laser", 1);
+            var far = AddWeapon("Holy Sword", 11);
+            float mainDamage = Skills_.MainWeapon.GetStat(EWeaponStatType.Damage).GetAmount();
+            float nearDamage = near.GetStat(EWeaponStatType.Damage).GetAmount(), farDamage = far.GetStat(EWeaponStatType.Damage).GetAmount();
+            AddWeapon("Beautiful People", 4);
+            Assert.Equal(nearDamage + 2, near.GetStat(EWeaponStatType.Damage).GetAmount(), 3);
+            Assert.Equal(farDamage, far.GetStat(EWeaponStatType.Damage).GetAmount(), 3);
+            Assert.Equal(mainDamage + 1, Skills_.MainWeapon.GetStat(EWeaponStatType.Damage).GetAmount(), 3);
+            Assert.Equal(1, near.AmountOfBuffsReceived);
+
+            AddWeapon("Beautiful People", 0); // a second one around the same slot: the buffs stack
+            Assert.Equal(nearDamage + 4, near.GetStat(EWeaponStatType.Damage).GetAmount(), 3);
+            Assert.Equal(2, near.AmountOfBuffsReceived);
+        }
+
+        [Fact] // job 21
+        public void RarityUpgradesRaiseStatsAndUnlockBuffs()
+        {
+            Run();
+            var common = AddWeapon("Laser", 0);
+            var rare = AddWeapon("Laser", 6, ERarity.Rare); // a new card rolled at Rare: +2 damage per step
+            Assert.Equal(common.PlayerSkillStats.GetBaseStat(EWeaponStatType.Damage).GetAmount() + 2 * 2, rare.PlayerSkillStats.GetBaseStat(EWeaponStatType.Damage).GetAmount(), 3);
+
+            var pride = AddWeapon("Beautiful People", 3);
+            var neighbour = AddWeapon("Holy Sword", 4);
+            float before = neighbour.GetStat(EWeaponStatType.Damage).GetAmount(), critBefore = neighbour.GetStat(EWeaponStatType.CritChance).GetAmount();
+            int buffs = pride.Buffs.Count;
+            var description = pride.GetComponent<DescriptionFunctionalityBuff>();
+            foreach (var step in new[] { ERarity.Uncommon, ERarity.Rare, ERarity.Epic })
+                Hero.Instance.HeroXPController.SelectChoice(new WeaponUpgradeChoice(pride)); // the level-up's "upgrade" card, once per rarity step
+            Assert.Equal(ERarity.Epic, pride.Rarity);
+            Assert.True(description.enabled, "the Rare description did not switch on");
+            Assert.Equal(buffs + 1, pride.Buffs.Count); // the Epic buff joined
+            Assert.Equal(before + 3, neighbour.GetStat(EWeaponStatType.Damage).GetAmount(), 3); // the +2 buff grew by 1 per step
+            Assert.Equal(critBefore + 10, neighbour.GetStat(EWeaponStatType.CritChance).GetAmount(), 3);
+        }
+
+        [Fact] // job 23
+        public void ScramBlastsTheTargetsAroundTheHero()
+        {
+            Run();
+            var hits = TargetNextToHero(new Vector2(0.5f, 0));
+            AddPassive<ScramPassive>("Scram");
+            Assert.True(RunUntil(() => hits.Any(h => h.origin.StartsWith("Scram")), 10), "no Scram blast hit");
+        }
+
+        [Fact] // job 24
+        public void TerminalVelocityStacksWhileTheHeroMoves()
+        {
+            Run();
+            var velocity = AddPassive<TerminalVelocityPassive>("Terminal Velocity");
+            float speed = Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount();
+            RunUntil(() => false, 2);
+            Assert.Equal(0, velocity.GetStackCount()); // standing still
+            InputDevices.SetValue(BootScene.MoveAction, new Vector2(1, 0));
+            Assert.True(RunUntil(() => velocity.GetStackCount() >= 2, 6), "no stacks while moving");
+            Assert.True(Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount() > speed);
+        }
+
+        [Fact] // job 25
+        public void ReignInBloodRaisesTheMinimalEnemyCount()
+        {
+            Run();
+            float before = EnemySpawner.Instance.AdditionalMinimalEnemyModifier;
+            AddPassive<ReignInBloodPassive>("Reign In Blood");
+            Assert.Equal(before + 0.1f, EnemySpawner.Instance.AdditionalMinimalEnemyModifier, 3);
+        }
+
+        [Fact] // job 27
+        public void PoisonTipBurstsWhenItsLifetimeEnds()
+        {
+            Run();
+            AddWeapon("Poison Tip", 0); // its projectiles carry a SpawnOnLifetimeEnded: a burst where they expire
+            Assert.True(RunUntil(() => Object.FindObjectsOfType<AOE>().Any(a => a.name.StartsWith("Poison Burst") && a.gameObject.activeInHierarchy), 10), "no burst");
+        }
+
+        [Fact] // rules: crits multiply the damage by the weapon's crit damage
+        public void CritsMultiplyTheDamage()
+        {
+            Run();
+            var hits = TargetNextToHero(new Vector2(1, 0));
+            var thrash = AddWeapon("Thrash", 0);
+            Hero.Instance.PlayerStats.UpdateStaticStatBuff(ECharacterStatType.CritChance, new BaseStatUpgrade(100, 1));
+            float damage = thrash.GetStat(EWeaponStatType.Damage).GetAmount(), critDamage = thrash.GetStat(EWeaponStatType.CritDamage).GetAmount();
+            Assert.True(RunUntil(() => hits.Any(h => h.origin.StartsWith("Thrash")), 6));
+            var hit = hits.First(h => h.origin.StartsWith("Thrash"));
+            Assert.True(hit.crit);
+            Assert.Equal(damage * critDamage, hit.amount, 2);
+        }
+    }
+}

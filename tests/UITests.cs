@@ -1,0 +1,206 @@
+// The run's windows and HUD as the host builds them, driven through inputs, clicks and the game's console commands.
+using System.Linq;
+using Peldedex.UI;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class UITests : Session
+    {
+        static UIWindow Top => UICanvas.GetCanvasWindowStack(ECanvasType.Main)?.TopWindow;
+        static bool Shows(string text) => UIInput.Look().Any(l => l.Contains(text));
+        static bool Paused => PaceController.Instance.IsPaused;
+        static bool Ready(UIWindow w) => w != null && w.GetComponent<CanvasGroup>().interactable;
+
+        /// <summary>In a run with the hero kept alive by the console's invincibility, so that windows are not cut short by a death.</summary>
+        static void InSafeRun()
+        {
+            InRun();
+            Cheats.SetInvincible(true);
+            Assert.True(RunUntil(() => InputDistributor.Instance.GetInputs() != EInputType.None), "inputs never enabled");
+        }
+
+        static void Press(string action) { InputDevices.Press(action); Engine.Step(); InputDevices.Release(action); Engine.Step(); }
+
+        /// <summary>Levels up and goes through the sin window when it comes; returns the choice window, open and usable.</summary>
+        static LevelUpWindow OpenChoices()
+        {
+            Cheats.LevelUp();
+            Assert.True(RunUntil(() => Ready(Top) && Top is SinWindow or LevelUpWindow), "no level-up window opened");
+            if (Top is SinWindow)
+            {
+                Assert.True(UIInput.Click("Continue"));
+                Assert.True(RunUntil(() => Ready(Top) && Top is LevelUpWindow), "the choice window did not follow the sin");
+            }
+            return (LevelUpWindow)Top;
+        }
+
+        /// <summary>Picks the card of a new weapon and confirms it on the first free slot; returns the weapon's grid index.</summary>
+        static int PlaceNewWeapon()
+        {
+            var choices = OpenChoices();
+            int card = Enumerable.Range(0, 3).First(i => choices.GetLevelChoice(i) is NewWeaponChoice);
+            Assert.True(UIInput.Click($"Card {card + 1}"));
+            Assert.True(RunUntil(() => Top is LevelUpWindow w && w != choices && Ready(w)), "no slot confirmation");
+            Assert.True(Shows("Place your skill on the grid"));
+            var free = Top.GetComponentsInChildren<LockInSkillButton>().First(b => b.name.StartsWith("Slot") && b.Button.interactable);
+            Assert.True(UIInput.Click(free));
+            Assert.True(RunUntil(() => Top == null && !Paused), "the game did not resume");
+            return Serialized.Get<int>(free, "_index");
+        }
+
+        [Fact] // jobs 40, 41, 42: level-up → sin → choice → slot → the weapon is on the grid and the HUD, the game resumes
+        public void LevelUpPutsTheChosenWeaponOnTheGridAndResumes()
+        {
+            InSafeRun();
+            var skills = Hero.Instance.PlayerSkills;
+            int slot = PlaceNewWeapon();
+            var weapon = skills.ActiveWeapons[slot];
+            Assert.NotNull(weapon);
+            var hud = Object.FindAnyObjectByType<WeaponsUIController>().GetComponentsInChildren<WeaponUISubSlotController>(true)[slot];
+            Assert.Same(weapon, hud.LinkedWeapon);
+        }
+
+        [Fact] // job 42: a reroll is paid from LevelUpRerolls and is refused once they are spent
+        public void RerollIsPaidByTheRerollStat()
+        {
+            InSafeRun();
+            var stats = Hero.Instance.PlayerStats;
+            float rerolls = stats.GetBuffedStat(ECharacterStatType.LevelUpRerolls).GetAmount();
+            Assert.True(rerolls >= 1);
+            OpenChoices();
+            for (int i = 0; i < rerolls; i++)
+            {
+                Assert.True(UIInput.Click("Reroll"), $"reroll {i + 1} refused");
+                Engine.Step();
+            }
+            Assert.Equal(0f, stats.GetBuffedStat(ECharacterStatType.LevelUpRerolls).GetAmount());
+            Assert.False(UIInput.Click("Reroll"));
+        }
+
+        [Fact] // jobs 43, 5: a chest opens the treasure window over the paused game; mashing opens it, Continue resumes
+        public void TreasureChestIsMashedOpen()
+        {
+            InSafeRun();
+            var chest = (DropData)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(DropData)); // as the inspector holds a drop
+            chest.DropType = EDropType.Treasure;
+            DropSpawner.Instance.SpawnWithoutChance(Hero.Instance.transform.position, chest);
+            Assert.True(RunUntil(() => Top is TreasureWindow), "no treasure window");
+            Assert.True(Paused);
+            Assert.True(RunUntil(() => { Press("UI/OpenChest"); return UIInput.Find("Continue") != null; }, 30f), "mashing did not open the chest");
+            Assert.True(Shows("Continue"));
+            Assert.True(RunUntil(() => { UIInput.Click("Continue"); return Top == null && !Paused; }), "the game did not resume after the treasure");
+        }
+
+        [Fact] // jobs 44, 5: Pause opens the pause window; Resume resumes and goes back
+        public void PauseAndResume()
+        {
+            InSafeRun();
+            Press("Global/Pause");
+            Assert.True(RunUntil(() => Ready(Top)), "no pause window");
+            Assert.True(Paused);
+            Assert.True(Shows("Paused"));
+            Assert.True(UIInput.Click("Resume"));
+            Assert.True(RunUntil(() => !Paused), "the game did not resume");
+            Assert.True(RunUntil(() => Top == null, 3f), "the pause window stayed open");
+        }
+
+        [Fact] // jobs 45, 5: Tab pauses and shows the run overview with the skills' run stats
+        public void TabShowsTheRunOverview()
+        {
+            InSafeRun();
+            Press("Global/Tab");
+            Assert.True(RunUntil(() => Ready(Top) && Object.FindAnyObjectByType<SkillRunStats>() != null), "no overview");
+            Assert.True(Paused);
+            Assert.True(Shows("Run Overview"));
+        }
+
+        [Fact] // rule of job 5: no pause window over the level-up windows
+        public void PauseIsRefusedDuringALevelUp()
+        {
+            InSafeRun();
+            var choices = OpenChoices();
+            Press("Global/Pause");
+            Engine.Run(1f);
+            Assert.Same(choices, Top);
+            Assert.False(Shows("Paused"));
+        }
+
+        [Fact] // job 46: death → game over → run-end stats → back to the hub
+        public void DeathShowsGameOverThenRunStats()
+        {
+            InRun();
+            Cheats.DamagePlayer(100000f);
+            Assert.True(RunUntil(() => Top is GameOverWindow), "no game-over window");
+            Assert.True(RunUntil(() => Shows("[Run Stats]"), 15f), "the game-over buttons never came");
+            Assert.True(Shows("Game Over"));
+            Assert.True(UIInput.Click("Run Stats"));
+            Assert.True(RunUntil(() => Top is RunEndStatsWindow && Ready(Top)), "no run-end stats");
+            Assert.True(Shows("Enemies killed"));
+            Assert.True(UIInput.Click("Back to Hub"));
+            Assert.True(RunUntil(() => SceneLoader.SceneType == ESceneType.HUB && SceneLoader.CurrentLoadingState == EInitializationStep.Complete), "not back in the hub");
+        }
+
+        [Fact] // job 14: the health bar and its text follow the hero's health, the hurt vignette flashes
+        public void VitalsFollowTheHero()
+        {
+            InSafeRun();
+            var health = Hero.Instance.HeroHealth;
+            Cheats.DamagePlayer(5f);
+            Engine.Step();
+            var bar = Object.FindAnyObjectByType<PlayerHealthBar>().GetComponent<Slider>();
+            Assert.Equal(health.CurrentHealth / health.MaxHealth, bar.value, 3);
+            Assert.True(Shows($"{Mathf.RoundToInt(health.CurrentHealth)} / {Mathf.RoundToInt(health.MaxHealth)}"));
+        }
+
+        [Fact] // job 47: the reroll counter follows the LevelUpRerolls stat
+        public void RerollCounterFollowsTheStat()
+        {
+            InSafeRun();
+            Cheats.AddPlayerRerolls(2);
+            float rerolls = Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.LevelUpRerolls).GetAmount();
+            Engine.Run(2f);
+            var counter = Object.FindAnyObjectByType<AlwaysActiveResources>(FindObjectsInactive.Include).transform.Find("Rerolls/Amount").GetComponent<TMPro.TMP_Text>();
+            Assert.Equal(((int)rerolls).ToString(), counter.text);
+        }
+
+        [Fact] // job 13: a number spawned by the text displayer shows, then fades back into its pool
+        public void FloatingNumberShowsThenFades()
+        {
+            InSafeRun();
+            TextDisplayer.Instance.SpawnText(Vector3.zero, Quaternion.identity, "123", Color.white);
+            Engine.Run(0.3f);
+            Assert.True(Shows("123"));
+            Engine.Run(2f);
+            Assert.False(Shows("123"));
+        }
+
+        [Fact] // job 22: the HUD grid shows the weapon placed at level-up in its slot
+        public void GridShowsThePlacedWeapon()
+        {
+            InSafeRun();
+            var skills = Hero.Instance.PlayerSkills;
+            int slot = PlaceNewWeapon();
+            var slots = Object.FindAnyObjectByType<WeaponsUIController>().GetComponentsInChildren<WeaponUISubSlotController>(true);
+            Assert.True(RunUntil(() => Serialized.Get<PlayerActive>(slots[slot], "_linkedWeapon") == skills.ActiveWeapons[slot], 2f));
+        }
+
+        [Fact] // job 71: a window opened over another hides it; going back shows it again
+        public void WindowStackHidesAndUnhides()
+        {
+            InSafeRun();
+            Press("Global/Pause");
+            Assert.True(RunUntil(() => Ready(Top)));
+            var pause = Top;
+            UIWindow.Open(new UnityEngine.AddressableAssets.AssetReferenceGameObject("UI/Tab"));
+            Assert.True(RunUntil(() => Top != pause && Ready(Top)));
+            Assert.True(pause.IsHidden);
+            UIWindow.Back();
+            Assert.True(RunUntil(() => Top == pause && !pause.IsHidden));
+            Assert.True(Shows("Paused"));
+        }
+    }
+}

@@ -1,0 +1,160 @@
+// The world of a run: chunks, props, statuses, waves, enemies, drops, XP, breakables and shrines (jobs 7, 8, 26, 28, 29, 36-39).
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class WorldTests : Session
+    {
+        static T[] Live<T>() where T : Object => Object.FindObjectsByType<T>(FindObjectsSortMode.None);
+        static Vector2 HeroAt => Hero.Instance.transform.position;
+        static void PutHero(Vector2 at) { Hero.Instance.transform.position = at; Engine.Step(); }
+
+        /// <summary>In a run, with the hero invincible (the game's cheat) so that the waves don't end it.</summary>
+        static void InSafeRun() { InRun(); Cheats.SetInvincible(true); }
+
+        static Enemy FirstEnemy()
+        {
+            Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count > 0), "no enemy spawned");
+            return EnemySpawner.Instance.SpawnedEnemies[0].GetComponent<Enemy>();
+        }
+
+        [Fact] // job 7
+        public void ChunksSurroundTheHeroAndFollowHim()
+        {
+            InSafeRun();
+            Assert.Equal(9, Live<ChunkController>().Length);
+            Assert.NotEmpty(Live<Breakable>());
+            PutHero(new Vector2(60, 0));
+            Assert.True(RunUntil(() => Live<ChunkController>().Any(c => (Vector2)c.transform.position == new Vector2(200, 0)), 2f), "no chunk east of the new centre");
+            Assert.Equal(9, Live<ChunkController>().Length);
+        }
+
+        [Fact] // job 8
+        public void LampLightsWhileTheHeroStandsInIt()
+        {
+            InSafeRun();
+            var lamp = Live<ActivateObjectWhileInside>().OrderBy(l => Vector2.Distance(l.transform.position, HeroAt)).First();
+            var glow = lamp.transform.Find("Glow").gameObject;
+            PutHero(lamp.transform.position);
+            Assert.True(RunUntil(() => glow.activeSelf, 2f), "the lamp did not light on the beat");
+            PutHero(Vector2.zero);
+            Assert.True(RunUntil(() => !glow.activeSelf, 2f), "the lamp stayed lit");
+        }
+
+        [Fact] // job 28
+        public void WavesSpawnAroundTheHeroAndKeepTheMinimum()
+        {
+            InSafeRun();
+            var first = FirstEnemy();
+            Assert.InRange(Vector2.Distance(first.transform.position, HeroAt), 10f, 14f);
+            Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count(e => e.GetComponent<EnemyZigZag>() != null) >= 4, 12f), "the 10 s burst event did not come");
+            int before = EnemySpawner.Instance.SpawnedEnemies.Count;
+            foreach (var e in EnemySpawner.Instance.SpawnedEnemies.ToArray()) e.GetComponent<Enemy>().Health.Kill(null);
+            Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count >= 3, 2f), "the minimum enemy count was not kept");
+        }
+
+        [Fact] // job 29
+        public void EnemiesChaseTheHeroAndDieWithAFade()
+        {
+            InSafeRun();
+            var enemy = FirstEnemy();
+            float start = Vector2.Distance(enemy.transform.position, HeroAt);
+            Engine.Run(1f);
+            Assert.True(Vector2.Distance(enemy.transform.position, HeroAt) < start - 0.5f, "the enemy did not close in");
+            enemy.Health.Kill(null);
+            Assert.True(RunUntil(() => !EnemySpawner.Instance.SpawnedEnemies.Contains(enemy.transform), 3f), "the dead enemy was not returned to its pool");
+        }
+
+        [Fact] // job 26: slow stacks up to its cap, wears off after its beats and gives the speed back
+        public void SlowStacksToItsCapAndExpires()
+        {
+            InSafeRun();
+            var enemy = FirstEnemy();
+            float speed = enemy.CharacterStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount();
+            enemy.Health.ApplyStatus(EStatusType.Slow, 3);
+            enemy.Health.ApplyStatus(EStatusType.Slow, 3);
+            Assert.Equal(5, ((StackingStatusEffect)enemy.Health.GetStatus(EStatusType.Slow)).GetStackAmount());
+            Assert.True(enemy.CharacterStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount() < speed);
+            Assert.True(RunUntil(() => !enemy.Health.AffectedByStatus(EStatusType.Slow), 5f), "slow never expired");
+            Assert.Equal(speed, enemy.CharacterStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount(), 3);
+        }
+
+        [Fact] // job 26: poison hurts on every beat
+        public void PoisonDamagesOnBeats()
+        {
+            InSafeRun();
+            var enemy = FirstEnemy();
+            enemy.Health.ApplyStatus(EStatusType.Poison, 1);
+            Assert.True(RunUntil(() => enemy.Health.CurrentHealth < enemy.Health.MaxHealth, 2f), "poison did not tick");
+        }
+
+        [Fact] // jobs 36 and 37: a killed enemy drops EXP that the hero collects into his bar
+        public void KilledEnemyDropsExpThatTheHeroCollects()
+        {
+            InSafeRun();
+            var enemy = FirstEnemy();
+            float filled = -1;
+            Hero.Instance.HeroXPController.OnExpModified += f => filled = f;
+            Vector2 at = enemy.transform.position;
+            enemy.Health.Kill(null);
+            ExpDrop Dropped() => Live<ExpDrop>().FirstOrDefault(d => d.enabled && Vector2.Distance(d.transform.position, at) < 1f);
+            Assert.True(RunUntil(() => Dropped() != null, 1f), "no EXP dropped");
+            PutHero(Dropped().transform.position);
+            Assert.True(RunUntil(() => filled > 0f, 3f), "the EXP was not collected into the bar");
+        }
+
+        [Fact] // job 37: enough EXP at once raises several levels in a row
+        public void EnoughExpRaisesSeveralLevels()
+        {
+            InSafeRun();
+            var xp = Hero.Instance.HeroXPController;
+            int levels = 0;
+            xp.OnLevelup += () => levels++;
+            xp.UpdateExperience(40);
+            Assert.True(RunUntil(() => levels >= 1, 3f), "no level-up");
+            Assert.True(xp.TryConsumeMultiLevel(), "the second level was not queued");
+        }
+
+        [Fact] // job 36: luck-weighted drops never come without luck
+        public void LuckDropsNeedLuck()
+        {
+            InSafeRun();
+            int failed = 0;
+            DropSpawner.Instance.OnDropSpawnChanceFailed += (t, p) => failed++;
+            DropSpawner.Instance.SpawnDropWithChance(HeroAt, Host.World.LuckDrop(EDropType.Magnet, 1, 1, 1f));
+            Assert.Equal(Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.Luck).GetAmount() > 0 ? 0 : 1, failed);
+        }
+
+        [Fact] // job 38
+        public void BrokenCrateDropsLootAndIsRemembered()
+        {
+            InSafeRun();
+            var crate = Live<Breakable>().OrderBy(b => Vector2.Distance(b.transform.position, HeroAt)).First();
+            var health = crate.GetComponent<Health>();
+            health.TakeDamage(new DamageData { PhysicalDamage = 100 });
+            Assert.False(crate.GetComponent<Collider2D>().enabled);
+            Assert.Equal(1, StatisticsHelper.GetInt("BreakablesBroken"));
+            var at = crate.transform.position;
+            Assert.True(ChunkManager.Instance.GetBrokenBreakables(new Vector2Int((int)at.x * 10, (int)at.y * 10)));
+        }
+
+        [Fact] // job 39
+        public void AltarGivesABuffOnInteract()
+        {
+            InSafeRun();
+            var altar = Live<InstantBuffOnInteract>().FirstOrDefault(a => a.transform.parent != null);
+            Assert.True(altar != null, "no altar in the chunks around the hero");
+            float speed = Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount();
+            PutHero(altar.transform.position);
+            Engine.Step();
+            InputDevices.Press("Player/Interact");
+            Engine.Step();
+            InputDevices.Release("Player/Interact");
+            Assert.True(RunUntil(() => Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount() > speed, 1f), "no buff");
+            Assert.True(altar.GetComponent<InteractableConstruction>().HasInteracted);
+        }
+    }
+}
