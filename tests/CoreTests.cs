@@ -111,5 +111,58 @@ namespace Tests
             Assert.False(Object.FindAnyObjectByType<Peldedex.Logs.OnScreenLogGUI>(FindObjectsInactive.Include).gameObject.activeSelf);
             Assert.False(Host.Scenes.Current.Hud.activeSelf);
         }
+    
+        // Job 4: in a run the beat clock ticks at the music's tempo, stops while the game is paused (the run's first
+        // level-up pauses it) and resumes on a beat.
+        [Fact]
+        public void BeatClockTicksStopsWhilePausedAndResumes()
+        {
+            InRun();
+            var pace = PaceController.Instance;
+            int beats = 0;
+            pace.BeatEvent.AddListener(() => beats++);
+            Assert.Equal(0.5f, pace.TimeBetweenBeats);
+            Assert.Equal(1, StatisticsHelper.GetInt("RunCount"));
+            Assert.True(RunUntil(() => pace.IsPaused, 10f));
+
+            int paused = beats;
+            Engine.Run(1f);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal(paused, beats);
+
+            pace.ResumeGame();
+            Assert.True(RunUntil(() => beats > paused, 1.5f));
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        // Job 68: the debug commands act on the run: buffs reach the hero's stats, and every enemy is killed.
+        [Fact]
+        public void CheatsBuffTheHeroAndClearTheEnemies()
+        {
+            InRun();
+            Cheats.SetInvincible(true);
+            var stats = Hero.Instance.PlayerStats;
+            float speed = stats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount();
+            Cheats.AddPlayerSpeed(2f);
+            Cheats.ModifyPlayerSpeed(1.5f);
+            Assert.Equal((speed + 2f) * 1.5f, stats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount(), 3);
+
+            Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count > 0, 10f));
+            Cheats.KillAllEnemies();
+            Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count == 0, 1f));
+        }
+
+        // Job 74: the camera follows the hero as he walks.
+        [Fact]
+        public void CameraFollowsTheHero()
+        {
+            InHub();
+            Engine.Run(0.5f);
+            InputDevices.SetValue(Host.BootScene.MoveAction, Vector2.right);
+            Engine.Run(1f);
+            var hero = Hero.Instance.transform.position;
+            Assert.True(hero.x > 2f);
+            Assert.True(Mathf.Abs(MainCamera.Instance.transform.position.x - hero.x) < 1.5f);
+        }
     }
 }
