@@ -1,0 +1,69 @@
+// The guided tutorial level as the host builds it: its sections of pop-ups and objectives, played through inputs and clicks.
+using System.Linq;
+using Peldedex.UI;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class TutorialTests : Session
+    {
+        static bool Shows(string text) => UIInput.Look().Any(l => l.Contains(text));
+        static bool Ready(UIWindow w) => w != null && w.GetComponent<CanvasGroup>().interactable;
+        static UIWindow Top(ECanvasType canvas) => UICanvas.GetCanvasWindowStack(canvas)?.TopWindow;
+
+        /// <summary>From the hub, loads the tutorial scene and waits until its first pop-up is open and usable.</summary>
+        static TutorialWindow InTutorial()
+        {
+            InHub();
+            SceneLoader.LoadScene(ESceneType.Tutorial);
+            Assert.True(RunUntil(() => SceneLoader.SceneType == ESceneType.Tutorial && Ready(Top(ECanvasType.Main))), "the tutorial's first pop-up did not open");
+            return Assert.IsType<TutorialWindow>(Top(ECanvasType.Main));
+        }
+
+        static void Dash()
+        {
+            Assert.True(RunUntil(() => Hero.Instance.HeroMovement.CurrentDashAmount >= 1f), "no dash charge");
+            InputDevices.Press("Player/Dash");
+            Engine.Step();
+            InputDevices.Release("Player/Dash");
+            Engine.Run(0.5f);
+        }
+
+        // Job 64: the tutorial pop-up shows its pages one by one (Next, Previous) and closes after the last.
+        [Fact]
+        public void PopupPagesThroughAndCloses()
+        {
+            var window = InTutorial();
+            Assert.True(Shows("Move with WASD") && Shows("1 / 2"), string.Join(" | ", UIInput.Look()));
+            Assert.True(UIInput.Click("Next"));
+            Assert.True(Shows("Dash with Space") && Shows("2 / 2"));
+            Assert.True(UIInput.Click("Previous"));
+            Assert.True(Shows("Move with WASD") && Shows("1 / 2"));
+            Assert.True(UIInput.Click("Next"));
+            Assert.True(UIInput.Click("Next"));
+            Assert.True(RunUntil(() => window == null), "the pop-up did not close");
+            Assert.False(Shows("Dash with Space"));
+        }
+
+        // Job 63: after the intro the dash objective counts the hero's dashes; done, it closes and the next section opens.
+        [Fact]
+        public void DashObjectiveCompletesAndNextSectionStarts()
+        {
+            InTutorial();
+            UIInput.Click("Next");
+            UIInput.Click("Next");
+            Assert.True(RunUntil(() => Ready(Top(ECanvasType.Tutorial))), "the dash objective did not open");
+            Assert.True(Shows("Dash 0/3"), string.Join(" | ", UIInput.Look()));
+
+            InputDevices.SetValue(Host.BootScene.MoveAction, new Vector2(1, 0));
+            Dash();
+            Assert.True(Shows("Dash 1/3"), string.Join(" | ", UIInput.Look()));
+            Dash();
+            Dash();
+            Assert.True(RunUntil(() => Shows("fire on the beat")), "the next section did not start: " + string.Join(" | ", UIInput.Look()));
+            Assert.Null(Top(ECanvasType.Tutorial));
+        }
+    }
+}
