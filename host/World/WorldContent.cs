@@ -77,7 +77,7 @@ namespace Host
                 });
             Statuses = new List<StatusEffectSco>
             {
-                S<PoisonStatusEffectSco>(EStatusType.Poison, 4, ("_damagePerBeat", 2f), ("_maxHealthPercentileDamage", 1f)),
+                S<PoisonStatusEffectSco>(EStatusType.Poison, 4, ("_damagePerBeat", 2f), ("_maxHealthPercentileDamage", 0.01f)),
                 S<SlowStatusEffectSco>(EStatusType.Slow, 4, ("_maxAmountOfStacks", 5), ("_slowAmountPerStack", 10f)),
                 S<VulnerableStatusEffectSco>(EStatusType.Vulnerable, 4, ("_maxAmountOfStacks", 5), ("_damageReductionPerstack", 5f), ("_reductionBreakPerStack", 5f)),
                 S<DodgeStatusEffectSco>(EStatusType.Dodge, 4),
