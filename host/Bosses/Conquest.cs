@@ -126,7 +126,7 @@ namespace Host
                 var walk = attacks.Child("The Walk").Add<TheWalk>(("_attackWaves", new List<PoolableObjectReference> { walkWave }),
                     ("_timeBetweenWaves", Beats(2f)), ("_baseVersionStats", Stats(attacks, "The Walk Stats", 15f, 8f, 1f, 6f)),
                     ("_empoweredVersionStats", Stats(attacks, "The Walk Empowered Stats", 20f, 8f, 1f, 8f)), ("_cooldown", Beats(16f)));
-                var idle = attacks.Child("Idle").Add<EnemyIdleAttack>(("_minIdleTime", Beats(1f)), ("_maxIdleTime", Beats(2f)), ("_cooldown", Beats(0f)));
+                var idle = attacks.Child("Idle").Add<EnemyIdleAttack>(("_minIdleTime", Beats(1f)), ("_maxIdleTime", Beats(2f)), ("_cooldown", Beats(1f)));
                 var near = attacks.Child("Move Near").Add<EnemyMoveToArea>(("_movement", move), ("_minMoveDistance", 2f),
                     ("_maxMoveDistance", 6f), ("_minDistanceFromTarget", 6f), ("_cooldown", Beats(4f)));
                 hand.Set("_attacks", new Dictionary<EConquestState, EnemyAttack>

@@ -32,7 +32,7 @@ namespace Host
             var note = Projectile<Projectile>("Meggy/Note", null, 24);
             var pressArea = Damage<FlatPressPreviewAOE>("Meggy/FlatPressArea", (go, d) => d.Set("_previewArea", Preview(go)), 4f, 1);
             var press = Projectile<FlatPressProjectile>("Meggy/FlatPress", (go, p) => p.Set("_damageProjectile", pressArea)
-                .Set("_targetingType", EProjectileTargeting.MoveToTarget), 1);
+                .Set("_targetingType", EProjectileTargeting.MoveToTarget).Set("_targetReachedLeniencyModifier", 5f), 1);
             var tackle = Damage<AOE>("Meggy/ImpTackle", null, 1.5f, 2);
 
             var prefab = Make.Prefab("The Meggy", go =>
@@ -47,7 +47,7 @@ namespace Host
                     ("_shadowRenderer", Serialized.Get<SpriteRenderer>(meggy, "_shadowRenderer")), ("_cooldown", Beats(12f)),
                     ("_windupDuration", Beats(2f)), ("_lockOnDuration", Beats(2f)), ("_windupFlyDuration", Beats(1f)),
                     ("_landingTime", Beats(0.5f)), ("_landingAnimationTime", Beats(1f)), ("_flyingOffset", new Vector2(0, 10f)),
-                    ("_landingSprite", Make.Blank), ("_flatPressAttack", press), ("_flatPressStats", Stats(attacks, "Flat Press Stats", 40f, 2f, 3f, 10f)),
+                    ("_landingSprite", Make.Blank), ("_flatPressAttack", press), ("_flatPressStats", Stats(attacks, "Flat Press Stats", 40f, 8f, 3f, 10f)),
                     ("_projectileAttack", note), ("_projectileStats", Stats(attacks, "Flat Press Projectile Stats", 15f, 4f, 1f, 7f, 8f)));
                 var continuous = attacks.Child("Random Volley").Add<HarpVolleyRandomAttack>(("_projectile", note),
                     ("_stats", Stats(attacks, "Random Volley Stats", 10f, 4f, 1f, 7f, 1f)), ("_bulletSpawnPoint", spawn), ("_eulerAngle", 45f));
@@ -97,8 +97,8 @@ namespace Host
                 ("_impVolleyAttack", Patterns(attacks, "Imp Volley", bullet, spawn, false, true)),
                 ("_impVolleyAttackEmpowered", Patterns(attacks, "Imp Volley+", bullet, spawn, false, true)),
                 ("_attackDuration", Beats(4f)), ("_cooldown", Beats(4f)));
-            var idle = attacks.Child("Idle").Add<EnemyIdleAttack>(("_minIdleTime", Beats(1f)), ("_maxIdleTime", Beats(2f)), ("_cooldown", Beats(0f)));
-            var back = attacks.Child("Return To Meggy").Add<EnemyMoveToPoint>(("_movement", move), ("_minMoveDistance", 0f), ("_maxMoveDistance", 0.1f), ("_cooldown", Beats(0f)));
+            var idle = attacks.Child("Idle").Add<EnemyIdleAttack>(("_minIdleTime", Beats(1f)), ("_maxIdleTime", Beats(2f)), ("_cooldown", Beats(1f)));
+            var back = attacks.Child("Return To Meggy").Add<EnemyMoveToPoint>(("_movement", move), ("_minMoveDistance", 0f), ("_maxMoveDistance", 0.1f), ("_cooldown", Beats(1f)));
             return go.Add<Imp>(("_rotationPivot", pivot.transform), ("_renderer", visual.GetComponent<SpriteRenderer>()),
                 ("_shadowRenderer", shadow), ("_animation", anim), ("_movement", move), ("_targetPoint", point.transform),
                 ("_returnToMaggy", back), ("_stateToContinueWhenRequestingTackle", EImpState.ImpishTricks),

@@ -260,7 +260,7 @@ public class Hand : SerializedMonoBehaviour, IUseManualInitialization
 
             _elapsedBeats = 0;
 
-            if(ConquestState != EConquestState.Idle && _moves.ContainsKey(ConquestState))
+            if(_moves.ContainsKey(ConquestState))
             {
                 _moves[ConquestState].TryCancel();
                 _moves[ConquestState].OnAttackComplete -= OnMovementComplete;
@@ -360,7 +360,7 @@ public class Hand : SerializedMonoBehaviour, IUseManualInitialization
             _attacks[ConquestState].ForceCancel();
             _attacks[ConquestState].OnAttackComplete -= OnAttackComplete;
         }
-        else if(ConquestState != EConquestState.Idle && _moves.ContainsKey(ConquestState))
+        else if(_moves.ContainsKey(ConquestState))
         {
             _moves[ConquestState].ForceCancel();
             _moves[ConquestState].OnAttackComplete -= OnMovementComplete;

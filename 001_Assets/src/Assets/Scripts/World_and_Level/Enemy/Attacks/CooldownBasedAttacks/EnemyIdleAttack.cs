@@ -42,6 +42,7 @@ public class EnemyIdleAttack : EnemyCooldownAttack
         if (CoroutinesForNonBehaviours.Instance != null && _idleRoutine != null)
             CoroutinesForNonBehaviours.StopThisCoroutine(_idleRoutine);
 
+        _idleRoutine = null;
         return true;
     }
 
