@@ -130,6 +130,7 @@ namespace Tests
             Spawner.OnFinalBossFightDeactivated += _ => complete = true;
             Cheats.DamageTarget(meggy.gameObject, 1e6f, false);
             Assert.True(Play(() => complete, 20f), "the final boss did not complete the game");
+            Assert.True(Play(() => Peldedex.UI.UICanvas.GetCanvasWindowStack(Peldedex.UI.ECanvasType.Main).TopWindow is GameOverWindow, 3f), "the game-complete window did not open");
         }
 
         [Fact] // job 35: the weighted picker tries more often after each miss and never repeats the pattern it just used

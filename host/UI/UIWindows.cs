@@ -36,7 +36,7 @@ namespace Host
             MakeGameOverWindow(GameComplete, "Game Complete Window", "UI/GameComplete/Title", true);
             MakeRunEndStatsWindow();
             MakeShrineWindow();
-            UIParts.Window<UIWindow>(BossDefeated, "Boss Defeated Display", (go, w) => go.UiText("Title", "UI/BossDefeated/Title"));
+            UIParts.Window<UIWindow>(BossDefeated, "Boss Defeated Display", (go, w) => { w.Set("_closeDuration", 0f); go.UiText("Title", "UI/BossDefeated/Title"); });
             MakeTutorialWindow<TutorialWindow>(Tutorial, "Tutorial Window");
             MakeTutorialWindow<TutorialObjectiveWindow>(TutorialObjective, "Tutorial Objective Window");
         }

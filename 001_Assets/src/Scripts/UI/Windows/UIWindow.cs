@@ -80,6 +80,12 @@ public class UIWindow : MonoBehaviour
 	public IEnumerator CloseAnimation()
 	{
 		SetCanvasInteractable(false);
+		if (_closeDuration <= 0f)
+		{
+			_canvasGroup.alpha = 0f;
+			yield break;
+		}
+
 		yield return _canvasGroup.DOFade(0f, _closeDuration).SetUpdate(true).WaitForCompletion();
 	}
 
