@@ -14,29 +14,11 @@ namespace DG.Tweening
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
             => TweenManager.Make(null, () => getter(), v => setter(v), endValue, duration, Mathf.LerpUnclamped);
-
-        /// <summary>Kills the running tweens whose target or id is targetOrId.</summary>
-        public static int Kill(object targetOrId, bool complete = false)
-        {
-            int n = 0;
-            foreach (var t in TweenManager.roots.ToArray())
-                if (ReferenceEquals(t.target, targetOrId) || Equals(t.id, targetOrId)) { t.Kill(complete); n++; }
-            return n;
-        }
-
-        public static int KillAll(bool complete = false)
-        {
-            var all = TweenManager.roots.ToArray();
-            foreach (var t in all) t.Kill(complete);
-            return all.Length;
-        }
     }
 
     public static class TweenExtensions
     {
         public static bool IsActive(this Tween t) => t != null && t.active;
-        public static bool IsPlaying(this Tween t) => t.IsActive() && t.playing;
-        public static bool IsComplete(this Tween t) => t.IsActive() && t.complete;
 
         public static void Kill(this Tween t, bool complete = false)
         {
@@ -53,7 +35,6 @@ namespace DG.Tweening
         }
 
         public static T Play<T>(this T t) where T : Tween { if (t.IsActive()) t.playing = true; return t; }
-        public static T Pause<T>(this T t) where T : Tween { if (t.IsActive()) t.playing = false; return t; }
 
         public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f)
         {
@@ -64,7 +45,6 @@ namespace DG.Tweening
             t.playing = true;
         }
 
-        public static void Rewind(this Tween t) { if (t.IsActive() && t.parent == null) { t.Goto(-1f); t.playing = false; } }
 
         /// <summary>Advances the tween by hand (unscaled delta for tweens set to independent update).</summary>
         public static void ManualUpdate(this Tween t, float deltaTime, float unscaledDeltaTime)
@@ -91,13 +71,7 @@ namespace DG.Tweening
         {
             t.updateType = updateType; t.independent = isIndependentUpdate; return t;
         }
-        public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
         public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween { t.autoKill = autoKillOnCompletion; return t; }
-        public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { t.onStepComplete = action; return t; }
     }
 }

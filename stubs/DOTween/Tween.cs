@@ -112,7 +112,6 @@ namespace DG.Tweening
         internal Sequence() => ease = Ease.Linear;
 
         public Sequence Append(Tween t) => Insert(duration, t);
-        public Sequence Join(Tween t) => Insert(lastStart, t);
         public Sequence Insert(float atPosition, Tween t)
         {
             if (t == null || t.parent != null) return this;

@@ -102,19 +102,6 @@ namespace FMOD.Studio
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => FmodEngine.With(handle, i => i.Attributes = attributes);
         public RESULT setCallback(EVENT_CALLBACK callback, EVENT_CALLBACK_TYPE callbackmask = EVENT_CALLBACK_TYPE.ALL)
             => FmodEngine.With(handle, i => { i.Callback = callback; i.Mask = callbackmask; });
-        public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => FmodEngine.With(handle, i => i.Params[name] = value);
-        public RESULT getParameterByName(string name, out float value)
-        {
-            float v = 0;
-            var r = FmodEngine.With(handle, i => i.Params.TryGetValue(name, out v));
-            value = v;
-            return r;
-        }
-        public RESULT setPaused(bool paused) => FmodEngine.With(handle, i => i.Paused = paused);
-        public RESULT getPaused(out bool paused) { paused = FmodEngine.Get(handle)?.Paused ?? false; return FmodEngine.Get(handle) == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK; }
-        public RESULT getTimelinePosition(out int position) { position = (int)(FmodEngine.Get(handle)?.Pos ?? 0); return FmodEngine.Get(handle) == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK; }
-        public RESULT setUserData(IntPtr userdata) => FmodEngine.With(handle, i => i.UserData = userdata);
-        public RESULT getUserData(out IntPtr userdata) { userdata = FmodEngine.Get(handle)?.UserData ?? IntPtr.Zero; return FmodEngine.Get(handle) == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK; }
     }
 
     /// <summary>The Studio system: global parameters (registered by the host) live here.</summary>
