@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     // The player: spawn and swap (job 3), input to the hero (job 9), health, damage and death (job 12), animation
-    // (job 15), character and weapon stats (job 16).
+    // (job 15), character and weapon stats (job 16), the dash's effect (job 75).
     public class PlayerTests : Session
     {
         static Hero Hero => Hero.Instance;
@@ -61,6 +61,25 @@ namespace Tests
             InputDevices.SetValue(Host.BootScene.MoveAction, Vector2.zero);
             Engine.Run(1f);
             Assert.Equal(MovementState.Idle, Hero.HeroMovement.MoveState);
+        }
+
+        // Job 75: a dash plays the hero's pooled burst on its visual; the burst goes back to its pool when its time is up.
+        [Fact]
+        public void DashPlaysItsPooledBurst()
+        {
+            Ready();
+            InputDevices.SetValue(Host.BootScene.MoveAction, new Vector2(1, 0));
+            InputDevices.Press("Player/Dash");
+            Engine.Run(0.1f);
+            var burst = Object.FindAnyObjectByType<VFXObject>();
+            Assert.NotNull(burst);
+            Assert.Same(Hero.transform.Find("Visual"), burst.transform.parent);
+            Assert.True(burst.GetComponent<ParticleSystem>().isPlaying);
+
+            Engine.Run(1f);
+            Assert.False(burst.enabled);
+            Assert.False(burst.GetComponent<ParticleSystem>().isPlaying);
+            Assert.Null(burst.transform.parent);
         }
 
         // Job 15: the sprite animates at the music's tempo, faces the way it walks and takes the attack pose on fire.

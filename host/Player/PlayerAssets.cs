@@ -1,5 +1,5 @@
 // The player's assets, as the editor holds them: the hero prefabs (one per playable character) with their stats,
-// health, movement, skills, XP controller, pickup collector and animation, the starting main weapon and its pooled
+// health, movement, skills, XP controller, pickup collector, animation and dash burst, the starting main weapon and its pooled
 // projectile, the character list that PlayerSpawner spawns from, and the GameData asset of the run.
 using System.Collections.Generic;
 using I2.Loc;
@@ -28,14 +28,19 @@ namespace Host
     {
         /// <summary>The starting main weapon of every character (a beat-fired projectile toward the cursor).</summary>
         public static WeaponSO PlayerMainWeapon { get; private set; }
-        /// <summary>The pools the hero brings with it (its main weapon's payload), pregenerated when it spawns.</summary>
+        /// <summary>The pools the hero brings with it (its main weapon's payload, its dash burst), pregenerated when it spawns.</summary>
         static List<PoolableObjectReference> _playerPools;
+        /// <summary>The burst a dash leaves behind (a pooled particle effect).</summary>
+        static PoolableObjectReference _dashVFX;
 
         static partial void MakePlayerAssets(ref PlayerCharacterList characters, ref GameData gameData)
         {
             PlayerLayers.Name();
             AddPlayerTerms();
             PlayerMainWeapon = MakePlayerMainWeapon();
+            _dashVFX = Make.Poolable("Player/VFX/Dash", Make.Prefab("DashBurst", go => go.Add<VFXObject>().gameObject
+                .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(0.5f, false)))), 4);
+            _playerPools.Add(_dashVFX);
 
             var falco = MakeHero("Falco", "Player/Character/Falco", new Dictionary<ECharacterStatType, float>
             {
@@ -139,6 +144,7 @@ namespace Host
                 var trail = visual.Child("DashTrail");
                 trail.Add<ParticleSystem>();
                 trail.Add<ParticleRotationSync>();
+                hero.Add<PlayFXOnDashStart>(("_onActivateVFX", _dashVFX), ("_linkedScaleAndPosition", visual.transform), ("_parentToLinkedTransform", true));
 
                 var death = sprite.Child("DeathAnimation");
                 death.SetActive(false);
