@@ -112,8 +112,8 @@ namespace Tests
             Assert.False(Host.Scenes.Current.Hud.activeSelf);
         }
     
-        // Job 4: in a run the beat clock ticks at the music's tempo, stops while the game is paused (the run's first
-        // level-up pauses it) and resumes on a beat.
+        // Job 4: in a run the beat clock ticks at the music's tempo, stops while the game is paused (as a level-up pauses
+        // it) and resumes on a beat.
         [Fact]
         public void BeatClockTicksStopsWhilePausedAndResumes()
         {
@@ -123,7 +123,8 @@ namespace Tests
             pace.BeatEvent.AddListener(() => beats++);
             Assert.Equal(0.5f, pace.TimeBetweenBeats);
             Assert.Equal(1, StatisticsHelper.GetInt("RunCount"));
-            Assert.True(RunUntil(() => pace.IsPaused, 10f));
+            Assert.True(RunUntil(() => beats >= 2, 3f));
+            pace.PauseGame();
 
             int paused = beats;
             Engine.Run(1f);

@@ -12,7 +12,8 @@ using Xunit;
 namespace Tests
 {
     // The hub: leaving it (job 6), input prompts (10), cursor (11), NPCs and their windows (48-54), settings and
-    // rebinding (55-57), statistics and achievements (61-62), credits, version and feedback (65-67), quitting (1).
+    // rebinding (55-57), statistics and achievements (61-62), credits, version and feedback (65-67), quitting (1), the
+    // announcements' slide (76).
     public class HubTests : Session
     {
         static Vector3 HeroAt => Hero.Instance.transform.position;
@@ -237,6 +238,25 @@ namespace Tests
             Assert.True(RunUntil(() => Shows("Envy can now be met!"), 2f));
             Assert.True(SaveData.GetBool("EnvyUnlockShown"));
             Assert.True(RunUntil(() => !Shows("Envy can now be met!"), 3f));
+        }
+
+        // Job 76: each announcement slides down into view and back to its place (the display's move tween), where the next one starts.
+        [Fact]
+        public void AnnouncementsSlideDownAndBack()
+        {
+            InHub();
+            var display = GameObject.Find("Hub HUD").transform.Find("Unlock Display");
+            float rest = display.localPosition.y;
+            SaveData.SetBool("Merchant", true);
+            HubData.EnvySinUnlock.Unlock();
+            foreach (var text in new[] { "The Merchant has opened shop!", "Envy can now be met!" })
+            {
+                Assert.True(RunUntil(() => Shows(text), 3f), text);
+                Assert.Equal(rest, display.localPosition.y, 1f);
+                Assert.True(RunUntil(() => display.localPosition.y <= rest - 49f, 1f), "the display did not slide down");
+            }
+            Assert.True(RunUntil(() => !display.gameObject.activeSelf, 3f));
+            Assert.Equal(rest, display.localPosition.y, 1f);
         }
 
         // Job 52: the altar is locked until a difficulty was won; then the chosen difficulty is kept for the run.

@@ -1,7 +1,10 @@
 // A session of the game as the host starts it, in a data folder of its own; the engine is global, so tests run one at a time.
 using System;
 using System.IO;
+using System.Linq;
+using Peldedex.UI;
 using StandIn;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -44,12 +47,35 @@ namespace Tests
         /// <summary>Waits until the hub is loaded, the hero spawned and the game started there.</summary>
         protected static void InHub() => Assert.True(RunUntil(() => Arrived(ESceneType.HUB)), "the hub did not start");
 
-        /// <summary>From the hub, loads the game scene as the start portal does, and waits until the run started.</summary>
+        /// <summary>From the hub, loads the game scene as the start portal does, and waits until the run started (the hero unhurt).</summary>
         protected static void InRun()
         {
             InHub();
             SceneLoader.LoadScene(ESceneType.Gamescene);
             Assert.True(RunUntil(() => Arrived(ESceneType.Gamescene)), "the run did not start");
+            Assert.Equal(Hero.Instance.HeroHealth.MaxHealth, Hero.Instance.HeroHealth.CurrentHealth);   // nothing waiting in a pool hurt him
+        }
+
+        protected static UIWindow Top => UICanvas.GetCanvasWindowStack(ECanvasType.Main)?.TopWindow;
+        protected static bool Ready(UIWindow w) => w != null && w.GetComponent<CanvasGroup>().interactable;
+
+        /// <summary>Clicks through the level-ups that come (the run's first one comes at once): the sin window's Continue, then the
+        /// first card, into the first free slot; until the game runs on.</summary>
+        protected static void ThroughLevelUps()
+        {
+            for (int level = 0; level < 10 && RunUntil(() => Ready(Top) && Top is SinWindow or LevelUpWindow, level == 0 ? 3 : 1); level++)
+            {
+                if (Top is SinWindow) { UIInput.Click("Continue"); Assert.True(RunUntil(() => Ready(Top) && Top is LevelUpWindow, 2)); }
+                var choices = Top;
+                Assert.True(UIInput.Click("Card 1"));
+                if (RunUntil(() => Top is LevelUpWindow w && w != choices && Ready(w), 2))
+                {
+                    var slots = Top;
+                    UIInput.Click(Top.GetComponentsInChildren<LockInSkillButton>().First(b => b.name.StartsWith("Slot") && b.Button.interactable));
+                    RunUntil(() => Top != slots, 2);
+                }
+            }
+            Assert.True(RunUntil(() => Top == null && !PaceController.Instance.IsPaused, 3), "the level-ups did not close: " + string.Join(", ", UIInput.Look()));
         }
     }
 }

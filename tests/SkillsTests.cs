@@ -15,9 +15,6 @@ namespace Tests
     {
         static PlayerSkills Skills_ => Hero.Instance.PlayerSkills;
 
-        static UIWindow Top => UICanvas.GetCanvasWindowStack(ECanvasType.Main)?.TopWindow;
-        static bool Ready(UIWindow w) => w != null && w.GetComponent<CanvasGroup>().interactable;
-
         /// <summary>In a quiet run: the hero kept alive by the console's invincibility (true damage still hurts), auto-aim off,
         /// the waves held and cleared as during a boss fight; the run's first level-up is clicked through (first card, first
         /// free slot) and what it placed is discarded from the grid, so the grid starts empty and nothing pauses the beats.</summary>
@@ -29,19 +26,7 @@ namespace Tests
             BootScene.AutoAim.CurrentValue = false;
             EnemySpawner.Instance.SpawningEnabled = false;
             EnemySpawner.Instance.DestoyAllEnemies();
-            for (int level = 0; level < 10 && RunUntil(() => Ready(Top) && Top is SinWindow or LevelUpWindow, level == 0 ? 3 : 1); level++)
-            {
-                if (Top is SinWindow) { UIInput.Click("Continue"); Assert.True(RunUntil(() => Ready(Top) && Top is LevelUpWindow, 2)); }
-                var choices = Top;
-                Assert.True(UIInput.Click("Card 1"));
-                if (RunUntil(() => Top is LevelUpWindow w && w != choices && Ready(w), 2))
-                {
-                    var slots = Top;
-                    UIInput.Click(Top.GetComponentsInChildren<LockInSkillButton>().First(b => b.name.StartsWith("Slot") && b.Button.interactable));
-                    RunUntil(() => Top != slots, 2);
-                }
-            }
-            Assert.True(RunUntil(() => Top == null && !PaceController.Instance.IsPaused, 3), "the level-ups did not close: " + string.Join(", ", UIInput.Look()));
+            ThroughLevelUps();
             for (int i = 0; i < PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT; i++)
                 if (Skills_.ActiveWeapons[i] != null) Skills_.RemoveWeapon(i); // the HUD's discard
         }

@@ -10,16 +10,15 @@ namespace Tests
     public class TutorialTests : Session
     {
         static bool Shows(string text) => UIInput.Look().Any(l => l.Contains(text));
-        static bool Ready(UIWindow w) => w != null && w.GetComponent<CanvasGroup>().interactable;
-        static UIWindow Top(ECanvasType canvas) => UICanvas.GetCanvasWindowStack(canvas)?.TopWindow;
+        static UIWindow TopOf(ECanvasType canvas) => UICanvas.GetCanvasWindowStack(canvas)?.TopWindow;
 
         /// <summary>From the hub, loads the tutorial scene and waits until its first pop-up is open and usable.</summary>
         static TutorialWindow InTutorial()
         {
             InHub();
             SceneLoader.LoadScene(ESceneType.Tutorial);
-            Assert.True(RunUntil(() => SceneLoader.SceneType == ESceneType.Tutorial && Ready(Top(ECanvasType.Main))), "the tutorial's first pop-up did not open");
-            return Assert.IsType<TutorialWindow>(Top(ECanvasType.Main));
+            Assert.True(RunUntil(() => SceneLoader.SceneType == ESceneType.Tutorial && Ready(TopOf(ECanvasType.Main))), "the tutorial's first pop-up did not open");
+            return Assert.IsType<TutorialWindow>(TopOf(ECanvasType.Main));
         }
 
         static void Dash()
@@ -54,7 +53,7 @@ namespace Tests
             InTutorial();
             UIInput.Click("Next");
             UIInput.Click("Next");
-            Assert.True(RunUntil(() => Ready(Top(ECanvasType.Tutorial))), "the dash objective did not open");
+            Assert.True(RunUntil(() => Ready(TopOf(ECanvasType.Tutorial))), "the dash objective did not open");
             Assert.True(Shows("Dash 0/3"), string.Join(" | ", UIInput.Look()));
 
             InputDevices.SetValue(Host.BootScene.MoveAction, new Vector2(1, 0));
@@ -63,7 +62,7 @@ namespace Tests
             Dash();
             Dash();
             Assert.True(RunUntil(() => Shows("fire on the beat")), "the next section did not start: " + string.Join(" | ", UIInput.Look()));
-            Assert.Null(Top(ECanvasType.Tutorial));
+            Assert.Null(TopOf(ECanvasType.Tutorial));
         }
     }
 }

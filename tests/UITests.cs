@@ -10,10 +10,8 @@ namespace Tests
 {
     public class UITests : Session
     {
-        static UIWindow Top => UICanvas.GetCanvasWindowStack(ECanvasType.Main)?.TopWindow;
         static bool Shows(string text) => UIInput.Look().Any(l => l.Contains(text));
         static bool Paused => PaceController.Instance.IsPaused;
-        static bool Ready(UIWindow w) => w != null && w.GetComponent<CanvasGroup>().interactable;
 
         /// <summary>In a run with the hero kept alive by the console's invincibility, so that windows are not cut short by a death.</summary>
         static void InSafeRun()

@@ -1,4 +1,5 @@
-// The world of a run: chunks, props, statuses, waves, enemies, drops, XP, breakables and shrines (jobs 7, 8, 26, 28, 29, 36-39).
+// The world of a run: chunks, props and their beat pulses, statuses, waves, enemies, drops, XP, breakables and shrines
+// (jobs 7, 8, 26, 28, 29, 36-39, 59).
 using System.Linq;
 using StandIn;
 using UnityEngine;
@@ -42,6 +43,27 @@ namespace Tests
             Assert.True(RunUntil(() => glow.activeSelf, 2f), "the lamp did not light on the beat");
             PutHero(Vector2.zero);
             Assert.True(RunUntil(() => !glow.activeSelf, 2f), "the lamp stayed lit");
+        }
+
+        [Fact] // job 59: between every two beats the tree swells, the lamp brightens and the flowers fade, and each falls back
+        public void PropsPulseOnEveryBeat()
+        {
+            InRun();
+            EnemySpawner.Instance.SpawningEnabled = false;   // nothing more to kill, so no later level-up pauses the beats
+            EnemySpawner.Instance.DestoyAllEnemies();
+            ThroughLevelUps();
+            var props = Live<ChunkController>().OrderBy(c => Vector2.Distance(c.transform.position, HeroAt)).First().transform.Find("Environment");
+            var tree = props.Find("Tree");
+            var light = props.Find("Lamp/Light").GetComponent<UnityEngine.Rendering.Universal.Light2D>();
+            var flowers = props.Find("Flowers").GetComponent<SpriteRenderer>();
+            // each prop at its pulse's peak, then at rest
+            var marks = new System.Func<bool>[] { () => tree.localScale.x > 1.15f, () => tree.localScale.x < 1.05f,
+                () => light.intensity > 1.8f, () => light.intensity < 1.2f, () => flowers.color.a < 0.5f, () => flowers.color.a > 0.9f };
+            var seen = new bool[marks.Length];
+            int beats = 0, pulses = 0;
+            PaceController.Instance.BeatEvent.AddListener(() => { beats++; if (seen.All(s => s)) pulses++; System.Array.Clear(seen); });
+            Assert.True(RunUntil(() => { for (int i = 0; i < marks.Length; i++) seen[i] |= marks[i](); return beats == 8; }, 8f), "the beats stopped");
+            Assert.InRange(pulses, 7, 8);
         }
 
         [Fact] // job 28

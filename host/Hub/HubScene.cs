@@ -135,13 +135,13 @@ namespace Host
             menu.Button<UIButton>("Feedback", "Feedback").gameObject.Add<OpenFeedbackButton>();
             menu.Button<QuitButton>("Quit", "Quit");
 
-            // One-time announcements of what opened in the hub.
+            // One-time announcements of what opened in the hub, each sliding down into view and back (moves are from where it rests).
             var display = hud.Panel("Unlock Display");
             var message = display.Localized("Message");
             var tween = display.Add<UIMoveTween>(("_moveTarget", (RectTransform)display.transform), ("_playOnEnable", true), ("_unscaledTime", true),
                 ("_moves", HubSerialized.List(HubSerialized.Type("MoveData"),
                     HubSerialized.New(HubSerialized.Type("MoveData"), ("MoveDifferenceAmount", new Vector3(0, -50)), ("MoveDuration", 0.5f)),
-                    HubSerialized.New(HubSerialized.Type("MoveData"), ("MoveDifferenceAmount", new Vector3(0, 50)), ("MoveDuration", 0.5f)))));
+                    HubSerialized.New(HubSerialized.Type("MoveData"), ("MoveDifferenceAmount", Vector3.zero), ("MoveDuration", 0.5f)))));
             var info = HubSerialized.Type(typeof(HubUnlockDisplay), "HubUnlockDisplayInformation");
             object Info(string unlockKey, string shownKey, int value, string term, string text) => HubSerialized.New(info,
                 ("UnlockSaveKey", unlockKey), ("UnlockDisplayedSaveKey", shownKey), ("UnlockedInt", value), ("UnlockedString", HubKit.Term(term, text)));

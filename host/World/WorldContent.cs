@@ -1,6 +1,7 @@
 // The game and tutorial scenes' world, as the editor holds it: the enemy spawner and its wave table, the enemy prefabs
 // (one per enemy behaviour), the drop spawner and its pickups, the status effect data, the chunk manager with its map
-// chunks, breakables and constructions (shrines, altars), and the level pools. Every object is the game's own class.
+// chunks, breakables, constructions (shrines, altars) and props that pulse with the beat, and the level pools. Every
+// object is the game's own class.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -130,7 +131,7 @@ namespace Host
         #endregion
 
         #region Enemies (job 29)
-        /// <summary>An enemy prefab: the Enemy subclass with its stats, health, movement, contact aura and EXP drop.</summary>
+        /// <summary>An enemy prefab: the Enemy subclass with its stats, health, movement, contact aura (off while pooled) and EXP drop.</summary>
         static GameObject EnemyPrefab<T>(string name, float hp, float speed, EMovementPattern pattern, Action<GameObject, T> fill = null, EEnemyType kind = EEnemyType.Imp) where T : Enemy =>
             Host.Make.Prefab(name, go =>
             {
@@ -149,6 +150,7 @@ namespace Host
                 contact.layer = WorldLayers.Enemy;
                 contact.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 0.6f));
                 var aura = contact.Add<AuraEnemy>(("_characterStats", stats), ("_enemyLayer", (LayerMask)WorldLayers.Mask(WorldLayers.Player)), ("latency", 0.5f), ("_origin", go));
+                go.Add<DisableWhenWaitingInPool>(("_objectsToToggle", new List<GameObject> { contact }));   // no contact damage while it waits in the pool
                 var enemy = go.Add<T>(("_renderers", new List<SpriteRenderer> { sprite }), ("_rotationPivot", pivot.transform), ("_movement", movement),
                     ("_enemyWeapon", contact), ("_health", health), ("_deathDuration", new BeatSecondVariable(0.1f)), ("_fadeDuration", new BeatSecondVariable(0.1f)));
                 fill?.Invoke(go, enemy);
@@ -335,6 +337,17 @@ namespace Host
                 glow.SetActive(false);
                 lamp.Add<ActivateObjectWhileInside>(("_objectsToEnable", new List<GameObject> { glow }), ("_objectsToDisable", new List<GameObject>()),
                     ("_layerMask", (LayerMask)WorldLayers.Mask(WorldLayers.Player)));
+                // On every beat the tree swells, the lamp's light brightens and the flowers fade.
+                var rise = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+                var fall = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0));
+                tree.Add<ScaleWithBeatTween>(("_scaleTarget", tree.transform), ("_onBeatScale", new Vector3(1.2f, 1.2f, 1f)), ("_inCurve", rise), ("_outCurve", fall));
+                var light = lamp.Child("Light").Add<UnityEngine.Rendering.Universal.Light2D>();
+                light.gameObject.Add<LightIntensityWithBeatTween>(("_lightTarget", light), ("_onBeatIntensity", 2f), ("_randomSwitchTiming", false),
+                    ("_tweenInCurve", rise), ("_tweenOutCurve", fall));
+                var flowers = props.Child("Flowers").Add<SpriteRenderer>(("m_Sprite", Host.Make.Blank));
+                flowers.transform.localPosition = new Vector3(2, -2, 0);
+                flowers.gameObject.Add<TransparencyWithBeatTween>(("_spriteTarget", flowers), ("_onBeatTransparency", 0.4f), ("_randomSwitchTiming", false),
+                    ("_tweenInCurve", rise), ("_tweenOutCurve", fall));
                 go.Add<ChunkController>(("_chunkActivationLayer", (LayerMask)WorldLayers.Mask(WorldLayers.Player)), ("_constructionSpawnPoints", points),
                     ("_breakableSpawnPoints", breakables), ("_environmentParents", new List<Transform> { props.transform }));
             }), 12);
