@@ -59,8 +59,8 @@ namespace Tests
         protected static UIWindow Top => UICanvas.GetCanvasWindowStack(ECanvasType.Main)?.TopWindow;
         protected static bool Ready(UIWindow w) => w != null && w.GetComponent<CanvasGroup>().interactable;
 
-        /// <summary>Clicks through the level-ups that come (the run's first one comes at once): the sin window's Continue, then the
-        /// first card, into the first free slot; until the game runs on.</summary>
+        /// <summary>Clicks through the level-ups that come (the run's first one comes with its first EXP): the sin window's
+        /// Continue, then the first card, into the first free slot; until the game runs on.</summary>
         protected static void ThroughLevelUps()
         {
             for (int level = 0; level < 10 && RunUntil(() => Ready(Top) && Top is SinWindow or LevelUpWindow, level == 0 ? 3 : 1); level++)

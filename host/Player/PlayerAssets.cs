@@ -1,6 +1,6 @@
 // The player's assets, as the editor holds them: the hero prefabs (one per playable character) with their stats,
-// health, movement, skills, XP controller, pickup collector, animation and dash burst, the starting main weapon and its pooled
-// projectile, the character list that PlayerSpawner spawns from, and the GameData asset of the run.
+// health, movement, skills, XP controller, pickup collector, animation and dash burst, the starting main weapon and
+// its pooled projectile, the character list that PlayerSpawner spawns from, and the GameData asset of the run.
 using System.Collections.Generic;
 using I2.Loc;
 using StandIn;

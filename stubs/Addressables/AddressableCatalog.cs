@@ -31,9 +31,6 @@ namespace StandIn
         /// <summary>References to a key, as the serializer would set them on an [SerializeField] field.</summary>
         public static AssetReference Reference(string key) => new AssetReference(key);
         public static AssetReferenceT<T> Reference<T>(string key) where T : Object => new AssetReferenceT<T>(key);
-        public static AssetReferenceGameObject GameObjectReference(string key) => new AssetReferenceGameObject(key);
-        /// <summary>Live instances that InstantiateAsync made from a key and that were not released.</summary>
-        public static int CountInstances(string key) => _instances.Count(i => i.Key && i.Value.Key == key);
 
         /// <summary>Forgets the catalogue and every operation (also on Engine.Reset).</summary>
         public static void Clear()

@@ -8,7 +8,6 @@ namespace Coffee.UIExtensions
     {
         [SerializeField] Vector3 m_Scale3D = new Vector3(10f, 10f, 10f);
         public float scale { get => m_Scale3D.x; set => m_Scale3D = new Vector3(value, value, value); }
-        public Vector3 scale3D { get => m_Scale3D; set => m_Scale3D = value; }
         /// <summary>Stand-in readout: Play was called since the last Stop.</summary>
         public bool isPlaying { get; private set; }
 

@@ -130,11 +130,5 @@ namespace FMOD.Studio
             p.Value = index;
             return RESULT.OK;
         }
-        public RESULT getParameterByID(PARAMETER_ID id, out float value)
-        {
-            var p = FmodEngine.Param(id);
-            value = p?.Value ?? 0;
-            return p == null ? RESULT.ERR_INVALID_PARAM : RESULT.OK;
-        }
     }
 }

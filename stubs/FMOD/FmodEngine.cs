@@ -44,21 +44,13 @@ namespace StandIn
             FmodEngine.ParamsByName[name] = p;
             return p.Description;
         }
-        public static float GetParameter(string name) => FmodEngine.Param(name)?.Value ?? 0;
         public static string GetParameterLabel(string name) => FmodEngine.LabelOf(FmodEngine.Param(name), FmodEngine.Param(name)?.Value ?? 0);
-        public static int OneShotsPlayed => FmodEngine.OneShotTotal;
         public static int OneShots(string path) => FmodEngine.OneShots.TryGetValue(path, out int n) ? n : 0;
-        /// <summary>Paths of the instances that are playing now.</summary>
-        public static IReadOnlyList<string> PlayingEvents => FmodEngine.Instances.Values.Where(i => i.State == PLAYBACK_STATE.PLAYING).Select(i => i.Desc.Path).ToList();
-        /// <summary>Instances created and not yet destroyed.</summary>
-        public static int InstanceCount => FmodEngine.Instances.Count;
-        /// <summary>The bank references (AssetReference) loaded now.</summary>
-        public static IReadOnlyList<object> LoadedBanks => FmodEngine.Banks.Keys.ToList();
         /// <summary>Forget everything: registrations, instances, counters, banks (also on StandIn.Engine.Reset).</summary>
         public static void Reset()
         {
             FmodEngine.ByPath.Clear(); FmodEngine.ByGuid.Clear(); FmodEngine.ParamsByName.Clear();
-            FmodEngine.Instances.Clear(); FmodEngine.Pending.Clear(); FmodEngine.OneShots.Clear(); FmodEngine.Banks.Clear(); FmodEngine.OneShotTotal = 0;
+            FmodEngine.Instances.Clear(); FmodEngine.Pending.Clear(); FmodEngine.OneShots.Clear(); FmodEngine.Banks.Clear();
         }
     }
 
@@ -81,7 +73,7 @@ namespace StandIn
         internal sealed class Inst
         {
             public IntPtr Handle; public EventDesc Desc; public PLAYBACK_STATE State = PLAYBACK_STATE.STOPPED; public bool Paused, Released;
-            public double Pos; public EVENT_CALLBACK Callback; public EVENT_CALLBACK_TYPE Mask; public IntPtr UserData; public ATTRIBUTES_3D Attributes;
+            public double Pos; public EVENT_CALLBACK Callback; public EVENT_CALLBACK_TYPE Mask; public ATTRIBUTES_3D Attributes;
             public readonly Dictionary<string, float> Params = new Dictionary<string, float>();
         }
 
@@ -92,7 +84,6 @@ namespace StandIn
         internal static readonly List<(EVENT_CALLBACK cb, IntPtr handle, EVENT_CALLBACK_TYPE type)> Pending = new List<(EVENT_CALLBACK, IntPtr, EVENT_CALLBACK_TYPE)>();
         internal static readonly Dictionary<string, int> OneShots = new Dictionary<string, int>();
         internal static readonly Dictionary<object, int> Banks = new Dictionary<object, int>();
-        internal static int OneShotTotal;
         static long _nextHandle;
 
         static FmodEngine() { Loop.Update += () => Tick(UnityEngine.Time.unscaledDeltaTime); Engine.ResetHooks += FmodBanks.Reset; }
@@ -121,7 +112,6 @@ namespace StandIn
         {
             string path = Resolve(r).Path;
             OneShots[path] = (OneShots.TryGetValue(path, out int n) ? n : 0) + 1;
-            OneShotTotal++;
         }
 
         internal static EventInstance Create(EventReference r)

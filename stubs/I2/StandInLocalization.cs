@@ -17,14 +17,6 @@ namespace StandIn
             table[term] = text;
         }
 
-        /// <summary>Makes a language current and refreshes every active Localize component.</summary>
-        public static void SetLanguage(string code)
-        {
-            if (!LocalizationManager.Languages.Contains(code)) LocalizationManager.Languages.Add(code);
-            LocalizationManager._current = code;
-            LocalizationManager.LocalizeAll();
-        }
-
         /// <summary>Forgets every table and the current language.</summary>
         public static void Clear()
         {

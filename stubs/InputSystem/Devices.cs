@@ -108,5 +108,5 @@ namespace UnityEngine.InputSystem.Switch
 namespace UnityEngine.InputSystem.Interactions
 {
     /// <summary>Declaration only (the game imports the namespace): the stand-in's actions use the default press behaviour.</summary>
-    public class HoldInteraction { public float duration; public float pressPoint; }
+    public class HoldInteraction { }
 }

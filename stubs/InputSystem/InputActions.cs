@@ -20,7 +20,6 @@ namespace UnityEngine.InputSystem
         public InputBinding(string path, string action = null, string groups = null)
         { name = null; this.path = path; overridePath = null; this.groups = groups; interactions = null; this.action = action; id = Guid.NewGuid(); }
         public string effectivePath => overridePath ?? path;
-        public bool hasOverrides => overridePath != null;
         public override string ToString() => $"{action}:{effectivePath}";
     }
 
@@ -191,7 +190,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject, IEnumerable<InputAction>
     {
         [NonSerialized] internal readonly List<InputActionMap> _maps = new List<InputActionMap>();
-        public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(_maps.ToArray());
         public bool enabled => _maps.Any(m => m.enabled);
         public void Enable() { foreach (var m in _maps) m.Enable(); }
         public void Disable() { foreach (var m in _maps) m.Disable(); }

@@ -51,8 +51,6 @@ namespace StandIn
         public static string ControlScheme { get; private set; }
         /// <summary>The devices paired to the player (empty after LoseDevice).</summary>
         public static IReadOnlyList<InputDevice> Devices => _devices;
-        /// <summary>Actions enabled now, in the order they were enabled.</summary>
-        public static IReadOnlyList<InputAction> EnabledActions => _enabled;
         public static bool Rebinding => _rebinds.Count > 0;
 
         // Legacy Input and Cursor state.
@@ -154,13 +152,6 @@ namespace StandIn
         public static bool ReleaseControl(string path) => DriveControl(ControlAt(path), 0f);
         public static bool SetControl(string path, Vector2 value) => DriveControl(ControlAt(path), value);
         public static bool SetControl(string path, float value) => DriveControl(ControlAt(path), value);
-
-        /// <summary>Moves the pointer: Input.mousePosition and the actions bound to "&lt;Mouse&gt;/position".</summary>
-        public static void MoveMouse(Vector2 position)
-        {
-            MousePosition = position;
-            SetControl("<Mouse>/position", position);
-        }
 
         /// <summary>Holds or lets go of a mouse button (0 left, 1 right, 2 middle) for Input and the bound actions.</summary>
         public static void SetMouseButton(int button, bool down)

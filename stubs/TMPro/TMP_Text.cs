@@ -7,17 +7,6 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions
-    {
-        TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264,
-        Left = 513, Center = 514, Right = 516, Justified = 520,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028,
-        MidlineLeft = 4609, Midline = 4610, MidlineRight = 4612, CenterGeoAligned = 34321,
-    }
-
-    [System.Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
-
     public abstract class TMP_Asset : ScriptableObject { }
     public class TMP_FontAsset : TMP_Asset { }
 
@@ -38,10 +27,8 @@ namespace TMPro
         [SerializeField] protected TMP_FontAsset m_fontAsset;
         [SerializeField] protected TMP_SpriteAsset m_spriteAsset;
         [SerializeField] protected float m_fontSize = 36f;
-        [SerializeField] protected float m_fontSizeMin = 18f, m_fontSizeMax = 72f;
+        [SerializeField] protected float m_fontSizeMax = 72f;
         [SerializeField] protected bool m_enableAutoSizing;
-        [SerializeField] protected FontStyles m_fontStyle;
-        [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
         [SerializeField] protected bool m_isRichText = true;
         [SerializeField] protected int m_maxVisibleCharacters = 99999;
 
@@ -51,23 +38,17 @@ namespace TMPro
         public TMP_FontAsset font { get => m_fontAsset; set => m_fontAsset = value; }
         public TMP_SpriteAsset spriteAsset { get => m_spriteAsset; set => m_spriteAsset = value; }
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
-        public float fontSizeMin { get => m_fontSizeMin; set => m_fontSizeMin = value; }
         public float fontSizeMax { get => m_fontSizeMax; set => m_fontSizeMax = value; }
         public bool enableAutoSizing { get => m_enableAutoSizing; set => m_enableAutoSizing = value; }
-        public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
-        public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
         public bool richText { get => m_isRichText; set => m_isRichText = value; }
         public int maxVisibleCharacters { get => m_maxVisibleCharacters; set => m_maxVisibleCharacters = value; }
         public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
 
         /// <summary>The text without rich-text tags (when rich text is on).</summary>
         public string GetParsedText() => m_isRichText ? s_Tags.Replace(m_text, "") : m_text;
-        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
 
         float LongestLine { get { int n = 0; foreach (var l in GetParsedText().Split('\n')) n = Mathf.Max(n, l.Length); return n; } }
         public float preferredWidth => LongestLine * m_fontSize * 0.5f;
-        public float preferredHeight => GetParsedText().Split('\n').Length * m_fontSize * 1.2f;
-        public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
     }
 
     public class TextMeshProUGUI : TMP_Text { }

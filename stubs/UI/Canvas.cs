@@ -7,16 +7,11 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode;
-        public Camera worldCamera;
         public int sortingOrder;
         public int sortingLayerID;
         public string sortingLayerName = "Default";
-        public bool overrideSorting;
-        public float scaleFactor = 1f;
 
         public bool isRootCanvas { get { var p = transform.parent; return p == null || p.GetComponentInParent<Canvas>(true) == null; } }
-        public Canvas rootCanvas { get { var c = this; for (var t = transform.parent; t != null; t = t.parent) { var p = t.GetComponent<Canvas>(); if (p != null) c = p; } return c; } }
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -30,7 +25,6 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         Color _color = Color.white;
-        public bool cull;
         public Color GetColor() => _color;
         public void SetColor(Color color) => _color = color;
         public float GetAlpha() => _color.a;

@@ -13,7 +13,6 @@ namespace UnityEngine.UI
     {
         [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         public Mode mode;
-        public bool wrapAround;
         public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
@@ -51,10 +50,8 @@ namespace UnityEngine.UI
         [SerializeField] Graphic m_TargetGraphic;
         bool _pointerInside, _pointerDown, _hasSelection;
 
-        public static Selectable[] allSelectablesArray => s_Selectables.ToArray();
         public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
         public Transition transition { get => m_Transition; set { m_Transition = value; Refresh(); } }
-        public ColorBlock colors { get => m_Colors; set { m_Colors = value; Refresh(); } }
         public SpriteState spriteState { get => m_SpriteState; set { m_SpriteState = value; Refresh(); } }
         public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; Refresh(); } }
         public Image image { get => m_TargetGraphic as Image; set => targetGraphic = value; }
@@ -92,8 +89,6 @@ namespace UnityEngine.UI
         protected SelectionState currentSelectionState =>
             !IsInteractable() ? SelectionState.Disabled : _pointerDown ? SelectionState.Pressed : _hasSelection ? SelectionState.Selected
             : _pointerInside ? SelectionState.Highlighted : SelectionState.Normal;
-        protected bool IsHighlighted() => IsActive() && IsInteractable() && _pointerInside && !_pointerDown;
-        protected bool IsPressed() => IsActive() && IsInteractable() && _pointerDown;
 
         void Refresh()
         {
@@ -196,7 +191,6 @@ namespace UnityEngine.UI
 
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
         public float normalizedValue
@@ -218,11 +212,9 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        public enum ToggleTransition { None, Fade }
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         [SerializeField] bool m_IsOn;
         [SerializeField] ToggleGroup m_Group;
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
         public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
@@ -266,8 +258,6 @@ namespace UnityEngine.UI
                 if (t != toggle) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
         }
         internal bool AnyOtherOn(Toggle except) { foreach (var t in m_Toggles) if (t != except && t.isOn) return true; return false; }
-        public bool AnyTogglesOn() { foreach (var t in m_Toggles) if (t.isOn) return true; return false; }
-        public IEnumerable<Toggle> ActiveToggles() { foreach (var t in m_Toggles.ToArray()) if (t.isOn) yield return t; }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -277,7 +267,6 @@ namespace UnityEngine.UI
         [SerializeField] RectTransform m_Content, m_Viewport;
         [SerializeField] Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
         public bool horizontal = true, vertical = true;
-        public float scrollSensitivity = 1f;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
@@ -287,7 +276,6 @@ namespace UnityEngine.UI
             get => m_NormalizedPosition;
             set { if (m_NormalizedPosition == value) return; m_NormalizedPosition = value; onValueChanged.Invoke(value); }
         }
-        public float horizontalNormalizedPosition { get => m_NormalizedPosition.x; set => normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
         public float verticalNormalizedPosition { get => m_NormalizedPosition.y; set => normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
     }
 }

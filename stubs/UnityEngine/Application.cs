@@ -6,7 +6,6 @@ using System.IO;
 namespace UnityEngine
 {
     public enum RuntimePlatform { WindowsPlayer = 2, OSXPlayer = 1, LinuxPlayer = 13, WindowsEditor = 7, OSXEditor = 0, LinuxEditor = 16, Switch = 32, PS4 = 25, PS5 = 44, XboxOne = 27 }
-    public enum SystemLanguage { English = 10, French = 14, German = 15, Spanish = 34, Unknown = 42 }
 
     public static class Application
     {
@@ -20,21 +19,10 @@ namespace UnityEngine
         public static string Root = Path.Combine(Directory.GetCurrentDirectory(), "GameData");
         public static string dataPath => Ensure(Root);
         public static string persistentDataPath => Ensure(Path.Combine(Root, "persistent"));
-        public static string streamingAssetsPath => Path.Combine(Root, "StreamingAssets");
-        public static string temporaryCachePath => Ensure(Path.Combine(Root, "temp"));
         public static string version = "0.1.0";
-        public static string productName = "Peldedex";
-        public static string companyName = "Peldedex";
-        public static string identifier = "com.peldedex.game";
-        public static string unityVersion => "6000.0";
-        public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isFocused => true;
-        public static bool isBatchMode => true;
-        public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static string OpenedUrl { get; private set; }
 
         static string Ensure(string p) { Directory.CreateDirectory(p); return p; }

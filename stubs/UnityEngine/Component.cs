@@ -59,7 +59,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine) => StandIn.Engine.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)StandIn.Engine.FindMessage(GetType(), methodName, 0).Invoke(this, null));
@@ -68,11 +67,9 @@ namespace UnityEngine
         public void StopAllCoroutines() => StandIn.Engine.StopAllCoroutines(this);
 
         public void Invoke(string methodName, float time) => StandIn.Engine.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => StandIn.Engine.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => StandIn.Engine.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => StandIn.Engine.CancelInvoke(this, methodName);
         public bool IsInvoking(string methodName) => StandIn.Engine.IsInvoking(this, methodName);
 
-        public static void print(object message) => Debug.Log(message);
     }
 }

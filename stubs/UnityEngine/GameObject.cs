@@ -48,7 +48,6 @@ namespace UnityEngine
         public Transform transform => _transform;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && !_destroyed && (_transform._parent == null || _transform._parent.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
         public bool IsLive => !_isAsset && !_destroyed;
         public Scene scene => _transform.root.gameObject._scene;
 
@@ -160,11 +159,7 @@ namespace UnityEngine
 
         public void SendMessage(string methodName) => StandIn.Engine.Send(this, methodName, null, true);
         public void SendMessage(string methodName, object value) => StandIn.Engine.Send(this, methodName, value, true);
-        public void BroadcastMessage(string methodName) { foreach (var g in SelfAndDescendants(false)) StandIn.Engine.Send(g, methodName, null, true); }
 
         public static GameObject Find(string name) => StandIn.Engine.LiveObjects().OfType<GameObject>().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-        public static GameObject FindWithTag(string tag) => StandIn.Engine.LiveObjects().OfType<GameObject>().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => StandIn.Engine.LiveObjects().OfType<GameObject>().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
 }

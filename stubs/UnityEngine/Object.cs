@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum FindObjectsSortMode { None, InstanceID }
     public enum FindObjectsInactive { Exclude, Include }
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -17,7 +16,6 @@ namespace UnityEngine
         internal static int NextId() => _nextId++;
         [NonSerialized] internal bool _destroyed;
         [NonSerialized] internal string _name;
-        [NonSerialized] public HideFlags hideFlags;
 
         public virtual string name { get => _name ?? GetType().Name; set => _name = value; }
         public int GetInstanceID() => _id;
@@ -43,7 +41,6 @@ namespace UnityEngine
             if (!IsAlive(obj)) return;
             StandIn.Engine.ScheduleDestroy(obj, t);
         }
-        public static void DestroyImmediate(Object obj) { if (IsAlive(obj)) StandIn.Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;

@@ -29,8 +29,6 @@ namespace UnityEngine
         public static void Save() => File.WriteAllLines(FilePath, Values.Select(kv => Uri.EscapeDataString(kv.Key) + "\t" + Uri.EscapeDataString(kv.Value)));
         internal static void Forget() => _values = null;
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void SetInt(string key, int value) { Values[key] = value.ToString(); Save(); }
         public static void SetFloat(string key, float value) { Values[key] = value.ToString("R", System.Globalization.CultureInfo.InvariantCulture); Save(); }
         public static void SetString(string key, string value) { Values[key] = value; Save(); }
@@ -56,10 +54,8 @@ namespace UnityEngine
     public static class Screen
     {
         public static int width = 1920, height = 1080;
-        public static float dpi = 96f;
         public static bool fullScreen = true;
         public static FullScreenMode fullScreenMode = FullScreenMode.FullScreenWindow;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
         public static Resolution[] resolutions = { Make(1280, 720), Make(1600, 900), Make(1920, 1080), Make(2560, 1440) };
         static Resolution Make(int w, int h) => new Resolution { width = w, height = h, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
@@ -70,8 +66,5 @@ namespace UnityEngine
     public static class QualitySettings
     {
         public static int vSyncCount = 1;
-        public static int antiAliasing;
-        public static int GetQualityLevel() => 0;
-        public static void SetQualityLevel(int index) { }
     }
 }

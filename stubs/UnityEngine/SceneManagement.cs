@@ -18,8 +18,6 @@ namespace UnityEngine.SceneManagement
         public string name => SceneManager.NameOf(_handle);
         public string path => name;
         public bool isLoaded => SceneManager.IsLoaded(_handle);
-        public int buildIndex => StandIn.Scenes.BuildIndex(name);
-        public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => _handle != 0;
         public GameObject[] GetRootGameObjects() { int h = _handle; return StandIn.Engine.LiveObjects().OfType<GameObject>().Where(g => g.transform.parent == null && g._scene._handle == h).ToArray(); }
         public bool Equals(Scene other) => _handle == other._handle;
@@ -54,7 +52,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public static int sceneCount => _loaded.Count;
         public static Scene GetActiveScene() => SceneForNewObjects;
         public static bool SetActiveScene(Scene scene)
         {
@@ -63,9 +60,7 @@ namespace UnityEngine.SceneManagement
             activeSceneChanged?.Invoke(old, scene);
             return true;
         }
-        public static Scene GetSceneAt(int index) => new Scene { _handle = _loaded.Keys.ElementAt(index) };
         public static Scene GetSceneByName(string name) => _loaded.Where(kv => kv.Value == name).Select(kv => new Scene { _handle = kv.Key }).FirstOrDefault();
-        public static Scene GetSceneByBuildIndex(int index) => GetSceneByName(StandIn.Scenes.NameAt(index));
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
@@ -147,7 +142,6 @@ namespace StandIn
         }
         public static void Clear() { _builders.Clear(); _buildOrder.Clear(); }
         internal static void Build(string name) { if (_builders.TryGetValue(name, out var b)) b(); }
-        internal static int BuildIndex(string name) => _buildOrder.IndexOf(name);
         internal static string NameAt(int index) => index >= 0 && index < _buildOrder.Count ? _buildOrder[index] : null;
     }
 }

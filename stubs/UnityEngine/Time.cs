@@ -8,20 +8,12 @@ namespace UnityEngine
         internal static bool _inFixed;
         public static float timeScale = 1f;
         public static float fixedDeltaTime = 0.02f;
-        public static float maximumDeltaTime = 0.3333333f;
 
         public static float time => _inFixed ? _fixedTime : _time;
         public static float unscaledTime => _unscaledTime;
         public static float realtimeSinceStartup => _unscaledTime;
-        public static double realtimeSinceStartupAsDouble => _unscaledTime;
-        public static float timeSinceLevelLoad => _time;
         public static float deltaTime => _inFixed ? fixedDeltaTime : _deltaTime;
         public static float unscaledDeltaTime => _unscaledDeltaTime;
-        public static float smoothDeltaTime => _deltaTime;
-        public static float fixedTime => _fixedTime;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static int frameCount => StandIn.Engine.Frame;
-        public static double timeAsDouble => _time;
 
         internal static void Advance(float dt)
         {

@@ -140,48 +140,6 @@ namespace UnityEngine
             return InsertSorted(key);
         }
 
-        public int MoveKey(int index, Keyframe key)
-        {
-            if (index < 0 || index >= m_Keys.Count) throw new ArgumentOutOfRangeException(nameof(index));
-            m_Keys.RemoveAt(index);
-            int existing = IndexOfTime(key.time);
-            if (existing >= 0) m_Keys.RemoveAt(existing);
-            return InsertSorted(key);
-        }
-
-        public void RemoveKey(int index)
-        {
-            if (index < 0 || index >= m_Keys.Count) throw new ArgumentOutOfRangeException(nameof(index));
-            m_Keys.RemoveAt(index);
-        }
-
-        public void ClearKeys() => m_Keys.Clear();
-
-        /// <summary>Makes the key's in and out tangents equal: the mean of the slopes to its neighbours (the weight is not modelled).</summary>
-        public void SmoothTangents(int index, float weight)
-        {
-            if (index < 0 || index >= m_Keys.Count) throw new ArgumentOutOfRangeException(nameof(index));
-            Keyframe k = m_Keys[index];
-            float sum = 0f;
-            int count = 0;
-            if (index > 0)
-            {
-                Keyframe p = m_Keys[index - 1];
-                float d = k.time - p.time;
-                if (d > 0f) { sum += (k.value - p.value) / d; count++; }
-            }
-            if (index < m_Keys.Count - 1)
-            {
-                Keyframe n = m_Keys[index + 1];
-                float d = n.time - k.time;
-                if (d > 0f) { sum += (n.value - k.value) / d; count++; }
-            }
-            float slope = count > 0 ? sum / count : 0f;
-            k.inTangent = slope;
-            k.outTangent = slope;
-            m_Keys[index] = k;
-        }
-
         public float Evaluate(float time)
         {
             int n = m_Keys.Count;
@@ -265,12 +223,6 @@ namespace UnityEngine
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         public bool Equals(AnimationCurve other)

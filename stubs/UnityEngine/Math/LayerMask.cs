@@ -38,13 +38,6 @@ namespace UnityEngine
             lock (s_LayerNames) s_LayerNames[layer] = name ?? string.Empty;
         }
 
-        /// <summary>The name of a layer, or "" if the layer is unnamed or out of range.</summary>
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer > 31) return string.Empty;
-            lock (s_LayerNames) return s_LayerNames[layer];
-        }
-
         /// <summary>The index of the named layer, or -1 if no layer has that name.</summary>
         public static int NameToLayer(string layerName)
         {

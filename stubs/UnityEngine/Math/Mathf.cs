@@ -1,4 +1,4 @@
-// Stand-in for Unity's Mathf (UnityEngine): float math helpers (clamping, interpolation, angles, smoothing, Perlin noise).
+// Stand-in for Unity's Mathf (UnityEngine): float math helpers (clamping, interpolation, angles, smoothing).
 using System;
 
 namespace UnityEngine
@@ -63,7 +63,6 @@ namespace UnityEngine
         public static float Log(float f) => MathF.Log(f);
         public static float Log10(float f) => MathF.Log10(f);
 
-        public static float Ceil(float f) => MathF.Ceiling(f);
         public static float Floor(float f) => MathF.Floor(f);
         // Unity rounds halves to even (System.Math.Round default).
         public static float Round(float f) => MathF.Round(f);
@@ -97,13 +96,6 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
 
-        public static float LerpAngle(float a, float b, float t)
-        {
-            float delta = Repeat(b - a, 360f);
-            if (delta > 180f) delta -= 360f;
-            return a + delta * Clamp01(t);
-        }
-
         public static float InverseLerp(float a, float b, float value)
         {
             if (a != b) return Clamp01((value - a) / (b - a));
@@ -129,15 +121,6 @@ namespace UnityEngine
             t = Clamp01(t);
             t = -2f * t * t * t + 3f * t * t;
             return to * t + from * (1f - t);
-        }
-
-        public static float Gamma(float value, float absmax, float gamma)
-        {
-            bool negative = value < 0f;
-            float absval = MathF.Abs(value);
-            if (absval > absmax) return negative ? -absval : absval;
-            float result = MathF.Pow(absval / absmax, gamma) * absmax;
-            return negative ? -result : result;
         }
 
         public static bool Approximately(float a, float b)
@@ -189,46 +172,11 @@ namespace UnityEngine
 
         public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0f, length);
 
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - MathF.Abs(t - length);
-        }
-
         public static float DeltaAngle(float current, float target)
         {
             float delta = Repeat(target - current, 360f);
             if (delta > 180f) delta -= 360f;
             return delta;
-        }
-
-        public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
-
-        public static int NextPowerOfTwo(int value)
-        {
-            if (value <= 0) return 0;
-            value--;
-            value |= value >> 1;
-            value |= value >> 2;
-            value |= value >> 4;
-            value |= value >> 8;
-            value |= value >> 16;
-            return value + 1;
-        }
-
-        public static int ClosestPowerOfTwo(int value)
-        {
-            if (value <= 0) return 0;
-            int next = NextPowerOfTwo(value);
-            int prev = next >> 1;
-            return (value - prev) < (next - value) ? prev : next;
-        }
-
-        public static float GammaToLinearSpace(float value)
-        {
-            if (value <= 0.04045f) return value / 12.92f;
-            if (value < 1f) return MathF.Pow((value + 0.055f) / 1.055f, 2.4f);
-            return MathF.Pow(value, 2.2f);
         }
 
         public static float LinearToGammaSpace(float value)
@@ -238,59 +186,5 @@ namespace UnityEngine
             if (value < 1f) return 1.055f * MathF.Pow(value, 0.4166667f) - 0.055f;
             return MathF.Pow(value, 0.45454545f);
         }
-
-        // ---- 2D gradient (Perlin) noise; result is roughly in [0, 1]. ----
-
-        private static readonly int[] s_Perm = BuildPermutation();
-
-        private static int[] BuildPermutation()
-        {
-            int[] p = new int[256];
-            for (int i = 0; i < 256; i++) p[i] = i;
-            uint state = 0x9E3779B9u;
-            for (int i = 255; i > 0; i--)
-            {
-                state = state * 1664525u + 1013904223u;
-                int j = (int)((state >> 8) % (uint)(i + 1));
-                int tmp = p[i]; p[i] = p[j]; p[j] = tmp;
-            }
-            int[] perm = new int[512];
-            for (int i = 0; i < 512; i++) perm[i] = p[i & 255];
-            return perm;
-        }
-
-        private static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
-
-        private static float Grad(int hash, float x, float y)
-        {
-            switch (hash & 7)
-            {
-                case 0: return x + y;
-                case 1: return -x + y;
-                case 2: return x - y;
-                case 3: return -x - y;
-                case 4: return x;
-                case 5: return -x;
-                case 6: return y;
-                default: return -y;
-            }
-        }
-
-        public static float PerlinNoise(float x, float y)
-        {
-            float fx = MathF.Floor(x), fy = MathF.Floor(y);
-            int xi = (int)((long)fx & 255), yi = (int)((long)fy & 255);
-            float xf = x - fx, yf = y - fy;
-            float u = Fade(xf), v = Fade(yf);
-            int[] p = s_Perm;
-            int aa = p[p[xi] + yi], ab = p[p[xi] + yi + 1];
-            int ba = p[p[xi + 1] + yi], bb = p[p[xi + 1] + yi + 1];
-            float x1 = LerpUnclamped(Grad(aa, xf, yf), Grad(ba, xf - 1f, yf), u);
-            float x2 = LerpUnclamped(Grad(ab, xf, yf - 1f), Grad(bb, xf - 1f, yf - 1f), u);
-            float n = LerpUnclamped(x1, x2, v); // roughly in [-1, 1]
-            return n * 0.5f + 0.5f;
-        }
-
-        public static float PerlinNoise1D(float x) => PerlinNoise(x, 0f);
     }
 }

@@ -82,22 +82,7 @@ namespace UnityEngine
         public static Matrix4x4 identity => new Matrix4x4(
             new Vector4(1f, 0f, 0f, 0f), new Vector4(0f, 1f, 0f, 0f), new Vector4(0f, 0f, 1f, 0f), new Vector4(0f, 0f, 0f, 1f));
 
-        public bool isIdentity => this == identity;
-
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-        }
-
-        public Vector3 GetPosition() => new Vector3(m03, m13, m23);
 
         public Vector3 lossyScale
             => new Vector3(new Vector3(m00, m10, m20).magnitude, new Vector3(m01, m11, m21).magnitude, new Vector3(m02, m12, m22).magnitude);
@@ -114,27 +99,10 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            Vector3 res;
-            res.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            w = 1f / w;
-            res.x *= w; res.y *= w; res.z *= w;
-            return res;
-        }
-
         public Vector3 MultiplyPoint3x4(Vector3 point)
             => new Vector3(m00 * point.x + m01 * point.y + m02 * point.z + m03,
                            m10 * point.x + m11 * point.y + m12 * point.z + m13,
                            m20 * point.x + m21 * point.y + m22 * point.z + m23);
-
-        public Vector3 MultiplyVector(Vector3 vector)
-            => new Vector3(m00 * vector.x + m01 * vector.y + m02 * vector.z,
-                           m10 * vector.x + m11 * vector.y + m12 * vector.z,
-                           m20 * vector.x + m21 * vector.y + m22 * vector.z);
 
         public static Matrix4x4 Translate(Vector3 vector)
         {
@@ -175,32 +143,6 @@ namespace UnityEngine
             return m;
         }
 
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = 2f / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m22 = -2f / (zFar - zNear);
-            m.m03 = -(right + left) / (right - left);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m23 = -(zFar + zNear) / (zFar - zNear);
-            return m;
-        }
-
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float cot = 1f / MathF.Tan(fov * Mathf.Deg2Rad * 0.5f);
-            Matrix4x4 m = zero;
-            m.m00 = cot / aspect;
-            m.m11 = cot;
-            m.m22 = (zFar + zNear) / (zNear - zFar);
-            m.m23 = 2f * zFar * zNear / (zNear - zFar);
-            m.m32 = -1f;
-            return m;
-        }
-
         public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
             => TRS(from, Quaternion.LookRotation(to - from, up), Vector3.one);
 
@@ -216,8 +158,6 @@ namespace UnityEngine
                 return t;
             }
         }
-
-        public static Matrix4x4 Transpose(Matrix4x4 m) => m.transpose;
 
         public float determinant
         {
@@ -238,8 +178,6 @@ namespace UnityEngine
                 return s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
             }
         }
-
-        public static float Determinant(Matrix4x4 m) => m.determinant;
 
         public Matrix4x4 inverse
         {

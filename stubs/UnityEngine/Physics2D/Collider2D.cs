@@ -15,7 +15,6 @@ namespace UnityEngine
         public Rigidbody2D attachedRigidbody => Body(out _);
         public Bounds bounds => Shape().Bounds(transform.position.z);
 
-        public bool OverlapPoint(Vector2 point) => Shape().Contains(point);
         public Vector2 ClosestPoint(Vector2 position) => Shape().Closest(position);
         public int OverlapCollider(ContactFilter2D contactFilter, List<Collider2D> results) => Physics2D.OverlapCollider(this, contactFilter, results);
 

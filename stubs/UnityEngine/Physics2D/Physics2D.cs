@@ -21,9 +21,6 @@ namespace UnityEngine
         public bool useTriggers, useLayerMask;
         public LayerMask layerMask;
 
-        public ContactFilter2D NoFilter() { useTriggers = true; useLayerMask = false; layerMask = -1; return this; }
-        public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
-        public void ClearLayerMask() => useLayerMask = false;
         internal bool Accepts(Collider2D c) => (useTriggers || !c.isTrigger) && (!useLayerMask || (layerMask.value & (1 << c.gameObject.layer)) != 0);
     }
 
@@ -53,20 +50,15 @@ namespace UnityEngine
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
         public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Rigidbody2D otherRigidbody => otherCollider != null ? otherCollider.attachedRigidbody : null;
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider?.gameObject;
         public Transform transform => gameObject?.transform;
         public Vector2 relativeVelocity { get; internal set; }
         internal ContactPoint2D _contact;
-        public int contactCount => 1;
-        public ContactPoint2D GetContact(int index) => _contact;
-        public ContactPoint2D[] contacts => new[] { _contact };
     }
 
     public static class Physics2D
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
         public static Vector2 gravity = new Vector2(0f, -9.81f);
         public static bool queriesHitTriggers = true;
         /// <summary>When false (Unity's default), queries see transforms as of the last step, frame or collider change.</summary>

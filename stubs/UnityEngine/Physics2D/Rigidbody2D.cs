@@ -5,7 +5,6 @@ using System;
 namespace UnityEngine
 {
     public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
-    public enum ForceMode2D { Force = 0, Impulse = 1 }
     public enum CollisionDetectionMode2D { Discrete = 0, Continuous = 1 }
     public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
     [Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
@@ -31,18 +30,12 @@ namespace UnityEngine
         public bool simulated { get => m_Simulated; set { m_Simulated = value; Physics2D.Changed(); } }
         public Vector2 velocity { get => linearVelocity; set => linearVelocity = value; }
         public float drag { get => linearDamping; set => linearDamping = value; }
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
         public float rotation { get => transform.eulerAngles.z; set => transform.rotation = Quaternion.Euler(0, 0, value); }
 
         public void MovePosition(Vector2 target) { _movePosition = target; _hasMove = true; }
         public void MoveRotation(float angle) { _moveRotation = angle; _hasRotation = true; }
         public void MoveRotation(Quaternion angle) => MoveRotation(angle.eulerAngles.z);
-        public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
-        {
-            if (bodyType != RigidbodyType2D.Dynamic) return;
-            if (mode == ForceMode2D.Impulse) linearVelocity += force / mass; else _force += force;
-        }
 
         void OnEnable() => Physics2D._bodies.Add(this);
         void OnDisable() => Physics2D._bodies.Remove(this);

@@ -30,8 +30,6 @@ namespace UnityEngine
         public float length { get; internal set; }
         public float speed { get; internal set; }
         public bool loop { get; internal set; }
-        /// <summary>True for the state's name or its "Layer.State" path.</summary>
-        public bool IsName(string name) => _name != null && (name == _name || name.EndsWith("." + _name, StringComparison.Ordinal));
     }
 
     public class Animator : Behaviour
@@ -97,8 +95,6 @@ namespace UnityEngine
         }
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) =>
             Play(_names.TryGetValue(stateNameHash, out var n) ? n : stateNameHash.ToString(), layer, normalizedTime);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) =>
-            Play(stateName, layer, normalizedTimeOffset);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {

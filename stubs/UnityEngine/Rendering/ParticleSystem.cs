@@ -9,7 +9,6 @@ namespace UnityEngine
     public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
 
     public sealed class ParticleSystem : Component
     {
@@ -24,32 +23,14 @@ namespace UnityEngine
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
-        [Serializable]
-        public struct MinMaxGradient
-        {
-            public ParticleSystemGradientMode mode;
-            public Color colorMin, colorMax;
-            public MinMaxGradient(Color color) { mode = ParticleSystemGradientMode.Color; colorMin = colorMax = color; }
-            public MinMaxGradient(Color min, Color max) { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
-            public Color color { get => colorMax; set => colorMin = colorMax = value; }
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-        }
-
         public struct MainModule
         {
             readonly ParticleSystem s;
             internal MainModule(ParticleSystem system) { s = system; }
             public float duration { get => s.m_Duration; set => s.m_Duration = value; }
             public bool loop { get => s.m_Loop; set => s.m_Loop = value; }
-            public bool playOnAwake { get => s.m_PlayOnAwake; set => s.m_PlayOnAwake = value; }
             public MinMaxCurve startLifetime { get => s.m_StartLifetime; set => s.m_StartLifetime = value; }
-            public MinMaxCurve startSpeed { get => s.m_StartSpeed; set => s.m_StartSpeed = value; }
-            public MinMaxCurve startSize { get => s.m_StartSize; set => s.m_StartSize = value; }
             public MinMaxCurve startRotation { get => s.m_StartRotation; set => s.m_StartRotation = value; }
-            public MinMaxGradient startColor { get => s.m_StartColor; set => s.m_StartColor = value; }
-            public float simulationSpeed { get => s.m_SimulationSpeed; set => s.m_SimulationSpeed = value; }
-            public bool useUnscaledTime { get => s.m_UseUnscaledTime; set => s.m_UseUnscaledTime = value; }
-            public int maxParticles { get => s.m_MaxParticles; set => s.m_MaxParticles = value; }
             public ParticleSystemStopAction stopAction { get => s.m_StopAction; set => s.m_StopAction = value; }
         }
 
@@ -58,13 +39,11 @@ namespace UnityEngine
             readonly ParticleSystem s;
             internal EmissionModule(ParticleSystem system) { s = system; }
             public bool enabled { get => s.m_EmissionEnabled; set => s.m_EmissionEnabled = value; }
-            public MinMaxCurve rateOverTime { get => s.m_RateOverTime; set => s.m_RateOverTime = value; }
         }
 
         internal float m_Duration = 5f, m_SimulationSpeed = 1f;
         internal bool m_Loop = true, m_PlayOnAwake = true, m_UseUnscaledTime, m_EmissionEnabled = true;
-        internal MinMaxCurve m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f, m_StartRotation = 0f, m_RateOverTime = 10f;
-        internal MinMaxGradient m_StartColor = Color.white;
+        internal MinMaxCurve m_StartLifetime = 5f, m_StartRotation = 0f, m_RateOverTime = 10f;
         internal int m_MaxParticles = 1000;
         internal ParticleSystemStopAction m_StopAction;
 
@@ -84,10 +63,6 @@ namespace UnityEngine
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public bool isPlaying => _playing && !_paused;
-        public bool isEmitting => _emitting && !_paused;
-        public bool isPaused => _paused;
-        public bool isStopped => !_playing && !_paused;
-        public int particleCount => _lives.Count;
         public float time { get => _time; set => _time = value; }
 
         IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };

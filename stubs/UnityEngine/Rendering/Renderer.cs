@@ -25,7 +25,6 @@ namespace UnityEngine
         }
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public Material sharedMaterial { get => m_Material; set => m_Material = value; }
         /// <summary>This renderer's own copy of its material, made on first use (a default one when none is set).</summary>
         public Material material
         {
@@ -52,7 +51,6 @@ namespace UnityEngine
         internal virtual bool Draws => true;
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) => _block = properties == null ? null : new MaterialPropertyBlock(properties);
-        public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.Clear(); if (_block != null) foreach (var kv in _block._values) dest._values[kv.Key] = kv.Value; }
 
         void OnEnable() => _all.Add(this);
         void OnDisable() { _all.Remove(this); SetVisible(false); }
@@ -81,7 +79,6 @@ namespace UnityEngine
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Color color { get => m_Color; set => m_Color = value; }
         public bool flipX { get => m_FlipX; set => m_FlipX = value; }
-        public bool flipY { get => m_FlipY; set => m_FlipY = value; }
 
         internal override bool Draws => m_Sprite != null;
         public override Bounds bounds
@@ -127,7 +124,6 @@ namespace UnityEngine
         Sprite() { }
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
-        public Rect textureRect => m_Rect;
         /// <summary>The pivot in pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot => m_Pivot;
         public float pixelsPerUnit => m_PixelsPerUnit;
@@ -174,7 +170,6 @@ namespace UnityEngine
 
         public Shader shader { get => m_Shader; set => m_Shader = value; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => Get<Texture>(Shader.PropertyToID("_MainTex")); set => _values[Shader.PropertyToID("_MainTex")] = value; }
 
         T Get<T>(int id) => _values.TryGetValue(id, out var v) && v is T t ? t : default;
         public bool HasProperty(string name) => _values.ContainsKey(Shader.PropertyToID(name));
@@ -195,9 +190,6 @@ namespace UnityEngine
         public void SetVector(int nameID, Vector4 value) => _values[nameID] = value;
         public Vector4 GetVector(string name) => Get<Vector4>(Shader.PropertyToID(name));
         public Vector4 GetVector(int nameID) => Get<Vector4>(nameID);
-        public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
     public sealed class MaterialPropertyBlock
@@ -207,7 +199,6 @@ namespace UnityEngine
         public MaterialPropertyBlock() { }
         internal MaterialPropertyBlock(MaterialPropertyBlock source) { _values = new Dictionary<int, object>(source._values); }
 
-        public bool isEmpty => _values.Count == 0;
         public void Clear() => _values.Clear();
         T Get<T>(int id) => _values.TryGetValue(id, out var v) && v is T t ? t : default;
         public void SetFloat(string name, float value) => _values[Shader.PropertyToID(name)] = value;
