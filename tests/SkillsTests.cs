@@ -68,7 +68,7 @@ namespace Tests
         public void SkillsJoinTheGridAndFireOnTheirBeatColumn()
         {
             Run();
-            Assert.Equal(PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT, Skills_.ActiveWeapons.Count);
+            Assert.Equal(PlayerSkills.MAX_INACTIVE_WEAPON_AMOUNT, Skills_.ActiveWeapons.Count); // the 12 slots and the discard
             var thrash = AddWeapon("Thrash", 4); // column 1
             var fired = new List<int>();
             Skills_.OnWeaponFired += (main, weapon) => { if (weapon == thrash) fired.Add(Skills_.WeaponIndex); };

@@ -36,15 +36,21 @@ namespace Tests
             return (LevelUpWindow)Top;
         }
 
-        /// <summary>Picks the card of a new weapon and confirms it on the first free slot; returns the weapon's grid index.</summary>
-        static int PlaceNewWeapon()
+        /// <summary>Picks the card of a new weapon; returns the slot confirmation, open and usable.</summary>
+        static UIWindow OpenPlacement()
         {
             var choices = OpenChoices();
             int card = Enumerable.Range(0, 3).First(i => choices.GetLevelChoice(i) is NewWeaponChoice);
             Assert.True(UIInput.Click($"Card {card + 1}"));
             Assert.True(RunUntil(() => Top is LevelUpWindow w && w != choices && Ready(w)), "no slot confirmation");
             Assert.True(Shows("Place your skill on the grid"));
-            var free = Top.GetComponentsInChildren<LockInSkillButton>().First(b => b.name.StartsWith("Slot") && b.Button.interactable);
+            return Top;
+        }
+
+        /// <summary>Picks the card of a new weapon and confirms it on the first free slot; returns the weapon's grid index.</summary>
+        static int PlaceNewWeapon()
+        {
+            var free = OpenPlacement().GetComponentsInChildren<LockInSkillButton>().First(b => b.name.StartsWith("Slot") && b.Button.interactable);
             Assert.True(UIInput.Click(free));
             Assert.True(RunUntil(() => Top == null && !Paused), "the game did not resume");
             return Serialized.Get<int>(free, "_index");
@@ -142,7 +148,7 @@ namespace Tests
             Assert.True(RunUntil(() => SceneLoader.SceneType == ESceneType.HUB && SceneLoader.CurrentLoadingState == EInitializationStep.Complete), "not back in the hub");
         }
 
-        [Fact] // job 14: the health bar and its text follow the hero's health, the hurt vignette flashes
+        [Fact] // job 14: the health bar and its text follow the hero's health, the hurt vignette flashes; a temporary buff shows its icon while it lasts
         public void VitalsFollowTheHero()
         {
             InSafeRun();
@@ -152,6 +158,13 @@ namespace Tests
             var bar = Object.FindAnyObjectByType<PlayerHealthBar>().GetComponent<Slider>();
             Assert.Equal(health.CurrentHealth / health.MaxHealth, bar.value, 3);
             Assert.True(Shows($"{Mathf.RoundToInt(health.CurrentHealth)} / {Mathf.RoundToInt(health.MaxHealth)}"));
+
+            var icon = Object.FindAnyObjectByType<HUD>().transform.Find("Temporary Buffs/MovementSpeed Buff/Icon");
+            Assert.False(icon.gameObject.activeInHierarchy);
+            Hero.Instance.PlayerStats.AddTemporaryStatBuff(ECharacterStatType.MovementSpeed); // as an altar's buff begins
+            Assert.True(icon.gameObject.activeInHierarchy);
+            Hero.Instance.PlayerStats.RemoveTemporaryStatBuff(ECharacterStatType.MovementSpeed);
+            Assert.False(icon.gameObject.activeInHierarchy);
         }
 
         [Fact] // job 47: the reroll counter follows the LevelUpRerolls stat
@@ -176,14 +189,29 @@ namespace Tests
             Assert.False(Shows("123"));
         }
 
-        [Fact] // job 22: the HUD grid shows the weapon placed at level-up in its slot
+        [Fact] // jobs 22, 42: the HUD grid shows the weapon placed at level-up in its slot; on the next placement grid it is
+               // dragged to a free slot and then onto the discard slot; an owned passive throws nothing there
         public void GridShowsThePlacedWeapon()
         {
             InSafeRun();
+            var errors = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, _, type) => { if (type is LogType.Exception or LogType.Error) errors.Add(message); };
             var skills = Hero.Instance.PlayerSkills;
+            skills.AddPassive(Host.Skills.Passives.Values.First());
             int slot = PlaceNewWeapon();
             var slots = Object.FindAnyObjectByType<WeaponsUIController>().GetComponentsInChildren<WeaponUISubSlotController>(true);
             Assert.True(RunUntil(() => Serialized.Get<PlayerActive>(slots[slot], "_linkedWeapon") == skills.ActiveWeapons[slot], 2f));
+
+            var weapon = skills.ActiveWeapons[slot];
+            var grid = OpenPlacement().GetComponentsInChildren<WeaponUISubSlotController>(true);
+            int free = Enumerable.Range(0, 12).First(i => skills.ActiveWeapons[i] == null);
+            Assert.True(UIInput.Drag(grid[slot].DraggableWeapon.gameObject, grid[free].gameObject));
+            Assert.Same(weapon, skills.ActiveWeapons[free]);
+            Assert.Null(skills.ActiveWeapons[slot]);
+            Assert.True(UIInput.Drag(grid[free].DraggableWeapon.gameObject, grid[12].gameObject), "no discard slot to drop on");
+            Assert.Same(weapon, skills.ActiveWeapons[12]);
+            Assert.Null(skills.ActiveWeapons[free]);
+            Assert.Empty(errors);
         }
 
         [Fact] // job 71: a window opened over another hides it; going back shows it again

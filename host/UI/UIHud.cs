@@ -51,6 +51,13 @@ namespace Host
                 slots.Add(GridSlot<WeaponUISubSlotController>(go));
                 if (i == 12) go.SetActive(false);
             }
+            controller.Set("_weaponSlots", slots).Set("_passiveSlots", PassiveSlots(grid, passives)).Set("_mainWeaponSlot", MainSlot(grid));
+            return controller;
+        }
+
+        /// <summary>The passives' slots of a grid: icon, rarity and stack count.</summary>
+        public static List<PassiveUISlot> PassiveSlots(GameObject grid, int passives)
+        {
             var passiveSlots = new List<PassiveUISlot>();
             for (int i = 0; i < passives; i++)
             {
@@ -59,8 +66,7 @@ namespace Host
                 passiveSlots.Add(go.Add<PassiveUISlot>(("_image", go.UiImg("Icon")), ("_rarityImage", go.UiImg("Rarity")), ("_defaultSprite", Make.Blank),
                     ("_stackingParent", stack), ("_stackText", stack.UiText("Count"))));
             }
-            controller.Set("_weaponSlots", slots).Set("_passiveSlots", passiveSlots).Set("_mainWeaponSlot", MainSlot(grid));
-            return controller;
+            return passiveSlots;
         }
 
         static UIResourceShakeTween Resource(GameObject parent, string name, string term)
@@ -104,7 +110,17 @@ namespace Host
             hurtGroup.alpha = 0f;
             hurt.Add<PlayerHurtDisplay>(("_canvasGroup", hurtGroup));
 
-            WeaponGrid(hud, 6);
+            // an icon per stat for its temporary buff and one for its temporary debuff, shown while it lasts
+            var buffs = hud.UiRect("Temporary Buffs");
+            foreach (ECharacterStatType stat in System.Enum.GetValues(typeof(ECharacterStatType)))
+                if (stat != ECharacterStatType.Invalid)
+                    foreach (bool debuff in new[] { false, true })
+                    {
+                        var display = buffs.UiRect($"{stat} {(debuff ? "Debuff" : "Buff")}");
+                        display.Add<TemporaryBuffDisplay>(("_listenToDebuffsInstead", debuff), ("_statToListenTo", stat), ("_enableDisableTarget", display.UiImg("Icon").gameObject));
+                    }
+
+            WeaponGrid(hud, PlayerSkills.MAX_PASSIVES_AMOUNT);
 
             var resources = hud.UiRect("Resources");
             resources.Add<AlwaysActiveResources>(("_isRunCurrency", true),

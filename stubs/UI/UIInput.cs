@@ -112,6 +112,25 @@ namespace StandIn
             return handlers.Where(h => h != null && Reachable(h)).OrderBy(h => h.GetComponent<Selectable>() is Selectable s && !s.IsInteractable()).FirstOrDefault();
         }
 
+        /// <summary>Drags from one object and drops on another: begin drag, drag, drop, end drag. True if the drop was handled.</summary>
+        public static bool Drag(GameObject from, GameObject to)
+        {
+            var es = Events();
+            if (es == null || !Reachable(from)) return false;
+            var d = new PointerEventData(es) { button = PointerEventData.InputButton.Left, rawPointerPress = from };
+            HoverTo(from, d);
+            d.pointerPress = ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.pointerDownHandler);
+            d.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(from);
+            if (d.pointerDrag == null) return false;
+            ExecuteEvents.Execute(d.pointerDrag, d, ExecuteEvents.beginDragHandler);
+            ExecuteEvents.Execute(d.pointerDrag, d, ExecuteEvents.dragHandler);
+            HoverTo(to, d);
+            ExecuteEvents.Execute(d.pointerPress, d, ExecuteEvents.pointerUpHandler);
+            bool dropped = Reachable(to) && ExecuteEvents.ExecuteHierarchy(to, d, ExecuteEvents.dropHandler) != null;
+            ExecuteEvents.Execute(d.pointerDrag, d, ExecuteEvents.endDragHandler);
+            return dropped;
+        }
+
         /// <summary>Navigation events to the selected object, as the UI submit, cancel and move inputs send them.</summary>
         public static bool Submit() => Navigate(ExecuteEvents.submitHandler, null);
         public static bool Cancel() => Navigate(ExecuteEvents.cancelHandler, null);

@@ -23,6 +23,8 @@ public class WeaponUISubSlotControllerLevelUp : WeaponUISubSlotController
 		{
 			_lockinButton.Interactable = _linkedWeapon == null;
 		}
+
+		_weaponsController.SetGridMovement(_slotIndex, true);
 	}
 
 	/// <summary>

@@ -288,7 +288,7 @@ public class PlayerSkills : SerializedMonoBehaviour
 
     public void InitializeStartingSkills()
     {
-        ActiveWeapons = new(Enumerable.Repeat((PlayerActive)null, MAX_ACTIVE_WEAPON_AMOUNT));
+        ActiveWeapons = new(Enumerable.Repeat((PlayerActive)null, MAX_INACTIVE_WEAPON_AMOUNT));
         foreach (var item in _initialWeapons)
         {
             AddWeapon(item, true);
