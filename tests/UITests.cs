@@ -85,7 +85,8 @@ namespace Tests
             Assert.False(UIInput.Click("Reroll"));
         }
 
-        [Fact] // jobs 43, 5: a chest opens the treasure window over the paused game; mashing opens it, Continue resumes
+        [Fact] // jobs 43, 5, 76: a chest opens the treasure window over the paused game; the chest falls in and shakes as it is
+               // mashed open (the window's tweens); Continue resumes
         public void TreasureChestIsMashedOpen()
         {
             InSafeRun();
@@ -94,7 +95,11 @@ namespace Tests
             DropSpawner.Instance.SpawnWithoutChance(Hero.Instance.transform.position, chest);
             Assert.True(RunUntil(() => Top is TreasureWindow), "no treasure window");
             Assert.True(Paused);
-            Assert.True(RunUntil(() => { Press("UI/OpenChest"); return UIInput.Find("Continue") != null; }, 30f), "mashing did not open the chest");
+            var image = Top.transform.Find("Chest");
+            Assert.True(RunUntil(() => image.localPosition.y is > 1f and < 150f, 2f), "the chest did not fall in");
+            float shake = 0f;
+            Assert.True(RunUntil(() => { Press("UI/OpenChest"); shake = Mathf.Max(shake, Mathf.Abs(Mathf.DeltaAngle(0f, image.localRotation.eulerAngles.z))); return UIInput.Find("Continue") != null; }, 30f), "mashing did not open the chest");
+            Assert.True(shake > 1f, "mashing did not shake the chest");
             Assert.True(Shows("Continue"));
             Assert.True(RunUntil(() => { UIInput.Click("Continue"); return Top == null && !Paused; }), "the game did not resume after the treasure");
         }
@@ -133,12 +138,13 @@ namespace Tests
             Assert.False(Shows("Paused"));
         }
 
-        [Fact] // job 46: death → game over → run-end stats → back to the hub
+        [Fact] // jobs 46, 76: death → game over (popping in) → run-end stats → back to the hub
         public void DeathShowsGameOverThenRunStats()
         {
             InRun();
             Cheats.DamagePlayer(100000f);
             Assert.True(RunUntil(() => Top is GameOverWindow), "no game-over window");
+            Assert.True(RunUntil(() => Top.transform.localScale.x > 1.01f, 3f), "the window did not pop in"); // job 76
             Assert.True(RunUntil(() => Shows("[Run Stats]"), 15f), "the game-over buttons never came");
             Assert.True(Shows("Game Over"));
             Assert.True(UIInput.Click("Run Stats"));

@@ -39,7 +39,8 @@ namespace Host
             AddPlayerTerms();
             PlayerMainWeapon = MakePlayerMainWeapon();
             _dashVFX = Make.Poolable("Player/VFX/Dash", Make.Prefab("DashBurst", go => go.Add<VFXObject>().gameObject
-                .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(0.5f, false)))), 4);
+                .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(0.5f, false))).gameObject // its sprite fades out over its life
+                .Ensure<TransparencyOverLifetimeTween>(("_spriteTargets", new List<SpriteRenderer> { go.Add<SpriteRenderer>(("m_Sprite", Make.Blank)) }), ("_tweenCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f)))), 4);
             _playerPools.Add(_dashVFX);
 
             var falco = MakeHero("Falco", "Player/Character/Falco", new Dictionary<ECharacterStatType, float>

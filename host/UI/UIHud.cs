@@ -1,5 +1,6 @@
-// The in-run HUD as the game scene holds it: vitals, the weapon grid with its passives, the XP bar and level-up flow,
-// resources, clocks, floating numbers and the boss bar; and the overlay orchestration of the run's windows.
+// The in-run HUD as the game scene holds it: vitals and temporary buffs, the weapon grid with its passives, the XP bar and
+// level-up flow, resources, clocks, floating numbers and the boss bar, the start-of-run hints; and the overlay
+// orchestration of the run's windows.
 using System.Collections.Generic;
 using I2.Loc;
 using Peldedex.UI;
@@ -25,6 +26,7 @@ namespace Host
                 ("_selector", Hidden("Selector")), ("_highlight", Hidden("Highlight")), ("_defaultSprite", Make.Blank),
                 ("_manuallyInitialized", go.GetComponent<ManuallyInitialized>()), ("_draggableWeapon", draggable));
             draggable.Set("_slotController", slot);
+            go.Add<DisableChildOnDisable>(("_toDisable", Serialized.Get<GameObject>(slot, "_highlight")));
             fill?.Invoke(slot);
             return slot;
         }
@@ -63,6 +65,7 @@ namespace Host
             {
                 var go = grid.UiRect($"Passive {i + 1}");
                 var stack = go.UiRect("Stack");
+                go.Add<UIWobbleTween>();
                 passiveSlots.Add(go.Add<PassiveUISlot>(("_image", go.UiImg("Icon")), ("_rarityImage", go.UiImg("Rarity")), ("_defaultSprite", Make.Blank),
                     ("_stackingParent", stack), ("_stackText", stack.UiText("Count"))));
             }
@@ -131,9 +134,14 @@ namespace Host
                 ("_bassResource", Resource(popup, "Bass", "UI/HUD/Bass")), ("_rhythmResource", Resource(popup, "Rhythm", "UI/HUD/Rhythm")), ("_isRunStats", true));
 
             var clock = hud.UiRect("Clock");
-            clock.Add<ClockController>(("clockText", clock.Add<TextMeshProUGUI>()), ("_tweens", new List<ITween>()));
+            var pulse = clock.Add<UIScaleTween>(("_useUnscaledTime", false), ("_loop", true), ("_loopCount", -1),
+                ("_scales", Steps("ScaleData", new[] { ("TargetScale", (object)(Vector3.one * 1.2f)), ("ScaleDuration", 0.25f) }, new[] { ("TargetScale", (object)Vector3.one), ("ScaleDuration", 0.25f) })));
+            clock.Add<ClockController>(("clockText", clock.Add<TextMeshProUGUI>()), ("_tweens", new List<ITween> { pulse }));
             var bossClock = hud.UiRect("Boss Timer");
-            bossClock.Add<BossTimer>(("_counter", bossClock.Add<TextMeshProUGUI>()), ("_tweens", new List<ITween>()), ("_otherClock", clock));
+            var counter = bossClock.Add<TextMeshProUGUI>();
+            var blink = bossClock.Add<TextFadeTween>(("_fadeTarget", counter), ("_useUnscaledTime", false), ("_loop", true), ("_loopCount", -1),
+                ("_fades", Steps("FadeData", new[] { ("TargetAlpha", (object)0.2f), ("FadeDuration", 0.5f) }, new[] { ("TargetAlpha", (object)1f), ("FadeDuration", 0.5f) })));
+            bossClock.Add<BossTimer>(("_counter", counter), ("_tweens", new List<ITween> { blink }), ("_otherClock", clock));
 
             var bossBar = hud.UiRect("Boss Health Bar");
             var bossName = bossBar.UiText("Name").gameObject.Add<Localize>();
@@ -153,6 +161,9 @@ namespace Host
             world.Add<WorldSpaceCanvas>();
             world.Add<TextDisplayer>(("_makeInstance", true), ("_template", Make.Poolable("UI/FloatingText", numbers, 30)));
 
+            if (rig.SceneType == ESceneType.Gamescene)
+                StartOfRunHints(rig);
+
             MakeLevelUpFlow(rig);
 
             var overlay = rig.Root.Child("Gameplay Windows");
@@ -161,6 +172,23 @@ namespace Host
                 ("_gameCompleteWindowReference", new AssetReferenceGameObject(UIWindows.GameComplete)), ("_pauseWindowReference", new AssetReferenceGameObject(UIWindows.Pause)),
                 ("_treasureWindowReference", new AssetReferenceGameObject(UIWindows.Treasure)));
             overlay.Add<PauseOnOverlayOpened>();
+        }
+
+        /// <summary>The controls' hints around the hero's start, sprites in the world that bob and fade some seconds after the run starts.</summary>
+        static void StartOfRunHints(Rig rig)
+        {
+            var hints = rig.Root.Child("Start Of Run Input");
+            var fades = new List<SpriteFadeTween>();
+            foreach (var (name, x) in new[] { ("Move Hint", -2f), ("Dash Hint", 2f) })
+            {
+                var hint = hints.Child(name);
+                hint.transform.localPosition = new Vector3(x, -2f, 0f);
+                var sprite = hint.Add<SpriteRenderer>(("m_Sprite", Make.Blank));
+                hint.Add<HoverTween>(("_hoverObject", hint.transform), ("_tweenData", new TweenRectPopEventData { Duration = 0.5f, TargetOffset = 0.25f, PopDirection = EDirection.Up }));
+                fades.Add(hint.Add<SpriteFadeTween>(("_fadeTarget", sprite), ("_useUnscaledTime", false),
+                    ("_fades", Steps("FadeData", new[] { ("TargetAlpha", (object)0f), ("FadeDuration", 1f) }))));
+            }
+            hints.Add<StartOfRunInput>(("_spriteFades", fades), ("_timeUntilFade", 5f), ("_shouldFade", true));
         }
 
         /// <summary>The XP bar and XPUIController, the window stack the level-up windows open on: the main and popup canvases

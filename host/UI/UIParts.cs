@@ -50,6 +50,11 @@ namespace Host
         public static UIButton UiButton(this GameObject parent, string name, string labelTerm = null, bool interactable = true) =>
             parent.UiButton<UIButton>(name, labelTerm, interactable);
 
+        /// <summary>A tween's steps as the inspector holds them: a list of the game's internal step data (MoveData, ScaleData,
+        /// FadeData), each with its fields.</summary>
+        public static System.Collections.IList Steps(string type, params (string field, object value)[][] steps) =>
+            HubSerialized.List(HubSerialized.Type(type), System.Array.ConvertAll(steps, step => HubSerialized.New(HubSerialized.Type(type), step)));
+
         /// <summary>A window prefab: the game's window class on a rect with its CanvasGroup, registered under its key.</summary>
         public static T Window<T>(string key, string name, System.Action<GameObject, T> fill) where T : UIWindow
         {

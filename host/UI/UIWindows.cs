@@ -99,11 +99,14 @@ namespace Host
             var element = go.Add<UIElement>();
             var title = go.UiText("Title");
             var rarity = go.UiText("Rarity");
+            var type = go.UiText("Type").gameObject.Add<Localize>();
+            foreach (var cleared in new[] { rarity.gameObject.Add<Localize>(), type })
+                cleared.LocalizeEvent.AddPersistentListener(cleared.gameObject.Add<ClearOnLocalizeEmpty>(), nameof(ClearOnLocalizeEmpty.OnLocalize));
             GameObject Flag(string n) { var o = go.UiRect(n); o.SetActive(false); return o; }
             var display = go.Add<SkillInformationDisplay>(
                 ("_localizedTitle", title.gameObject.Add<Localize>()), ("_localizedTitleTextField", title),
-                ("_localizedRarity", rarity.gameObject.Add<Localize>()), ("_localizedRarityTextField", rarity),
-                ("_tagsTextField", go.UiText("Tags")), ("_localizedType", go.UiText("Type").gameObject.Add<Localize>()),
+                ("_localizedRarity", rarity.GetComponent<Localize>()), ("_localizedRarityTextField", rarity),
+                ("_tagsTextField", go.UiText("Tags")), ("_localizedType", type),
                 ("_localizedDescription", go.UiText("Description").gameObject.Add<Localize>()), ("_localizedStats", go.UiText("Stats")),
                 ("_passiveIcon", go.UiImg("Passive Icon")), ("_weaponIcon", go.UiImg("Weapon Icon")), ("_abilityIcon", go.UiImg("Ability Icon")),
                 ("_characterIcon", go.UiImg("Character Icon")), ("_passiveRarity", go.UiImg("Passive Rarity")),
@@ -167,6 +170,11 @@ namespace Host
         {
             go.UiText("Title", "UI/Treasure/Title");
             var chest = go.UiImg("Chest");
+            chest.transform.localPosition = new Vector3(0f, 200f, 0f); // falls into place
+            var intro = chest.gameObject.Add<UIMoveTween>(("_unscaledTime", true),
+                ("_moves", Steps("MoveData", new[] { ("MoveDifferenceAmount", (object)new Vector3(0f, -200f, 0f)), ("MoveDuration", 0.5f) })));
+            go.Add<UIRotateTween>(("_rotationTarget", chest.transform), ("_playOnEnable", false), ("_unscaledTime", true), ("_rotations", new List<RotationData>
+                { new RotationData { RotationAmount = 8f, RotationDuration = 0.05f }, new RotationData { RotationAmount = -8f, RotationDuration = 0.05f }, new RotationData { RotationDuration = 0.05f } }));
             var animator = chest.gameObject.Add<Animator>();
             var lockImage = go.UiImg("Lock");
             var lockAnimator = lockImage.gameObject.Add<Animator>();
@@ -205,7 +213,7 @@ namespace Host
              .Set("_activeImageUpgradeDisplays", activeImages).Set("_activeRarityUpgradeDisplays", activeRarities)
              .Set("_passiveImageUpgradeDisplays", passiveImages).Set("_passiveRarityUpgradeDisplays", passiveRarities)
              .Set("_bonusCurrencyObjects", bonus).Set("_bonusCurrencyText", bonusText)
-             .Set("_skipButton", skip).Set("_continueButton", next);
+             .Set("_skipButton", skip).Set("_continueButton", next).Set("_introTween", intro);
         });
 
         static void MakePauseWindow() => UIParts.Window<UIWindow>(Pause, "Pause Window", (go, w) =>
@@ -256,6 +264,12 @@ namespace Host
             var loader = hub.gameObject.Add<LevelLoader>(("_targetScene", ESceneType.HUB));
             hub.OnPressed.AddPersistentListener(loader, "GoToLevel");
             var linked = new List<UIButton> { stats, hub };
+            foreach (var button in linked)
+                button.gameObject.Add<TextColourMatcher>(("_colourSource", button.GetComponent<Image>()), ("_targetText", button.transform.Find("Label").GetComponent<TMP_Text>()));
+            var pop = go.Add<UIScaleTween>(("_scaleTarget", go.GetComponent<RectTransform>()),
+                ("_scales", Steps("ScaleData", new[] { ("TargetScale", (object)(Vector3.one * 1.1f)), ("ScaleDuration", 0.15f) }, new[] { ("TargetScale", (object)Vector3.one), ("ScaleDuration", 0.15f) })));
+            var rise = buttons.Add<UIMoveTween>(("_unscaledTime", true),
+                ("_moves", Steps("MoveData", new[] { ("MoveDifferenceAmount", (object)new Vector3(0f, 40f, 0f)), ("MoveDuration", 0.5f) })));
             if (won)
             {
                 // winning unlocks the next difficulty, as the victory UI's event does
@@ -266,7 +280,7 @@ namespace Host
              .Set("_flames", Hidden("Flames")).Set("_words", words).Set("_bannerText", banner).Set("_gameoverButtons", group)
              .Set("_linkedButtons", linked).Set("_overlay", go.UiRect("Overlay").Add<CanvasGroup>()).Set("_cameraZoomCurve", AnimationCurve.Linear(0, 1, 1, 1))
              .Set("_postProProfile", profile).Set("_textAnimator", words.Add<Animator>()).Set("_playPlayerWinAnimation", won)
-             .Set("_playerWinVFX", new List<GameObject>());
+             .Set("_playerWinVFX", new List<GameObject>()).Set("_scaleTween", pop).Set("_moveTween", rise);
         });
 
         static void MakeRunEndStatsWindow() => UIParts.Window<RunEndStatsWindow>(RunEndStats, "Run End Stats Window", (go, w) =>
