@@ -38,7 +38,7 @@ namespace Host
             MakeShrineWindow();
             UIParts.Window<UIWindow>(BossDefeated, "Boss Defeated Display", (go, w) => { w.Set("_closeDuration", 0f); go.UiText("Title", "UI/BossDefeated/Title"); });
             MakeTutorialWindow<TutorialWindow>(Tutorial, "Tutorial Window");
-            MakeTutorialWindow<TutorialObjectiveWindow>(TutorialObjective, "Tutorial Objective Window");
+            MakeTutorialWindow<TutorialObjectiveWindow>(TutorialObjective, "Tutorial Objective Window", scrolls: true);
         }
 
         static void AddTerms()
@@ -304,9 +304,14 @@ namespace Host
              .Set("_informationDisplays", new List<ShrineInformationDisplay>());
         });
 
-        static void MakeTutorialWindow<T>(string key, string name) where T : TutorialWindow => UIParts.Window<T>(key, name, (go, w) =>
+        /// <summary>A tutorial window; the objective's, shown while the game runs, scrolls a description too long for its box
+        /// each time the description is set.</summary>
+        static void MakeTutorialWindow<T>(string key, string name, bool scrolls = false) where T : TutorialWindow => UIParts.Window<T>(key, name, (go, w) =>
         {
-            w.Set("_headerDisplay", go.UiText("Header").gameObject.Add<Localize>()).Set("_descriptionDisplay", go.UiText("Description").gameObject.Add<Localize>())
+            var description = go.UiText("Description").gameObject.Add<Localize>();
+            if (scrolls)
+                description.LocalizeEvent.AddPersistentListener(description.gameObject.Add<ScrollingText>(("_parentRect", go.GetComponent<RectTransform>())), nameof(ScrollingText.OnHover));
+            w.Set("_headerDisplay", go.UiText("Header").gameObject.Add<Localize>()).Set("_descriptionDisplay", description)
              .Set("_pageDisplay", go.UiText("Page")).Set("_imageDisplay", go.UiImg("Image"))
              .Set("_nextButton", go.UiButton("Next", "UI/Tutorial/Next")).Set("_previousButton", go.UiButton("Previous", "UI/Tutorial/Previous"))
              .Set("_closeButton", go.UiButton("Close", "UI/Tutorial/Close"));
