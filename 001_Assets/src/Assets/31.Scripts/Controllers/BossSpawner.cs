@@ -393,7 +393,6 @@ public class BossSpawner : SerializedMonoBehaviour
             {
                 BossDied(index);
                 createdBoss.GetComponent<Enemy>().Health.OnDeath -= onBossDeath;
-                CurrentBoss = null;
             };
             createdBoss.GetComponent<Enemy>().Health.OnDeath += onBossDeath;
             
