@@ -9,8 +9,8 @@ namespace Host
 {
     public static partial class BossKit
     {
-        /// <summary>The layer the hero stands on (named by the player's content), else the project's usual 8.</summary>
-        public static int PlayerLayer => LayerMask.NameToLayer("Player") is var l && l >= 0 ? l : 8;
+        /// <summary>The layer the hero stands on (the player's content, PlayerLayers).</summary>
+        public static int PlayerLayer => PlayerLayers.Player;
         public static LayerMask PlayerMask => 1 << PlayerLayer;
 
         /// <summary>The pools the level pregenerates (LevelPoolUpdater); boss bodies and enemy-layer objects stay lazy.</summary>

@@ -73,7 +73,7 @@ namespace Host
                         Events = new List<SpawnData>(),
                     }));
                 var scythe = Vanish<ScytheSwingAttack>("Scythe Swing", ("_cooldown", Beats(6f)), ("_introDuration", Beats(2f)), ("_swingDuration", Beats(1f)),
-                    ("_swingDamage", swing), ("_swingStats", Stats(attacks, "Scythe Stats", 35f, 1f, 2f)));
+                    ("_swingDamage", swing), ("_swingStats", Stats(attacks, "Scythe Stats", 35f, 3f, 2f)));
                 var grandiose = Vanish<GrandioseDashAttack>("Grandiose Dash", ("_cooldown", Beats(8f)), ("_introDuration", Beats(2f)), ("_dashDuration", Beats(1f)),
                     ("_outroDuration", Beats(1f)), ("_dashDamage", dash), ("_dashStats", Stats(attacks, "Dash Stats", 40f, 1f, 1f)));
                 var chain = Vanish<ChainExplosionAttack>("Chain Explosion", ("_cooldown", Beats(8f)), ("_introDuration", Beats(2f)), ("_outroDuration", Beats(1f)),

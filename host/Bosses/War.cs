@@ -17,7 +17,8 @@ namespace Host
             d.Set("_previewArea", Preview(go)).Set("_maskArea", Preview(go, "Mask")).Set("_collider", box);
         }, 0.1f, 2);
 
-        /// <summary>A scythe or sword swing (DeathScytheDamage): a preview child and a collider turned on at the hit.</summary>
+        /// <summary>A scythe or sword swing (DeathScytheDamage): a preview child and a collider turned on at the hit (the swing's
+        /// lifetime stat lasts its preview and the swing).</summary>
         public static PoolableObjectReference Swing(string key) => Damage<DeathScytheDamage>(key, (go, d) =>
         {
             var box = go.Add<BoxCollider2D>(("m_Size", new Vector2(4f, 3f)), ("m_Offset", new Vector2(0, 1.5f)), ("m_IsTrigger", true));
@@ -72,7 +73,7 @@ namespace Host
                 var divide = attacks.Child("Divide And Conquer").Add<DivideAndConquerAttack>(("_linkedBoss", war), ("_animation", anim),
                     ("_dashCount", 3), ("_dashDamage", dash), ("_swingDamage", swing), ("_trailDamage", trail), ("_amountOfTrailToSpawnPerDash", 3),
                     ("_dashStats", Stats(attacks, "Dash Stats", 30f, 1f, 1f)), ("_dashStatsEmpowered", Stats(attacks, "Dash Stats+", 40f, 1f, 1f)),
-                    ("_swingStats", Stats(attacks, "Swing Stats", 30f, 1f, 2f)), ("_swingStatsEmpowered", Stats(attacks, "Swing Stats+", 40f, 1f, 2.5f)),
+                    ("_swingStats", Stats(attacks, "Swing Stats", 30f, 3f, 2f)), ("_swingStatsEmpowered", Stats(attacks, "Swing Stats+", 40f, 3f, 2.5f)),
                     ("_trailStats", Stats(attacks, "Trail Stats", 10f, 4f, 1f)), ("_cooldown", Beats(8f)),
                     ("_dashPreviewDuration", Beats(2f)), ("_dashIntroDuration", Beats(0.5f)), ("_dashDuration", Beats(1f)),
                     ("_swingPreviewDuration", Beats(2f)), ("_swingIntroDuration", Beats(0.5f)), ("_swingDuration", Beats(1f)));
