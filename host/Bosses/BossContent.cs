@@ -1,6 +1,7 @@
 // The boss timetable of the game scene (job 30): the BossSpawner with its _bossSpawn list bringing Conquest, War, Death
-// and The Meggy in turn, each with its music state and arena (an addressable), the fight-complete buff and drops, the
-// boss-defeated window (the UI content's "UI/BossDefeated"). The boss health bar (ClaimableHealthBar) and BossTimer are the UI content's (host/UI/UIHud.cs).
+// and The Meggy in turn, each with its music state, tier (the first at tier one, the later ones at tier two) and arena
+// (an addressable), the fight-complete buff and drops, the boss-defeated window (the UI content's "UI/BossDefeated").
+// The boss health bar (ClaimableHealthBar) and BossTimer are the UI content's (host/UI/UIHud.cs).
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using StandIn;
@@ -23,6 +24,7 @@ namespace Host
         public static void AddBossContent(Rig rig)
         {
             _levelPools.Clear();
+            AddTerms();
             var arena = MakeArena();
             var bosses = new[]
             {
@@ -37,7 +39,7 @@ namespace Host
                 timetable.Add(new BossSpawn
                 {
                     StartTime = StartTimes[i], Arena = arena, PostDefeatMusic = bosses[i].Item3,
-                    BossToSpawn = new List<BossData> { new BossData { Boss = bosses[i].Item1, Difficulty = 0, SpawnDistance = 8f, MusicState = bosses[i].Item2 } },
+                    BossToSpawn = new List<BossData> { new BossData { Boss = bosses[i].Item1, Difficulty = i == 0 ? 0 : 1, SpawnDistance = 8f, MusicState = bosses[i].Item2 } },
                     ObjectsToRepool = new List<PoolableObjectReference>(),
                 });
             }
@@ -56,7 +58,15 @@ namespace Host
                 ("_postBossFightDelay", Beats(2f)), ("_invincibilityDuration", Beats(2f)),
                 ("_cameraPanDuration", Beats(1f)), ("_cameraPanReturnDuration", Beats(1f)),
                 ("_bossDefeatedDisplay", new AssetReferenceGameObject(UIWindows.BossDefeated)),
-                ("_dropsToSpawnOnDefeat", new List<DropDataInt> { Drop(EDropType.EXP, 25), Drop(EDropType.Health, 1) }));
+                ("_dropsToSpawnOnDefeat", new List<DropDataInt> { Drop(EDropType.EXP, 25), Drop(EDropType.Health, 1), Drop(EDropType.Treasure, 1) }));
+        }
+
+        /// <summary>The English terms of the bosses' names and the fight-complete buff, as the I2 language source holds them.</summary>
+        static void AddTerms()
+        {
+            void T(string term, string text) => Localization.AddTerm("en", term, text);
+            T("Bosses/Conquest", "Conquest"); T("Bosses/War", "War"); T("Bosses/Death", "Death"); T("Bosses/TheMeggy", "The Meggy");
+            T("Bosses/FightComplete", "Boss defeated");
         }
 
         static DropDataInt Drop(EDropType type, int amount)

@@ -121,8 +121,10 @@ namespace Host
 
             var bossBar = hud.UiRect("Boss Health Bar");
             var bossName = bossBar.UiText("Name").gameObject.Add<Localize>();
+            var enragedIcons = new List<GameObject>(); // one per enrage stack (the bosses' _maxAmountOfStacks), hidden until gained
+            for (int i = 0; i < 5; i++) { var icon = bossBar.UiImg($"Enraged {i + 1}").gameObject; icon.SetActive(false); enragedIcons.Add(icon); }
             bossBar.Add<ClaimableHealthBar>(("_nameDisplay", bossName), ("_healthBar", bossBar.Add<Slider>()), ("_canvasGroup", bossBar.Add<CanvasGroup>()),
-                ("_enragedIcons", new List<GameObject>()));
+                ("_enragedIcons", enragedIcons));
 
             // world-space numbers: a canvas in the world, the text displayer and its pooled text
             var numbers = Make.Prefab("Floating Text", go =>
