@@ -43,15 +43,22 @@ namespace Tests
             return Spawner.CurrentBoss;
         }
 
-        /// <summary>Plays and collects the states a boss part goes through.</summary>
-        static HashSet<T> StatesOver<T>(float seconds, Func<T> state)
+        /// <summary>Plays and collects the states a boss part goes through, the hero standing still and open to harm until
+        /// the boss's attacks first take his health down (then invincible again); `hurt` says whether they did.</summary>
+        static HashSet<T> StatesOver<T>(float seconds, Func<T> state, out bool hurt)
         {
             var seen = new HashSet<T>();
-            Play(() => { seen.Add(state()); return false; }, seconds);
+            var health = Hero.Instance.HeroHealth;
+            float before = health.CurrentHealth;
+            bool hit = false;
+            Cheats.SetInvincible(false);
+            Play(() => { seen.Add(state()); if (!hit && health.CurrentHealth < before) { hit = true; Cheats.SetInvincible(true); } return false; }, seconds);
+            Cheats.SetInvincible(true);
+            hurt = hit;
             return seen;
         }
 
-        [Fact] // job 30: the first boss arrives at its time with its music and health bar; its death removes the arena, shows the window, buffs the hero
+        [Fact] // job 30: the first boss arrives at its time with its music and named health bar; its death removes the arena, shows the window, buffs the hero, leaves its drops
         public void FirstBossArrivesWithItsMusicAndItsDeathBuffsTheHero()
         {
             InRun();
@@ -65,6 +72,7 @@ namespace Tests
             Assert.Equal("Boss Conquest", FmodBanks.GetParameterLabel(Host.BootScene.MusicParameter));
             Assert.Single(UnityEngine.Object.FindObjectsByType<BossArena>(FindObjectsSortMode.None));
             Assert.Equal(1f, ClaimableHealthBar.Instance.GetComponent<CanvasGroup>().alpha);
+            Assert.True(Play(() => UIInput.Look().Contains("Conquest"), 1f), "the boss bar shows no name");
 
             float maxHealth = Hero.Instance.HeroHealth.MaxHealth;
             Cheats.DamageTarget(boss.gameObject, 1e6f, false);
@@ -72,14 +80,19 @@ namespace Tests
             Assert.True(Play(() => Spawner.CurrentBoss == null && !UnityEngine.Object.FindObjectsByType<BossArena>(FindObjectsSortMode.None).Any(), 15f));
             Assert.True(Hero.Instance.HeroHealth.MaxHealth > maxHealth);
             Assert.Equal(1, Spawner.CurrentSpawnIndex);
+            var drops = UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None).Where(d => Vector2.Distance(d.transform.position, boss.position) < 4f)
+                .OfType<IAmPickup>().Select(d => d.GetDropType()).ToList(); // where it fell
+            Assert.Contains(EDropType.Health, drops);
+            Assert.Contains(EDropType.Treasure, drops);
         }
 
         [Fact]
-        // job 31: Conquest's two hands count beats and pick Metal Fingers and the other attacks between moves
+        // job 31: Conquest's two hands count beats and pick Metal Fingers and the other attacks between moves; they hurt the hero
         public void ConquestHandsPickMetalFingersAndOtherAttacks()
         {
             Assert.NotNull(FightBoss(0).GetComponent<Conquest>());
-            var seen = StatesOver(25f, () => UnityEngine.Object.FindObjectsByType<Hand>(FindObjectsSortMode.None).Where(h => h.enabled).Select(h => h.ConquestState).ToArray());
+            var seen = StatesOver(25f, () => UnityEngine.Object.FindObjectsByType<Hand>(FindObjectsSortMode.None).Where(h => h.enabled).Select(h => h.ConquestState).ToArray(), out bool hurt);
+            Assert.True(hurt, "Conquest's attacks never hurt the hero");
             var states = seen.SelectMany(s => s).ToHashSet();
             Assert.True(seen.Any(s => s.Length == 2), "the two hands did not come");
             Assert.Contains(EConquestState.MetalFingers, states);
@@ -88,13 +101,15 @@ namespace Tests
         }
 
         [Fact]
-        // job 32: War alternates moving to the hero and its attacks; burning dumpsters stand around it
+        // job 32: War, a later boss at its tier, alternates moving to the hero and its attacks, which hurt him; burning dumpsters stand around it
         public void WarMovesThenAttacksAmongItsDumpsters()
         {
             var war = FightBoss(1).GetComponent<War>();
             Assert.NotNull(war);
             Assert.Equal("Boss War", FmodBanks.GetParameterLabel(Host.BootScene.MusicParameter));
-            var states = StatesOver(15f, () => Serialized.Get<EWarState>(war, "_lastState"));
+            Assert.True(war.Health.MaxHealth > war.GetComponent<CharacterStats>().GetStatValue(ECharacterStatType.MaxHealth), "War, a later boss, came without its tier");
+            var states = StatesOver(15f, () => Serialized.Get<EWarState>(war, "_lastState"), out bool hurt);
+            Assert.True(hurt, "War's attacks never hurt the hero");
             Assert.Contains(EWarState.MoveToPlayerClose, states);
             Assert.True(states.Any(s => s is EWarState.DivideAndConquer or EWarState.TheComingStorm or EWarState.SunKiller), Screen);
             var dumpsters = Serialized.Get<List<Dumpster>>(war, "_spawnedDumpsters");
@@ -103,25 +118,26 @@ namespace Tests
         }
 
         [Fact]
-        // job 33: Death picks close- or long-range attacks on beats
+        // job 33: Death picks close- or long-range attacks on beats; they hurt the hero
         public void DeathPicksItsAttacksOnBeats()
         {
             var death = FightBoss(2).GetComponent<Death>();
             Assert.NotNull(death);
-            var states = StatesOver(15f, () => Serialized.Get<EDeathState>(death, "_lastState"));
+            var states = StatesOver(30f, () => Serialized.Get<EDeathState>(death, "_lastState"), out bool hurt);
+            Assert.True(hurt, "Death's attacks never hurt the hero");
             Assert.True(states.Count(s => s != EDeathState.Invalid) >= 2, string.Join(",", states));
         }
 
         [Fact]
-        // job 34 and the end of job 30: The Meggy attacks and her imps fight; beating her, the final boss, completes the game
+        // job 34 and the end of job 30: The Meggy attacks and her imps fight, hurting the hero; beating her, the final boss, completes the game
         public void TheMeggyAndHerImpsFightAndHerDefeatCompletesTheGame()
         {
             var meggy = FightBoss(3).GetComponent<TheMeggy>();
             Assert.NotNull(meggy);
             var imps = meggy.GetComponentsInChildren<Imp>(true);
-            var states = new HashSet<EMeggyState>();
             var impStates = new HashSet<EImpState>();
-            Play(() => { states.Add(Serialized.Get<EMeggyState>(meggy, "_lastState")); foreach (var imp in imps) impStates.Add(imp.ImpState); return false; }, 15f);
+            var states = StatesOver(15f, () => { foreach (var imp in imps) impStates.Add(imp.ImpState); return Serialized.Get<EMeggyState>(meggy, "_lastState"); }, out bool hurt);
+            Assert.True(hurt, "The Meggy's attacks never hurt the hero");
             Assert.True(states.Count(s => s != EMeggyState.Invalid) >= 2, string.Join(",", states));
             Assert.Contains(impStates, s => s is EImpState.ImpTackle or EImpState.ImpishTricks);
             Assert.Contains(EImpState.Returning, impStates);
