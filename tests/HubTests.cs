@@ -326,11 +326,15 @@ namespace Tests
         {
             InHub();
             OpenSettings();
+            Click("VSync");
             ChooseWindowMode(FullScreenMode.Windowed);
             Assert.True(RunUntil(() => Screen.fullScreenMode == FullScreenMode.Windowed, 2f));
+            Assert.Equal(0, QualitySettings.vSyncCount);
             Assert.True(Shows("Keep these settings?"));
             Engine.Run(10.5f);                                      // no answer
             Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
+            Assert.Equal(1, QualitySettings.vSyncCount);
+            Assert.True(GameObject.Find("VSync").GetComponent<UnityEngine.UI.Toggle>().isOn);
             Assert.Equal((int)FullScreenMode.FullScreenWindow, HubData.WindowMode.CurrentValue);
 
             Assert.True(RunUntil(() => !Shows("Keep these settings?"), 2f));
@@ -373,8 +377,9 @@ namespace Tests
             Assert.Equal(38f, version.fontSize);
         }
 
-        // Jobs 60-62: what the player did is there after quitting and starting again: purchase, difficulty,
-        // settings, rebinds; the statistics are pushed to Steam again and a run adds to the per-run stats.
+        // Jobs 55, 57, 60-62: what the player did is there after quitting and starting again: purchase, difficulty,
+        // settings (volume, display toggle, window mode), rebinds; the statistics are pushed to Steam again and a run
+        // adds to the per-run stats.
         [Fact]
         public void EverythingIsKeptAcrossARestart()
         {
@@ -385,6 +390,8 @@ namespace Tests
             Assert.True(RunUntil(() => Shows("Tough skin"), 2f));
             Click("Tough skin");
             OpenSettings();
+            GameObject.Find("MasterVolume").GetComponent<UnityEngine.UI.Slider>().value = 30;
+            Click("Damage numbers");
             ChooseWindowMode(FullScreenMode.Windowed);
             Assert.True(RunUntil(() => Screen.fullScreenMode == FullScreenMode.Windowed, 2f));
             Click("Keep");
@@ -402,6 +409,10 @@ namespace Tests
             Assert.Equal(1, Steam.Stats[HubData.ShopStat]);
             Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
             Assert.Equal("<Mouse>/rightButton", BootScene.Input.FindAction("Player/Dash").bindings[0].effectivePath);
+            Assert.Equal(0.3f, FmodBanks.GetParameter("MasterVolume"), 3);
+            OpenSettings();
+            Assert.Equal(30f, GameObject.Find("MasterVolume").GetComponent<UnityEngine.UI.Slider>().value);
+            Assert.False(GameObject.Find("Damage numbers").GetComponent<UnityEngine.UI.Toggle>().isOn);
 
             InRun();
             Engine.Run(0.2f);                                       // the player's input comes back after loading

@@ -255,12 +255,12 @@ namespace Host
                 .Set("_iconAmy", go.Picture("Third Icon").gameObject).Set("_iconLocked", go.Picture("Third Icon Locked").gameObject);
         });
 
-        static Toggle SettingToggle(GameObject parent, string name, SettingsScriptableEvent<bool> setting)
+        static Toggle SettingToggle(GameObject parent, string name, BoolScriptableEvent setting)
         {
             var go = parent.Child(name, typeof(RectTransform));
-            var toggle = go.Add<Toggle>(("m_IsOn", Serialized.Get<bool>(setting, "_defaultValue")));
+            var toggle = go.Add<Toggle>();
             go.Label("Label", name);
-            toggle.onValueChanged.AddPersistentListener(setting, "CurrentValue");
+            go.Add<BoolToggleSetting>(("_linkedSetting", setting), ("_toggle", toggle));
             return toggle;
         }
 
@@ -272,13 +272,12 @@ namespace Host
                 .Set("_windowMode", (SettingsScriptableEvent<int>)HubData.WindowMode);
 
             var audio = go.Panel("Audio");
-            foreach (var volume in new[] { "MasterVolume", "MusicVolume", "EffectsVolume", "UIVolume" })
+            foreach (var volume in new[] { HubData.MasterVolume, HubData.MusicVolume, HubData.EffectsVolume, HubData.UIVolume })
             {
-                var row = audio.Child(volume, typeof(RectTransform));
-                row.Label("Label", volume);
-                var slider = row.Add<Slider>(("m_MinValue", 0f), ("m_MaxValue", 1f), ("m_Value", 1f));
-                var update = row.Add<FMODSliderParameterUpdate>(("_parameterRef", volume));
-                slider.onValueChanged.AddPersistentListener(update, "SetGlobalParameter");
+                var row = audio.Child(volume.name, typeof(RectTransform));
+                row.Label("Label", volume.name);
+                var slider = row.Add<Slider>(("m_MinValue", 0f), ("m_MaxValue", 100f), ("m_WholeNumbers", true));
+                row.Add<IntSliderSetting>(("_linkedSetting", volume), ("_slider", slider));
             }
 
             var video = go.Panel("Video");

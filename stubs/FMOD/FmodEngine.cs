@@ -45,6 +45,7 @@ namespace StandIn
             return p.Description;
         }
         public static string GetParameterLabel(string name) => FmodEngine.LabelOf(FmodEngine.Param(name), FmodEngine.Param(name)?.Value ?? 0);
+        public static float GetParameter(string name) => FmodEngine.Param(name)?.Value ?? 0;
         public static int OneShots(string path) => FmodEngine.OneShots.TryGetValue(path, out int n) ? n : 0;
         /// <summary>Forget everything: registrations, instances, counters, banks (also on StandIn.Engine.Reset).</summary>
         public static void Reset()

@@ -68,6 +68,7 @@ public class SettingsWindow : UIWindow
 			_revertActions.Add(EBufferedAction.VSync, delegate
 			{
 				_vSync.CurrentValue = oldValue;
+				LoadAndApplySettings.SetVsync(oldValue);
 			});
 		}
 		_actionsWaitingForApply.Add(EBufferedAction.VSync, delegate
