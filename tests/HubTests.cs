@@ -353,12 +353,19 @@ namespace Tests
             OpenSettings();
             Click("Rebind Dash");
             Assert.True(InputDevices.Rebinding);
-            InputDevices.SetMouseButton(1, true);
-            InputDevices.SetMouseButton(1, false);
+            InputDevices.PressControl("<Keyboard>/x");
+            InputDevices.ReleaseControl("<Keyboard>/x");
             Engine.Run(0.3f);
             var dash = BootScene.Input.FindAction("Player/Dash");
-            Assert.Equal("<Mouse>/rightButton", dash.bindings[0].effectivePath);
-            Assert.Contains("<Mouse>/rightButton", BootScene.Rebinds.CurrentValue);
+            Assert.Equal("<Keyboard>/x", dash.bindings[0].effectivePath);
+            Assert.Contains("<Keyboard>/x", BootScene.Rebinds.CurrentValue);
+            int dashes = 0;
+            Hero.Instance.HeroMovement.OnDashStarted += () => dashes++;
+            InputDevices.SetValue(BootScene.MoveAction, Vector2.right);
+            Engine.Step();
+            InputDevices.PressControl("<Keyboard>/x");
+            InputDevices.ReleaseControl("<Keyboard>/x");
+            Assert.Equal(1, dashes);
 
             Assert.True(GameDataTouchpoint.Instance.ShowDamageNumbers);
             Click("Damage numbers");

@@ -46,7 +46,8 @@ namespace UnityEngine.InputSystem
         /// <summary>Whether a control path ("&lt;Gamepad&gt;/buttonSouth", "/Keyboard/space", "*/leftButton") names this control.</summary>
         public static bool Matches(string expected, InputControl control) => Match(expected, control, false);
 
-        /// <summary>A device component "&lt;Layout&gt;" matches the device's layout or a base layout; a bare name matches its name or layouts.</summary>
+        /// <summary>A device component "&lt;Layout&gt;" matches the device's layout or a base layout; a bare name matches its name only.
+        /// With prefix, a path also matches the controls below it (a device path matches that device's controls).</summary>
         internal static bool Match(string expected, InputControl control, bool prefix)
         {
             if (string.IsNullOrEmpty(expected) || control == null) return false;
@@ -55,7 +56,7 @@ namespace UnityEngine.InputSystem
             string d = parts[0];
             bool layout = d.StartsWith("<") && d.EndsWith(">");
             if (layout) d = d.Substring(1, d.Length - 2);
-            bool devOk = d == "*" || dev.Layouts().Contains(d, StringComparer.OrdinalIgnoreCase)
+            bool devOk = d == "*" || layout && dev.Layouts().Contains(d, StringComparer.OrdinalIgnoreCase)
                          || !layout && string.Equals(d, dev.name, StringComparison.OrdinalIgnoreCase);
             if (!devOk) return false;
             var own = control is InputDevice ? Array.Empty<string>() : control.name.Split('/');

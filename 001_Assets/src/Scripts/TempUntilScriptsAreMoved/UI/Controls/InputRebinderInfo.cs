@@ -82,11 +82,11 @@ public class InputRebinderInfo : MonoBehaviour
         switch (_inputDistributor.CurrentControlScheme)
         {
             case EControlScheme.KeyboardAndMouse:
-                inputDevice = "Keyboard&Mouse";
+                inputDevice = "<Keyboard>";
                 _keyboardImage.sprite = _changingSprite;
                 break;
             case EControlScheme.Gamepad:
-                inputDevice = "Gamepad";
+                inputDevice = "<Gamepad>";
                 _gamepadImage.sprite = _changingSprite;
                 break;
         }
@@ -111,7 +111,7 @@ public class InputRebinderInfo : MonoBehaviour
 
         // If you're rebinding on WASD, you can also rebind the mouse
         if (_inputDistributor.CurrentControlScheme == EControlScheme.KeyboardAndMouse)
-            _rebindOperation.WithControlsHavingToMatchPath("Mouse");
+            _rebindOperation.WithControlsHavingToMatchPath("<Mouse>");
 
         _rebindOperation.OnPotentialMatch(CheckRebind);
         _rebindOperation.OnComplete(CompleteRebind);
