@@ -12,11 +12,11 @@ namespace Tests
         static bool Shows(string text) => UIInput.Look().Any(l => l.Contains(text));
         static UIWindow TopOf(ECanvasType canvas) => UICanvas.GetCanvasWindowStack(canvas)?.TopWindow;
 
-        /// <summary>From the hub, loads the tutorial scene and waits until its first pop-up is open and usable.</summary>
+        /// <summary>From the hub, enters the tutorial by its button and waits until the first pop-up is open and usable.</summary>
         static TutorialWindow InTutorial()
         {
             InHub();
-            SceneLoader.LoadScene(ESceneType.Tutorial);
+            Assert.True(UIInput.Click("Tutorial"));
             Assert.True(RunUntil(() => SceneLoader.SceneType == ESceneType.Tutorial && Ready(TopOf(ECanvasType.Main))), "the tutorial's first pop-up did not open");
             return Assert.IsType<TutorialWindow>(TopOf(ECanvasType.Main));
         }

@@ -132,6 +132,8 @@ namespace Host
             var menu = hud.Panel("Menu");
             OpenOnPress(menu.Button("Settings", "Settings"), windows.Settings);
             OpenOnPress(menu.Button("Credits", "Credits"), windows.Credits);
+            var tutorial = menu.Button("Tutorial", "Tutorial");     // the way into the tutorial scene, as the portal leads to the run
+            tutorial.OnPressed.AddPersistentListener(tutorial.gameObject.Add<LevelLoader>(("_targetScene", ESceneType.Tutorial)), "GoToLevel");
             menu.Button<UIButton>("Feedback", "Feedback").gameObject.Add<OpenFeedbackButton>();
             menu.Button<QuitButton>("Quit", "Quit");
 
