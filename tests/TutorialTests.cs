@@ -46,9 +46,10 @@ namespace Tests
             Assert.False(Shows("Dash with Space"));
         }
 
-        // Job 63: after the intro the dash objective counts the hero's dashes; done, it closes and the next section opens.
+        // Job 63: after the intro the dash objective counts the hero's dashes; done, it closes and the next section opens;
+        // the sections after it (kill, EXP and its level-up, survive) lead to the completion window and back to the hub.
         [Fact]
-        public void DashObjectiveCompletesAndNextSectionStarts()
+        public void ObjectivesRunThroughAndLeadBackToTheHub()
         {
             InTutorial();
             UIInput.Click("Next");
@@ -63,6 +64,21 @@ namespace Tests
             Dash();
             Assert.True(RunUntil(() => Shows("fire on the beat")), "the next section did not start: " + string.Join(" | ", UIInput.Look()));
             Assert.Null(TopOf(ECanvasType.Tutorial));
+
+            InputDevices.SetValue(Host.BootScene.MoveAction, Vector2.zero);
+            bool completed = false;
+            for (int i = 0; i < 90 && !(completed = UIInput.Click("Back to Hub")); i++)
+            {
+                if (Ready(Top) && Top is LevelUpWindow w)                           // the level-ups that the EXP brings: a card, then a slot
+                    _ = UIInput.Click(w.GetComponentsInChildren<LockInSkillButton>().FirstOrDefault(b => b.name.StartsWith("Slot") && b.Button.interactable)) || UIInput.Click("Card 1");
+                _ = UIInput.Click("Continue") || UIInput.Click("Next");
+                var exp = Shows("Collect EXP") ? Object.FindObjectsByType<ExpDrop>(FindObjectsSortMode.None)   // walks to the EXP it is to collect
+                    .OrderBy(e => Vector2.Distance(e.transform.position, Hero.Instance.transform.position)).First() : null;
+                InputDevices.SetValue(Host.BootScene.MoveAction, exp != null ? (Vector2)(exp.transform.position - Hero.Instance.transform.position).normalized : Vector2.zero);
+                Engine.Run(0.5f);
+            }
+            Assert.True(completed, "the tutorial did not complete: " + string.Join(" | ", UIInput.Look()));
+            InHub();
         }
     }
 }

@@ -135,7 +135,7 @@ namespace Host
                 Section(beatPopup, 1, Calls(tutorial, (null, "HighlightBeat", null)), Calls(tutorial, (null, "HideBeatHighlight", null), (null, "PreviewBeat", null), (null, "OpenNext", null))),
                 Section(killGoal, 1, Calls(tutorial, (spawner, "SpawnImmoblileEnemy", 4f)), Calls(tutorial, (null, "OpenNext", null))),
                 Section(expPopup, 1, Calls(tutorial, (null, "HighlightExp", null)), Calls(tutorial, (null, "HideExpHighlight", null), (null, "OpenNext", null))),
-                Section(expGoal, 1, Calls(tutorial, (spawner, "SpawnExp", 3f)), Calls(tutorial, (null, "OpenNext", null))),
+                Section(expGoal, 1, Calls(tutorial, (spawner, "SpawnExp", 3f)), Calls(tutorial, (null, "OpenNextOnResume", null))),   // after the level-up it brings
                 Section(survivePopup, 1, new UnityEvent(), Calls(tutorial, (null, "ActivateSpawner", null), (null, "OpenNext", null))),
                 Section(surviveGoal, 1, new UnityEvent(), Calls(tutorial, (null, "Complete", null))),
             };
