@@ -278,6 +278,7 @@ namespace Host
                 row.Label("Label", volume.name);
                 var slider = row.Add<Slider>(("m_MinValue", 0f), ("m_MaxValue", 100f), ("m_WholeNumbers", true));
                 row.Add<IntSliderSetting>(("_linkedSetting", volume), ("_slider", slider));
+                slider.onValueChanged.AddPersistentListener(row.Add<FMODSliderParameterUpdate>(("_parameterRef", volume.name)), "SetGlobalParameter");
             }
 
             var video = go.Panel("Video");
