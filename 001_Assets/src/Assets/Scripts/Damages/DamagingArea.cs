@@ -48,7 +48,7 @@ public class DamagingArea : Damage
             if (damageContext.DynamicStats != null)
             {
                 _damageData.PhysicalDamage = (damageContext.LinkedStats.GetBuffedStat(EWeaponStatType.Damage) + damageContext.DynamicStats.GetStat(EWeaponStatType.Damage)).GetAmount();
-                _hitInterval = new BeatSecondVariable((damageContext.LinkedStats.GetBuffedStat(EWeaponStatType.HitInterval) + damageContext.DynamicStats.GetStat(EWeaponStatType.HitInterval)).GetAmount());
+                _hitInterval = new BeatSecondVariable((damageContext.LinkedStats.GetBuffedStat(EWeaponStatType.HitInterval) + damageContext.DynamicStats.GetStat(EWeaponStatType.HitInterval)).GetAmount(), isInBeats: true);
                 _hitInterval = _hitInterval.GetOtherUnit();
             }
         }

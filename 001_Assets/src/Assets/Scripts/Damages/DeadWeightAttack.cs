@@ -87,7 +87,7 @@ public class DeadWeightAttack : AOE
         {
             if (damageContext.DynamicStats != null)
             {
-                _hitInterval = new BeatSecondVariable((damageContext.LinkedStats.GetBuffedStat(EWeaponStatType.HitInterval) + damageContext.DynamicStats.GetStat(EWeaponStatType.HitInterval)).GetAmount());
+                _hitInterval = new BeatSecondVariable((damageContext.LinkedStats.GetBuffedStat(EWeaponStatType.HitInterval) + damageContext.DynamicStats.GetStat(EWeaponStatType.HitInterval)).GetAmount(), isInBeats: true);
                 _hitInterval = _hitInterval.GetOtherUnit();
                 _projectileCount = Mathf.FloorToInt((damageContext.LinkedStats.GetBuffedStat(EWeaponStatType.ProjectileCount) + damageContext.DynamicStats.GetStat(EWeaponStatType.ProjectileCount)).GetAmount());
             }
