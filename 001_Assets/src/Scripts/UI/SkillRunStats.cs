@@ -21,8 +21,8 @@ public class SkillRunStats : MonoBehaviour
     {
         if (passiveType != EPlayerPassiveType.None)
         {
-            _damageKey = "PassiveDamage" + passiveType.ToString();
-            _timeKey = "PassiveTime" + passiveType.ToString();
+            _damageKey = "PassiveDamage" + ((int)passiveType).ToString();
+            _timeKey = "PassiveTime" + ((int)passiveType).ToString();
         }
 
         Initialize_Internal(name, rarity);
@@ -32,7 +32,7 @@ public class SkillRunStats : MonoBehaviour
     {
         if (statusType != EStatusType.None)
         {
-            _damageKey = "StatusDamage" + statusType.ToString();
+            _damageKey = "StatusDamage" + ((int)statusType).ToString();
         }
 
         Initialize_Internal(name, ERarity.Common, true);
@@ -42,8 +42,8 @@ public class SkillRunStats : MonoBehaviour
     {
         if (weaponType != EPlayerWeaponType.None)
         {
-            _damageKey = "WeaponDamage" + weaponType.ToString();
-            _timeKey = "WeaponTime" + weaponType.ToString();
+            _damageKey = "WeaponDamage" + ((int)weaponType).ToString();
+            _timeKey = "WeaponTime" + ((int)weaponType).ToString();
         }
 
         Initialize_Internal(name, rarity);
