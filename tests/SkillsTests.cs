@@ -47,11 +47,12 @@ namespace Tests
             return Assert.IsType<T>(Skills_.Passives.Last());
         }
 
-        /// <summary>A sturdy target on the enemies' layer, next to the hero; records the hits it takes (origin name, amount, crit).</summary>
-        static List<(string origin, float amount, bool crit)> TargetNextToHero(Vector2 offset)
+        /// <summary>Sturdy targets on the enemies' layer, next to the hero; records the hits they take (origin name, amount, crit).</summary>
+        static List<(string origin, float amount, bool crit)> TargetNextToHero(params Vector2[] offsets)
         {
             var hits = new List<(string, float, bool)>();
             using (Engine.BuildingScene())
+            foreach (var offset in offsets)
             {
                 var go = new GameObject("Target") { layer = Skills.EnemyLayer };
                 go.transform.position = Hero.Instance.transform.position + (Vector3)offset;
@@ -80,23 +81,45 @@ namespace Tests
             fired.Clear();
             Assert.True(RunUntil(() => fired.Count >= 1, 4));
             Assert.Equal(3, fired[0]);
+
+            // auto-aim: Player/AutoAim turns the setting on, then the main weapon's shots head for the nearest enemy
+            InputDevices.Press("Player/AutoAim");
+            Engine.Step();
+            InputDevices.Release("Player/AutoAim");
+            Assert.True(BootScene.AutoAim.CurrentValue, "Player/AutoAim did not turn auto-aim on");
+            EnemySpawner.Instance.SpawningEnabled = true;
+            Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count > 0, 10), "no enemy came");
+            Vector2 hero = Hero.Instance.transform.position, toEnemy = default, shot = default;
+            Skills_.MainWeapon.OnUse += (_, position, _) => // the shot leaves the hero on its way
+            {
+                toEnemy = (Vector2)EnemySpawner.Instance.SpawnedEnemies.OrderBy(e => ((Vector2)e.position - hero).sqrMagnitude).First().position - hero;
+                shot = position - hero;
+            };
+            Assert.True(RunUntil(() => shot != default, 2), "the main weapon did not fire");
+            Assert.True(Vector2.Angle(toEnemy, shot) < 10f, $"the shot went {shot}, the nearest enemy is at {toEnemy}");
         }
 
-        [Fact] // job 18
+        [Fact] // jobs 18, 27: every weapon fires; the areas, Dead Weight's tiles and Ice Queen's cone hurt the targets in them
         public void EveryAttackWeaponFiresItsPayload()
         {
             Run();
-            var hits = TargetNextToHero(new Vector2(1, 0));
+            var hits = TargetNextToHero(new Vector2(1, 0), new Vector2(-2, 2), new Vector2(-2, -2), new Vector2(2.5f, 2.5f), new Vector2(2.5f, -2.5f));
             var names = Skills.Weapons.Where(w => w.Value.heroWeapon.WeaponTags.HasFlag(EPlayerWeaponTags.Weapon)).Select(w => w.Key).ToList();
             var shot = new HashSet<string>();
-            for (int i = 0; i < names.Count; i++)
+            for (int first = 0; first < names.Count; first += PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT) // as many rounds as the grid needs
             {
-                var weapon = AddWeapon(names[i], i);
-                string name = names[i];
-                weapon.OnPostShoot += _ => shot.Add(name);
+                var round = names.Skip(first).Take(PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT).ToList();
+                for (int i = 0; i < round.Count; i++)
+                {
+                    var weapon = AddWeapon(round[i], i);
+                    string name = round[i];
+                    weapon.OnPostShoot += _ => shot.Add(name);
+                }
+                Assert.True(RunUntil(() => round.All(shot.Contains), 8), "silent: " + string.Join(", ", round.Except(shot)));
+                for (int i = 0; i < round.Count; i++) Skills_.RemoveWeapon(i);
             }
-            Assert.True(RunUntil(() => shot.Count == names.Count, 8), "silent: " + string.Join(", ", names.Except(shot)));
-            Assert.Contains(hits, h => h.origin.StartsWith("Thrash") && h.amount > 0);
+            foreach (var payload in new[] { "Thrash", "Unhallowed Ground", "Dead Weight Tile", "Ice Queen Cone" })
+                Assert.True(RunUntil(() => hits.Any(h => h.origin.StartsWith(payload) && h.amount > 0), 2), payload + " hurt no target");
         }
 
         [Fact] // job 19
@@ -115,6 +138,22 @@ namespace Tests
             Assert.True(RunUntil(() => beats >= 8, 8));
             Assert.True(shots >= 4, $"thrash fired {shots} times in 8 beats");
             Assert.True(paid > 0, "Bonded By Blood took no health");
+
+            AddWeapon("Heavy Crowns", 10); // column 3, next to Bonded By Blood: the main weapon's buff lives on its own beat only
+            var buffed = new HashSet<int>();
+            Skills_.MainWeapon.OnPreShoot += (_, changes) => { if (changes.ContainsStat(EWeaponStatType.Damage) && changes.GetStat(EWeaponStatType.Damage).GetAmount() > 0) buffed.Add(Skills_.WeaponIndex); };
+            beats = 0;
+            Assert.True(RunUntil(() => beats >= 8, 8));
+            Assert.Equal(new[] { 3 }, buffed);
+        }
+
+        [Fact] // jobs 37, 40, 42: whichever sin comes first, its first level-up offers its new skills (abilities and passives wait for a weapon)
+        public void EverySinOffersAWeaponAtTheFirstLevelUp()
+        {
+            InRun(); // no skill yet
+            var data = GameDataTouchpoint.Instance.GameData;
+            foreach (var sin in data.SinPool.Append(data.DevilPool))
+                Assert.True(Hero.Instance.HeroXPController.GetChoices(sin).Any(c => c is NewWeaponChoice w && sin.Weapons.Contains(w.Weapon)), sin.Sin + " offers no weapon");
         }
 
         [Fact] // job 20
@@ -195,6 +234,15 @@ namespace Tests
             Run();
             AddWeapon("Poison Tip", 0); // its projectiles carry a SpawnOnLifetimeEnded: a burst where they expire
             Assert.True(RunUntil(() => Object.FindObjectsOfType<AOE>().Any(a => a.name.StartsWith("Poison Burst") && a.gameObject.activeInHierarchy), 10), "no burst");
+        }
+
+        [Fact] // job 75: a skill's activation plays its pooled burst
+        public void ThrashPlaysItsBurstWhenItFires()
+        {
+            Run();
+            AddWeapon("Thrash", 0);
+            Assert.True(RunUntil(() => Object.FindObjectsOfType<VFXObject>().Any(v => v.name.StartsWith("Thrash Burst") && v.enabled && v.GetComponent<ParticleSystem>().isPlaying
+                && Vector2.Distance(v.transform.position, Hero.Instance.transform.position) < 0.5f), 4), "no burst at the hero");
         }
 
         [Fact] // rules: crits multiply the damage by the weapon's crit damage

@@ -106,14 +106,17 @@ namespace Tests
             Assert.True(RunUntil(() => Top == null, 3f), "the pause window stayed open");
         }
 
-        [Fact] // jobs 45, 5: Tab pauses and shows the run overview with the skills' run stats
+        [Fact] // jobs 45, 62, 5: Tab pauses and shows the run overview with the skills' run stats (the damage a weapon dealt)
         public void TabShowsTheRunOverview()
         {
             InSafeRun();
+            Hero.Instance.PlayerSkills.AddWeapon(Host.Skills.Weapons["Thrash"], true, 0, ERarity.Common); // as the level-up places it
+            Assert.True(RunUntil(() => GameDataTouchpoint.Instance.RunStats.GetFloat(StatisticsHelper.TOTAL_DAMAGE_KEY) > 0), "no damage recorded");
             Press("Global/Tab");
             Assert.True(RunUntil(() => Ready(Top) && Object.FindAnyObjectByType<SkillRunStats>() != null), "no overview");
             Assert.True(Paused);
             Assert.True(Shows("Run Overview"));
+            Assert.Matches(@"Thrash \| \d+ \| \d+ \| \d\d:\d\d", string.Join(" | ", UIInput.Look())); // its DPS, damage and time held
         }
 
         [Fact] // rule of job 5: no pause window over the level-up windows

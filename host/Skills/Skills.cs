@@ -31,6 +31,8 @@ namespace Host
         static readonly ERarity[] Rarities = { ERarity.Common, ERarity.Uncommon, ERarity.Rare, ERarity.Epic, ERarity.Mythic, ERarity.Legendary, ERarity.Demonic };
         static ESin _sin;
         static SinSCO _current;
+        /// <summary>The payloads made since the last skill was built: that skill's damage.</summary>
+        static readonly List<GameObject> _payloads = new();
 
         public static void Build(GameData gameData)
         {
@@ -108,7 +110,12 @@ namespace Host
                 (w, _) => w.Set("_sequenceType", EProjectileSequenceType.SingleTargetGiven).Set("_spawnType", EProjectileSpawnType.SpawnAtOffsetTargetingGiven).Set("_spawnOffset", 2f).Set("_parentToHero", true));
             Weapon<PlayerWeaponAura>("Thrash", EPlayerWeaponType.Thrash, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Melee | EPlayerWeaponTags.AOE,
                 Stats((W.Damage, 5), (W.Area, 2), (W.Lifetime, 0.5f), (W.Knockback, 3), (W.CritDamage, 2)),
-                Explosion<DamageAOEWithKnockback>("Thrash"));
+                Explosion<DamageAOEWithKnockback>("Thrash"), (w, go) =>
+                {
+                    var burst = VFX("Thrash Burst");
+                    go.Add<PlayFXOnSkillActivate>(("_onActivateVFX", burst));
+                    go.Add<LevelPoolUpdater>(("_poolObjectReferences", new List<PoolableObjectReference> { burst }));
+                });
             Ability<HealDependingOnBuffsApplied>("Bigger Portions", EPlayerWeaponType.BiggerPortions, EPlayerWeaponTags.Ability | EPlayerWeaponTags.Healing,
                 Stats((W.Healing, 1)), (a, go) => a.AddBuff(Buff<SubWeaponBuff>(go, EBuffType.Static, Around, (W.Area, 0.2f))));
             Passive<LimitlessHungerPassive>("Limitless Hunger", EPlayerPassiveType.LimitlessHunger, (p, _) => p.Set("_damageObject", Previewed<ModifiedPreviewedAOE>("Limitless Hunger Blast")));
@@ -118,13 +125,15 @@ namespace Host
 
         static void Wrath()
         {
-            var shard = Explosion<DamageAOEWithKnockback>("Dead Weight Tile");
+            // a tile previews for as long as DeadWeightAttack's _spawnedDamageLifeTime, then strikes
+            var shard = Previewed<PreviewedAOEForSetTime>("Dead Weight Tile", t => t.Set("_forcedLifeTime", new BeatSecondVariable(0.45f, false)));
             Weapon<PlayerWeaponMortar>("Dead Weight", EPlayerWeaponType.DeadWeight, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.AOE,
-                Stats((W.Damage, 10), (W.ProjectileCount, 1), (W.Area, 1.5f), (W.Lifetime, 2)),
+                Stats((W.Damage, 10), (W.ProjectileCount, 2), (W.Area, 1.5f), (W.Lifetime, 6), (W.HitInterval, 1)),
                 Explosion<DeadWeightAttack>("Dead Weight", p => p.Set("_damageToSpawn", shard)), (w, _) => w.Set("_spawnRange", 4f));
             Weapon<PlayerWeaponMortar>("Ice Queen", EPlayerWeaponType.IceQueen, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.AOE | EPlayerWeaponTags.Slow,
-                Stats((W.Damage, 8), (W.ProjectileCount, 1), (W.Area, 1), (W.Lifetime, 2), (W.StatusTypes, (int)EStatusType.Frozen), (W.StatusStacks, 1)),
-                Explosion<IceQueenAttack>("Ice Queen", p => p.Set("_coneAttack", Explosion<DamageAOEWithKnockback>("Ice Queen Cone"))), (w, _) => w.Set("_spawnRange", 4f));
+                Stats((W.Damage, 8), (W.ProjectileCount, 1), (W.Area, 1), (W.Lifetime, 3), (W.StatusTypes, (int)EStatusType.Frozen), (W.StatusStacks, 1)),
+                Explosion<IceQueenAttack>("Ice Queen", p => p.Set("_coneAttack", Payload<DamageWithKnockbackOnTriggerEnter>("Ice Queen Cone", c => c.Set("_ignoreLifeTime", true)))),
+                (w, _) => w.Set("_spawnRange", 4f)); // the cone lasts until its Ice Queen ends
             Passive<DeathGrowlPassive>("Death Growl", EPlayerPassiveType.DeathGrowl);
             Passive<StAngerPassive>("St. Anger", EPlayerPassiveType.StAnger, (p, _) => p.Set("_statsToTryBuff", new List<ECharacterStatType> { ECharacterStatType.Damage }).Set("_displayHeader", Term("St. Anger")));
             Passive<WreckingBallPassive>("Wrecking Ball", EPlayerPassiveType.WreckingBall, (p, _) => p.Set("_wreckingBallDamage", Projectile<ContinuousPushingProjectile>("Wrecking Ball", q => q.Set("_targetingType", EProjectileTargeting.StayAtPosition))));
@@ -133,6 +142,10 @@ namespace Host
 
         static void Greed()
         {
+            Weapon<PlayerProjectileWeapon>("Money Shot", EPlayerWeaponType.MoneyShot, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Ranged | EPlayerWeaponTags.Piercing,
+                Stats((W.Damage, 9), (W.ProjectileCount, 1), (W.ProjectileSpeed, 11), (W.Lifetime, 4), (W.Area, 0.4f), (W.ProjectilePierce, 3)),
+                Projectile<ShriningProjectile>("Money Shot", p => p.Set("_minAreaPercentage", 0.5f).Set("_minDamagePercentage", 0.5f)),
+                (w, _) => w.Set("_sequenceType", EProjectileSequenceType.MouseFan).Set("_spawnType", EProjectileSpawnType.PlayerPos));
             Ability<PaidPlayerActive>("Seeing Red", EPlayerWeaponType.SeeingRed, EPlayerWeaponTags.Ability | EPlayerWeaponTags.Buff, Stats(), (a, go) =>
             {
                 a.Set("_percentileCost", 0.1f).Set("_currenciesToPay", new List<ECurrencyType> { ECurrencyType.Currency });
@@ -167,6 +180,11 @@ namespace Host
 
         static void Pride()
         {
+            Weapon<PlayerProjectileWeapon>("Circle With Me", EPlayerWeaponType.CircleWithMe, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Ranged,
+                Stats((W.Damage, 7), (W.ProjectileCount, 1), (W.ProjectileSpeed, 10), (W.Lifetime, 4), (W.Area, 0.4f)),
+                Projectile<CircleWithMeProjectile>("Circle With Me", p => p.Set("_projectileToSpawn", Projectile<Projectile>("Circle With Me Shot"))
+                    .Set("_targetingType", EProjectileTargeting.RotateAroundPlayer).Set("_rotationEuler", 360f).Set("_offset", 1.5f)),
+                (w, _) => w.Set("_sequenceType", EProjectileSequenceType.SingleTargetGiven).Set("_spawnType", EProjectileSpawnType.SpawnAtOffsetTargetingGiven).Set("_spawnOffset", 1.5f).Set("_parentToHero", true));
             Ability<ForceFireWeaponsMinProjectileCount>("Bullet With Your Name", EPlayerWeaponType.BulletWithYourName, EPlayerWeaponTags.Ability | EPlayerWeaponTags.Multi, Stats(), (a, _) =>
                 a.Set("_weaponsTagsToActivate", EPlayerWeaponTags.Ranged).Set("_shootShape", new List<GridPos> { Pos(1, 0), Pos(1, 1), Pos(1, 2) }).Set("_minimalProjectileCount", 1)
                  .Set("_minimalProjectileHeader", Term("Minimal projectiles")).Set("_displayHeader", Term("Force fire"))
@@ -191,7 +209,8 @@ namespace Host
             });
             Ability<PlayerWeaponDynamicBuff>("Heavy Crowns", EPlayerWeaponType.HeavyCrowns, EPlayerWeaponTags.Ability | EPlayerWeaponTags.Buff, Stats(), (a, go) =>
             {
-                var counted = Buff<MainWeaponBuffApplicationCountBased>(go, EBuffType.Dynamic, null, (W.Damage, 1)).Set("_buffShape", Around);
+                var counted = Buff<MainWeaponBuffApplicationCountBased>(go, EBuffType.Dynamic, null, (W.Damage, 1)).Set("_buffShape", Around)
+                    .Set("_activationCondition", (MainWeaponBuff.BuffActivationEvent)a.MatchesGivenBeat);
                 a.AddBuff(counted);
                 go.Add<ImproveBuffsCollectionBased>(("_requiredTags", EPlayerWeaponTags.Weapon), ("_buffChanges", new Dictionary<W, BaseStatUpgrade> { [W.Damage] = new BaseStatUpgrade(1, 1) }));
                 a.AddBuff(Buff<TransferWeaponBuff>(go, EBuffType.Static, Around).Set("_statToSwapFrom", W.Knockback).Set("_statToSwapTo", W.Damage)
@@ -203,6 +222,9 @@ namespace Host
 
         static void Devil()
         {
+            Weapon<PlayerWeaponAura>("Inhuman Rampage", EPlayerWeaponType.InhumanRampage, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Melee | EPlayerWeaponTags.AOE,
+                Stats((W.Damage, 8), (W.Area, 2.5f), (W.Lifetime, 0.5f), (W.Knockback, 4), (W.CritDamage, 2)),
+                Explosion<DamageAOEWithKnockback>("Inhuman Rampage"));
             Ability<PlayerAbilityBondedByBlood>("Bonded By Blood", EPlayerWeaponType.BondedByBlood, EPlayerWeaponTags.Ability | EPlayerWeaponTags.Buff, Stats((W.Damage, 2), (W.Healing, 0)), (a, go) =>
                 a.AddBuff(Buff<SubWeaponBuff>(go, EBuffType.Static, Around, (W.Damage, 5))));
             Ability<PlayerWeaponDynamicBuff>("Free Hate", EPlayerWeaponType.FreeHate, EPlayerWeaponTags.Ability | EPlayerWeaponTags.Buff, Stats(), (a, go) =>
@@ -277,6 +299,7 @@ namespace Host
                     ("_skillName", Term(name)), ("_skillDescription", Term(name + " description")), ("_skillSprite", Make.Blank), ("_scaledSkillSprite", Make.Blank),
                     ("_statUpgrades", new List<IUpgradeStats>()), ("_buffAppliers", new List<IApplyBuffs>()));
                 fill?.Invoke(w, go);
+                Credit(("_weaponType", type));
             });
             var so = Make.Asset<WeaponSO>(name, s =>
             {
@@ -302,6 +325,7 @@ namespace Host
                 var upgrade = go.Add<PassiveStatUpgrades>(("_linkedPassive", p), ("_target", st), ("_displayHeader", Term("Upgrade")), ("_statUpgrades", Upgrades(W.Damage, 2)));
                 p.Set("_statUpgrades", new List<IUpgradeStats> { upgrade });
                 fill?.Invoke(p, go);
+                Credit(("_passiveType", type));
             });
             var so = Make.Asset<PassiveSco>(name, s =>
             {
@@ -311,6 +335,13 @@ namespace Host
             _current.Passives.Add(so);
             Passives[name] = so;
             return so;
+        }
+
+        /// <summary>The skill's payloads record the damage they deal as its own (UpdateDamageDone with its weapon or passive type).</summary>
+        static void Credit((string field, object value) type)
+        {
+            foreach (var payload in _payloads) payload.Add<UpdateDamageDone>(type);
+            _payloads.Clear();
         }
 
         /// <summary>A grid buff component on an ability prefab: its stat changes and the shape it covers.</summary>
@@ -338,6 +369,7 @@ namespace Host
                 var d = go.Add<T>(("_enemyLayer", (LayerMask)EnemyMask), ("_manuallyInitialized", mi));
                 fill?.Invoke(d);
             });
+            _payloads.Add(prefab);
             return Make.Poolable($"Skills/Payload/{name}", prefab, 10);
         }
 
@@ -351,8 +383,12 @@ namespace Host
         static PoolableObjectReference Explosion<T>(string name, Action<T> fill = null) where T : AOE => Payload(name, fill, radius: 0.5f);
 
         /// <summary>A telegraphed area: it grows its preview over its lifetime, then explodes.</summary>
-        static PoolableObjectReference Previewed<T>(string name) where T : PreviewedAOE =>
-            Payload<T>(name, a => a.Set("_previewArea", a.gameObject.Child("Preview").Add<SpriteRenderer>(("m_Sprite", Make.Blank)).gameObject));
+        static PoolableObjectReference Previewed<T>(string name, Action<T> fill = null) where T : PreviewedAOE =>
+            Payload<T>(name, a => { a.Set("_previewArea", a.gameObject.Child("Preview").Add<SpriteRenderer>(("m_Sprite", Make.Blank)).gameObject); fill?.Invoke(a); });
+
+        /// <summary>A pooled particle effect that plays once and goes back to its pool.</summary>
+        static PoolableObjectReference VFX(string name) => Make.Poolable($"Skills/VFX/{name}", Make.Prefab(name, go => go.Add<VFXObject>().gameObject
+            .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(0.5f, false)))), 4);
 
         // ---------------------------------------------------------------- data
 
