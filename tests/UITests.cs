@@ -1,5 +1,6 @@
 // The run's windows and HUD as the host builds them, driven through inputs, clicks and the game's console commands.
 using System.Linq;
+using System.Text.RegularExpressions;
 using Peldedex.UI;
 using StandIn;
 using UnityEngine;
@@ -106,7 +107,7 @@ namespace Tests
             Assert.True(RunUntil(() => Top == null, 3f), "the pause window stayed open");
         }
 
-        [Fact] // jobs 45, 62, 5: Tab pauses and shows the run overview with the skills' run stats (the damage a weapon dealt)
+        [Fact] // jobs 45, 62, 5: Tab pauses and shows the run overview with the skills' run stats (the damage a weapon dealt); so does the run's end
         public void TabShowsTheRunOverview()
         {
             InSafeRun();
@@ -117,6 +118,13 @@ namespace Tests
             Assert.True(Paused);
             Assert.True(Shows("Run Overview"));
             Assert.Matches(@"Thrash \| \d+ \| \d+ \| \d\d:\d\d", string.Join(" | ", UIInput.Look())); // its DPS, damage and time held
+
+            Assert.True(UIInput.Click("Resume")); // and the run-end window, after the run
+            Cheats.DamagePlayer(100000f);
+            Assert.True(RunUntil(() => Shows("[Run Stats]"), 15f), "the game-over buttons never came");
+            Assert.True(UIInput.Click("Run Stats"));
+            Assert.True(RunUntil(() => Top is RunEndStatsWindow && Regex.IsMatch(string.Join(" | ", UIInput.Look()), @"Thrash \| \d+ \| \d+ \| \d\d:\d\d")),
+                "the run-end stats show no damage for Thrash: " + string.Join(" | ", UIInput.Look()));
         }
 
         [Fact] // rule of job 5: no pause window over the level-up windows

@@ -281,6 +281,7 @@ namespace Host
              .Set("_metaBassEarned", meta.UiText("Bass")).Set("_metaScreamEarned", meta.UiText("Scream"))
              .Set("_metaRhythmEarned", meta.UiText("Rhythm")).Set("_metaShreddingEarned", meta.UiText("Shredding"))
              .Set("_difficultyText", Row("Difficulty", "UI/RunEnd/Difficulty")).Set("_interactablesUsedText", Row("Interactables", "UI/RunEnd/Interactables"));
+            go.Add<SkillsRunStats>(("_parent", go.UiRect("Skills").transform), ("_displayPrefab", new UnityEngine.AddressableAssets.AssetReferenceGameObject(SkillRunStats)));
             var hub = go.UiButton("Back to Hub", "UI/GameOver/Hub");
             hub.OnPressed.AddPersistentListener(hub.gameObject.Add<LevelLoader>(("_targetScene", ESceneType.HUB)), "GoToLevel");
         });
