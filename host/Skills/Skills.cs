@@ -106,7 +106,7 @@ namespace Host
                 (w, _) => w.Set("_sequenceType", EProjectileSequenceType.MouseFan).Set("_spawnType", EProjectileSpawnType.PlayerPos).Set("_spawnOffset", 1f));
             Weapon<PlayerProjectileWeapon>("Ball N Chain", EPlayerWeaponType.BallNChain, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Melee,
                 Stats((W.Damage, 8), (W.ProjectileCount, 1), (W.ProjectileSpeed, 0), (W.Lifetime, 4), (W.Area, 0.5f), (W.Knockback, 2)),
-                Projectile<CircleWithMeProjectile>("Ball N Chain", p => p.Set("_projectileToSpawn", crumb).Set("_targetingType", EProjectileTargeting.RotateAroundPlayer).Set("_rotationEuler", 720f).Set("_offset", 2f)),
+                Projectile<CircleWithMeProjectile>("Ball N Chain", p => p.Set("_projectileToSpawn", Projectile<Projectile>("Ball N Chain Crumb")).Set("_targetingType", EProjectileTargeting.RotateAroundPlayer).Set("_rotationEuler", 720f).Set("_offset", 2f)),
                 (w, _) => w.Set("_sequenceType", EProjectileSequenceType.SingleTargetGiven).Set("_spawnType", EProjectileSpawnType.SpawnAtOffsetTargetingGiven).Set("_spawnOffset", 2f).Set("_parentToHero", true));
             Weapon<PlayerWeaponAura>("Thrash", EPlayerWeaponType.Thrash, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Melee | EPlayerWeaponTags.AOE,
                 Stats((W.Damage, 5), (W.Area, 2), (W.Lifetime, 0.5f), (W.Knockback, 3), (W.CritDamage, 2)),
@@ -125,15 +125,16 @@ namespace Host
 
         static void Wrath()
         {
-            // a tile previews for as long as DeadWeightAttack's _spawnedDamageLifeTime, then strikes
+            // a tile previews for DeadWeightAttack's _spawnedDamageLifeTime, then strikes; the attack spawns them every HitInterval until
+            // its lifetime, less the pre-explosion offset, runs out
             var shard = Previewed<PreviewedAOEForSetTime>("Dead Weight Tile", t => t.Set("_forcedLifeTime", new BeatSecondVariable(0.45f, false)));
             Weapon<PlayerWeaponMortar>("Dead Weight", EPlayerWeaponType.DeadWeight, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.AOE,
                 Stats((W.Damage, 10), (W.ProjectileCount, 2), (W.Area, 1.5f), (W.Lifetime, 6), (W.HitInterval, 1)),
                 Explosion<DeadWeightAttack>("Dead Weight", p => p.Set("_damageToSpawn", shard)), (w, _) => w.Set("_spawnRange", 4f));
+            // the cone hurts what it touches until its IceQueenAttack ends it; 3 beats leave the breath one beat between wind-up and burst
             Weapon<PlayerWeaponMortar>("Ice Queen", EPlayerWeaponType.IceQueen, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.AOE | EPlayerWeaponTags.Slow,
                 Stats((W.Damage, 8), (W.ProjectileCount, 1), (W.Area, 1), (W.Lifetime, 3), (W.StatusTypes, (int)EStatusType.Frozen), (W.StatusStacks, 1)),
-                Explosion<IceQueenAttack>("Ice Queen", p => p.Set("_coneAttack", Payload<DamageWithKnockbackOnTriggerEnter>("Ice Queen Cone", c => c.Set("_ignoreLifeTime", true)))),
-                (w, _) => w.Set("_spawnRange", 4f)); // the cone lasts until its Ice Queen ends
+                Explosion<IceQueenAttack>("Ice Queen", p => p.Set("_coneAttack", Payload<DamageWithKnockbackOnTriggerEnter>("Ice Queen Cone", c => c.Set("_ignoreLifeTime", true)))), (w, _) => w.Set("_spawnRange", 4f));
             Passive<DeathGrowlPassive>("Death Growl", EPlayerPassiveType.DeathGrowl);
             Passive<StAngerPassive>("St. Anger", EPlayerPassiveType.StAnger, (p, _) => p.Set("_statsToTryBuff", new List<ECharacterStatType> { ECharacterStatType.Damage }).Set("_displayHeader", Term("St. Anger")));
             Passive<WreckingBallPassive>("Wrecking Ball", EPlayerPassiveType.WreckingBall, (p, _) => p.Set("_wreckingBallDamage", Projectile<ContinuousPushingProjectile>("Wrecking Ball", q => q.Set("_targetingType", EProjectileTargeting.StayAtPosition))));
