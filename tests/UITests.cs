@@ -112,12 +112,12 @@ namespace Tests
         {
             InSafeRun();
             Hero.Instance.PlayerSkills.AddWeapon(Host.Skills.Weapons["Thrash"], true, 0, ERarity.Common); // as the level-up places it
-            Assert.True(RunUntil(() => GameDataTouchpoint.Instance.RunStats.GetFloat(StatisticsHelper.TOTAL_DAMAGE_KEY) > 0), "no damage recorded");
+            Assert.True(RunUntil(() => GameDataTouchpoint.Instance.RunStats.TryGetFloat("WeaponDamage" + (int)EPlayerWeaponType.Thrash, out _)), "no damage recorded for Thrash");
             Press("Global/Tab");
             Assert.True(RunUntil(() => Ready(Top) && Object.FindAnyObjectByType<SkillRunStats>() != null), "no overview");
             Assert.True(Paused);
             Assert.True(Shows("Run Overview"));
-            Assert.Matches(@"Thrash \| \d+ \| \d+ \| \d\d:\d\d", string.Join(" | ", UIInput.Look())); // its DPS, damage and time held
+            Assert.Matches(@"Pulse \| \d+ \| \d+ \| \d\d:\d\d .*Thrash \| \d+ \| \d+ \| \d\d:\d\d", string.Join(" | ", UIInput.Look())); // their DPS, damage and time held
 
             Assert.True(UIInput.Click("Resume")); // and the run-end window, after the run
             Cheats.DamagePlayer(100000f);

@@ -168,6 +168,7 @@ namespace Host
                 var init = go.Add<ManuallyInitialized>();
                 go.Add<Projectile>(("_enemyLayer", PlayerLayers.EnemyMask), ("_manuallyInitialized", init),
                     ("_targetingType", EProjectileTargeting.MoveInTargetDirection), ("_faceMoveDirection", true));
+                go.Add<UpdateDamageDone>(("_weaponType", EPlayerWeaponType.Guitar));
             });
             var payload = Make.Poolable("Player/Projectile/Pulse", projectile, 20);
             _playerPools = new List<PoolableObjectReference> { payload };
