@@ -28,9 +28,9 @@ namespace Host
         public static void Build()
         {
             Physics2D.gravity = Vector2.zero;
+            MakeSettings();
             Scenes.Register();
             RegisterMusic();
-            MakeSettings();
             using (Engine.BuildingScene())
             {
                 var root = new GameObject("Boot");
