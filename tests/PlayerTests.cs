@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Tests
 {
-    // The player: spawn and swap (job 3), input to the hero (job 9), health, damage and death (job 12), animation
-    // (job 15), character and weapon stats (job 16), the dash's effect (job 75).
+    // The player: spawn and swap (job 3), input to the hero (job 9), the aim arrow (job 11), health, damage and death
+    // (job 12), animation (job 15), character and weapon stats (job 16), the dash's effect (job 75).
     public class PlayerTests : Session
     {
         static Hero Hero => Hero.Instance;
@@ -61,6 +61,33 @@ namespace Tests
             InputDevices.SetValue(Host.BootScene.MoveAction, Vector2.zero);
             Engine.Run(1f);
             Assert.Equal(MovementState.Idle, Hero.HeroMovement.MoveState);
+        }
+
+        // Job 11: with auto-aim off, the aim arrow shows for a gamepad (along the stick's aim) and, by setting, for the
+        // mouse too, turned toward the cursor; auto-aim hides it.
+        [Fact]
+        public void AimArrowFollowsTheAimAndTheDevice()
+        {
+            InRun();
+            Engine.Step();                                         // the inputs come on after the loading
+            var arrow = Hero.GetComponentInChildren<WeaponDirectionIndicator>();
+            var pointer = arrow.transform.Find("Pointer").gameObject;
+            Host.BootScene.AutoAim.CurrentValue = false;
+            Assert.False(pointer.activeSelf);                      // the mouse aims with the cursor
+            InputDevices.Use(DeviceKind.Gamepad);
+            InputDevices.SetValue("Player/Point", new Vector2(0, -1));
+            Engine.Run(0.5f);
+            Assert.True(pointer.activeSelf);
+            Assert.True(Vector3.Distance(Vector3.down, arrow.transform.up) < 0.01f, "not along the stick: " + arrow.transform.up);
+
+            InputDevices.Use(DeviceKind.KeyboardMouse);
+            Host.Scenes.ShowAimIndicator.CurrentValue = true;
+            InputDevices.SetValue("Player/Point", (Vector2)MainCamera.Instance.Camera.WorldToScreenPoint(Hero.transform.position + new Vector3(3, 0, 0)));
+            Engine.Step();
+            Assert.True(pointer.activeSelf);
+            Assert.True(Vector3.Distance(Vector3.right, arrow.transform.up) < 0.01f, "not toward the cursor: " + arrow.transform.up);
+            Host.BootScene.AutoAim.CurrentValue = true;
+            Assert.False(pointer.activeSelf);
         }
 
         // Job 75: a dash plays the hero's pooled burst on its visual; the burst goes back to its pool when its time is up.

@@ -32,11 +32,14 @@ namespace Host
         static List<PoolableObjectReference> _playerPools;
         /// <summary>The burst a dash leaves behind (a pooled particle effect).</summary>
         static PoolableObjectReference _dashVFX;
+        /// <summary>The setting that shows the aim arrow with the mouse too (off: only a gamepad aiming by hand shows it).</summary>
+        public static Peldedex.UserSettings.BoolScriptableEvent ShowAimIndicator { get; private set; }
 
         static partial void MakePlayerAssets(ref PlayerCharacterList characters, ref GameData gameData)
         {
             PlayerLayers.Name();
             AddPlayerTerms();
+            ShowAimIndicator = Make.Asset<Peldedex.UserSettings.BoolScriptableEvent>("ShowAimIndicator", s => s.Set("_defaultValue", false));
             PlayerMainWeapon = MakePlayerMainWeapon();
             _dashVFX = Make.Poolable("Player/VFX/Dash", Make.Prefab("DashBurst", go => go.Add<VFXObject>().gameObject
                 .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(0.5f, false)))), 4);
@@ -145,6 +148,15 @@ namespace Host
                 trail.Add<ParticleSystem>();
                 trail.Add<ParticleRotationSync>();
                 hero.Add<PlayFXOnDashStart>(("_onActivateVFX", _dashVFX), ("_linkedScaleAndPosition", visual.transform), ("_parentToLinkedTransform", true));
+
+                // the aim arrow turns about the hero toward the aim (the cursor, or the stick on a gamepad)
+                var aim = hero.Child("AimIndicator");
+                var pointer = aim.Child("Pointer");
+                pointer.transform.localPosition = new Vector3(0, 1.2f, 0);
+                pointer.Add<SpriteRenderer>(("m_Sprite", Make.Blank));
+                pointer.SetActive(false);
+                aim.Add<WeaponDirectionIndicator>(("_pointer", pointer), ("_showAlwaysEvent", (Peldedex.UserSettings.SettingsScriptableEvent<bool>)ShowAimIndicator),
+                    ("_autoAimEvent", (Peldedex.UserSettings.SettingsScriptableEvent<bool>)BootScene.AutoAim));
 
                 var death = sprite.Child("DeathAnimation");
                 death.SetActive(false);
