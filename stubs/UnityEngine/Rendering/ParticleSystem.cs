@@ -50,6 +50,8 @@ namespace UnityEngine
         [NonSerialized] readonly List<float> _lives = new List<float>();
         [NonSerialized] bool _playing, _emitting, _paused;
         [NonSerialized] float _time, _toEmit;
+        // a particle system draws from its own seed, not from UnityEngine.Random
+        [NonSerialized] readonly System.Random _random = new System.Random(0);
 
         static readonly HashSet<ParticleSystem> _all = new HashSet<ParticleSystem>();
         static ParticleSystem()
@@ -89,7 +91,7 @@ namespace UnityEngine
         public void Emit(int count)
         {
             for (int i = 0; i < count && _lives.Count < m_MaxParticles; i++)
-                _lives.Add(UnityEngine.Random.Range(m_StartLifetime.constantMin, m_StartLifetime.constantMax));
+                _lives.Add(m_StartLifetime.constantMin + (float)_random.NextDouble() * (m_StartLifetime.constantMax - m_StartLifetime.constantMin));
         }
 
         void Tick()
