@@ -1,3 +1,4 @@
+using System.Linq;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -107,6 +108,43 @@ namespace Tests
             Assert.False(burst.enabled);
             Assert.False(burst.GetComponent<ParticleSystem>().isPlaying);
             Assert.Null(burst.transform.parent);
+        }
+
+        // Job 75: the event effects play on their events: the hero's note flashes as it leaves and sparks where it hits;
+        // an enemy puffs as it goes; a construction glows until used and bursts when used; a kamikaze's blast smokes and
+        // shows its scorch mark a beat later, and its embers fly as it ends.
+        [Fact]
+        public void EventEffectsPlayOnTheirEvents()
+        {
+            InRun();
+            Cheats.SetInvincible(true);
+            // an effect plays from when its pool hands it out until it goes back
+            bool Plays(string name, Vector3? at = null) => Object.FindObjectsByType<VFXObject>(FindObjectsSortMode.None).Any(v =>
+                v.enabled && v.name.StartsWith(name) && (at == null || Vector2.Distance(v.transform.position, at.Value) < 1f));
+
+            Assert.True(RunUntil(() => Plays("PulseFlash", Hero.transform.position), 2f), "no flash as a note left");
+            Assert.True(RunUntil(() => Plays("PulseSpark"), 10f), "no spark where a note hit");    // auto-aim shoots the nearest enemy
+            Assert.True(RunUntil(() => Plays("EnemyPuff"), 2f), "no puff as the killed enemy went");
+            ThroughLevelUps();
+
+            var altar = Object.FindObjectsByType<InteractableConstruction>(FindObjectsSortMode.None).First(c => c.transform.parent != null && c.GetComponent<InstantBuffOnInteract>());
+            Assert.True(Plays("ConstructionGlow", altar.transform.position), "the unused altar does not glow");
+            Hero.transform.position = altar.transform.position;
+            Engine.Step();
+            InputDevices.Press("Player/Interact");
+            Engine.Step();
+            Assert.True(Plays("ConstructionBurst", altar.transform.position), "no burst as the altar was used");
+
+            ManuallyInitialized blast = null;                      // as a kamikaze explodes
+            PooledObjects.Instance.AcquireObject(Host.World.EnemyBlast, new DamageContext(Hero.gameObject, new Vector2(3, 3), Quaternion.identity, null,
+                Hero.PlayerSkills.MainWeapon.GetComponent<InitialStats>()), b => blast = b);
+            Assert.True(RunUntil(() => blast != null, 1f));
+            var at = blast.transform.position;
+            var scorch = blast.transform.Find("Scorch").GetComponent<SpriteRenderer>();
+            Assert.False(Plays("BlastSmoke", at) || scorch.enabled);
+            Assert.True(RunUntil(() => Plays("BlastSmoke", at), 1f), "no smoke a beat after the blast");
+            Assert.True(scorch.enabled && scorch.sprite != null, "no scorch mark");
+            Assert.True(RunUntil(() => Plays("BlastEmbers", at), 3f), "no embers as the blast ended");
         }
 
         // Job 15: the sprite animates at the music's tempo, faces the way it walks and takes the attack pose on fire.

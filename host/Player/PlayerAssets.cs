@@ -1,6 +1,7 @@
 // The player's assets, as the editor holds them: the hero prefabs (one per playable character) with their stats,
-// health, movement, skills, XP controller, pickup collector, animation and dash burst, the starting main weapon and
-// its pooled projectile, the character list that PlayerSpawner spawns from, and the GameData asset of the run.
+// health, movement, skills, XP controller, pickup collector, animation, aim arrow and dash burst, the starting main
+// weapon and its pooled projectile (with its flash and spark), the character list that PlayerSpawner spawns
+// from, and the GameData asset of the run.
 using System.Collections.Generic;
 using I2.Loc;
 using StandIn;
@@ -28,7 +29,7 @@ namespace Host
     {
         /// <summary>The starting main weapon of every character (a beat-fired projectile toward the cursor).</summary>
         public static WeaponSO PlayerMainWeapon { get; private set; }
-        /// <summary>The pools the hero brings with it (its main weapon's payload, its dash burst), pregenerated when it spawns.</summary>
+        /// <summary>The pools the hero brings with it (its main weapon's payload and effects, its dash burst), pregenerated when it spawns.</summary>
         static List<PoolableObjectReference> _playerPools;
         /// <summary>The burst a dash leaves behind (a pooled particle effect).</summary>
         static PoolableObjectReference _dashVFX;
@@ -41,8 +42,7 @@ namespace Host
             AddPlayerTerms();
             ShowAimIndicator = Make.Asset<Peldedex.UserSettings.BoolScriptableEvent>("ShowAimIndicator", s => s.Set("_defaultValue", false));
             PlayerMainWeapon = MakePlayerMainWeapon();
-            _dashVFX = Make.Poolable("Player/VFX/Dash", Make.Prefab("DashBurst", go => go.Add<VFXObject>().gameObject
-                .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(0.5f, false)))), 4);
+            _dashVFX = PooledVFX("Player/VFX/DashBurst", 0.5f);
             _playerPools.Add(_dashVFX);
 
             var falco = MakeHero("Falco", "Player/Character/Falco", new Dictionary<ECharacterStatType, float>
@@ -66,6 +66,11 @@ namespace Host
 
             gameData = Make.Asset<GameData>("GameData", MakeGameData);
         }
+
+        /// <summary>A pooled particle effect with blank art, back in its pool after its seconds (a looping one stays until stopped).</summary>
+        public static PoolableObjectReference PooledVFX(string key, float seconds, bool loops = false, int poolSize = 4) =>
+            Make.Poolable(key, Make.Prefab(key.Substring(key.LastIndexOf('/') + 1), go => go.Add<VFXObject>(("_loops", loops)).gameObject
+                .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(seconds, false)))), poolSize);
 
         static CharacterSelection Character(string name, AssetReference prefab) => new CharacterSelection
         {
@@ -172,6 +177,9 @@ namespace Host
         /// <summary>The starting main weapon: a projectile toward the cursor on every beat.</summary>
         static WeaponSO MakePlayerMainWeapon()
         {
+            // the note flashes as it leaves and sparks where it hits
+            var flash = PooledVFX("Player/VFX/PulseFlash", 0.25f, poolSize: 8);
+            var spark = PooledVFX("Player/VFX/PulseSpark", 0.25f, poolSize: 8);
             var projectile = Make.Prefab("PulseProjectile", go =>
             {
                 go.Add<Rigidbody2D>(("gravityScale", 0f), ("bodyType", RigidbodyType2D.Kinematic));
@@ -180,9 +188,11 @@ namespace Host
                 var init = go.Add<ManuallyInitialized>();
                 go.Add<Projectile>(("_enemyLayer", PlayerLayers.EnemyMask), ("_manuallyInitialized", init),
                     ("_targetingType", EProjectileTargeting.MoveInTargetDirection), ("_faceMoveDirection", true));
+                go.Add<PlayFXOnSpawn>(("_onActivateVFX", flash), ("_linkedScaleAndPosition", go.transform));
+                go.Add<PlayFXOnHit>(("_onActivateVFX", spark));
             });
             var payload = Make.Poolable("Player/Projectile/Pulse", projectile, 20);
-            _playerPools = new List<PoolableObjectReference> { payload };
+            _playerPools = new List<PoolableObjectReference> { payload, flash, spark };
 
             var weapon = Make.Prefab("Pulse", go =>
             {

@@ -32,6 +32,9 @@ namespace Host
         public static List<StatusEffectSco> Statuses { get; private set; }
         public static PoolableObjectReference Chunk, Breakable, MultiBreakable;
         public static PoolableObjectReference Shrine, Altar, HealConstruction, MagnetConstruction, EnemyShot, EnemyBlast;
+        /// <summary>The event effects of the world's objects (job 75): an enemy's puff as it goes, a construction's glow
+        /// until it is used and its burst when it is, the smoke of a kamikaze's blast and its embers as it ends.</summary>
+        public static PoolableObjectReference EnemyPuff, ConstructionGlow, ConstructionBurst, BlastSmoke, BlastEmbers;
         public static List<EnemySpawnPeriod> Waves { get; private set; }
 
         /// <summary>Serialized plain data (the game's classes without default constructors), as the inspector holds it.</summary>
@@ -60,12 +63,24 @@ namespace Host
         {
             if (Enemies != null && StandIn.AddressableCatalog.Contains("World/Chunk/Meadow")) return;
             WorldLayers.Name();
+            MakeVFX();
             MakeStatuses();
             MakeDrops();
             MakeEnemies();
             MakeChunks();
             MakeWaves();
         }
+
+        #region Event VFX (job 75)
+        static void MakeVFX()
+        {
+            EnemyPuff = Scenes.PooledVFX("World/VFX/EnemyPuff", 0.5f, poolSize: 16);
+            ConstructionGlow = Scenes.PooledVFX("World/VFX/ConstructionGlow", 1f, loops: true, poolSize: 20);
+            ConstructionBurst = Scenes.PooledVFX("World/VFX/ConstructionBurst", 0.5f);
+            BlastSmoke = Scenes.PooledVFX("World/VFX/BlastSmoke", 0.5f);
+            BlastEmbers = Scenes.PooledVFX("World/VFX/BlastEmbers", 0.5f);
+        }
+        #endregion
 
         #region Statuses (job 26)
         static void MakeStatuses()
@@ -146,6 +161,7 @@ namespace Host
                 var health = go.Add<EnemyHealth>(("_linkedStats", stats), ("_movement", movement), ("_renderers", new List<SpriteRenderer> { sprite }), ("_linkedParent", go.transform));
                 go.Add<SpawnIntDropOnDeath>(("_data", IntDrop(EDropType.EXP, 1, 1)));
                 go.Add<UpdateKillStatOnDeath>(("_enemyType", kind));
+                go.Add<PlayFXOnSoftDestroy>(("_onActivateVFX", EnemyPuff), ("_linkedScaleAndPosition", go.transform));
                 var contact = go.Child("Contact");
                 contact.layer = WorldLayers.Enemy;
                 contact.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 0.6f));
@@ -179,8 +195,14 @@ namespace Host
             });
             EnemyShot = Host.Make.Poolable("World/Enemy/Shot", Shot("EnemyShot", go => go.Add<Projectile>(("_enemyLayer", (LayerMask)WorldLayers.Mask(WorldLayers.Player)),
                 ("_manuallyInitialized", go.GetComponent<ManuallyInitialized>()), ("_targetingType", EProjectileTargeting.MoveInTargetDirection))), 20);
-            EnemyBlast = Host.Make.Poolable("World/Enemy/Blast", Shot("EnemyBlast", go => go.Add<DamagingArea>(("_enemyLayer", (LayerMask)WorldLayers.Mask(WorldLayers.Player)),
-                ("_manuallyInitialized", go.GetComponent<ManuallyInitialized>()))), 10);
+            EnemyBlast = Host.Make.Poolable("World/Enemy/Blast", Shot("EnemyBlast", go =>
+            {
+                go.Add<DamagingArea>(("_enemyLayer", (LayerMask)WorldLayers.Mask(WorldLayers.Player)), ("_manuallyInitialized", go.GetComponent<ManuallyInitialized>()));
+                // a beat after the blast its smoke rises and its scorch mark shows; embers fly as it ends
+                go.Add<PlayFXOnDamageLifetimeElapsed>(("_onActivateVFX", BlastEmbers), ("_linkedScaleAndPosition", go.transform));
+                go.Add<PlayFXAfterTime>(("_onActivateVFX", BlastSmoke), ("_linkedScaleAndPosition", go.transform), ("_activationDelay", new BeatSecondVariable(1f, true)));
+                go.Add<ShowSpriteAfterTime>(("_renderer", go.Child("Scorch").Add<SpriteRenderer>()), ("_sprite", Host.Make.Blank), ("_activationDelay", new BeatSecondVariable(1f, true)));
+            }), 10);
 
             Enemies = new Dictionary<string, PoolableObjectReference>();
             void Add(string name, GameObject prefab) => Enemies[name] = Host.Make.Poolable("World/Enemy/" + name, prefab, 8);
@@ -287,6 +309,8 @@ namespace Host
                 ("_interactionCollider", range.Add<EventCollider>(("_interactingLayers", mask))),
                 ("_descriptionCollider", display.Add<EventCollider>(("_interactingLayers", mask))),
                 ("_textOnOwnedCanvas", text));
+            go.Add<PlayFXOnSpawnInteractable>(("_onActivateVFX", ConstructionGlow), ("_linkedScaleAndPosition", go.transform));
+            go.Add<PlayFxOnInteract>(("_onActivateVFX", ConstructionBurst), ("_linkedScaleAndPosition", go.transform));
             effect(go);
         });
 
@@ -376,6 +400,7 @@ namespace Host
             var pools = new List<PoolableObjectReference>(World.Enemies.Values);
             pools.AddRange(World.Drops.Values);
             pools.AddRange(new[] { World.Chunk, World.Breakable, World.MultiBreakable, World.EnemyShot, World.Shrine, World.Altar, World.HealConstruction, World.MagnetConstruction });
+            pools.AddRange(new[] { World.EnemyPuff, World.ConstructionGlow, World.ConstructionBurst, World.BlastSmoke, World.BlastEmbers });
             root.Child("LevelPools").Add<LevelPoolUpdater>(("_poolObjectReferences", pools));
             root.Child("Chunks").Add<ChunkManager>(("_chunkReferences", new List<PoolableObjectReference> { World.Chunk }),
                 ("_constructions", new List<PoolableObjectReference> { World.HealConstruction, World.MagnetConstruction }),
