@@ -147,6 +147,22 @@ namespace Tests
             Assert.True(RunUntil(() => Plays("BlastEmbers", at), 3f), "no embers as the blast ended");
         }
 
+        // Jobs 49, 58, 62: the hero carries the merchant's character upgrade ("Tough skin" bought: more health), the FMOD
+        // listener's slot (the listener follows him) and his stat tracker (the run keeps his stats' peaks).
+        [Fact]
+        public void HeroCarriesShopUpgradeListenerAndStatPeaks()
+        {
+            InHub();
+            Peldedex.SaveData.SetInt("UnlockCharacterStat1", 1);
+            InRun();
+            Assert.Equal(120f, Hero.HeroHealth.MaxHealth);
+            Hero.transform.position = new Vector3(4, 2, 0);
+            Engine.Step();
+            Assert.Equal(Hero.transform.position, FMODMainListener.Instance.transform.position);
+            Hero.PlayerStats.UpdateStaticStatBuff(ECharacterStatType.Luck, Add(50f));
+            Assert.Equal(150f, GameDataTouchpoint.Instance.RunStats.GetFloat("PlayerStat" + (int)ECharacterStatType.Luck));
+        }
+
         // Job 15: the sprite animates at the music's tempo, faces the way it walks and takes the attack pose on fire.
         [Fact]
         public void AnimationFollowsTempoAndMovement()

@@ -123,6 +123,12 @@ namespace Host
                 hero.Add<UpdateCharacterStats>();
                 hero.Add<LevelPoolUpdater>(("_poolObjectReferences", new List<PoolableObjectReference>(_playerPools)));
                 hero.Add<Hero>(("_characterName", new LocalizedString(key)));
+                // the run keeps his stat peaks, the merchant's character upgrade (tier 1, bit 0: "Tough skin") raises his
+                // health, and the FMOD listener follows him
+                hero.Add<BasestatStattracker>();
+                hero.Add<StatModificationsForShopUpgrades>(("_merchantTier", EMerchantTier.Tier1), ("_statModifications", new Dictionary<int, Dictionary<ECharacterStatType, BaseStatUpgrade>>
+                    { [0] = new Dictionary<ECharacterStatType, BaseStatUpgrade> { [ECharacterStatType.MaxHealth] = new BaseStatUpgrade(EValueScalingMethod.Additive, 20f) } }));
+                hero.Add<FMODListenerSlot>();
 
                 var collision = hero.Child("Collision");
                 collision.layer = PlayerLayers.Player;
