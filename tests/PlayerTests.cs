@@ -163,6 +163,26 @@ namespace Tests
             Assert.Equal(150f, GameDataTouchpoint.Instance.RunStats.GetFloat("PlayerStat" + (int)ECharacterStatType.Luck));
         }
 
+        // Job 17: the main weapon holds its fire while nothing to hit is within its activation area.
+        [Fact]
+        public void MainWeaponHoldsFireWhileNothingIsInRange()
+        {
+            InRun();
+            EnemySpawner.Instance.SpawningEnabled = false;
+            EnemySpawner.Instance.DestoyAllEnemies();
+            ThroughLevelUps();
+            int fired = 0, held = 0;
+            Hero.PlayerSkills.OnWeaponFired += (main, _) => { if (main) fired++; };
+            Hero.PlayerSkills.OnWeaponLocked += (main, _) => { if (main) held++; };
+            Engine.Run(1f);
+            Assert.True(fired > 0 && held == 0, $"fired {fired}, held {held} among the crates");
+            Hero.transform.position = new Vector3(0, 20, 0);       // between the chunks' rows of crates
+            Engine.Step();
+            fired = 0;
+            Engine.Run(1f);
+            Assert.True(fired == 0 && held > 0, $"fired {fired}, held {held} with nothing near");
+        }
+
         // Job 15: the sprite animates at the music's tempo, faces the way it walks and takes the attack pose on fire.
         [Fact]
         public void AnimationFollowsTempoAndMovement()

@@ -129,6 +129,11 @@ namespace Host
                 hero.Add<StatModificationsForShopUpgrades>(("_merchantTier", EMerchantTier.Tier1), ("_statModifications", new Dictionary<int, Dictionary<ECharacterStatType, BaseStatUpgrade>>
                     { [0] = new Dictionary<ECharacterStatType, BaseStatUpgrade> { [ECharacterStatType.MaxHealth] = new BaseStatUpgrade(EValueScalingMethod.Additive, 20f) } }));
                 hero.Add<FMODListenerSlot>();
+                // the main weapon holds its fire until something to hit comes within range (the tutorial lifts this)
+                var activation = hero.Child("ActivationArea");
+                activation.layer = PlayerLayers.Player;
+                activation.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 12f));
+                skills.Set("_activationArea", activation.Add<PlayerSkillActivationArea>(("_activationLayers", PlayerLayers.EnemyMask)));
 
                 var collision = hero.Child("Collision");
                 collision.layer = PlayerLayers.Player;
