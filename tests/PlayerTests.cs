@@ -183,6 +183,25 @@ namespace Tests
             Assert.True(fired == 0 && held > 0, $"fired {fired}, held {held} with nothing near");
         }
 
+        // Job 57: the nearby HUD follows its setting: the dash bar under the hero, and his health bar once he is hurt.
+        [Fact]
+        public void NearbyHudFollowsItsSetting()
+        {
+            Ready();
+            var bar = Hero.GetComponentInChildren<EnemyHealthBar>();    // claimed from its pool
+            var dash = Hero.transform.Find("NearbyHUD/Dash Bar").gameObject;
+            Assert.True(dash.activeSelf);
+            Assert.False(bar.IsHealthBarVisible());
+            Hit(Hero.HeroHealth, 10f);
+            Assert.True(bar.IsHealthBarVisible());
+            Assert.Equal(0.9f, bar.GetComponentInChildren<UnityEngine.UI.Slider>().value, 3);
+
+            Host.BootScene.ShowNearbyHUD.CurrentValue = false;
+            Assert.False(dash.activeSelf);
+            Hit(Hero.HeroHealth, 10f);
+            Assert.False(bar.IsHealthBarVisible());
+        }
+
         // Job 15: the sprite animates at the music's tempo, faces the way it walks and takes the attack pose on fire.
         [Fact]
         public void AnimationFollowsTempoAndMovement()

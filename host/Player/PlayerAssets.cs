@@ -33,6 +33,8 @@ namespace Host
         static List<PoolableObjectReference> _playerPools;
         /// <summary>The burst a dash leaves behind (a pooled particle effect).</summary>
         static PoolableObjectReference _dashVFX;
+        /// <summary>The health bar over the hero in the nearby HUD (pooled, claimed by his health).</summary>
+        static PoolableObjectReference _nearbyHealthBar;
         /// <summary>The setting that shows the aim arrow with the mouse too (off: only a gamepad aiming by hand shows it).</summary>
         public static Peldedex.UserSettings.BoolScriptableEvent ShowAimIndicator { get; private set; }
 
@@ -44,6 +46,12 @@ namespace Host
             PlayerMainWeapon = MakePlayerMainWeapon();
             _dashVFX = PooledVFX("Player/VFX/DashBurst", 0.5f);
             _playerPools.Add(_dashVFX);
+            _nearbyHealthBar = Make.Poolable("Player/UI/NearbyHealthBar", Make.Prefab("NearbyHealthBar", go =>
+            {
+                go.Add<ManuallyInitialized>();
+                go.Add<EnemyHealthBar>(("_healthBar", go.Child("Bar", typeof(RectTransform)).Add<UnityEngine.UI.Slider>()));
+            }), 1);
+            _playerPools.Add(_nearbyHealthBar);
 
             var falco = MakeHero("Falco", "Player/Character/Falco", new Dictionary<ECharacterStatType, float>
             {
@@ -129,6 +137,15 @@ namespace Host
                 hero.Add<StatModificationsForShopUpgrades>(("_merchantTier", EMerchantTier.Tier1), ("_statModifications", new Dictionary<int, Dictionary<ECharacterStatType, BaseStatUpgrade>>
                     { [0] = new Dictionary<ECharacterStatType, BaseStatUpgrade> { [ECharacterStatType.MaxHealth] = new BaseStatUpgrade(EValueScalingMethod.Additive, 20f) } }));
                 hero.Add<FMODListenerSlot>();
+                // the nearby HUD under him, by setting: his health bar (shown once he is hurt) and a dash bar
+                var nearby = hero.Child("NearbyHUD", typeof(RectTransform));
+                nearby.transform.localPosition = new Vector3(0, -0.9f, 0);
+                nearby.Add<Canvas>();
+                var nearbyDash = nearby.Child("Dash Bar", typeof(RectTransform));
+                nearbyDash.Add<UnityEngine.UI.Slider>();
+                nearbyDash.Add<PlayerDashBar>();
+                health.Set("_healthBar", _nearbyHealthBar).Set("_healthBarParent", nearby.transform);
+                hero.Add<ShowWorldSpaceHUDBySetting>(("_dashBar", nearbyDash));
                 // the main weapon holds its fire until something to hit comes within range (the tutorial lifts this)
                 var activation = hero.Child("ActivationArea");
                 activation.layer = PlayerLayers.Player;
