@@ -147,8 +147,9 @@ namespace Tests
             Assert.True(RunUntil(() => Plays("BlastEmbers", at), 3f), "no embers as the blast ended");
         }
 
-        // Jobs 49, 58, 62: the hero carries the merchant's character upgrade ("Tough skin" bought: more health), the FMOD
-        // listener's slot (the listener follows him) and his stat tracker (the run keeps his stats' peaks).
+        // Jobs 49, 58, 62, 74: the hero carries the merchant's character upgrade ("Tough skin" bought: more health), the
+        // FMOD listener's slot (the listener follows him), his stat tracker (the run keeps his stats' peaks) and a nearby
+        // HUD that faces the tilted camera.
         [Fact]
         public void HeroCarriesShopUpgradeListenerAndStatPeaks()
         {
@@ -161,6 +162,8 @@ namespace Tests
             Assert.Equal(Hero.transform.position, FMODMainListener.Instance.transform.position);
             Hero.PlayerStats.UpdateStaticStatBuff(ECharacterStatType.Luck, Add(50f));
             Assert.Equal(150f, GameDataTouchpoint.Instance.RunStats.GetFloat("PlayerStat" + (int)ECharacterStatType.Luck));
+            Assert.NotEqual(Quaternion.identity, MainCamera.Instance.CameraRotationQuaternion);
+            Assert.Equal(MainCamera.Instance.CameraRotationQuaternion, Hero.transform.Find("NearbyHUD").rotation);
         }
 
         // Job 17: the main weapon holds its fire while nothing to hit is within its activation area.

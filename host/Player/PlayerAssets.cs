@@ -141,6 +141,7 @@ namespace Host
                 var nearby = hero.Child("NearbyHUD", typeof(RectTransform));
                 nearby.transform.localPosition = new Vector3(0, -0.9f, 0);
                 nearby.Add<Canvas>();
+                nearby.Add<AlignWithView>();                       // faces the tilted camera
                 var nearbyDash = nearby.Child("Dash Bar", typeof(RectTransform));
                 nearbyDash.Add<UnityEngine.UI.Slider>();
                 nearbyDash.Add<PlayerDashBar>();
@@ -216,6 +217,7 @@ namespace Host
                 var init = go.Add<ManuallyInitialized>();
                 go.Add<Projectile>(("_enemyLayer", PlayerLayers.EnemyMask), ("_manuallyInitialized", init),
                     ("_targetingType", EProjectileTargeting.MoveInTargetDirection), ("_faceMoveDirection", true));
+                go.Add<MainWeaponDamage>();                        // what a Clayman breaks on
                 go.Add<PlayFXOnSpawn>(("_onActivateVFX", flash), ("_linkedScaleAndPosition", go.transform));
                 go.Add<PlayFXOnHit>(("_onActivateVFX", spark));
             });
