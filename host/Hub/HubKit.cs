@@ -76,8 +76,8 @@ namespace Host
             return go.Add<EventCollider>(("_interactingLayers", (LayerMask)HeroMask));
         }
 
-        /// <summary>The layers of the hero's colliders (the player's layer once the tag manager names it).</summary>
-        public static int HeroMask => LayerMask.NameToLayer("Player") is int layer && layer >= 0 ? 1 << layer : ~0;
+        /// <summary>The layer of the hero's colliders (the player's layer; his skills' activation area is a sensor on another).</summary>
+        public static int HeroMask => 1 << PlayerLayers.Player;
     }
 }
 

@@ -13,7 +13,7 @@ namespace Host
     /// <summary>The physics layers of the project's tag manager that the player's prefabs use.</summary>
     public static class PlayerLayers
     {
-        public const int Player = 6, Enemy = 7, Pickup = 9;
+        public const int IgnoreRaycast = 2, Player = 6, Enemy = 7, Pickup = 9;
         public static LayerMask EnemyMask => 1 << Enemy;
         public static LayerMask PickupMask => 1 << Pickup;
 
@@ -149,7 +149,7 @@ namespace Host
                 hero.Add<ShowWorldSpaceHUDBySetting>(("_dashBar", nearbyDash));
                 // the main weapon holds its fire until something to hit comes within range (the tutorial lifts this)
                 var activation = hero.Child("ActivationArea");
-                activation.layer = PlayerLayers.Player;
+                activation.layer = PlayerLayers.IgnoreRaycast;           // a sensor: no hub range or pickup takes it for the hero
                 activation.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 12f));
                 skills.Set("_activationArea", activation.Add<PlayerSkillActivationArea>(("_activationLayers", PlayerLayers.EnemyMask)));
 
