@@ -288,6 +288,9 @@ namespace Tests
             SceneLoader.LoadScene(ESceneType.Gamescene);
             Assert.True(RunUntil(() => SceneLoader.SceneType == ESceneType.Gamescene && SceneLoader.CurrentLoadingState == EInitializationStep.Complete));
             Assert.Equal(2, StatisticsHelper.GetInt(StatisticsHelper.CURRENT_DIFFICULTY_KEY));
+            Assert.Equal(0.5f, EnemySpawner.Instance.AdditionalMinimalEnemyModifier, 3);   // more enemies,
+            Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count > 0));
+            Assert.Equal(15f, EnemySpawner.Instance.SpawnedEnemies[0].GetComponent<Enemy>().Health.MaxHealth);   // and tougher (an imp: 10)
         }
 
         // Job 53: once a second character is unlocked the dresser swaps the hero for it.

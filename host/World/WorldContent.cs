@@ -82,6 +82,14 @@ namespace Host
         }
         #endregion
 
+        /// <summary>Difficulties 1 to 3, each adding a quarter (job 52).</summary>
+        public static Dictionary<int, T> PerDifficulty<T>(Func<BaseStatUpgrade, T> value)
+        {
+            var d = new Dictionary<int, T>();
+            for (int i = 1; i <= 3; i++) d[i] = value(new BaseStatUpgrade(EValueScalingMethod.AddedMultiplicative, 0.25f));
+            return d;
+        }
+
         #region Statuses (job 26)
         static void MakeStatuses()
         {
@@ -153,6 +161,8 @@ namespace Host
                 go.layer = WorldLayers.Enemy;
                 go.Add<ManuallyInitialized>(("_collectManualInitializes", true));
                 var stats = go.Add<CharacterStats>(("_baseStats", Stats((ECharacterStatType.MaxHealth, hp), (ECharacterStatType.MovementSpeed, speed), (ECharacterStatType.Damage, 5f))));
+                go.Add<StatModificationsForDifficultyManual>(("_statModifications", PerDifficulty(d => new Dictionary<ECharacterStatType, BaseStatUpgrade>
+                    { [ECharacterStatType.MaxHealth] = d, [ECharacterStatType.Damage] = d })));   // each difficulty past normal: a quarter more
                 go.Add<Rigidbody2D>(("gravityScale", 0f));
                 go.Add<CircleCollider2D>(("m_Radius", 0.5f));
                 var movement = go.Add<EnemyMovement>(("_movementPattern", pattern));
@@ -396,7 +406,8 @@ namespace Host
             var root = new GameObject("World");
             root.Add<StatusCollection>(("_statusEffects", new List<StatusEffectSco>(World.Statuses)));
             root.Child("DropSpawner").Add<DropSpawner>(("_dropReferences", new Dictionary<EDropType, PoolableObjectReference>(World.Drops)));
-            root.Child("EnemySpawner").Add<EnemySpawner>(("_spawnPeriods", new List<EnemySpawnPeriod>(World.Waves)));
+            root.Child("EnemySpawner").Add<EnemySpawner>(("_spawnPeriods", new List<EnemySpawnPeriod>(World.Waves)))
+                .gameObject.Add<SpawnerDifficultyModifiers>(("_enemySpawnModifiers", World.PerDifficulty(d => d)));   // and a quarter more enemies
             var pools = new List<PoolableObjectReference>(World.Enemies.Values);
             pools.AddRange(World.Drops.Values);
             pools.AddRange(new[] { World.Chunk, World.Breakable, World.MultiBreakable, World.EnemyShot, World.Shrine, World.Altar, World.HealConstruction, World.MagnetConstruction });
