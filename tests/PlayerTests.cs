@@ -1,3 +1,4 @@
+using System.Linq;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -5,8 +6,8 @@ using Xunit;
 
 namespace Tests
 {
-    // The player: spawn and swap (job 3), input to the hero (job 9), health, damage and death (job 12), animation
-    // (job 15), character and weapon stats (job 16), the dash's effect (job 75).
+    // The player: spawn and swap (job 3), input to the hero (job 9), the aim arrow (job 11), health, damage and death
+    // (job 12), animation (job 15), character and weapon stats (job 16), the dash's effect (job 75).
     public class PlayerTests : Session
     {
         static Hero Hero => Hero.Instance;
@@ -63,6 +64,33 @@ namespace Tests
             Assert.Equal(MovementState.Idle, Hero.HeroMovement.MoveState);
         }
 
+        // Job 11: with auto-aim off, the aim arrow shows for a gamepad (along the stick's aim) and, by setting, for the
+        // mouse too, turned toward the cursor; auto-aim hides it.
+        [Fact]
+        public void AimArrowFollowsTheAimAndTheDevice()
+        {
+            InRun();
+            Engine.Step();                                         // the inputs come on after the loading
+            var arrow = Hero.GetComponentInChildren<WeaponDirectionIndicator>();
+            var pointer = arrow.transform.Find("Pointer").gameObject;
+            Host.BootScene.AutoAim.CurrentValue = false;
+            Assert.False(pointer.activeSelf);                      // the mouse aims with the cursor
+            InputDevices.Use(DeviceKind.Gamepad);
+            InputDevices.SetValue("Player/Point", new Vector2(0, -1));
+            Engine.Run(0.5f);
+            Assert.True(pointer.activeSelf);
+            Assert.True(Vector3.Distance(Vector3.down, arrow.transform.up) < 0.01f, "not along the stick: " + arrow.transform.up);
+
+            InputDevices.Use(DeviceKind.KeyboardMouse);
+            Host.Scenes.ShowAimIndicator.CurrentValue = true;
+            InputDevices.SetValue("Player/Point", (Vector2)MainCamera.Instance.Camera.WorldToScreenPoint(Hero.transform.position + new Vector3(3, 0, 0)));
+            Engine.Step();
+            Assert.True(pointer.activeSelf);
+            Assert.True(Vector3.Distance(Vector3.right, arrow.transform.up) < 0.01f, "not toward the cursor: " + arrow.transform.up);
+            Host.BootScene.AutoAim.CurrentValue = true;
+            Assert.False(pointer.activeSelf);
+        }
+
         // Job 75: a dash plays the hero's pooled burst on its visual; the burst goes back to its pool when its time is up.
         [Fact]
         public void DashPlaysItsPooledBurst()
@@ -80,6 +108,101 @@ namespace Tests
             Assert.False(burst.enabled);
             Assert.False(burst.GetComponent<ParticleSystem>().isPlaying);
             Assert.Null(burst.transform.parent);
+        }
+
+        // Job 75: the event effects play on their events: the hero's note flashes as it leaves and sparks where it hits;
+        // an enemy puffs as it goes; a construction glows until used and bursts when used; a kamikaze's blast smokes and
+        // shows its scorch mark a beat later, and its embers fly as it ends.
+        [Fact]
+        public void EventEffectsPlayOnTheirEvents()
+        {
+            InRun();
+            Cheats.SetInvincible(true);
+            // an effect plays from when its pool hands it out until it goes back
+            bool Plays(string name, Vector3? at = null) => Object.FindObjectsByType<VFXObject>(FindObjectsSortMode.None).Any(v =>
+                v.enabled && v.name.StartsWith(name) && (at == null || Vector2.Distance(v.transform.position, at.Value) < 1f));
+
+            Assert.True(RunUntil(() => Plays("PulseFlash", Hero.transform.position), 2f), "no flash as a note left");
+            Assert.True(RunUntil(() => Plays("PulseSpark"), 10f), "no spark where a note hit");    // auto-aim shoots the nearest enemy
+            Assert.True(RunUntil(() => Plays("EnemyPuff"), 2f), "no puff as the killed enemy went");
+            ThroughLevelUps();
+
+            var altar = Object.FindObjectsByType<InteractableConstruction>(FindObjectsSortMode.None).First(c => c.transform.parent != null && c.GetComponent<InstantBuffOnInteract>());
+            Assert.True(Plays("ConstructionGlow", altar.transform.position), "the unused altar does not glow");
+            Hero.transform.position = altar.transform.position;
+            Engine.Step();
+            InputDevices.Press("Player/Interact");
+            Engine.Step();
+            Assert.True(Plays("ConstructionBurst", altar.transform.position), "no burst as the altar was used");
+
+            ManuallyInitialized blast = null;                      // as a kamikaze explodes
+            PooledObjects.Instance.AcquireObject(Host.World.EnemyBlast, new DamageContext(Hero.gameObject, new Vector2(3, 3), Quaternion.identity, null,
+                Hero.PlayerSkills.MainWeapon.GetComponent<InitialStats>()), b => blast = b);
+            Assert.True(RunUntil(() => blast != null, 1f));
+            var at = blast.transform.position;
+            var scorch = blast.transform.Find("Scorch").GetComponent<SpriteRenderer>();
+            Assert.False(Plays("BlastSmoke", at) || scorch.enabled);
+            Assert.True(RunUntil(() => Plays("BlastSmoke", at), 1f), "no smoke a beat after the blast");
+            Assert.True(scorch.enabled && scorch.sprite != null, "no scorch mark");
+            Assert.True(RunUntil(() => Plays("BlastEmbers", at), 3f), "no embers as the blast ended");
+        }
+
+        // Jobs 49, 58, 62, 74: the hero carries the merchant's character upgrade ("Tough skin" bought: more health), the
+        // FMOD listener's slot (the listener follows him), his stat tracker (the run keeps his stats' peaks) and a nearby
+        // HUD that faces the tilted camera.
+        [Fact]
+        public void HeroCarriesShopUpgradeListenerAndStatPeaks()
+        {
+            InHub();
+            Peldedex.SaveData.SetInt("UnlockCharacterStat1", 1);
+            InRun();
+            Assert.Equal(120f, Hero.HeroHealth.MaxHealth);
+            Hero.transform.position = new Vector3(4, 2, 0);
+            Engine.Step();
+            Assert.Equal(Hero.transform.position, FMODMainListener.Instance.transform.position);
+            Hero.PlayerStats.UpdateStaticStatBuff(ECharacterStatType.Luck, Add(50f));
+            Assert.Equal(150f, GameDataTouchpoint.Instance.RunStats.GetFloat("PlayerStat" + (int)ECharacterStatType.Luck));
+            Assert.NotEqual(Quaternion.identity, MainCamera.Instance.CameraRotationQuaternion);
+            Assert.Equal(MainCamera.Instance.CameraRotationQuaternion, Hero.transform.Find("NearbyHUD").rotation);
+        }
+
+        // Job 17: the main weapon holds its fire while nothing to hit is within its activation area.
+        [Fact]
+        public void MainWeaponHoldsFireWhileNothingIsInRange()
+        {
+            InRun();
+            EnemySpawner.Instance.SpawningEnabled = false;
+            EnemySpawner.Instance.DestoyAllEnemies();
+            ThroughLevelUps();
+            int fired = 0, held = 0;
+            Hero.PlayerSkills.OnWeaponFired += (main, _) => { if (main) fired++; };
+            Hero.PlayerSkills.OnWeaponLocked += (main, _) => { if (main) held++; };
+            Engine.Run(1f);
+            Assert.True(fired > 0 && held == 0, $"fired {fired}, held {held} among the crates");
+            Hero.transform.position = new Vector3(0, 20, 0);       // between the chunks' rows of crates
+            Engine.Step();
+            fired = 0;
+            Engine.Run(1f);
+            Assert.True(fired == 0 && held > 0, $"fired {fired}, held {held} with nothing near");
+        }
+
+        // Job 57: the nearby HUD follows its setting: the dash bar under the hero, and his health bar once he is hurt.
+        [Fact]
+        public void NearbyHudFollowsItsSetting()
+        {
+            Ready();
+            var bar = Hero.GetComponentInChildren<EnemyHealthBar>();    // claimed from its pool
+            var dash = Hero.transform.Find("NearbyHUD/Dash Bar").gameObject;
+            Assert.True(dash.activeSelf);
+            Assert.False(bar.IsHealthBarVisible());
+            Hit(Hero.HeroHealth, 10f);
+            Assert.True(bar.IsHealthBarVisible());
+            Assert.Equal(0.9f, bar.GetComponentInChildren<UnityEngine.UI.Slider>().value, 3);
+
+            Host.BootScene.ShowNearbyHUD.CurrentValue = false;
+            Assert.False(dash.activeSelf);
+            Hit(Hero.HeroHealth, 10f);
+            Assert.False(bar.IsHealthBarVisible());
         }
 
         // Job 15: the sprite animates at the music's tempo, faces the way it walks and takes the attack pose on fire.

@@ -76,7 +76,7 @@ namespace Host
             return go.Add<EventCollider>(("_interactingLayers", (LayerMask)HeroMask));
         }
 
-        /// <summary>The layer of the hero's colliders (the player's content, PlayerLayers).</summary>
+        /// <summary>The layer of the hero's colliders (the player's layer; his skills' activation area is a sensor on another).</summary>
         public static int HeroMask => 1 << PlayerLayers.Player;
     }
 }

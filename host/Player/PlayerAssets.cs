@@ -1,6 +1,7 @@
 // The player's assets, as the editor holds them: the hero prefabs (one per playable character) with their stats,
-// health, movement, skills, XP controller, pickup collector, animation and dash burst, the starting main weapon and
-// its pooled projectile, the character list that PlayerSpawner spawns from, and the GameData asset of the run.
+// health, movement, skills, XP controller, pickup collector, animation, aim arrow and dash burst, the starting main
+// weapon and its pooled projectile (with its flash and spark), the character list that PlayerSpawner spawns
+// from, and the GameData asset of the run.
 using System.Collections.Generic;
 using I2.Loc;
 using StandIn;
@@ -12,7 +13,7 @@ namespace Host
     /// <summary>The physics layers of the project's tag manager that the player's prefabs use.</summary>
     public static class PlayerLayers
     {
-        public const int Player = 6, Enemy = 7, Pickup = 9;
+        public const int IgnoreRaycast = 2, Player = 6, Enemy = 7, Pickup = 9;
         public static LayerMask EnemyMask => 1 << Enemy;
         public static LayerMask PickupMask => 1 << Pickup;
 
@@ -28,20 +29,31 @@ namespace Host
     {
         /// <summary>The starting main weapon of every character (a beat-fired projectile toward the cursor).</summary>
         public static WeaponSO PlayerMainWeapon { get; private set; }
-        /// <summary>The pools the hero brings with it (its main weapon's payload, its dash burst), pregenerated when it spawns.</summary>
+        /// <summary>The pools the hero brings with it (its main weapon's payload and effects, its dash burst), pregenerated when it spawns.</summary>
         static List<PoolableObjectReference> _playerPools;
         /// <summary>The burst a dash leaves behind (a pooled particle effect).</summary>
         static PoolableObjectReference _dashVFX;
+        /// <summary>The health bar over the hero in the nearby HUD (pooled, claimed by his health).</summary>
+        static PoolableObjectReference _nearbyHealthBar;
+        /// <summary>The setting that shows the aim arrow with the mouse too (off: only a gamepad aiming by hand shows it).</summary>
+        public static Peldedex.UserSettings.BoolScriptableEvent ShowAimIndicator { get; private set; }
 
         static partial void MakePlayerAssets(ref PlayerCharacterList characters, ref GameData gameData)
         {
             PlayerLayers.Name();
             AddPlayerTerms();
+            ShowAimIndicator = Make.Asset<Peldedex.UserSettings.BoolScriptableEvent>("ShowAimIndicator", s => s.Set("_defaultValue", false));
             PlayerMainWeapon = MakePlayerMainWeapon();
             _dashVFX = Make.Poolable("Player/VFX/Dash", Make.Prefab("DashBurst", go => go.Add<VFXObject>().gameObject
                 .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(0.5f, false))).gameObject // its sprite fades out over its life
                 .Ensure<TransparencyOverLifetimeTween>(("_spriteTargets", new List<SpriteRenderer> { go.Add<SpriteRenderer>(("m_Sprite", Make.Blank)) }), ("_tweenCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f)))), 4);
             _playerPools.Add(_dashVFX);
+            _nearbyHealthBar = Make.Poolable("Player/UI/NearbyHealthBar", Make.Prefab("NearbyHealthBar", go =>
+            {
+                go.Add<ManuallyInitialized>();
+                go.Add<EnemyHealthBar>(("_healthBar", go.Child("Bar", typeof(RectTransform)).Add<UnityEngine.UI.Slider>()));
+            }), 1);
+            _playerPools.Add(_nearbyHealthBar);
 
             var falco = MakeHero("Falco", "Player/Character/Falco", new Dictionary<ECharacterStatType, float>
             {
@@ -64,6 +76,11 @@ namespace Host
 
             gameData = Make.Asset<GameData>("GameData", MakeGameData);
         }
+
+        /// <summary>A pooled particle effect with blank art, back in its pool after its seconds (a looping one stays until stopped).</summary>
+        public static PoolableObjectReference PooledVFX(string key, float seconds, bool loops = false, int poolSize = 4) =>
+            Make.Poolable(key, Make.Prefab(key.Substring(key.LastIndexOf('/') + 1), go => go.Add<VFXObject>(("_loops", loops)).gameObject
+                .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(seconds, false)))), poolSize);
 
         static CharacterSelection Character(string name, AssetReference prefab) => new CharacterSelection
         {
@@ -116,6 +133,27 @@ namespace Host
                 hero.Add<UpdateCharacterStats>();
                 hero.Add<LevelPoolUpdater>(("_poolObjectReferences", new List<PoolableObjectReference>(_playerPools)));
                 hero.Add<Hero>(("_characterName", new LocalizedString(key)));
+                // the run keeps his stat peaks, the merchant's character upgrade (tier 1, bit 0: "Tough skin") raises his
+                // health, and the FMOD listener follows him
+                hero.Add<BasestatStattracker>();
+                hero.Add<StatModificationsForShopUpgrades>(("_merchantTier", EMerchantTier.Tier1), ("_statModifications", new Dictionary<int, Dictionary<ECharacterStatType, BaseStatUpgrade>>
+                    { [0] = new Dictionary<ECharacterStatType, BaseStatUpgrade> { [ECharacterStatType.MaxHealth] = new BaseStatUpgrade(EValueScalingMethod.Additive, 20f) } }));
+                hero.Add<FMODListenerSlot>();
+                // the nearby HUD under him, by setting: his health bar (shown once he is hurt) and a dash bar
+                var nearby = hero.Child("NearbyHUD", typeof(RectTransform));
+                nearby.transform.localPosition = new Vector3(0, -0.9f, 0);
+                nearby.Add<Canvas>();
+                nearby.Add<AlignWithView>();                       // faces the tilted camera
+                var nearbyDash = nearby.Child("Dash Bar", typeof(RectTransform));
+                nearbyDash.Add<UnityEngine.UI.Slider>();
+                nearbyDash.Add<PlayerDashBar>();
+                health.Set("_healthBar", _nearbyHealthBar).Set("_healthBarParent", nearby.transform);
+                hero.Add<ShowWorldSpaceHUDBySetting>(("_dashBar", nearbyDash));
+                // the main weapon holds its fire until something to hit comes within range (the tutorial lifts this)
+                var activation = hero.Child("ActivationArea");
+                activation.layer = PlayerLayers.IgnoreRaycast;           // a sensor: no hub range or pickup takes it for the hero
+                activation.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 12f));
+                skills.Set("_activationArea", activation.Add<PlayerSkillActivationArea>(("_activationLayers", PlayerLayers.EnemyMask)));
 
                 var collision = hero.Child("Collision");
                 collision.layer = PlayerLayers.Player;
@@ -147,6 +185,15 @@ namespace Host
                 trail.Add<ParticleRotationSync>();
                 hero.Add<PlayFXOnDashStart>(("_onActivateVFX", _dashVFX), ("_linkedScaleAndPosition", visual.transform), ("_parentToLinkedTransform", true));
 
+                // the aim arrow turns about the hero toward the aim (the cursor, or the stick on a gamepad)
+                var aim = hero.Child("AimIndicator");
+                var pointer = aim.Child("Pointer");
+                pointer.transform.localPosition = new Vector3(0, 1.2f, 0);
+                pointer.Add<SpriteRenderer>(("m_Sprite", Make.Blank));
+                pointer.SetActive(false);
+                aim.Add<WeaponDirectionIndicator>(("_pointer", pointer), ("_showAlwaysEvent", (Peldedex.UserSettings.SettingsScriptableEvent<bool>)ShowAimIndicator),
+                    ("_autoAimEvent", (Peldedex.UserSettings.SettingsScriptableEvent<bool>)BootScene.AutoAim));
+
                 var death = sprite.Child("DeathAnimation");
                 death.SetActive(false);
                 var win = sprite.Child("WinAnimation");
@@ -161,6 +208,9 @@ namespace Host
         /// <summary>The starting main weapon: a projectile toward the cursor on every beat.</summary>
         static WeaponSO MakePlayerMainWeapon()
         {
+            // the note flashes as it leaves and sparks where it hits
+            var flash = PooledVFX("Player/VFX/PulseFlash", 0.25f, poolSize: 8);
+            var spark = PooledVFX("Player/VFX/PulseSpark", 0.25f, poolSize: 8);
             var projectile = Make.Prefab("PulseProjectile", go =>
             {
                 go.Add<Rigidbody2D>(("gravityScale", 0f), ("bodyType", RigidbodyType2D.Kinematic));
@@ -170,9 +220,12 @@ namespace Host
                 go.Add<Projectile>(("_enemyLayer", PlayerLayers.EnemyMask), ("_manuallyInitialized", init),
                     ("_targetingType", EProjectileTargeting.MoveInTargetDirection), ("_faceMoveDirection", true));
                 go.Add<UpdateDamageDone>(("_weaponType", EPlayerWeaponType.Guitar));
+                go.Add<MainWeaponDamage>();                        // what a Clayman breaks on
+                go.Add<PlayFXOnSpawn>(("_onActivateVFX", flash), ("_linkedScaleAndPosition", go.transform));
+                go.Add<PlayFXOnHit>(("_onActivateVFX", spark));
             });
             var payload = Make.Poolable("Player/Projectile/Pulse", projectile, 20);
-            _playerPools = new List<PoolableObjectReference> { payload };
+            _playerPools = new List<PoolableObjectReference> { payload, flash, spark };
 
             var weapon = Make.Prefab("Pulse", go =>
             {
