@@ -56,14 +56,24 @@ namespace Tests
             var tree = props.Find("Tree");
             var light = props.Find("Lamp/Light").GetComponent<UnityEngine.Rendering.Universal.Light2D>();
             var flowers = props.Find("Flowers").GetComponent<SpriteRenderer>();
-            // each prop at its pulse's peak, then at rest
+            // each prop at its pulse's peak, then at rest: one peak per beat, each beat
             var marks = new System.Func<bool>[] { () => tree.localScale.x > 1.15f, () => tree.localScale.x < 1.05f,
                 () => light.intensity > 1.8f, () => light.intensity < 1.2f, () => flowers.color.a < 0.5f, () => flowers.color.a > 0.9f };
             var seen = new bool[marks.Length];
+            var peaks = new int[3];
+            var resting = new bool[3];
             int beats = 0, pulses = 0;
             PaceController.Instance.BeatEvent.AddListener(() => { beats++; if (seen.All(s => s)) pulses++; System.Array.Clear(seen); });
-            Assert.True(RunUntil(() => { for (int i = 0; i < marks.Length; i++) seen[i] |= marks[i](); return beats == 8; }, 8f), "the beats stopped");
+            Assert.True(RunUntil(() =>
+            {
+                for (int i = 0; i < marks.Length; i++) seen[i] |= marks[i]();
+                for (int p = 0; p < 3; p++)
+                    if (marks[2 * p + 1]()) resting[p] = true;
+                    else if (resting[p] && marks[2 * p]()) { peaks[p]++; resting[p] = false; }
+                return beats == 8;
+            }, 8f), "the beats stopped");
             Assert.InRange(pulses, 7, 8);
+            Assert.All(peaks, n => Assert.InRange(n, 7, 8));
         }
 
         [Fact] // job 28

@@ -234,7 +234,7 @@ public class ScaleWithBeatTween : MonoBehaviour, ITween
         DOTween.useSmoothDeltaTime = false;
         _scaleSequence.Append(_scaleTarget.DOScale(_initialScale, PaceController.Instance.TimeToNextBeatAbsolute + PaceController.Instance.TimeBetweenBeats * 0.5f).SetEase(_inCurve)).onComplete += ScaleToBeat;
 
-        _scaleSequence.SetUpdate(UpdateType.Late);
+        _scaleSequence.SetUpdate(UpdateType.Manual);
 
         _remainingTime = PaceController.Instance.TimeToNextBeatAbsolute + PaceController.Instance.TimeBetweenBeats * 0.5f;
     }
@@ -273,7 +273,7 @@ public class ScaleWithBeatTween : MonoBehaviour, ITween
         var c = PaceController.Instance.TimeBetweenBeats * 0.5f - PaceController.Instance.TimeToNextBeatAbsolute;
         _scaleSequence.ManualUpdate(c, c);
         _scaleSequence.onComplete += TrySync;
-        _scaleSequence.SetUpdate(UpdateType.Late);
+        _scaleSequence.SetUpdate(UpdateType.Manual);
     }
 
     #endregion
