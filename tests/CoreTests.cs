@@ -76,15 +76,18 @@ namespace Tests
             PooledObjects.Instance.AddToStartingPool(orb);
             Assert.True(RunUntil(() => !PooledObjects.Instance.IsUpdatingPool));
 
-            ManuallyInitialized first = null, second = null;
+            ManuallyInitialized first = null, second = null, third = null;
             PooledObjects.Instance.AcquireObject(orb, new InitializationContext(null), o => first = o);
             Assert.NotNull(first);
             Assert.True(first.transform.GetChild(0).gameObject.activeSelf);
 
-            Engine.Run(1f);
+            Engine.Run(2f);   // back in its pool after its time, where it waits (not released again)
             Assert.False(first.transform.GetChild(0).gameObject.activeSelf);
             PooledObjects.Instance.AcquireObject(orb, new InitializationContext(null), o => second = o);
             Assert.Same(first, second);
+            PooledObjects.Instance.AcquireObject(orb, new InitializationContext(null), o => third = o);
+            Assert.True(RunUntil(() => third != null, 1f));
+            Assert.NotSame(first, third);
         }
 
         // Job 77: plain objects run coroutines through the shared behaviour, and can stop them.

@@ -109,7 +109,7 @@ public class SoftDestroyAfterTime : MonoBehaviour, IUseManualInitialization
 
     private void Update()
     {
-        if (!(_remainingLifeTime > 0)) return;
+        if (!_active || !(_remainingLifeTime > 0)) return;
 
         if (_useUnscaledTime)
         {
