@@ -173,19 +173,36 @@ namespace Tests
             Assert.True(ChunkManager.Instance.GetBrokenBreakables(new Vector2Int((int)at.x * 10, (int)at.y * 10)));
         }
 
-        [Fact] // job 39
-        public void AltarGivesABuffOnInteract()
+        static float Stat(ECharacterStatType stat) => Hero.Instance.PlayerStats.GetBuffedStat(stat).GetAmount();
+        static void InteractAt(Component construction)
         {
-            InSafeRun();
-            var altar = Live<InstantBuffOnInteract>().FirstOrDefault(a => a.transform.parent != null);
-            Assert.True(altar != null, "no altar in the chunks around the hero");
-            float speed = Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount();
-            PutHero(altar.transform.position);
+            PutHero(construction.transform.position);
             Engine.Step();
             InputDevices.Press("Player/Interact");
             Engine.Step();
             InputDevices.Release("Player/Interact");
-            Assert.True(RunUntil(() => Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount() > speed, 1f), "no buff");
+        }
+
+        [Fact] // job 39: a shrine's window offers its buffs and the choice buffs the hero, then the run resumes; an altar buffs at once
+        public void ShrineAndAltarBuffOnInteract()
+        {
+            InSafeRun();
+            ThroughLevelUps();
+            var shrine = Live<BuffSelectionOnInteract>().FirstOrDefault(a => a.transform.parent != null);
+            Assert.True(shrine != null, "no shrine in the chunks around the hero");
+            float Offered() => Stat(ECharacterStatType.Damage) + Stat(ECharacterStatType.MovementSpeed) + Stat(ECharacterStatType.Luck);
+            float before = Offered();
+            InteractAt(shrine);
+            Assert.True(RunUntil(() => Ready(Object.FindAnyObjectByType<ShrineWindow>()) && PaceController.Instance.IsPaused, 2f), "no shrine window");
+            Assert.True(UIInput.Click("Choice 1"));
+            Assert.True(RunUntil(() => Object.FindAnyObjectByType<ShrineWindow>() == null && !PaceController.Instance.IsPaused, 2f), "the run did not resume");
+            Assert.Equal(before + 10f, Offered(), 3);
+
+            var altar = Live<InstantBuffOnInteract>().FirstOrDefault(a => a.transform.parent != null);
+            Assert.True(altar != null, "no altar in the chunks around the hero");
+            float speed = Stat(ECharacterStatType.MovementSpeed);
+            InteractAt(altar);
+            Assert.True(RunUntil(() => Stat(ECharacterStatType.MovementSpeed) > speed, 1f), "no buff");
             Assert.True(altar.GetComponent<InteractableConstruction>().HasInteracted);
         }
     }

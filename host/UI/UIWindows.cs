@@ -287,8 +287,15 @@ namespace Host
 
         static void MakeShrineWindow() => UIParts.Window<ShrineWindow>(Shrine, "Shrine Window", (go, w) =>
         {
+            var displays = new List<ShrineInformationDisplay>();
+            for (int i = 1; i <= 3; i++)
+            {
+                var choice = go.UiButton("Choice " + i);
+                displays.Add(choice.gameObject.Add<ShrineInformationDisplay>(("_header", choice.gameObject.UiRect("Header").Add<TextMeshProUGUI>().gameObject.Add<Localize>()),
+                    ("_description", choice.gameObject.UiText("Description")), ("_linkedButton", choice)));
+            }
             w.Set("_heading", go.UiText("Heading", "UI/Shrine/Title").GetComponent<Localize>())
-             .Set("_informationDisplays", new List<ShrineInformationDisplay>());
+             .Set("_informationDisplays", displays);
         });
 
         static void MakeTutorialWindow<T>(string key, string name) where T : TutorialWindow => UIParts.Window<T>(key, name, (go, w) =>

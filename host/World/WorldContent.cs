@@ -354,7 +354,7 @@ namespace Host
         }
 
         /// <summary>The addressable key of the Shrine window ("ui" registers it).</summary>
-        public const string ShrineWindowKey = "UI/ShrineWindow";
+        public const string ShrineWindowKey = "UI/Shrine";
 
         static InteractionBuff MakeBuff(ECharacterStatType stat, float amount, float beats) => new InteractionBuff()
             .Set("_buffChanges", new Dictionary<ECharacterStatType, BaseStatUpgrade> { [stat] = new BaseStatUpgrade(EValueScalingMethod.Additive, amount) })
