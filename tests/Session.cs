@@ -71,7 +71,9 @@ namespace Tests
                 if (RunUntil(() => Top is LevelUpWindow w && w != choices && Ready(w), 2))
                 {
                     var slots = Top;
-                    UIInput.Click(Top.GetComponentsInChildren<LockInSkillButton>().First(b => b.name.StartsWith("Slot") && b.Button.interactable));
+                    var slot = Top.GetComponentsInChildren<LockInSkillButton>().FirstOrDefault(b => b.name.StartsWith("Slot") && b.Button.interactable);
+                    if (slot == null) continue;   // no placement: the next level's choices
+                    UIInput.Click(slot);
                     RunUntil(() => Top != slots, 2);
                 }
             }

@@ -16,6 +16,10 @@ namespace Tests
         /// <summary>In a run, with the hero invincible (the game's cheat) so that the waves don't end it.</summary>
         static void InSafeRun() { InRun(); Cheats.SetInvincible(true); }
 
+        /// <summary>Runs until the condition holds, clicking through the level-ups that the hero's kills bring meanwhile.</summary>
+        static bool RunOn(System.Func<bool> condition, float seconds) =>
+            RunUntil(() => { if (Top is SinWindow or LevelUpWindow) ThroughLevelUps(); return condition(); }, seconds);
+
         static Enemy FirstEnemy()
         {
             Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count > 0), "no enemy spawned");
@@ -82,7 +86,7 @@ namespace Tests
             InSafeRun();
             var first = FirstEnemy();
             Assert.InRange(Vector2.Distance(first.transform.position, HeroAt), 10f, 14f);
-            Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count(e => e.GetComponent<EnemyZigZag>() != null) >= 4, 12f), "the 10 s burst event did not come");
+            Assert.True(RunOn(() => EnemySpawner.Instance.SpawnedEnemies.Count(e => e.GetComponent<EnemyZigZag>() != null) >= 4, 12f), "the 10 s burst event did not come");
             int before = EnemySpawner.Instance.SpawnedEnemies.Count;
             foreach (var e in EnemySpawner.Instance.SpawnedEnemies.ToArray()) e.GetComponent<Enemy>().Health.Kill(null);
             Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count >= 3, 2f), "the minimum enemy count was not kept");
@@ -97,7 +101,16 @@ namespace Tests
             Engine.Run(1f);
             Assert.True(Vector2.Distance(enemy.transform.position, HeroAt) < start - 0.5f, "the enemy did not close in");
             enemy.Health.Kill(null);
-            Assert.True(RunUntil(() => !EnemySpawner.Instance.SpawnedEnemies.Contains(enemy.transform), 3f), "the dead enemy was not returned to its pool");
+            Assert.True(RunOn(() => !EnemySpawner.Instance.SpawnedEnemies.Contains(enemy.transform), 3f), "the dead enemy was not returned to its pool");
+
+            // a dying Drum Snail turns to face where it moves
+            string error = null;
+            Application.logMessageReceived += (message, stack, type) => error ??= type == LogType.Exception ? message : null;
+            EnemySpawner.Instance.AddToRespawn(Host.World.Enemies["DrumSnail"]);
+            Assert.True(RunOn(() => Live<DrumSnailEnemy>().Any(e => e.enabled), 3f), "no Drum Snail came");
+            Live<DrumSnailEnemy>().First(e => e.enabled).Health.Kill(null);
+            RunOn(() => false, 0.5f);
+            Assert.Null(error);
         }
 
         [Fact] // job 26: slow stacks up to its cap, wears off after its beats and gives the speed back

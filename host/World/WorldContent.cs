@@ -164,7 +164,7 @@ namespace Host
         {
             var art = go.transform.Find("Pivot").gameObject;
             art.Add<Animator>();
-            return art.Add<EnemyAnimation>();
+            return art.Add<EnemyAnimation>(("_enemyMovement", go.GetComponent<EnemyMovement>()));
         }
 
         static void MakeEnemies()
@@ -202,7 +202,7 @@ namespace Host
             {
                 var art = go.transform.Find("Pivot").gameObject;
                 art.Add<Animator>();
-                e.Set("_animation", art.Add<DrumSnailAnimation>()).Set("_damageReference", EnemyShot).Set("_weaponStats", WeaponStats(go, 5f));
+                e.Set("_animation", art.Add<DrumSnailAnimation>(("_enemyMovement", go.GetComponent<EnemyMovement>()))).Set("_damageReference", EnemyShot).Set("_weaponStats", WeaponStats(go, 5f));
             }, EEnemyType.DrumSnail));
             Add("Spegg", Host.Make.Prefab("Spegg", go =>
             {
