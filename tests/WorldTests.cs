@@ -163,6 +163,33 @@ namespace Tests
             Assert.True(xp.TryConsumeMultiLevel(), "the second level was not queued");
         }
 
+        [Fact] // jobs 36, 43, 47: a killed elite drops a chest and a meta resource; the chest grants its rarity's upgrades and currency, the meta pop-up counts the resource
+        public void EliteDropsAChestAndAMetaResource()
+        {
+            InSafeRun();
+            EnemySpawner.Instance.AddToRespawn(Host.World.Enemies["EliteImp"]);
+            Assert.True(RunOn(() => Live<Enemy>().Any(e => e.enabled && e.IsElite), 3f), "no elite came");
+            var elite = Live<Enemy>().First(e => e.enabled && e.IsElite);
+            var xp = Hero.Instance.HeroXPController;
+            var chest = new ChestData();
+            xp.OnTreasureAquired += d => chest = d;
+            int currency = xp.GetNewCurrency(ECurrencyType.Currency);
+            Vector2 at = elite.transform.position;
+            elite.Health.Kill(null);
+            Engine.Step();
+            PutHero(at);
+            Assert.True(RunOn(() => Top is TreasureWindow, 2f), "no chest dropped");
+            Assert.True(RunUntil(() => { InputDevices.Press("UI/OpenChest"); Engine.Step(); InputDevices.Release("UI/OpenChest"); return UIInput.Find("Continue") != null; }, 30f), "the chest did not open");
+            Assert.True(RunUntil(() => { UIInput.Click("Continue"); return Top == null && !PaceController.Instance.IsPaused; }, 5f), "the run did not resume");
+            Assert.NotEqual(EChestRarity.Invalid, chest.Rarity);
+            Assert.InRange(chest.FreeUpgrades, 1, 5);
+            Assert.InRange(chest.Currency, 50, 500);
+            Assert.True(xp.GetNewCurrency(ECurrencyType.Currency) - currency >= chest.Currency, "the chest's currency was not granted");
+            var metas = new[] { ECurrencyType.MetaBassExtract, ECurrencyType.MetaRhythmPowder, ECurrencyType.MetaScreamEssence, ECurrencyType.MetaShreddingOil };
+            Assert.Equal(1, metas.Sum(xp.GetNewCurrency));
+            Assert.Contains(Live<PopUpResource>()[0].GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => t.name == "Amount" && t.text == "1");
+        }
+
         [Fact] // job 36: luck-weighted drops never come without luck
         public void LuckDropsNeedLuck()
         {

@@ -125,13 +125,22 @@ namespace Host
                 [EDropType.ShreddingOil] = Int(EDropType.ShreddingOil, "ShreddingOil"),
                 [EDropType.Magnet] = Host.Make.Poolable("World/Drop/Magnet", Pickup("Magnet", go => go.Add<MagnetDrop>()), 5),
                 [EDropType.HealthPercentage] = Host.Make.Poolable("World/Drop/HealthPercentage", Pickup("HealthPercentage", go => go.Add<HealPercentageSetDrop>()), 5),
-                [EDropType.Treasure] = Host.Make.Poolable("World/Drop/Treasure", Pickup("Treasure", go => go.Add<TreasureChestDrop>()), 3),
+                [EDropType.Treasure] = Host.Make.Poolable("World/Drop/Treasure", Pickup("Treasure", go => go.Add<TreasureChestDrop>(("_dropData", new Dictionary<EChestRarity, ChestRarityData>
+                {
+                    [EChestRarity.Common] = new ChestRarityData { Rarity = EChestRarity.Common, FreeUpgrades = 1, MinCurrency = 50, MaxCurrency = 100 },
+                    [EChestRarity.Epic] = new ChestRarityData { Rarity = EChestRarity.Epic, FreeUpgrades = 3, MinCurrency = 150, MaxCurrency = 250 },
+                    [EChestRarity.Legendary] = new ChestRarityData { Rarity = EChestRarity.Legendary, FreeUpgrades = 5, MinCurrency = 300, MaxCurrency = 500 },
+                }))), 3),
             };
         }
         #endregion
 
         #region Enemies (job 29)
-        /// <summary>An enemy prefab: the Enemy subclass with its stats, health, movement, contact aura (off while pooled) and EXP drop.</summary>
+        /// <summary>The meta resources' drop table, each luck-weighted at the given chance (SpawnMetaDropOnDeath).</summary>
+        static List<LuckDropData> MetaDrops(float chance) => new List<LuckDropData> { LuckDrop(EDropType.BassExtract, 1, 1, chance),
+            LuckDrop(EDropType.RhythmPowder, 1, 1, chance), LuckDrop(EDropType.ScreamEssence, 1, 1, chance), LuckDrop(EDropType.ShreddingOil, 1, 1, chance) };
+
+        /// <summary>An enemy prefab: the Enemy subclass with its stats, health, movement, contact aura (off while pooled), EXP and rare meta drops.</summary>
         static GameObject EnemyPrefab<T>(string name, float hp, float speed, EMovementPattern pattern, Action<GameObject, T> fill = null, EEnemyType kind = EEnemyType.Imp) where T : Enemy =>
             Host.Make.Prefab(name, go =>
             {
@@ -145,6 +154,7 @@ namespace Host
                 var sprite = pivot.Add<SpriteRenderer>(("m_Sprite", Host.Make.Blank));
                 var health = go.Add<EnemyHealth>(("_linkedStats", stats), ("_movement", movement), ("_renderers", new List<SpriteRenderer> { sprite }), ("_linkedParent", go.transform));
                 go.Add<SpawnIntDropOnDeath>(("_data", IntDrop(EDropType.EXP, 1, 1)));
+                go.Add<SpawnMetaDropOnDeath>(("_data", MetaDrops(0.01f)));
                 go.Add<UpdateKillStatOnDeath>(("_enemyType", kind));
                 var contact = go.Child("Contact");
                 contact.layer = WorldLayers.Enemy;
@@ -186,6 +196,14 @@ namespace Host
             void Add(string name, GameObject prefab) => Enemies[name] = Host.Make.Poolable("World/Enemy/" + name, prefab, 8);
 
             Add("Imp", EnemyPrefab<Enemy>("Imp", 10f, 2f, EMovementPattern.MoveToTarget));
+            Add("EliteImp", EnemyPrefab<Enemy>("EliteImp", 60f, 2f, EMovementPattern.MoveToTarget, (go, e) =>
+            {
+                // an elite always drops a chest and a meta resource
+                e.Set("_isElite", true);
+                go.GetComponent<UpdateKillStatOnDeath>().Set("_isElite", true);
+                go.GetComponent<SpawnMetaDropOnDeath>().Set("_data", MetaDrops(0.25f));
+                go.Add<SpawnRandomDropOnDeath>(("_data", new List<LuckDropData> { LuckDrop(EDropType.Treasure, 1, 1, 1f) }));
+            }));
             Add("FlappySpeaker", EnemyPrefab<EnemyRanged>("FlappySpeaker", 8f, 2f, EMovementPattern.MoveToTarget, (go, e) =>
                 e.Set("_projectileToFire", EnemyShot).Set("_weaponStats", WeaponStats(go, 5f)).Set("_spawnPoint", go.transform)
                  .Set("_enemyAnimation", Animation(go)).Set("_attackRange", 8f), EEnemyType.FlappySpeaker));
@@ -232,13 +250,13 @@ namespace Host
             {
                 new EnemySpawnPeriod { WaveDuration = 30f, MinimalEnemyCount = 3, SpawnInterval = 2f,
                     WaveSpawnData = Data(ESpawnRateType.SpawnsPerSecond, 1, Spawn("Imp")),
-                    Events = new List<SpawnData> { With(Data(ESpawnRateType.SpawnsPerBurst, 4, Spawn("GuitarCase")), 10f) } },
+                    Events = new List<SpawnData> { With(Data(ESpawnRateType.SpawnsPerBurst, 4, Spawn("GuitarCase")), 10f), With(Data(ESpawnRateType.SpawnsPerBurst, 1, Spawn("EliteImp")), 20f) } },
                 new EnemySpawnPeriod { WaveDuration = 60f, MinimalEnemyCount = 8, SpawnInterval = 1.5f,
                     WaveSpawnData = Data(ESpawnRateType.SpawnsPerBurst, 2, Spawn("Imp", 0.4f), Spawn("FlappySpeaker", 0.2f), Spawn("GuitarCase", 0.2f), Spawn("Maggy", 0.1f), Spawn("DrumSnail", 0.1f)),
-                    Events = new List<SpawnData>() },
+                    Events = new List<SpawnData> { With(Data(ESpawnRateType.SpawnsPerBurst, 1, Spawn("EliteImp")), 30f) } },
                 new EnemySpawnPeriod { WaveDuration = 600f, MinimalEnemyCount = 15, SpawnInterval = 1f,
                     WaveSpawnData = Data(ESpawnRateType.SpawnsPerBurst, 3, Spawn("Imp", 0.3f), Spawn("FlappySpeaker", 0.2f), Spawn("GuitarCase", 0.2f), Spawn("Maggy", 0.15f), Spawn("DrumSnail", 0.15f)),
-                    Events = new List<SpawnData>() },
+                    Events = new List<SpawnData> { With(Data(ESpawnRateType.SpawnsPerBurst, 1, Spawn("EliteImp")), 60f) } },
             };
         }
 
