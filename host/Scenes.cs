@@ -78,6 +78,7 @@ namespace Host
             camera.transform.position = new Vector3(0, 0, -10);
             camera.Add<Camera>(("orthographic", true), ("orthographicSize", 9f));
             rig.Camera = camera.Add<MainCamera>();
+            camera.Add<CameraShake>(("camTransform", camera.Child("View").transform));   // the view shakes under the camera that follows the hero
 
             var spawn = root.Child("PlayerSpawner");
             rig.PlayerSpawner = spawn.Add<PlayerSpawner>(("_playerCharacterList", _characters), ("_durationFadeIn", 0.25f), ("_durationFadeOut", 0.25f));

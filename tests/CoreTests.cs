@@ -156,9 +156,9 @@ namespace Tests
             Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count == 0, 1f));
         }
 
-        // Job 74: the camera follows the hero as he walks.
+        // Job 74: the camera follows the hero as he walks, and its view shakes for the time the console asks.
         [Fact]
-        public void CameraFollowsTheHero()
+        public void CameraFollowsTheHeroAndShakes()
         {
             InHub();
             Engine.Run(0.5f);
@@ -167,6 +167,11 @@ namespace Tests
             var hero = Hero.Instance.transform.position;
             Assert.True(hero.x > 2f);
             Assert.True(Mathf.Abs(MainCamera.Instance.transform.position.x - hero.x) < 1.5f);
+
+            var view = MainCamera.Instance.GetComponent<CameraShake>().camTransform;
+            Cheats.ShakeScreen(1);
+            Assert.True(RunUntil(() => ((Vector2)view.localPosition).magnitude > 0.1f, 0.5f), "the view did not shake");
+            Assert.True(RunUntil(() => (Vector2)view.localPosition == Vector2.zero, 1.5f), "the shake did not stop");
         }
     }
 }
