@@ -165,7 +165,8 @@ namespace Tests
             Assert.Equal(((int)rerolls).ToString(), counter.text);
         }
 
-        [Fact] // job 13: a number spawned by the text displayer shows, then fades back into its pool
+        [Fact] // job 13: a number spawned by the text displayer shows, then fades back into its pool; hits and heals spawn theirs
+               // (poison green), and no hit shows one with the setting off
         public void FloatingNumberShowsThenFades()
         {
             InSafeRun();
@@ -174,6 +175,19 @@ namespace Tests
             Assert.True(Shows("123"));
             Engine.Run(2f);
             Assert.False(Shows("123"));
+
+            EnemySpawner.Instance.SpawningEnabled = false;   // nothing more to kill, so no level-up pauses the numbers' fade
+            EnemySpawner.Instance.DestoyAllEnemies();
+            ThroughLevelUps();
+            Cheats.DamagePlayer(37);
+            Cheats.HealPlayer(23);
+            Assert.True(RunUntil(() => Shows("37") && Shows("23"), 0.5f), "no hit or heal number: " + string.Join(", ", UIInput.Look()));
+            Hero.Instance.HeroHealth.ApplyStatus(EStatusType.Poison, 1);
+            Assert.True(RunUntil(() => Object.FindObjectsByType<TMPro.TextMeshProUGUI>(FindObjectsSortMode.None)
+                .Any(t => t.GetComponent<FadeInAndOutUITextPooled>() != null && t.gameObject.activeInHierarchy && t.color.r == 0 && t.color.g == 1 && t.color.b == 0), 2f), "no green poison number");
+            Host.BootScene.ShowDamageNumbers.CurrentValue = false;
+            Cheats.DamagePlayer(41);
+            Assert.False(RunUntil(() => Shows("41"), 0.5f));
         }
 
         [Fact] // job 22: the HUD grid shows the weapon placed at level-up in its slot

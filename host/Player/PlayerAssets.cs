@@ -32,6 +32,8 @@ namespace Host
         static List<PoolableObjectReference> _playerPools;
         /// <summary>The burst a dash leaves behind (a pooled particle effect).</summary>
         static PoolableObjectReference _dashVFX;
+        /// <summary>The hero's own floating numbers (hits and heals over his head).</summary>
+        static PoolableObjectReference _floatingText;
 
         static partial void MakePlayerAssets(ref PlayerCharacterList characters, ref GameData gameData)
         {
@@ -41,6 +43,9 @@ namespace Host
             _dashVFX = Make.Poolable("Player/VFX/Dash", Make.Prefab("DashBurst", go => go.Add<VFXObject>().gameObject
                 .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(0.5f, false)))), 4);
             _playerPools.Add(_dashVFX);
+            _floatingText = Make.Poolable("Player/FloatingText", Make.Prefab("Floating Text", go => go.Ensure<ManuallyInitialized>().gameObject.Ensure<CanvasGroup>().gameObject
+                .Ensure<FadeInAndOutUITextPooled>(("_text", go.Add<TMPro.TextMeshProUGUI>()), ("_visibleDuration", 0.5f), ("_useUnscaledTime", false)), typeof(RectTransform)), 10);
+            _playerPools.Add(_floatingText);
 
             var falco = MakeHero("Falco", "Player/Character/Falco", new Dictionary<ECharacterStatType, float>
             {
@@ -108,6 +113,11 @@ namespace Host
                 var health = hero.Add<HeroHealth>(("_linkedStats", (CharacterStats)playerStats), ("_linkedParent", hero.transform),
                     ("_renderers", new List<SpriteRenderer> { renderer }), ("_damagedColor", Color.red), ("_hurtDuration", 0.25f),
                     ("_healthQuestTriggerPercentage", 10f));
+                var numbers = visual.Child("Numbers", typeof(RectTransform));   // a world-space canvas over his head, in the hub too
+                numbers.transform.localPosition = new Vector3(0, 1, 0);
+                numbers.Add<Canvas>(("renderMode", RenderMode.WorldSpace));
+                hero.Add<DisplayHealthChanges>(("_gradient", World.DamageColours()), ("_positionToSpawn", numbers.transform),
+                    ("_linkedDisplayer", numbers.Add<TextDisplayer>(("_makeInstance", false), ("_template", _floatingText))));
                 hero.Add<HeroMovement>(("_dashSpeedModifier", 3f), ("_dashDuration", new BeatSecondVariable(0.2f)));
                 var skills = hero.Add<PlayerSkills>(("_initialMainWeapon", PlayerMainWeapon), ("_autoAimEvent", (Peldedex.UserSettings.SettingsScriptableEvent<bool>)BootScene.AutoAim),
                     ("_amountOfEmpoweredSlots", 2),

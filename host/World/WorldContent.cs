@@ -140,7 +140,7 @@ namespace Host
         static List<LuckDropData> MetaDrops(float chance) => new List<LuckDropData> { LuckDrop(EDropType.BassExtract, 1, 1, chance),
             LuckDrop(EDropType.RhythmPowder, 1, 1, chance), LuckDrop(EDropType.ScreamEssence, 1, 1, chance), LuckDrop(EDropType.ShreddingOil, 1, 1, chance) };
 
-        /// <summary>An enemy prefab: the Enemy subclass with its stats, health, movement, contact aura (off while pooled), EXP and rare meta drops.</summary>
+        /// <summary>An enemy prefab: the Enemy subclass with its stats, health and its numbers, movement, contact aura (off while pooled), EXP and rare meta drops.</summary>
         static GameObject EnemyPrefab<T>(string name, float hp, float speed, EMovementPattern pattern, Action<GameObject, T> fill = null, EEnemyType kind = EEnemyType.Imp) where T : Enemy =>
             Host.Make.Prefab(name, go =>
             {
@@ -153,6 +153,7 @@ namespace Host
                 var pivot = go.Child("Pivot");
                 var sprite = pivot.Add<SpriteRenderer>(("m_Sprite", Host.Make.Blank));
                 var health = go.Add<EnemyHealth>(("_linkedStats", stats), ("_movement", movement), ("_renderers", new List<SpriteRenderer> { sprite }), ("_linkedParent", go.transform));
+                go.Add<DisplayHealthChanges>(("_gradient", DamageColours()));
                 go.Add<SpawnIntDropOnDeath>(("_data", IntDrop(EDropType.EXP, 1, 1)));
                 go.Add<SpawnMetaDropOnDeath>(("_data", MetaDrops(0.01f)));
                 go.Add<UpdateKillStatOnDeath>(("_enemyType", kind));
@@ -165,6 +166,15 @@ namespace Host
                     ("_enemyWeapon", contact), ("_health", health), ("_deathDuration", new BeatSecondVariable(0.1f)), ("_fadeDuration", new BeatSecondVariable(0.1f)));
                 fill?.Invoke(go, enemy);
             });
+
+        /// <summary>The damage numbers' colours by amount (DisplayHealthChanges): white for small hits, yellow, red from 300 on.</summary>
+        public static Gradient DamageColours()
+        {
+            var g = new Gradient();
+            g.SetKeys(new[] { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.yellow, 0.2f), new GradientColorKey(Color.red, 1f) },
+                new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
+            return g;
+        }
 
         static InitialStats WeaponStats(GameObject go, float damage) => go.Add<InitialStats>(("_baseStats", Stats(
             (EWeaponStatType.Damage, damage), (EWeaponStatType.ProjectileSpeed, 6f), (EWeaponStatType.Lifetime, 8f), (EWeaponStatType.ProjectilePierce, 1f),
