@@ -76,15 +76,18 @@ namespace Tests
             PooledObjects.Instance.AddToStartingPool(orb);
             Assert.True(RunUntil(() => !PooledObjects.Instance.IsUpdatingPool));
 
-            ManuallyInitialized first = null, second = null;
+            ManuallyInitialized first = null, second = null, third = null;
             PooledObjects.Instance.AcquireObject(orb, new InitializationContext(null), o => first = o);
             Assert.NotNull(first);
             Assert.True(first.transform.GetChild(0).gameObject.activeSelf);
 
-            Engine.Run(1f);
+            Engine.Run(2f);   // back in its pool after its time, where it waits (not released again)
             Assert.False(first.transform.GetChild(0).gameObject.activeSelf);
             PooledObjects.Instance.AcquireObject(orb, new InitializationContext(null), o => second = o);
             Assert.Same(first, second);
+            PooledObjects.Instance.AcquireObject(orb, new InitializationContext(null), o => third = o);
+            Assert.True(RunUntil(() => third != null, 1f));
+            Assert.NotSame(first, third);
         }
 
         // Job 77: plain objects run coroutines through the shared behaviour, and can stop them.
@@ -153,9 +156,9 @@ namespace Tests
             Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count == 0, 1f));
         }
 
-        // Job 74: the camera follows the hero as he walks.
+        // Job 74: the camera follows the hero as he walks, and its view shakes for the time the console asks.
         [Fact]
-        public void CameraFollowsTheHero()
+        public void CameraFollowsTheHeroAndShakes()
         {
             InHub();
             Engine.Run(0.5f);
@@ -164,6 +167,11 @@ namespace Tests
             var hero = Hero.Instance.transform.position;
             Assert.True(hero.x > 2f);
             Assert.True(Mathf.Abs(MainCamera.Instance.transform.position.x - hero.x) < 1.5f);
+
+            var view = MainCamera.Instance.GetComponent<CameraShake>().camTransform;
+            Cheats.ShakeScreen(1);
+            Assert.True(RunUntil(() => ((Vector2)view.localPosition).magnitude > 0.1f, 0.5f), "the view did not shake");
+            Assert.True(RunUntil(() => (Vector2)view.localPosition == Vector2.zero, 1.5f), "the shake did not stop");
         }
     }
 }

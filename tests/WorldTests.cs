@@ -16,6 +16,10 @@ namespace Tests
         /// <summary>In a run, with the hero invincible (the game's cheat) so that the waves don't end it.</summary>
         static void InSafeRun() { InRun(); Cheats.SetInvincible(true); }
 
+        /// <summary>Runs until the condition holds, clicking through the level-ups that the hero's kills bring meanwhile.</summary>
+        static bool RunOn(System.Func<bool> condition, float seconds) =>
+            RunUntil(() => { if (Top is SinWindow or LevelUpWindow) ThroughLevelUps(); return condition(); }, seconds);
+
         static Enemy FirstEnemy()
         {
             Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count > 0), "no enemy spawned");
@@ -56,14 +60,24 @@ namespace Tests
             var tree = props.Find("Tree");
             var light = props.Find("Lamp/Light").GetComponent<UnityEngine.Rendering.Universal.Light2D>();
             var flowers = props.Find("Flowers").GetComponent<SpriteRenderer>();
-            // each prop at its pulse's peak, then at rest
+            // each prop at its pulse's peak, then at rest: one peak per beat, each beat
             var marks = new System.Func<bool>[] { () => tree.localScale.x > 1.15f, () => tree.localScale.x < 1.05f,
                 () => light.intensity > 1.8f, () => light.intensity < 1.2f, () => flowers.color.a < 0.5f, () => flowers.color.a > 0.9f };
             var seen = new bool[marks.Length];
+            var peaks = new int[3];
+            var resting = new bool[3];
             int beats = 0, pulses = 0;
             PaceController.Instance.BeatEvent.AddListener(() => { beats++; if (seen.All(s => s)) pulses++; System.Array.Clear(seen); });
-            Assert.True(RunUntil(() => { for (int i = 0; i < marks.Length; i++) seen[i] |= marks[i](); return beats == 8; }, 8f), "the beats stopped");
+            Assert.True(RunUntil(() =>
+            {
+                for (int i = 0; i < marks.Length; i++) seen[i] |= marks[i]();
+                for (int p = 0; p < 3; p++)
+                    if (marks[2 * p + 1]()) resting[p] = true;
+                    else if (resting[p] && marks[2 * p]()) { peaks[p]++; resting[p] = false; }
+                return beats == 8;
+            }, 8f), "the beats stopped");
             Assert.InRange(pulses, 7, 8);
+            Assert.All(peaks, n => Assert.InRange(n, 7, 8));
         }
 
         [Fact] // job 28
@@ -72,7 +86,7 @@ namespace Tests
             InSafeRun();
             var first = FirstEnemy();
             Assert.InRange(Vector2.Distance(first.transform.position, HeroAt), 10f, 14f);
-            Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count(e => e.GetComponent<EnemyZigZag>() != null) >= 4, 12f), "the 10 s burst event did not come");
+            Assert.True(RunOn(() => EnemySpawner.Instance.SpawnedEnemies.Count(e => e.GetComponent<EnemyZigZag>() != null) >= 4, 12f), "the 10 s burst event did not come");
             int before = EnemySpawner.Instance.SpawnedEnemies.Count;
             foreach (var e in EnemySpawner.Instance.SpawnedEnemies.ToArray()) e.GetComponent<Enemy>().Health.Kill(null);
             Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count >= 3, 2f), "the minimum enemy count was not kept");
@@ -87,7 +101,16 @@ namespace Tests
             Engine.Run(1f);
             Assert.True(Vector2.Distance(enemy.transform.position, HeroAt) < start - 0.5f, "the enemy did not close in");
             enemy.Health.Kill(null);
-            Assert.True(RunUntil(() => !EnemySpawner.Instance.SpawnedEnemies.Contains(enemy.transform), 3f), "the dead enemy was not returned to its pool");
+            Assert.True(RunOn(() => !EnemySpawner.Instance.SpawnedEnemies.Contains(enemy.transform), 3f), "the dead enemy was not returned to its pool");
+
+            // a dying Drum Snail turns to face where it moves
+            string error = null;
+            Application.logMessageReceived += (message, stack, type) => error ??= type == LogType.Exception ? message : null;
+            EnemySpawner.Instance.AddToRespawn(Host.World.Enemies["DrumSnail"]);
+            Assert.True(RunOn(() => Live<DrumSnailEnemy>().Any(e => e.enabled), 3f), "no Drum Snail came");
+            Live<DrumSnailEnemy>().First(e => e.enabled).Health.Kill(null);
+            RunOn(() => false, 0.5f);
+            Assert.Null(error);
         }
 
         [Fact] // job 26: slow stacks up to its cap, wears off after its beats and gives the speed back
@@ -140,6 +163,33 @@ namespace Tests
             Assert.True(xp.TryConsumeMultiLevel(), "the second level was not queued");
         }
 
+        [Fact] // jobs 36, 43, 47: a killed elite drops a chest and a meta resource; the chest grants its rarity's upgrades and currency, the meta pop-up counts the resource
+        public void EliteDropsAChestAndAMetaResource()
+        {
+            InSafeRun();
+            EnemySpawner.Instance.AddToRespawn(Host.World.Enemies["EliteImp"]);
+            Assert.True(RunOn(() => Live<Enemy>().Any(e => e.enabled && e.IsElite), 3f), "no elite came");
+            var elite = Live<Enemy>().First(e => e.enabled && e.IsElite);
+            var xp = Hero.Instance.HeroXPController;
+            var chest = new ChestData();
+            xp.OnTreasureAquired += d => chest = d;
+            int currency = xp.GetNewCurrency(ECurrencyType.Currency);
+            Vector2 at = elite.transform.position;
+            elite.Health.Kill(null);
+            Engine.Step();
+            PutHero(at);
+            Assert.True(RunOn(() => Top is TreasureWindow, 2f), "no chest dropped");
+            Assert.True(RunUntil(() => { InputDevices.Press("UI/OpenChest"); Engine.Step(); InputDevices.Release("UI/OpenChest"); return UIInput.Find("Continue") != null; }, 30f), "the chest did not open");
+            Assert.True(RunUntil(() => { UIInput.Click("Continue"); return Top == null && !PaceController.Instance.IsPaused; }, 5f), "the run did not resume");
+            Assert.NotEqual(EChestRarity.Invalid, chest.Rarity);
+            Assert.InRange(chest.FreeUpgrades, 1, 5);
+            Assert.InRange(chest.Currency, 50, 500);
+            Assert.True(xp.GetNewCurrency(ECurrencyType.Currency) - currency >= chest.Currency, "the chest's currency was not granted");
+            var metas = new[] { ECurrencyType.MetaBassExtract, ECurrencyType.MetaRhythmPowder, ECurrencyType.MetaScreamEssence, ECurrencyType.MetaShreddingOil };
+            Assert.Equal(1, metas.Sum(xp.GetNewCurrency));
+            Assert.Contains(Live<PopUpResource>()[0].GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => t.name == "Amount" && t.text == "1");
+        }
+
         [Fact] // job 36: luck-weighted drops never come without luck
         public void LuckDropsNeedLuck()
         {
@@ -163,19 +213,36 @@ namespace Tests
             Assert.True(ChunkManager.Instance.GetBrokenBreakables(new Vector2Int((int)at.x * 10, (int)at.y * 10)));
         }
 
-        [Fact] // job 39
-        public void AltarGivesABuffOnInteract()
+        static float Stat(ECharacterStatType stat) => Hero.Instance.PlayerStats.GetBuffedStat(stat).GetAmount();
+        static void InteractAt(Component construction)
         {
-            InSafeRun();
-            var altar = Live<InstantBuffOnInteract>().FirstOrDefault(a => a.transform.parent != null);
-            Assert.True(altar != null, "no altar in the chunks around the hero");
-            float speed = Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount();
-            PutHero(altar.transform.position);
+            PutHero(construction.transform.position);
             Engine.Step();
             InputDevices.Press("Player/Interact");
             Engine.Step();
             InputDevices.Release("Player/Interact");
-            Assert.True(RunUntil(() => Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount() > speed, 1f), "no buff");
+        }
+
+        [Fact] // job 39: a shrine's window offers its buffs and the choice buffs the hero, then the run resumes; an altar buffs at once
+        public void ShrineAndAltarBuffOnInteract()
+        {
+            InSafeRun();
+            ThroughLevelUps();
+            var shrine = Live<BuffSelectionOnInteract>().FirstOrDefault(a => a.transform.parent != null);
+            Assert.True(shrine != null, "no shrine in the chunks around the hero");
+            float Offered() => Stat(ECharacterStatType.Damage) + Stat(ECharacterStatType.MovementSpeed) + Stat(ECharacterStatType.Luck);
+            float before = Offered();
+            InteractAt(shrine);
+            Assert.True(RunUntil(() => Ready(Object.FindAnyObjectByType<ShrineWindow>()) && PaceController.Instance.IsPaused, 2f), "no shrine window");
+            Assert.True(UIInput.Click("Choice 1"));
+            Assert.True(RunUntil(() => Object.FindAnyObjectByType<ShrineWindow>() == null && !PaceController.Instance.IsPaused, 2f), "the run did not resume");
+            Assert.Equal(before + 10f, Offered(), 3);
+
+            var altar = Live<InstantBuffOnInteract>().FirstOrDefault(a => a.transform.parent != null);
+            Assert.True(altar != null, "no altar in the chunks around the hero");
+            float speed = Stat(ECharacterStatType.MovementSpeed);
+            InteractAt(altar);
+            Assert.True(RunUntil(() => Stat(ECharacterStatType.MovementSpeed) > speed, 1f), "no buff");
             Assert.True(altar.GetComponent<InteractableConstruction>().HasInteracted);
         }
     }
