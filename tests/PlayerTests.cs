@@ -99,9 +99,8 @@ namespace Tests
             InputDevices.SetValue(Host.BootScene.MoveAction, new Vector2(1, 0));
             InputDevices.Press("Player/Dash");
             Engine.Run(0.1f);
-            var burst = Object.FindAnyObjectByType<VFXObject>();
+            var burst = Object.FindObjectsByType<VFXObject>(FindObjectsSortMode.None).FirstOrDefault(v => v.transform.parent == Hero.transform.Find("Visual"));
             Assert.NotNull(burst);
-            Assert.Same(Hero.transform.Find("Visual"), burst.transform.parent);
             Assert.True(burst.GetComponent<ParticleSystem>().isPlaying);
 
             Engine.Run(1f);
