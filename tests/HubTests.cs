@@ -346,6 +346,11 @@ namespace Tests
             Click("Keep");
             Engine.Run(11f);
             Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+
+            InputDevices.Use(DeviceKind.Xbox);                      // a controller navigating to a row low in the list scrolls to it
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(GameObject.Find("Aim indicator"));
+            InputDevices.SetValue("UI/Navigate", Vector2.down);
+            Assert.True(RunUntil(() => GameObject.Find("Gameplay").GetComponent<UnityEngine.UI.ScrollRect>().verticalNormalizedPosition < 0.5f, 1f));
         }
 
         // Jobs 56, 57: a rebound dash answers on its new key; display toggles change the gameplay settings.
@@ -373,6 +378,8 @@ namespace Tests
             Assert.True(GameDataTouchpoint.Instance.ShowDamageNumbers);
             Click("Damage numbers");
             Assert.False(GameDataTouchpoint.Instance.ShowDamageNumbers);
+            Click("Aim indicator");
+            Assert.True(Host.Scenes.ShowAimIndicator.CurrentValue);
             Click("Reset controls");
             Assert.Equal("<Keyboard>/space", dash.bindings[0].effectivePath);
         }

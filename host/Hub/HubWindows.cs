@@ -291,12 +291,21 @@ namespace Host
             var resolution = resolutionRow.Add<TMP_Dropdown>(("m_CaptionText", (TMP_Text)resolutionRow.Label("Caption")));
             resolutionRow.Add<IntResolutionDropdownSetting>(("_linkedSetting", HubData.Resolution), ("_dropdown", resolution));
 
-            var gameplay = go.Panel("Gameplay");
+            // The gameplay toggles: a list taller than its view, which scrolls to the row a controller selects.
+            var gameplayView = go.Panel("Gameplay");
+            ((RectTransform)gameplayView.transform).sizeDelta = new Vector2(400, 200);
+            var gameplay = gameplayView.Panel("Rows");
+            ((RectTransform)gameplay.transform).sizeDelta = new Vector2(400, 600);
             SettingToggle(gameplay, "Damage numbers", BootScene.ShowDamageNumbers);
             SettingToggle(gameplay, "Healing numbers", BootScene.ShowHealingNumbers);
             SettingToggle(gameplay, "Pickup numbers", BootScene.ShowPickupNumbers);
             SettingToggle(gameplay, "Nearby HUD", BootScene.ShowNearbyHUD);
             SettingToggle(gameplay, "Auto aim", BootScene.AutoAim);
+            SettingToggle(gameplay, "Aim indicator", Scenes.ShowAimIndicator);
+            for (int i = 0; i < gameplay.transform.childCount; i++)      // laid out top to bottom, as the list's layout group places them
+                gameplay.transform.GetChild(i).localPosition = new Vector3(0, 250 - 100 * i);
+            gameplayView.Add<ScrollRect>(("m_Content", (RectTransform)gameplay.transform), ("vertical", true));
+            gameplayView.Add<ControllerScrollable>();
 
             // Rebinding: dash and interact, on keyboard and gamepad.
             var controls = go.Panel("Controls");
