@@ -158,6 +158,7 @@ namespace Tests
             Assert.True(RunUntil(() => Top.transform.localScale.x > 1.01f, 3f), "the window did not pop in"); // job 76
             Assert.True(RunUntil(() => Shows("[Run Stats]"), 15f), "the game-over buttons never came");
             Assert.True(Shows("Game Over"));
+            Assert.Equal("Game Over Art 0", Top.transform.Find("Character Art").GetComponent<Image>().sprite.name);   // job 53: the selected character's art
             Assert.True(UIInput.Click("Run Stats"));
             Assert.True(RunUntil(() => Top is RunEndStatsWindow && Ready(Top)), "no run-end stats");
             Assert.True(Shows("Enemies killed"));
@@ -232,6 +233,7 @@ namespace Tests
             int slot = PlaceNewWeapon();
             var slots = Object.FindAnyObjectByType<WeaponsUIController>().GetComponentsInChildren<WeaponUISubSlotController>(true);
             Assert.True(RunUntil(() => Serialized.Get<PlayerActive>(slots[slot], "_linkedWeapon") == skills.ActiveWeapons[slot], 2f));
+            Assert.True(RunUntil(() => slots[slot].GetComponent<Animator>().GetBool("BeatTrigger"), 3f), "its slot never pulsed on its beat");
 
             var weapon = skills.ActiveWeapons[slot];
             var grid = OpenPlacement().GetComponentsInChildren<WeaponUISubSlotController>(true);
@@ -243,6 +245,16 @@ namespace Tests
             Assert.Same(weapon, skills.ActiveWeapons[12]);
             Assert.Null(skills.ActiveWeapons[free]);
             Assert.Empty(errors);
+        }
+
+        [Fact] // job 10: the start-of-run dash hint, a sprite in the world, shows the dash glyph of the device in use
+        public void DashHintShowsTheGlyphOfTheDevice()
+        {
+            InRun();
+            var hint = GameObject.Find("Dash Hint").GetComponent<SpriteRenderer>();
+            Assert.True(RunUntil(() => hint.sprite.name == "Keyboard space", 1f));
+            InputDevices.Use(DeviceKind.PlayStation);
+            Assert.True(RunUntil(() => hint.sprite.name == "PlayStation buttonSouth", 1f));
         }
 
         [Fact] // job 71: a window opened over another hides it; going back shows it again

@@ -47,13 +47,17 @@ namespace Host
             var grid = parent.UiRect("Weapons");
             var controller = grid.Add<WeaponsUIController>();
             var slots = new List<WeaponUISubSlotController>();
+            var beats = new[] { new List<Animator>(), new List<Animator>(), new List<Animator>(), new List<Animator>() };   // a slot's animator pulses on its column's beat
             for (int i = 0; i < 13; i++)
             {
                 var go = grid.UiRect(i == 12 ? "Discard" : $"Slot {i / 3 + 1}-{i % 3 + 1}");
                 slots.Add(GridSlot<WeaponUISubSlotController>(go));
                 if (i == 12) go.SetActive(false);
+                else beats[i / 3].Add(go.Add<Animator>());
             }
             controller.Set("_weaponSlots", slots).Set("_passiveSlots", PassiveSlots(grid, passives)).Set("_mainWeaponSlot", MainSlot(grid));
+            grid.Add<WeaponUIBeatAnimaitons>(("_beat1Animators", beats[0]), ("_beat2Animators", beats[1]), ("_beat3Animators", beats[2]), ("_beat4Animators", beats[3]),
+                ("_emptySprite", Make.Blank));
             return controller;
         }
 
@@ -186,6 +190,12 @@ namespace Host
                 var hint = hints.Child(name);
                 hint.transform.localPosition = new Vector3(x, -2f, 0f);
                 var sprite = hint.Add<SpriteRenderer>(("m_Sprite", Make.Blank));
+                if (name == "Dash Hint")   // the dash glyph of the device in use
+                {
+                    var dash = BootScene.Input.FindAction("Player/Dash");
+                    hint.Add<InputIconSprite>(("_inputActionRef", UnityEngine.InputSystem.InputActionReference.Create(dash)),
+                        ("_selectedBindingKeyboard", dash.bindings[0].id.ToString()), ("_selectedBindingGamepad", dash.bindings[1].id.ToString()));
+                }
                 hint.Add<HoverTween>(("_hoverObject", hint.transform), ("_tweenData", new TweenRectPopEventData { Duration = 0.5f, TargetOffset = 0.25f, PopDirection = EDirection.Up }));
                 fades.Add(hint.Add<SpriteFadeTween>(("_fadeTarget", sprite), ("_useUnscaledTime", false),
                     ("_fades", Steps("FadeData", new[] { ("TargetAlpha", (object)0f), ("FadeDuration", 1f) }))));

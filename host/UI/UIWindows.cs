@@ -32,8 +32,8 @@ namespace Host
             MakeTreasureWindow();
             MakePauseWindow();
             MakeTabWindow();
-            MakeGameOverWindow(GameOver, "Game Over Window", "UI/GameOver/Title", false);
-            MakeGameOverWindow(GameComplete, "Game Complete Window", "UI/GameComplete/Title", true);
+            MakeGameOverWindow(GameOver, "Game Over Window", "UI/GameOver/Title", false, characters);
+            MakeGameOverWindow(GameComplete, "Game Complete Window", "UI/GameComplete/Title", true, characters);
             MakeRunEndStatsWindow();
             MakeShrineWindow();
             UIParts.Window<UIWindow>(BossDefeated, "Boss Defeated Display", (go, w) => { w.Set("_closeDuration", 0f); go.UiText("Title", "UI/BossDefeated/Title"); });
@@ -247,8 +247,15 @@ namespace Host
             });
         }
 
-        static void MakeGameOverWindow(string key, string name, string titleTerm, bool won) => UIParts.Window<GameOverWindow>(key, name, (go, w) =>
+        static void MakeGameOverWindow(string key, string name, string titleTerm, bool won, PlayerCharacterList characters) => UIParts.Window<GameOverWindow>(key, name, (go, w) =>
         {
+            var art = new Dictionary<int, Sprite>();   // the selected character's art, one per character
+            for (int i = 0; i < characters.PlayerCharactersInfo.Count; i++)
+            {
+                art[i] = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+                art[i].name = $"Game Over Art {i}";
+            }
+            go.UiImg("Character Art").gameObject.Add<SpriteBySelectedCharacter>(("_gameOverSprites", art));
             var profile = ScriptableObject.CreateInstance<VolumeProfile>();
             profile.Add<ColorAdjustments>();
             GameObject Hidden(string n) { var o = go.UiRect(n); o.SetActive(false); return o; }
