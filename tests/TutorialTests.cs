@@ -41,8 +41,12 @@ namespace Tests
             Assert.True(UIInput.Click("Previous"));
             Assert.True(Shows("Move with WASD") && Shows("1 / 2"));
             Assert.True(UIInput.Click("Next"));
-            Assert.True(UIInput.Click("Next"));
+            Assert.Equal(EInputType.UI | EInputType.Global | EInputType.TutorialUI, InputDistributor.Instance.GetInputs());   // the hero rests while it is open
+            InputDevices.Press("TutorialUI/Continue");                // the tutorial's Continue input presses Next
+            Engine.Run(0.1f);
+            InputDevices.Release("TutorialUI/Continue");
             Assert.True(RunUntil(() => window == null), "the pop-up did not close");
+            Assert.True(RunUntil(() => InputDistributor.Instance.GetInputs() == (EInputType.Player | EInputType.UI | EInputType.Global)), "the hero's inputs did not come back");
             Assert.False(Shows("Dash with Space"));
         }
 

@@ -221,6 +221,8 @@ namespace Host
                 ("_confirmWindowReference", new AssetReferenceGameObject(UIWindows.ConfirmSlot)), ("_flameVFX", flames),
                 ("_postSelectionDelay", 0.25f), ("_continueDelay", 0.25f), ("_baseDialogueChance", 1f), ("_chanceIncreasePerLevel", 1f));
             go.Add<UICanvas>(("_canvasType", ECanvasType.LevelUp), ("_windowStack", xp));
+            if (rig.SceneType == ESceneType.Tutorial)   // the tutorial's pop-ups open here: while one is open the hero rests and the tutorial's inputs answer
+                go.Add<InputLimiter>(("_inputTypesToSet", EInputType.UI | EInputType.Global | EInputType.TutorialUI));
 
             foreach (var canvas in rig.Root.GetComponentsInChildren<UICanvas>(true))
                 if (Serialized.Get<ECanvasType>(canvas, "_canvasType") is ECanvasType.Main or ECanvasType.Popup)

@@ -324,11 +324,14 @@ namespace Host
         static void MakeTutorialWindow<T>(string key, string name, bool scrolls = false) where T : TutorialWindow => UIParts.Window<T>(key, name, (go, w) =>
         {
             var description = go.UiText("Description").gameObject.Add<Localize>();
+            var next = go.UiButton("Next", "UI/Tutorial/Next");
+            if (!scrolls)   // the pop-up's Next answers the tutorial's Continue input too
+                next.gameObject.Add<LinkInputToButton>(("_selectedAction", "TutorialUI/Continue"), ("_inputAsset", BootScene.Input));
             if (scrolls)
                 description.LocalizeEvent.AddPersistentListener(description.gameObject.Add<ScrollingText>(("_parentRect", go.GetComponent<RectTransform>())), nameof(ScrollingText.OnHover));
             w.Set("_headerDisplay", go.UiText("Header").gameObject.Add<Localize>()).Set("_descriptionDisplay", description)
              .Set("_pageDisplay", go.UiText("Page")).Set("_imageDisplay", go.UiImg("Image"))
-             .Set("_nextButton", go.UiButton("Next", "UI/Tutorial/Next")).Set("_previousButton", go.UiButton("Previous", "UI/Tutorial/Previous"))
+             .Set("_nextButton", next).Set("_previousButton", go.UiButton("Previous", "UI/Tutorial/Previous"))
              .Set("_closeButton", go.UiButton("Close", "UI/Tutorial/Close"));
         });
     }
