@@ -70,9 +70,14 @@ namespace Tests
             Assert.Null(TopOf(ECanvasType.Tutorial));
 
             InputDevices.SetValue(Host.BootScene.MoveAction, Vector2.zero);
-            bool completed = false;
+            bool completed = false, pointed = false;
             for (int i = 0; i < 90 && !(completed = UIInput.Click("Back to Hub")); i++)
             {
+                if (Shows("Place the new weapon"))                                   // job 64: the grid tutorial points at its slot; closed, it goes
+                {
+                    pointed |= UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.name == "Slot 1-1";
+                    UIInput.Click(TopOf(ECanvasType.Tutorial).transform.Find("Close"));
+                }
                 if (Ready(Top) && Top is LevelUpWindow w)                           // the level-ups that the EXP brings: a card, then a slot
                     _ = UIInput.Click(w.GetComponentsInChildren<LockInSkillButton>().FirstOrDefault(b => b.name.StartsWith("Slot") && b.Button.interactable)) || UIInput.Click("Card 1");
                 _ = UIInput.Click("Continue") || UIInput.Click("Next");
@@ -82,6 +87,7 @@ namespace Tests
                 Engine.Run(0.5f);
             }
             Assert.True(completed, "the tutorial did not complete: " + string.Join(" | ", UIInput.Look()));
+            Assert.True(pointed, "the grid tutorial did not point at the slot");
             InHub();
         }
     }

@@ -1,7 +1,7 @@
 // The tutorial scene's own objects, as the editor holds them (jobs 63, 64): the Tutorial component on the GameData
 // object with its sequence of sections, one TutorialCreator per section (pop-ups on the main canvas, objectives on the
 // tutorial canvas, alternating so that one window closes on one stack while the next opens on the other), the
-// TutorialSpawner, the HUD highlights and slot blockers, the completion window, and the start-of-run control hints.
+// TutorialSpawner, the HUD highlights and slot blockers, the completion window, the start-of-run control hints, and the grid tutorial of the level-up flow.
 using System.Collections.Generic;
 using I2.Loc;
 using Peldedex.UI;
@@ -37,6 +37,7 @@ namespace Host
             Term("Tutorial/Complete/Hub", "Back to Hub");
             Term("Tutorial/Hint/Move", "WASD: move");
             Term("Tutorial/Hint/Dash", "Space: dash");
+            Term("Tutorial/Page/Grid", "Place the new weapon on a slot of the grid");
         }
 
         /// <summary>The completion window: a title and a button back to the hub.</summary>
@@ -59,7 +60,8 @@ namespace Host
         static TutorialPage Page(string term, Object target = null, string method = null, object argument = null)
         {
             var open = new UnityEvent();
-            if (target != null) open.AddPersistentListener(target, method, argument);
+            if (target != null && argument == null) open.AddPersistentListener(target, method);
+            else if (target != null) open.AddPersistentListener(target, method, argument);
             return new TutorialPage { Description = new LocalizedString(term), Sprite = Make.Blank, OnOpen = open, OnClose = new UnityEvent() };
         }
 
@@ -158,6 +160,19 @@ namespace Host
                 texts.Add(text.gameObject.Add<FadeInAndOutUIText>(("_text", (TMP_Text)text), ("_localizedText", text.GetComponent<Localize>())));
             }
             hints.Add<StartOfRunInputUI>(("_imageFades", images), ("_textFades", texts), ("_timeUntilFade", 5f), ("_shouldFade", true));
+        }
+
+        /// <summary>Joins the tutorial to the level-up flow that the scene's UI builds after it: placing a new weapon opens the
+        /// grid tutorial (once), whose page points the player at the grid slot that carries TutorialForcedSelected.</summary>
+        public static void JoinLevelUp(Rig rig)
+        {
+            var xp = (XPUIController)rig.MainStack;
+            var tutorial = rig.GameData.GetComponent<Tutorial>();
+            var grid = Creator(rig.Root, "Grid Tutorial", UIWindows.TutorialObjective, ECanvasType.Tutorial, "Tutorial/Header/Welcome",
+                Page("Tutorial/Page/Grid", tutorial, nameof(Tutorial.ForceSelectWeaponSlot)));
+            grid.Set("_completedStatisticKey", "GridTutorialComplete");
+            xp.Set("_gridTutorial", grid);
+            tutorial.Set("_uixpController", xp);
         }
     }
 

@@ -238,6 +238,8 @@ namespace Host
             UIWindows.Build(_characters);
             if (rig.SceneType is ESceneType.Gamescene or ESceneType.Tutorial)
                 HudParts.Build(rig);
+            if (rig.SceneType == ESceneType.Tutorial)
+                TutorialLevel.JoinLevelUp(rig);
         }
     }
 }

@@ -161,6 +161,8 @@ namespace Host
                 var lockIn = grid.UiButton<LockInSkillButton>(i == 12 ? "Discard" : $"Slot {i / 3 + 1}-{i % 3 + 1}");
                 lockIn.Set("_index", i).Set("_choiceIndex", -1).Set("_window", w).Set("_upgradeType", EUpgradeType.NewActive);
                 slots.Add(HudParts.GridSlot<WeaponUISubSlotControllerLevelUp>(lockIn.gameObject, s => s.Set("_levelUpWindow", w).Set("_lockinButton", lockIn)));
+                if (i == 0)   // the slot the tutorial points at when a weapon or an ability is to be placed
+                    lockIn.gameObject.Add<TutorialForcedSelected>(("_relatedTag", EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Ability));
             }
             controller.Set("_weaponSlots", slots).Set("_passiveSlots", HudParts.PassiveSlots(grid, PlayerSkills.MAX_PASSIVES_AMOUNT)).Set("_mainWeaponSlot", HudParts.MainSlot(grid));
             w.Set("_optionDisplays", new List<SkillInformationDisplay> { card }).Set("_playerCharacterList", characters);
