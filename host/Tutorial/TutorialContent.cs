@@ -1,7 +1,8 @@
 // The tutorial scene's own objects, as the editor holds them (jobs 63, 64): the Tutorial component on the GameData
 // object with its sequence of sections, one TutorialCreator per section (pop-ups on the main canvas, objectives on the
 // tutorial canvas, alternating so that one window closes on one stack while the next opens on the other), the
-// TutorialSpawner, the HUD highlights and slot blockers, the completion window, the start-of-run control hints, and the grid tutorial of the level-up flow.
+// TutorialSpawner, the HUD highlights and slot blockers, the completion window, the start-of-run control hints, and the
+// grid tutorial of the level-up flow.
 using System.Collections.Generic;
 using I2.Loc;
 using Peldedex.UI;
