@@ -41,8 +41,12 @@ namespace Tests
             Assert.True(UIInput.Click("Previous"));
             Assert.True(Shows("Move with WASD") && Shows("1 / 2"));
             Assert.True(UIInput.Click("Next"));
-            Assert.True(UIInput.Click("Next"));
+            Assert.Equal(EInputType.UI | EInputType.Global | EInputType.TutorialUI, InputDistributor.Instance.GetInputs());   // the hero rests while it is open
+            InputDevices.Press("TutorialUI/Continue");                // the tutorial's Continue input presses Next
+            Engine.Run(0.1f);
+            InputDevices.Release("TutorialUI/Continue");
             Assert.True(RunUntil(() => window == null), "the pop-up did not close");
+            Assert.True(RunUntil(() => InputDistributor.Instance.GetInputs() == (EInputType.Player | EInputType.UI | EInputType.Global)), "the hero's inputs did not come back");
             Assert.False(Shows("Dash with Space"));
         }
 
@@ -66,9 +70,14 @@ namespace Tests
             Assert.Null(TopOf(ECanvasType.Tutorial));
 
             InputDevices.SetValue(Host.BootScene.MoveAction, Vector2.zero);
-            bool completed = false;
+            bool completed = false, pointed = false;
             for (int i = 0; i < 90 && !(completed = UIInput.Click("Back to Hub")); i++)
             {
+                if (Shows("Place the new weapon"))                                   // job 64: the grid tutorial points at its slot; closed, it goes
+                {
+                    pointed |= UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.name == "Slot 1-1";
+                    UIInput.Click(TopOf(ECanvasType.Tutorial).transform.Find("Close"));
+                }
                 if (Ready(Top) && Top is LevelUpWindow w)                           // the level-ups that the EXP brings: a card, then a slot
                     _ = UIInput.Click(w.GetComponentsInChildren<LockInSkillButton>().FirstOrDefault(b => b.name.StartsWith("Slot") && b.Button.interactable)) || UIInput.Click("Card 1");
                 _ = UIInput.Click("Continue") || UIInput.Click("Next");
@@ -78,6 +87,7 @@ namespace Tests
                 Engine.Run(0.5f);
             }
             Assert.True(completed, "the tutorial did not complete: " + string.Join(" | ", UIInput.Look()));
+            Assert.True(pointed, "the grid tutorial did not point at the slot");
             InHub();
         }
     }

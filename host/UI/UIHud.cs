@@ -47,13 +47,17 @@ namespace Host
             var grid = parent.UiRect("Weapons");
             var controller = grid.Add<WeaponsUIController>();
             var slots = new List<WeaponUISubSlotController>();
+            var beats = new[] { new List<Animator>(), new List<Animator>(), new List<Animator>(), new List<Animator>() };   // a slot's animator pulses on its column's beat
             for (int i = 0; i < 13; i++)
             {
                 var go = grid.UiRect(i == 12 ? "Discard" : $"Slot {i / 3 + 1}-{i % 3 + 1}");
                 slots.Add(GridSlot<WeaponUISubSlotController>(go));
                 if (i == 12) go.SetActive(false);
+                else beats[i / 3].Add(go.Add<Animator>());
             }
             controller.Set("_weaponSlots", slots).Set("_passiveSlots", PassiveSlots(grid, passives)).Set("_mainWeaponSlot", MainSlot(grid));
+            grid.Add<WeaponUIBeatAnimaitons>(("_beat1Animators", beats[0]), ("_beat2Animators", beats[1]), ("_beat3Animators", beats[2]), ("_beat4Animators", beats[3]),
+                ("_emptySprite", Make.Blank));
             return controller;
         }
 
@@ -186,6 +190,12 @@ namespace Host
                 var hint = hints.Child(name);
                 hint.transform.localPosition = new Vector3(x, -2f, 0f);
                 var sprite = hint.Add<SpriteRenderer>(("m_Sprite", Make.Blank));
+                if (name == "Dash Hint")   // the dash glyph of the device in use
+                {
+                    var dash = BootScene.Input.FindAction("Player/Dash");
+                    hint.Add<InputIconSprite>(("_inputActionRef", UnityEngine.InputSystem.InputActionReference.Create(dash)),
+                        ("_selectedBindingKeyboard", dash.bindings[0].id.ToString()), ("_selectedBindingGamepad", dash.bindings[1].id.ToString()));
+                }
                 hint.Add<HoverTween>(("_hoverObject", hint.transform), ("_tweenData", new TweenRectPopEventData { Duration = 0.5f, TargetOffset = 0.25f, PopDirection = EDirection.Up }));
                 fades.Add(hint.Add<SpriteFadeTween>(("_fadeTarget", sprite), ("_useUnscaledTime", false),
                     ("_fades", Steps("FadeData", new[] { ("TargetAlpha", (object)0f), ("FadeDuration", 1f) }))));
@@ -211,6 +221,8 @@ namespace Host
                 ("_confirmWindowReference", new AssetReferenceGameObject(UIWindows.ConfirmSlot)), ("_flameVFX", flames),
                 ("_postSelectionDelay", 0.25f), ("_continueDelay", 0.25f), ("_baseDialogueChance", 1f), ("_chanceIncreasePerLevel", 1f));
             go.Add<UICanvas>(("_canvasType", ECanvasType.LevelUp), ("_windowStack", xp));
+            if (rig.SceneType == ESceneType.Tutorial)   // the tutorial's pop-ups open here: while one is open the hero rests and the tutorial's inputs answer
+                go.Add<InputLimiter>(("_inputTypesToSet", EInputType.UI | EInputType.Global | EInputType.TutorialUI));
 
             foreach (var canvas in rig.Root.GetComponentsInChildren<UICanvas>(true))
                 if (Serialized.Get<ECanvasType>(canvas, "_canvasType") is ECanvasType.Main or ECanvasType.Popup)
@@ -226,6 +238,8 @@ namespace Host
             UIWindows.Build(_characters);
             if (rig.SceneType is ESceneType.Gamescene or ESceneType.Tutorial)
                 HudParts.Build(rig);
+            if (rig.SceneType == ESceneType.Tutorial)
+                TutorialLevel.JoinLevelUp(rig);
         }
     }
 }

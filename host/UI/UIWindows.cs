@@ -32,8 +32,8 @@ namespace Host
             MakeTreasureWindow();
             MakePauseWindow();
             MakeTabWindow();
-            MakeGameOverWindow(GameOver, "Game Over Window", "UI/GameOver/Title", false);
-            MakeGameOverWindow(GameComplete, "Game Complete Window", "UI/GameComplete/Title", true);
+            MakeGameOverWindow(GameOver, "Game Over Window", "UI/GameOver/Title", false, characters);
+            MakeGameOverWindow(GameComplete, "Game Complete Window", "UI/GameComplete/Title", true, characters);
             MakeRunEndStatsWindow();
             MakeShrineWindow();
             UIParts.Window<UIWindow>(BossDefeated, "Boss Defeated Display", (go, w) => { w.Set("_closeDuration", 0f); go.UiText("Title", "UI/BossDefeated/Title"); });
@@ -161,6 +161,8 @@ namespace Host
                 var lockIn = grid.UiButton<LockInSkillButton>(i == 12 ? "Discard" : $"Slot {i / 3 + 1}-{i % 3 + 1}");
                 lockIn.Set("_index", i).Set("_choiceIndex", -1).Set("_window", w).Set("_upgradeType", EUpgradeType.NewActive);
                 slots.Add(HudParts.GridSlot<WeaponUISubSlotControllerLevelUp>(lockIn.gameObject, s => s.Set("_levelUpWindow", w).Set("_lockinButton", lockIn)));
+                if (i == 0)   // the slot the tutorial points at when a weapon or an ability is to be placed
+                    lockIn.gameObject.Add<TutorialForcedSelected>(("_relatedTag", EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Ability));
             }
             controller.Set("_weaponSlots", slots).Set("_passiveSlots", HudParts.PassiveSlots(grid, PlayerSkills.MAX_PASSIVES_AMOUNT)).Set("_mainWeaponSlot", HudParts.MainSlot(grid));
             w.Set("_optionDisplays", new List<SkillInformationDisplay> { card }).Set("_playerCharacterList", characters);
@@ -247,8 +249,15 @@ namespace Host
             });
         }
 
-        static void MakeGameOverWindow(string key, string name, string titleTerm, bool won) => UIParts.Window<GameOverWindow>(key, name, (go, w) =>
+        static void MakeGameOverWindow(string key, string name, string titleTerm, bool won, PlayerCharacterList characters) => UIParts.Window<GameOverWindow>(key, name, (go, w) =>
         {
+            var art = new Dictionary<int, Sprite>();   // the selected character's art, one per character
+            for (int i = 0; i < characters.PlayerCharactersInfo.Count; i++)
+            {
+                art[i] = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+                art[i].name = $"Game Over Art {i}";
+            }
+            go.UiImg("Character Art").gameObject.Add<SpriteBySelectedCharacter>(("_gameOverSprites", art));
             var profile = ScriptableObject.CreateInstance<VolumeProfile>();
             profile.Add<ColorAdjustments>();
             GameObject Hidden(string n) { var o = go.UiRect(n); o.SetActive(false); return o; }
@@ -317,11 +326,14 @@ namespace Host
         static void MakeTutorialWindow<T>(string key, string name, bool scrolls = false) where T : TutorialWindow => UIParts.Window<T>(key, name, (go, w) =>
         {
             var description = go.UiText("Description").gameObject.Add<Localize>();
+            var next = go.UiButton("Next", "UI/Tutorial/Next");
+            if (!scrolls)   // the pop-up's Next answers the tutorial's Continue input too
+                next.gameObject.Add<LinkInputToButton>(("_selectedAction", "TutorialUI/Continue"), ("_inputAsset", BootScene.Input));
             if (scrolls)
                 description.LocalizeEvent.AddPersistentListener(description.gameObject.Add<ScrollingText>(("_parentRect", go.GetComponent<RectTransform>())), nameof(ScrollingText.OnHover));
             w.Set("_headerDisplay", go.UiText("Header").gameObject.Add<Localize>()).Set("_descriptionDisplay", description)
              .Set("_pageDisplay", go.UiText("Page")).Set("_imageDisplay", go.UiImg("Image"))
-             .Set("_nextButton", go.UiButton("Next", "UI/Tutorial/Next")).Set("_previousButton", go.UiButton("Previous", "UI/Tutorial/Previous"))
+             .Set("_nextButton", next).Set("_previousButton", go.UiButton("Previous", "UI/Tutorial/Previous"))
              .Set("_closeButton", go.UiButton("Close", "UI/Tutorial/Close"));
         });
     }
