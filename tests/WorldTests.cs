@@ -10,6 +10,8 @@ namespace Tests
     public class WorldTests : Session
     {
         static T[] Live<T>() where T : Object => Object.FindObjectsByType<T>(FindObjectsSortMode.None);
+        /// <summary>Those in use and those waiting in their pools.</summary>
+        static T[] Pooled<T>() where T : Object => Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         static Vector2 HeroAt => Hero.Instance.transform.position;
         static void PutHero(Vector2 at) { Hero.Instance.transform.position = at; Engine.Step(); }
 
@@ -90,6 +92,16 @@ namespace Tests
             int before = EnemySpawner.Instance.SpawnedEnemies.Count;
             foreach (var e in EnemySpawner.Instance.SpawnedEnemies.ToArray()) e.GetComponent<Enemy>().Health.Kill(null);
             Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count >= 3, 2f), "the minimum enemy count was not kept");
+
+            // an elite that a boss fight clears comes back after it (the boss's arrival and end raised as BossSpawner raises them)
+            EnemySpawner.Instance.AddToRespawn(Host.World.Enemies["EliteImp"]);
+            Assert.True(RunOn(() => Live<Enemy>().Any(e => e.enabled && e.IsElite), 3f), "no elite came");
+            BossSpawner.Instance.OnBossFightActivated(0);
+            EnemySpawner.Instance.DestoyAllEnemies();
+            RunOn(() => false, 0.5f);
+            Assert.DoesNotContain(Live<Enemy>(), e => e.enabled && e.IsElite);
+            BossSpawner.Instance.OnBossFightDeactivated(0);
+            Assert.True(RunOn(() => Live<Enemy>().Any(e => e.enabled && e.IsElite), 8f), "the elite did not come back after the boss");
         }
 
         [Fact] // job 29
@@ -109,6 +121,26 @@ namespace Tests
             EnemySpawner.Instance.AddToRespawn(Host.World.Enemies["DrumSnail"]);
             Assert.True(RunOn(() => Live<DrumSnailEnemy>().Any(e => e.enabled), 3f), "no Drum Snail came");
             Live<DrumSnailEnemy>().First(e => e.enabled).Health.Kill(null);
+            // a Flappy Speaker's shot: its art faces where it flies, upright under the camera, animated at the music's tempo
+            EnemySpawner.Instance.AddToRespawn(Host.World.Enemies["FlappySpeaker"]);
+            Assert.True(RunOn(() => Live<EnemyRanged>().Any(e => e.enabled), 3f), "no Flappy Speaker came");
+            var speaker = Live<EnemyRanged>().First(e => e.enabled);
+            speaker.Health.IsImmune = true;   // out of the hero's reach while it aims
+            PutHero((Vector2)speaker.transform.position + Vector2.right * 4f);
+            ProjectileAnimation Flying() => Live<ProjectileAnimation>().FirstOrDefault(a => a.GetComponentInParent<Projectile>().MoveDirection.x != 0f);
+            Assert.True(RunOn(() => Flying() != null, 3f), "the Flappy Speaker did not shoot");
+            var art = Flying();
+            Engine.Step(); Engine.Step();
+            var flight = art.GetComponentInParent<Projectile>().MoveDirection;
+            Assert.True(flight.x != 0f && flight.x > 0 == art.SpriteRenderer.flipX, "the shot's art does not face its flight");
+            Assert.True(Quaternion.Angle(MainCamera.Instance.CameraRotationQuaternion, art.transform.rotation) < 1f, "the shot's art turned with it");
+            Assert.Equal(PaceController.Instance.BPM / 80f, art.GetComponent<Animator>().GetFloat("AnimationSpeed"));
+            // a Maggy waiting in its pool can't be set off: its activation range is on only while it is out
+            EnemySpawner.Instance.AddToRespawn(Host.World.Enemies["Maggy"]);
+            Assert.True(RunOn(() => Live<KamikazeEnemy>().Any(e => e.enabled), 3f), "no Maggy came");
+            var maggies = Pooled<KamikazeEnemy>();
+            Assert.Contains(maggies, m => !m.enabled);
+            Assert.All(maggies, m => Assert.Equal(m.enabled, m.transform.Find("Activation").gameObject.activeSelf));
             RunOn(() => false, 0.5f);
             Assert.Null(error);
         }
@@ -206,7 +238,10 @@ namespace Tests
             InSafeRun();
             var crate = Live<Breakable>().OrderBy(b => Vector2.Distance(b.transform.position, HeroAt)).First();
             var health = crate.GetComponent<Health>();
+            EDropType? rolled = null;   // now and then a health pack: the roll spawns it or fails
+            DropSpawner.Instance.OnDropSpawnChanceFailed += (type, _) => rolled ??= type;
             health.TakeDamage(new DamageData { PhysicalDamage = 100 });
+            Assert.True(rolled == EDropType.HealthPercentage || Live<HealPercentageSetDrop>().Any(d => d.enabled), "no health pack rolled");
             Assert.False(crate.GetComponent<Collider2D>().enabled);
             Assert.Equal(1, StatisticsHelper.GetInt("BreakablesBroken"));
             var at = crate.transform.position;
@@ -223,24 +258,60 @@ namespace Tests
             InputDevices.Release("Player/Interact");
         }
 
-        [Fact] // job 39: a shrine's window offers its buffs and the choice buffs the hero, then the run resumes; an altar buffs at once
+        /// <summary>A construction from its pool, placed at a point as a chunk places it (job 73: its label shows once out of the pool).</summary>
+        static T Placed<T>(PoolableObjectReference construction, Vector2 at) where T : Component
+        {
+            var point = new GameObject("Construction point").transform;
+            point.position = at;
+            PooledObjects.Instance.AcquireObject(construction, new ConstructionContext(null, false, point));
+            Assert.Equal(1f, point.GetComponentInChildren<CanvasGroup>().alpha);
+            return point.GetComponentInChildren<T>();
+        }
+
+        /// <summary>Takes a shrine's offer: its window pauses the run, the choice closes it and the run resumes.</summary>
+        static void Choose(Component shrine, string choice)
+        {
+            InteractAt(shrine);
+            Assert.True(RunUntil(() => Ready(Object.FindAnyObjectByType<ShrineWindow>()) && PaceController.Instance.IsPaused, 2f), "no shrine window");
+            Assert.True(UIInput.Click(choice));
+            Assert.True(RunUntil(() => Object.FindAnyObjectByType<ShrineWindow>() == null && !PaceController.Instance.IsPaused, 2f), "the run did not resume");
+        }
+
+        [Fact] // job 39: each shrine of the chunks offers its buffs in the window and the choice buffs the hero, then the run resumes
+               // (a plain one; one for 10 health; one with a small buff beside the big one; one that slows first); an altar buffs at once
         public void ShrineAndAltarBuffOnInteract()
         {
             InSafeRun();
+            EnemySpawner.Instance.SpawningEnabled = false;   // no level-up comes in between
+            EnemySpawner.Instance.DestoyAllEnemies();
             ThroughLevelUps();
-            var shrine = Live<BuffSelectionOnInteract>().FirstOrDefault(a => a.transform.parent != null);
-            Assert.True(shrine != null, "no shrine in the chunks around the hero");
+            var kinds = new[] { Host.World.Shrine, Host.World.PaymentShrine, Host.World.ChanceShrine, Host.World.DelayedShrine };
+            Assert.Equal(kinds, Enumerable.Range(0, ChunkManager.Instance.ShrineCount).Select(ChunkManager.Instance.GetShrine));
+            Assert.All(Pooled<InteractableConstruction>().Where(c => c.transform.parent == null), c => Assert.Equal(0f, c.GetComponent<CanvasGroup>().alpha));
+            var at = HeroAt + new Vector2(0, -15);
             float Offered() => Stat(ECharacterStatType.Damage) + Stat(ECharacterStatType.MovementSpeed) + Stat(ECharacterStatType.Luck);
             float before = Offered();
-            InteractAt(shrine);
-            Assert.True(RunUntil(() => Ready(Object.FindAnyObjectByType<ShrineWindow>()) && PaceController.Instance.IsPaused, 2f), "no shrine window");
-            Assert.True(UIInput.Click("Choice 1"));
-            Assert.True(RunUntil(() => Object.FindAnyObjectByType<ShrineWindow>() == null && !PaceController.Instance.IsPaused, 2f), "the run did not resume");
+            Choose(Placed<BuffSelectionOnInteract>(kinds[0], at), "Choice 1");
             Assert.Equal(before + 10f, Offered(), 3);
+
+            float health = Hero.Instance.HeroHealth.CurrentHealth;
+            Choose(Placed<PaymentBuffSelectionOnInteract>(kinds[1], at + new Vector2(12, 0)), "Choice 1");
+            Assert.Equal(health - 10f, Hero.Instance.HeroHealth.CurrentHealth, 3);
+
+            float damage = Stat(ECharacterStatType.Damage);
+            Choose(Placed<ChanceBuffSelectionOnInteract>(kinds[2], at + new Vector2(24, 0)), "Choice 2");
+            Assert.Equal(damage + 30f, Stat(ECharacterStatType.Damage), 3);
+
+            float Gains() => Stat(ECharacterStatType.Damage) + Stat(ECharacterStatType.Luck) + Stat(ECharacterStatType.MaxHealth);
+            float speed = Stat(ECharacterStatType.MovementSpeed), gains = Gains();
+            Choose(Placed<DelayedBuffSelectionOnInteract>(kinds[3], at + new Vector2(36, 0)), "Choice 1");
+            Assert.Equal(speed - 2f, Stat(ECharacterStatType.MovementSpeed), 3);
+            Assert.True(RunUntil(() => Stat(ECharacterStatType.MovementSpeed) > speed - 1f, 4f), "the slow did not turn into the buff");
+            Assert.Equal(gains + 20f, Gains(), 3);
 
             var altar = Live<InstantBuffOnInteract>().FirstOrDefault(a => a.transform.parent != null);
             Assert.True(altar != null, "no altar in the chunks around the hero");
-            float speed = Stat(ECharacterStatType.MovementSpeed);
+            speed = Stat(ECharacterStatType.MovementSpeed);
             InteractAt(altar);
             Assert.True(RunUntil(() => Stat(ECharacterStatType.MovementSpeed) > speed, 1f), "no buff");
             Assert.True(altar.GetComponent<InteractableConstruction>().HasInteracted);

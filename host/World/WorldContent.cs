@@ -32,6 +32,8 @@ namespace Host
         public static List<StatusEffectSco> Statuses { get; private set; }
         public static PoolableObjectReference Chunk, Breakable, MultiBreakable;
         public static PoolableObjectReference Shrine, Altar, HealConstruction, MagnetConstruction, EnemyShot, EnemyBlast;
+        /// <summary>The shrine's variants (job 39): buffs for a price, a sure buff beside a gamble, a debuff that turns into a buff.</summary>
+        public static PoolableObjectReference PaymentShrine, ChanceShrine, DelayedShrine;
         /// <summary>The event effects of the world's objects (job 75): an enemy's puff as it goes, a construction's glow
         /// until it is used and its burst when it is, the smoke of a kamikaze's blast and its embers as it ends.</summary>
         public static PoolableObjectReference EnemyPuff, ConstructionGlow, ConstructionBurst, BlastSmoke, BlastEmbers;
@@ -147,7 +149,8 @@ namespace Host
                 [EDropType.ScreamEssence] = Int(EDropType.ScreamEssence, "ScreamEssence"),
                 [EDropType.ShreddingOil] = Int(EDropType.ShreddingOil, "ShreddingOil"),
                 [EDropType.Magnet] = Host.Make.Poolable("World/Drop/Magnet", Pickup("Magnet", go => go.Add<MagnetDrop>()), 5),
-                [EDropType.HealthPercentage] = Host.Make.Poolable("World/Drop/HealthPercentage", Pickup("HealthPercentage", go => go.Add<HealPercentageSetDrop>()), 5),
+                [EDropType.HealthPercentage] = Host.Make.Poolable("World/Drop/HealthPercentage", Pickup("HealthPercentage", go => go.Add<HealPercentageSetDrop>(
+                    ("_dropType", EDropType.HealthPercentage), ("_amount", 25), ("_rigidbody", go.Add<Rigidbody2D>(("gravityScale", 0f))))), 5),   // a quarter of the health
                 [EDropType.Treasure] = Host.Make.Poolable("World/Drop/Treasure", Pickup("Treasure", go => go.Add<TreasureChestDrop>(("_dropData", new Dictionary<EChestRarity, ChestRarityData>
                 {
                     [EChestRarity.Common] = new ChestRarityData { Rarity = EChestRarity.Common, FreeUpgrades = 1, MinCurrency = 50, MaxCurrency = 100 },
@@ -220,13 +223,21 @@ namespace Host
                 go.layer = WorldLayers.Enemy;
                 var mi = go.Add<ManuallyInitialized>(("_collectManualInitializes", true));
                 go.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 0.3f));
-                go.Add<SpriteRenderer>(("m_Sprite", Host.Make.Blank));
                 fill(go);
             });
-            EnemyShot = Host.Make.Poolable("World/Enemy/Shot", Shot("EnemyShot", go => go.Add<Projectile>(("_enemyLayer", (LayerMask)WorldLayers.Mask(WorldLayers.Player)),
-                ("_manuallyInitialized", go.GetComponent<ManuallyInitialized>()), ("_targetingType", EProjectileTargeting.MoveInTargetDirection))), 20);
+            EnemyShot = Host.Make.Poolable("World/Enemy/Shot", Shot("EnemyShot", go =>
+            {
+                var shot = go.Add<Projectile>(("_enemyLayer", (LayerMask)WorldLayers.Mask(WorldLayers.Player)),
+                    ("_manuallyInitialized", go.GetComponent<ManuallyInitialized>()), ("_targetingType", EProjectileTargeting.MoveInTargetDirection));
+                // its art turns to face where it flies, upright under the camera, animated at the music's tempo
+                var art = go.Child("Art");
+                art.Add<SpriteRenderer>(("m_Sprite", Host.Make.Blank));
+                art.Add<Animator>();
+                art.Add<ProjectileAnimation>(("_projectile", shot));
+            }), 20);
             EnemyBlast = Host.Make.Poolable("World/Enemy/Blast", Shot("EnemyBlast", go =>
             {
+                go.Add<SpriteRenderer>(("m_Sprite", Host.Make.Blank));
                 go.Add<DamagingArea>(("_enemyLayer", (LayerMask)WorldLayers.Mask(WorldLayers.Player)), ("_manuallyInitialized", go.GetComponent<ManuallyInitialized>()));
                 // a beat after the blast its smoke rises and its scorch mark shows; embers fly as it ends
                 go.Add<PlayFXOnDamageLifetimeElapsed>(("_onActivateVFX", BlastEmbers), ("_linkedScaleAndPosition", go.transform));
@@ -237,6 +248,7 @@ namespace Host
             Enemies = new Dictionary<string, PoolableObjectReference>();
             void Add(string name, GameObject prefab) => Enemies[name] = Host.Make.Poolable("World/Enemy/" + name, prefab, 8);
 
+            RespawnPostBoss respawn = null;
             Add("Imp", EnemyPrefab<Enemy>("Imp", 10f, 2f, EMovementPattern.MoveToTarget));
             Add("EliteImp", EnemyPrefab<Enemy>("EliteImp", 60f, 2f, EMovementPattern.MoveToTarget, (go, e) =>
             {
@@ -245,7 +257,9 @@ namespace Host
                 go.GetComponent<UpdateKillStatOnDeath>().Set("_isElite", true);
                 go.GetComponent<SpawnMetaDropOnDeath>().Set("_data", MetaDrops(0.25f));
                 go.Add<SpawnRandomDropOnDeath>(("_data", new List<LuckDropData> { LuckDrop(EDropType.Treasure, 1, 1, 1f) }));
+                respawn = go.Add<RespawnPostBoss>();   // an elite that a boss fight clears comes back after it
             }));
+            respawn.Set("_objectToRespawn", Enemies["EliteImp"]);
             Add("FlappySpeaker", EnemyPrefab<EnemyRanged>("FlappySpeaker", 8f, 2f, EMovementPattern.MoveToTarget, (go, e) =>
                 e.Set("_projectileToFire", EnemyShot).Set("_weaponStats", WeaponStats(go, 5f)).Set("_spawnPoint", go.transform)
                  .Set("_enemyAnimation", Animation(go)).Set("_attackRange", 8f), EEnemyType.FlappySpeaker));
@@ -255,6 +269,7 @@ namespace Host
             {
                 var range = go.Child("Activation");
                 range.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 3f));
+                go.Add<SetEnabledInPool>(("_target", range), ("_earlyInitialize", true));   // its range is off while it waits in the pool
                 e.Set("_animation", Animation(go)).Set("_damageReference", EnemyBlast).Set("_weaponStats", WeaponStats(go, 10f))
                  .Set("_activationCondition", range.Add<EventCollider>(("_interactingLayers", (LayerMask)WorldLayers.Mask(WorldLayers.Player))));
             }, EEnemyType.Maggy));
@@ -321,6 +336,8 @@ namespace Host
                 var sprite = part.Add<SpriteRenderer>(("m_Sprite", Host.Make.Blank));
                 part.Add<Health>(("_linkedStats", stats), ("_renderers", new List<SpriteRenderer> { sprite }), ("_linkedParent", part.transform));
                 part.Add<SpawnIntDropOnDeath>(("_data", IntDrop(EDropType.CurrencySmall, 1, 3)));
+                part.Add<SpawnDropOnDeath>(("_data", Data<DropData>(("DropType", EDropType.HealthPercentage), ("_chance", 0.1f),
+                    ("_minPositionOffset", Vector2.zero), ("_maxPositionOffset", Vector2.zero))));   // now and then a health pack
                 linked.Add(part.Add<Breakable>(("_renderer", sprite), ("_completeSprite", Host.Make.Blank), ("_brokenSprite", Host.Make.Blank)));
             }
             go.Add<MultiBreakable>(("_linkedBreakables", linked));
@@ -330,6 +347,8 @@ namespace Host
         {
             go.layer = WorldLayers.WorldObjects;
             go.Add<ManuallyInitialized>(("_collectManualInitializes", true));
+            go.Add<CanvasGroup>();
+            go.Add<AlphalessWhenWaitingInPool>();   // its name label is unseen while it waits in the pool
             var sprite = go.Add<SpriteRenderer>(("m_Sprite", Host.Make.Blank));
             var range = go.Child("InteractRange");
             range.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 2f));
@@ -360,6 +379,19 @@ namespace Host
             Shrine = Host.Make.Poolable("World/Construction/Shrine", ConstructionPrefab("Shrine", EConstructionCategory.Shrine, go => go.Add<BuffSelectionOnInteract>(
                 ("_interactionBuffs", new List<InteractionBuff> { MakeBuff(ECharacterStatType.Damage, 10f, 0f), MakeBuff(ECharacterStatType.MovementSpeed, 10f, 0f), MakeBuff(ECharacterStatType.Luck, 10f, 0f) }),
                 ("_selectionWindow", new UnityEngine.AddressableAssets.AssetReferenceGameObject(ShrineWindowKey)))), 5);
+            var window = new UnityEngine.AddressableAssets.AssetReferenceGameObject(ShrineWindowKey);
+            PaymentShrine = Host.Make.Poolable("World/Construction/PaymentShrine", ConstructionPrefab("PaymentShrine", EConstructionCategory.Shrine, go => go.Add<PaymentBuffSelectionOnInteract>(
+                ("_interactionBuffs", new List<InteractionBuff> { Paid(MakeBuff<PaymentInteractionBuff>(ECharacterStatType.Damage, 20f, 0f)),
+                    Paid(MakeBuff<PaymentInteractionBuff>(ECharacterStatType.Luck, 20f, 0f)), Paid(new PaymentInteractionBuff().Set("_currencyRewarded", 50)) }),
+                ("_selectionWindow", window))), 5);
+            // one of the small buffs at random, beside the big timed one (the last)
+            ChanceShrine = Host.Make.Poolable("World/Construction/ChanceShrine", ConstructionPrefab("ChanceShrine", EConstructionCategory.Shrine, go => go.Add<ChanceBuffSelectionOnInteract>(
+                ("_interactionBuffs", new List<InteractionBuff> { MakeBuff(ECharacterStatType.Damage, 10f, 0f), MakeBuff(ECharacterStatType.Luck, 10f, 0f),
+                    MakeBuff(ECharacterStatType.MaxHealth, 10f, 0f), MakeBuff(ECharacterStatType.Damage, 30f, 32f) }),
+                ("_selectionWindow", window))), 5);
+            DelayedShrine = Host.Make.Poolable("World/Construction/DelayedShrine", ConstructionPrefab("DelayedShrine", EConstructionCategory.Shrine, go => go.Add<DelayedBuffSelectionOnInteract>(
+                ("_interactionBuffs", new List<InteractionBuff> { SlowFirst(ECharacterStatType.Damage), SlowFirst(ECharacterStatType.Luck), SlowFirst(ECharacterStatType.MaxHealth) }),
+                ("_selectionWindow", window))), 5);
             Altar = Host.Make.Poolable("World/Construction/Altar", ConstructionPrefab("Altar", EConstructionCategory.Altar, go => go.Add<InstantBuffOnInteract>(
                 ("_interactionBuff", MakeBuff(ECharacterStatType.MovementSpeed, 20f, 8f)))), 5);
             HealConstruction = Host.Make.Poolable("World/Construction/Well", ConstructionPrefab("Well", EConstructionCategory.SmallConstruction, go => go.Add<HealOnInteract>()), 5);
@@ -418,9 +450,26 @@ namespace Host
         /// <summary>The addressable key of the Shrine window ("ui" registers it).</summary>
         public const string ShrineWindowKey = "UI/Shrine";
 
-        static InteractionBuff MakeBuff(ECharacterStatType stat, float amount, float beats) => new InteractionBuff()
+        static InteractionBuff MakeBuff(ECharacterStatType stat, float amount, float beats) => MakeBuff<InteractionBuff>(stat, amount, beats);
+
+        static T MakeBuff<T>(ECharacterStatType stat, float amount, float beats) where T : InteractionBuff, new() => new T()
             .Set("_buffChanges", new Dictionary<ECharacterStatType, BaseStatUpgrade> { [stat] = new BaseStatUpgrade(EValueScalingMethod.Additive, amount) })
             .Set("_duration", new BeatSecondVariable(beats, true));
+
+        static I2.Loc.LocalizedString Term(string term, string text)
+        {
+            Localization.AddTerm("en", term, text);
+            return new I2.Loc.LocalizedString(term);
+        }
+
+        /// <summary>A payment shrine's buff: it costs 10 health.</summary>
+        static PaymentInteractionBuff Paid(PaymentInteractionBuff buff) => buff.Set("_healthSpent", 10)
+            .Set("_healthCostString", Term("World/Shrine/HealthCost", "{0} health")).Set("_currencyCostString", Term("World/Shrine/CurrencyCost", "{0} coins"));
+
+        /// <summary>A delayed shrine's buff: 2 less speed for 4 beats, then 20 more of the stat for good.</summary>
+        static InteractionDebuffIntoBuff SlowFirst(ECharacterStatType stat) => MakeBuff<InteractionDebuffIntoBuff>(stat, 20f, 0f)
+            .Set("_debuffChanges", new Dictionary<ECharacterStatType, BaseStatUpgrade> { [ECharacterStatType.MovementSpeed] = new BaseStatUpgrade(EValueScalingMethod.Additive, -2f) })
+            .Set("_debuffDuration", new BeatSecondVariable(4f, true)).Set("_buffDebuffSeparationString", Term("World/Shrine/DebuffThenBuff", "{0}, then {1}"));
         #endregion
     }
 
@@ -438,12 +487,14 @@ namespace Host
                 .gameObject.Add<SpawnerDifficultyModifiers>(("_enemySpawnModifiers", World.PerDifficulty(d => d)));   // and a quarter more enemies
             var pools = new List<PoolableObjectReference>(World.Enemies.Values);
             pools.AddRange(World.Drops.Values);
-            pools.AddRange(new[] { World.Chunk, World.Breakable, World.MultiBreakable, World.EnemyShot, World.Shrine, World.Altar, World.HealConstruction, World.MagnetConstruction });
+            pools.AddRange(new[] { World.Chunk, World.Breakable, World.MultiBreakable, World.EnemyShot, World.EnemyBlast, World.Shrine, World.Altar, World.HealConstruction, World.MagnetConstruction });
+            pools.AddRange(new[] { World.PaymentShrine, World.ChanceShrine, World.DelayedShrine });
             pools.AddRange(new[] { World.EnemyPuff, World.ConstructionGlow, World.ConstructionBurst, World.BlastSmoke, World.BlastEmbers });
             root.Child("LevelPools").Add<LevelPoolUpdater>(("_poolObjectReferences", pools));
             root.Child("Chunks").Add<ChunkManager>(("_chunkReferences", new List<PoolableObjectReference> { World.Chunk }),
                 ("_constructions", new List<PoolableObjectReference> { World.HealConstruction, World.MagnetConstruction }),
-                ("_altars", new List<PoolableObjectReference> { World.Altar }), ("_shrines", new List<PoolableObjectReference> { World.Shrine }),
+                ("_altars", new List<PoolableObjectReference> { World.Altar }),
+                ("_shrines", new List<PoolableObjectReference> { World.Shrine, World.PaymentShrine, World.ChanceShrine, World.DelayedShrine }),
                 ("_breakables", new List<PoolableObjectReference> { World.Breakable, World.MultiBreakable }),
                 ("_unlockableSpawnables", new Dictionary<int, Dictionary<EChunkSpawnables, PoolableObjectReference>>()),
                 ("_chunkRows", 3), ("_chunkCollumns", 3));
