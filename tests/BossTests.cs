@@ -141,6 +141,7 @@ namespace Tests
             Assert.True(states.Count(s => s != EMeggyState.Invalid) >= 2, string.Join(",", states));
             Assert.Contains(impStates, s => s is EImpState.ImpTackle or EImpState.ImpishTricks);
             Assert.Contains(EImpState.Returning, impStates);
+            Assert.True(Play(() => meggy.gameObject.activeSelf, 10f), "The Meggy did not come down from her Flat Press");
 
             bool complete = false;
             Spawner.OnFinalBossFightDeactivated += _ => complete = true;

@@ -32,7 +32,8 @@ namespace Host
             var note = Projectile<Projectile>("Meggy/Note", null, 24);
             var pressArea = Damage<FlatPressPreviewAOE>("Meggy/FlatPressArea", (go, d) => d.Set("_previewArea", Preview(go)), 4f, 1);
             var press = Projectile<FlatPressProjectile>("Meggy/FlatPress", (go, p) => p.Set("_damageProjectile", pressArea)
-                .Set("_targetingType", EProjectileTargeting.MoveToTarget).Set("_targetReachedLeniencyModifier", 5f), 1);
+                .Set("_targetingType", EProjectileTargeting.MoveToTarget).Set("_targetReachedLeniencyModifier", 5f)
+                .Set("_shouldDamage", false).Set("_destroyOnMaxPiercePassed", false), 1);   // the shadow that follows the hero: it neither hurts nor breaks on him, the drop does
             var tackle = Damage<AOE>("Meggy/ImpTackle", null, 1.5f, 2);
 
             var prefab = Make.Prefab("The Meggy", go =>
