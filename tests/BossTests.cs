@@ -58,11 +58,12 @@ namespace Tests
             return seen;
         }
 
-        [Fact] // job 30: the first boss arrives at its time with its music and named health bar; its death removes the arena, shows the window, buffs the hero, leaves its drops
+        [Fact] // job 30: the first boss arrives at its time with its music and named health bar, tougher in a harder run (job 52), bringing its own imps; its death removes the arena, shows the window, buffs the hero, leaves its drops and counts in the run's statistics (job 62)
         public void FirstBossArrivesWithItsMusicAndItsDeathBuffsTheHero()
         {
             InRun();
             Cheats.SetInvincible(true);
+            StatisticsHelper.SetInt(StatisticsHelper.CURRENT_DIFFICULTY_KEY, 1);
             Play(() => false, 2f);
             Assert.False(Spawner.IsInFight);
             Cheats.SetTime(Host.BossKit.StartTimes[0] - 1f);
@@ -73,6 +74,9 @@ namespace Tests
             Assert.Single(UnityEngine.Object.FindObjectsByType<BossArena>(FindObjectsSortMode.None));
             Assert.Equal(1f, ClaimableHealthBar.Instance.GetComponent<CanvasGroup>().alpha);
             Assert.True(Play(() => UIInput.Look().Contains("Conquest"), 1f), "the boss bar shows no name");
+            var bossHealth = boss.GetComponent<Boss>().Health;
+            Assert.Equal(1.25f * boss.GetComponent<CharacterStats>().GetStatValue(ECharacterStatType.MaxHealth), bossHealth.MaxHealth, 1);
+            Assert.True(Play(() => EnemySpawner.Instance.SpawnedEnemies.Count > 0 && Spawner.ElapsedBossTime > 1f, 10f), "Conquest brought no imps");
 
             float maxHealth = Hero.Instance.HeroHealth.MaxHealth;
             Cheats.DamageTarget(boss.gameObject, 1e6f, false);
@@ -80,6 +84,8 @@ namespace Tests
             Assert.True(Play(() => Spawner.CurrentBoss == null && !UnityEngine.Object.FindObjectsByType<BossArena>(FindObjectsSortMode.None).Any(), 15f));
             Assert.True(Hero.Instance.HeroHealth.MaxHealth > maxHealth);
             Assert.Equal(1, Spawner.CurrentSpawnIndex);
+            Assert.Equal(1, StatisticsHelper.GetInt("TotalCarlosesKilled"));
+            Assert.True(GameDataTouchpoint.Instance.RunStats.GetFloat("TotalCarlosesKilledTime") > 0f);
             var drops = UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None).Where(d => Vector2.Distance(d.transform.position, boss.position) < 4f)
                 .OfType<IAmPickup>().Select(d => d.GetDropType()).ToList(); // where it fell
             Assert.Contains(EDropType.Health, drops);
@@ -108,8 +114,10 @@ namespace Tests
             Assert.NotNull(war);
             Assert.Equal("Boss War", FmodBanks.GetParameterLabel(Host.BootScene.MusicParameter));
             Assert.True(war.Health.MaxHealth > war.GetComponent<CharacterStats>().GetStatValue(ECharacterStatType.MaxHealth), "War, a later boss, came without its tier");
-            var states = StatesOver(15f, () => Serialized.Get<EWarState>(war, "_lastState"), out bool hurt);
+            bool zone = false;   // the damage zone War walks with
+            var states = StatesOver(15f, () => { zone |= war.GetComponentsInChildren<AuraEnemy>().Any(); return Serialized.Get<EWarState>(war, "_lastState"); }, out bool hurt);
             Assert.True(hurt, "War's attacks never hurt the hero");
+            Assert.True(zone, "War walked at the hero without its damage zone");
             Assert.Contains(EWarState.MoveToPlayerClose, states);
             Assert.True(states.Any(s => s is EWarState.DivideAndConquer or EWarState.TheComingStorm or EWarState.SunKiller), Screen);
             var dumpsters = Serialized.Get<List<Dumpster>>(war, "_spawnedDumpsters");

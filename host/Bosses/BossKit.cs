@@ -52,7 +52,7 @@ namespace Host
         };
 
         /// <summary>
-        /// A boss body: ManuallyInitialized, CharacterStats, EnemyHealth, EnemyMovement (or a subclass) with its
+        /// A boss body: ManuallyInitialized, CharacterStats (raised by the run's difficulty), EnemyHealth, EnemyMovement (or a subclass) with its
         /// Rigidbody2D and collider, a visual child with Animator, SpriteRenderer and EnemyAnimation (or a subclass),
         /// and the boss component T with the fields every Boss has.
         /// </summary>
@@ -63,6 +63,8 @@ namespace Host
             go.layer = EnemyLayer;
             go.Ensure<ManuallyInitialized>();
             var stats = go.Ensure<CharacterStats>(("_baseStats", CharacterStats(maxHealth, speed, 10f)));
+            go.Add<StatModificationsForDifficulty>(("_statModifications", World.PerDifficulty(d => new Dictionary<ECharacterStatType, BaseStatUpgrade>
+                { [ECharacterStatType.MaxHealth] = d, [ECharacterStatType.Damage] = d })));   // each difficulty past normal: a quarter more (job 52)
             go.Add<Rigidbody2D>();
             go.Add<CircleCollider2D>(("m_Radius", 1.5f));
             var pivot = go.Child("Pivot");

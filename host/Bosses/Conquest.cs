@@ -1,5 +1,6 @@
 // Conquest (job 31): the giant body (Conquest + ConquestMovement) and its two pooled hands; each hand counts beats and
-// picks Metal Fingers (its "unique" attack), The Snap, The Walk or Seismic Fist, and moves or idles between them.
+// picks Metal Fingers (its "unique" attack), The Snap, The Walk or Seismic Fist, and moves or idles between them. It
+// brings its own imps through the fight (EnemySpawnerBoss, job 30).
 using System.Collections.Generic;
 using StandIn;
 using UnityEngine;
@@ -25,6 +26,19 @@ namespace Host
                     ("_timeUntilTeleportWhenStuck", Beats(8f)), ("_teleportVanishDuration", Beats(1f)),
                     ("_teleportAppearDuration", Beats(1f)));
                 go.GetComponent<ConquestMovement>().Set("_enemyAnimation", Animation(go));
+                go.Add<UpdateKillStatOnDeathBosses>(("_enemyType", EEnemyType.Carlos));   // its kills and fight time in the run's statistics (job 62)
+                go.Add<EnemySpawnerBoss>(("_spawnPeriods", new List<EnemySpawnPeriod>   // its own imps, around it through the fight (job 30)
+                {
+                    new EnemySpawnPeriod
+                    {
+                        WaveDuration = 600f, MinimalEnemyCount = 2, SpawnInterval = 8f, Events = new List<SpawnData>(),
+                        WaveSpawnData = new SpawnData
+                        {
+                            SpawnRateType = ESpawnRateType.SpawnsPerBurst, AmountOfSpawns = 2, SpawnType = ESpawnType.AreaAtDistance, SpawnDistance = 6f, SpawnAreaRadius = 2f,
+                            Enemies = new List<EnemySpawn> { new EnemySpawn { RelativeSpawnChance = 1f, PooledEnemy = World.Enemies["Imp"] } },
+                        },
+                    },
+                }));
                 boss.Set("_leftHand", hands[0]).Set("_rightHand", hands[1]);
             });
             return Pool("Bosses/Conquest", prefab, 1, false);

@@ -50,6 +50,7 @@ namespace Host
             {
                 var death = Body<Death, EnemyMovement, EnemyAnimation>(go, "Bosses/Death", 4500f, 4f, ("_movementPattern", EMovementPattern.StandStill));
                 var anim = Animation(go);
+                go.Add<UpdateKillStatOnDeathBosses>(("_enemyType", EEnemyType.Death));   // its kills and fight time in the run's statistics (job 62)
                 var attacks = go.Child("Attacks");
                 T Vanish<T>(string name, params (string, object)[] fields) where T : VanishAttack
                 {

@@ -40,6 +40,7 @@ namespace Host
             {
                 var meggy = Body<TheMeggy, EnemyMovement, TheMeggyAnimation>(go, "Bosses/TheMeggy", 5000f, 2f, ("_movementPattern", EMovementPattern.StandStill));
                 var anim = (TheMeggyAnimation)Animation(go);
+                go.Add<UpdateKillStatOnDeathBosses>(("_enemyType", EEnemyType.Maggy));   // its kills and fight time in the run's statistics (job 62)
                 var collision = go.Child("Collision");
                 collision.Add<CircleCollider2D>(("m_Radius", 1.5f));
                 var spawn = go.Child("Harp").transform;

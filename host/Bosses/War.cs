@@ -1,6 +1,7 @@
-// War (job 32): moves close to the hero, then picks Divide and Conquer (telegraphed dashes and a swing), The Coming
-// Storm (wind-up, then damage orbiting War) or Sun Killer (channel, sun projectile, dash, cross projectiles). Burning
-// dumpsters around the arena fire projectiles that heal War unless the hero destroys them.
+// War (job 32): moves close to the hero (its damage zone hurting him as it walks), then picks Divide and Conquer
+// (telegraphed dashes and a swing), The Coming Storm (wind-up, then damage orbiting War) or Sun Killer (channel, sun
+// projectile, dash, cross projectiles). Burning dumpsters around the arena fire projectiles that heal War unless the
+// hero destroys them.
 using System.Collections.Generic;
 using StandIn;
 using UnityEngine;
@@ -68,8 +69,15 @@ namespace Host
             {
                 var war = Body<War, EnemyMovement, EnemyAnimation>(go, "Bosses/War", 5000f, 4f, ("_movementPattern", EMovementPattern.StandStill));
                 var anim = Animation(go);
+                go.Add<UpdateKillStatOnDeathBosses>(("_enemyType", EEnemyType.Brutus));   // its kills and fight time in the run's statistics (job 62)
+                var zone = go.Child("Damage Zone");   // what hurts the hero while War walks at him
+                zone.layer = EnemyLayer;
+                zone.Add<CircleCollider2D>(("m_Radius", 2.5f), ("m_IsTrigger", true));
+                zone.Add<AuraEnemy>(("_characterStats", go.GetComponent<CharacterStats>()), ("_enemyLayer", PlayerMask), ("latency", 0.5f), ("_origin", go));
+                zone.SetActive(false);
                 var attacks = go.Child("Attacks");
-                var move = attacks.Child("Move To Player").Add<MoveToTargetAttack>(("_boss", war), ("_minMoveDuration", Beats(2f)), ("_maxMoveDuration", Beats(4f)));
+                var move = attacks.Child("Move To Player").Add<MoveToTargetAndDamageAttack>(("_boss", war), ("_minMoveDuration", Beats(2f)), ("_maxMoveDuration", Beats(4f)),
+                    ("_damageZone", zone));
                 var divide = attacks.Child("Divide And Conquer").Add<DivideAndConquerAttack>(("_linkedBoss", war), ("_animation", anim),
                     ("_dashCount", 3), ("_dashDamage", dash), ("_swingDamage", swing), ("_trailDamage", trail), ("_amountOfTrailToSpawnPerDash", 3),
                     ("_dashStats", Stats(attacks, "Dash Stats", 30f, 1f, 1f)), ("_dashStatsEmpowered", Stats(attacks, "Dash Stats+", 40f, 1f, 1f)),
