@@ -32,13 +32,15 @@ namespace Host
             var note = Projectile<Projectile>("Meggy/Note", null, 24);
             var pressArea = Damage<FlatPressPreviewAOE>("Meggy/FlatPressArea", (go, d) => d.Set("_previewArea", Preview(go)), 4f, 1);
             var press = Projectile<FlatPressProjectile>("Meggy/FlatPress", (go, p) => p.Set("_damageProjectile", pressArea)
-                .Set("_targetingType", EProjectileTargeting.MoveToTarget).Set("_targetReachedLeniencyModifier", 5f), 1);
+                .Set("_targetingType", EProjectileTargeting.MoveToTarget).Set("_targetReachedLeniencyModifier", 5f)
+                .Set("_shouldDamage", false).Set("_destroyOnMaxPiercePassed", false), 1);   // the shadow that follows the hero: it neither hurts nor breaks on him, the drop does
             var tackle = Damage<AOE>("Meggy/ImpTackle", null, 1.5f, 2);
 
             var prefab = Make.Prefab("The Meggy", go =>
             {
                 var meggy = Body<TheMeggy, EnemyMovement, TheMeggyAnimation>(go, "Bosses/TheMeggy", 5000f, 2f, ("_movementPattern", EMovementPattern.StandStill));
                 var anim = (TheMeggyAnimation)Animation(go);
+                go.Add<UpdateKillStatOnDeathBosses>(("_enemyType", EEnemyType.Maggy));   // its kills and fight time in the run's statistics (job 62)
                 var collision = go.Child("Collision");
                 collision.Add<CircleCollider2D>(("m_Radius", 1.5f));
                 var spawn = go.Child("Harp").transform;
