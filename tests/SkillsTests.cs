@@ -65,6 +65,9 @@ namespace Tests
             return hits;
         }
 
+        /// <summary>The first of the given slots that PlayerSkills did not draw as empowered (an empowered slot scales the buffs it receives).</summary>
+        static int Plain(params int[] slots) => slots.First(i => !Skills_.IsEmpowered(i));
+
         [Fact] // job 17
         public void SkillsJoinTheGridAndFireOnTheirBeatColumn()
         {
@@ -99,13 +102,15 @@ namespace Tests
             Assert.True(Vector2.Angle(toEnemy, shot) < 10f, $"the shot went {shot}, the nearest enemy is at {toEnemy}");
         }
 
-        [Fact] // jobs 18, 27: every weapon fires; the areas, Dead Weight's tiles and Ice Queen's cone hurt the targets in them
+        [Fact] // jobs 18, 26, 27: every weapon fires; the areas (Expunge's status burst too), Dead Weight's tiles and Ice Queen's cone hurt the targets in them
         public void EveryAttackWeaponFiresItsPayload()
         {
             Run();
             var hits = TargetNextToHero(new Vector2(1, 0), new Vector2(-2, 2), new Vector2(-2, -2), new Vector2(2.5f, 2.5f), new Vector2(2.5f, -2.5f));
             var names = Skills.Weapons.Where(w => w.Value.heroWeapon.WeaponTags.HasFlag(EPlayerWeaponTags.Weapon)).Select(w => w.Key).ToList();
             var shot = new HashSet<string>();
+            var payloads = new[] { "Thrash", "Unhallowed Ground", "Dead Weight Tile", "Ice Queen Cone", "Expunge" };
+            bool Hurt(string payload) => hits.Any(h => h.origin.StartsWith(payload) && h.amount > 0);
             for (int first = 0; first < names.Count; first += PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT) // as many rounds as the grid needs
             {
                 var round = names.Skip(first).Take(PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT).ToList();
@@ -116,10 +121,11 @@ namespace Tests
                     weapon.OnPostShoot += _ => shot.Add(name);
                 }
                 Assert.True(RunUntil(() => round.All(shot.Contains), 8), "silent: " + string.Join(", ", round.Except(shot)));
+                RunUntil(() => payloads.Where(p => round.Any(p.StartsWith)).All(Hurt), 10); // the mortars land at random: some rounds miss the targets
                 for (int i = 0; i < round.Count; i++) Skills_.RemoveWeapon(i);
             }
-            foreach (var payload in new[] { "Thrash", "Unhallowed Ground", "Dead Weight Tile", "Ice Queen Cone" })
-                Assert.True(RunUntil(() => hits.Any(h => h.origin.StartsWith(payload) && h.amount > 0), 2), payload + " hurt no target");
+            foreach (var payload in payloads)
+                Assert.True(Hurt(payload), payload + " hurt no target");
         }
 
         [Fact] // job 19
@@ -160,19 +166,24 @@ namespace Tests
         public void AbilityBuffsItsNeighboursAndTheMainWeapon()
         {
             Run();
-            var near = AddWeapon("Laser", 1);
-            var far = AddWeapon("Holy Sword", 11);
+            int slot = Plain(1, 4, 7); // a middle-row slot the run did not empower: its buffs are not scaled by the empowerment
+            var near = AddWeapon("Inhuman Rampage", slot); // the hero runs faster by one share more per buff it receives
+            float Speed() => Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount();
+            float speed = Speed();
+            var far = AddWeapon("Holy Sword", slot == 7 ? 1 : 10);
             float mainDamage = Skills_.MainWeapon.GetStat(EWeaponStatType.Damage).GetAmount();
             float nearDamage = near.GetStat(EWeaponStatType.Damage).GetAmount(), farDamage = far.GetStat(EWeaponStatType.Damage).GetAmount();
-            AddWeapon("Beautiful People", 4);
+            AddWeapon("Beautiful People", slot - 1); // the top of its column
             Assert.Equal(nearDamage + 2, near.GetStat(EWeaponStatType.Damage).GetAmount(), 3);
             Assert.Equal(farDamage, far.GetStat(EWeaponStatType.Damage).GetAmount(), 3);
             Assert.Equal(mainDamage + 1, Skills_.MainWeapon.GetStat(EWeaponStatType.Damage).GetAmount(), 3);
             Assert.Equal(1, near.AmountOfBuffsReceived);
+            Assert.Equal(speed + 0.5f, Speed(), 3);
 
-            AddWeapon("Beautiful People", 0); // a second one around the same slot: the buffs stack
+            AddWeapon("Beautiful People", slot + 1); // a second one around the same slot (its column's bottom): the buffs stack
             Assert.Equal(nearDamage + 4, near.GetStat(EWeaponStatType.Damage).GetAmount(), 3);
             Assert.Equal(2, near.AmountOfBuffsReceived);
+            Assert.Equal(speed + 1f, Speed(), 3);
         }
 
         [Fact] // job 21
@@ -184,7 +195,7 @@ namespace Tests
             Assert.Equal(common.PlayerSkillStats.GetBaseStat(EWeaponStatType.Damage).GetAmount() + 2 * 2, rare.PlayerSkillStats.GetBaseStat(EWeaponStatType.Damage).GetAmount(), 3);
 
             var pride = AddWeapon("Beautiful People", 3);
-            var neighbour = AddWeapon("Holy Sword", 4);
+            var neighbour = AddWeapon("Holy Sword", Plain(4, 1, 7));
             float before = neighbour.GetStat(EWeaponStatType.Damage).GetAmount(), critBefore = neighbour.GetStat(EWeaponStatType.CritChance).GetAmount();
             int buffs = pride.Buffs.Count;
             var description = pride.GetComponent<DescriptionFunctionalityBuff>();
@@ -195,6 +206,11 @@ namespace Tests
             Assert.Equal(buffs + 1, pride.Buffs.Count); // the Epic buff joined
             Assert.Equal(before + 3, neighbour.GetStat(EWeaponStatType.Damage).GetAmount(), 3); // the +2 buff grew by 1 per step
             Assert.Equal(critBefore + 10, neighbour.GetStat(EWeaponStatType.CritChance).GetAmount(), 3);
+
+            float levelled = neighbour.GetStat(EWeaponStatType.Damage).GetAmount();
+            Hero.Instance.HeroXPController.LevelUp(1); // Holy Sword's WeaponBuffByLevel: +1 damage each level
+            Assert.True(RunUntil(() => neighbour.GetStat(EWeaponStatType.Damage).GetAmount() > levelled, 3), "Holy Sword did not grow with the level");
+            Assert.Equal(levelled + 1, neighbour.GetStat(EWeaponStatType.Damage).GetAmount(), 3);
         }
 
         [Fact] // job 23
@@ -234,6 +250,42 @@ namespace Tests
             Run();
             AddWeapon("Poison Tip", 0); // its projectiles carry a SpawnOnLifetimeEnded: a burst where they expire
             Assert.True(RunUntil(() => Object.FindObjectsOfType<AOE>().Any(a => a.name.StartsWith("Poison Burst") && a.gameObject.activeInHierarchy), 10), "no burst");
+        }
+
+        [Fact] // jobs 27, 36, 38: a main weapon note breaks a Clayman into its burst and shard; Blow Me Away's gale pushes an enemy;
+               // Sink Fist's fist sends the EXP it passes to the hero
+        public void ClaymenBreakGalesPushAndFistsFetch()
+        {
+            Run();
+            AddWeapon("Clayman", 0);
+            ClaymanBreakable clay = null;
+            Assert.True(RunUntil(() => (clay = Object.FindObjectsOfType<ClaymanBreakable>().FirstOrDefault(c => c.gameObject.activeInHierarchy)) != null, 4), "no Clayman");
+            int broken = StatisticsHelper.GetInt(StatisticsHelper.CLAYMAN_BREAKABLES_BROKEN_KEY);
+            clay.transform.position = Hero.Instance.transform.position; // in the way of the next note
+            Assert.True(RunUntil(() => StatisticsHelper.GetInt(StatisticsHelper.CLAYMAN_BREAKABLES_BROKEN_KEY) > broken, 4), "no note broke the Clayman");
+            Assert.True(RunUntil(() => Object.FindObjectsOfType<Projectile>().Any(p => p.name.StartsWith("Clayman Shard") && p.enabled), 1), "no shard flew off");
+            Skills_.RemoveWeapon(0);
+
+            EnemySpawner.Instance.SpawningEnabled = true;
+            Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count > 0, 10), "no enemy came");
+            EnemySpawner.Instance.SpawningEnabled = false;
+            var enemy = EnemySpawner.Instance.SpawnedEnemies[0].GetComponent<Enemy>();
+            enemy.transform.position = Hero.Instance.transform.position + Vector3.right;
+            AddWeapon("Blow Me Away", 0);
+            Assert.True(RunUntil(() => Serialized.Get<KnockbackData>(enemy.GetComponent<EnemyMovement>(), "_knockback") != null, 4), "the gale gave the enemy no push");
+            Skills_.RemoveWeapon(0);
+            Vector2 at = enemy.transform.position;
+            enemy.Health.Kill(null);
+            ExpDrop drop = null;
+            Assert.True(RunUntil(() => (drop = Object.FindObjectsOfType<ExpDrop>().FirstOrDefault(d => d.enabled && Vector2.Distance(d.transform.position, at) < 1f)) != null, 1), "no EXP dropped");
+            AddWeapon("Sink Fist", 0);
+            Projectile fist = null;
+            Assert.True(RunUntil(() => (fist = Object.FindObjectsOfType<Projectile>().FirstOrDefault(p => p.name.StartsWith("Sink Fist") && p.enabled
+                && Vector2.Distance(p.transform.position, Hero.Instance.transform.position) > 4)) != null, 6), "no fist went out");
+            int fetched = StatisticsHelper.GetInt(StatisticsHelper.SINKFIST_PICKUP_KEY);
+            drop.transform.position = fist.transform.position; // in the fist's way, out of the hero's reach
+            Assert.True(RunUntil(() => StatisticsHelper.GetInt(StatisticsHelper.SINKFIST_PICKUP_KEY) > fetched, 1), "the fist did not take the EXP");
+            Assert.True(RunUntil(() => !drop.enabled || !drop.gameObject.activeInHierarchy, 4), "the EXP did not reach the hero");
         }
 
         [Fact] // job 75: a skill's activation plays its pooled burst

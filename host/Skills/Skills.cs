@@ -23,6 +23,8 @@ namespace Host
         public const int DefaultEnemyLayer = 8;
         public static int EnemyLayer { get; private set; } = DefaultEnemyLayer;
         public static int EnemyMask => 1 << EnemyLayer;
+        /// <summary>The layer of the skills' payloads: the project's collision matrix keeps it off the hero's layer, so what they touch is never the hero.</summary>
+        public const int PlayerDamageLayer = 13;
 
         /// <summary>Every WeaponSO and PassiveSco built, by skill name.</summary>
         public static readonly Dictionary<string, WeaponSO> Weapons = new();
@@ -40,6 +42,8 @@ namespace Host
             Passives.Clear();
             EnemyLayer = LayerMask.NameToLayer(EnemyLayerName);
             if (EnemyLayer < 0) LayerMask.SetLayerName(EnemyLayer = DefaultEnemyLayer, EnemyLayerName);
+            LayerMask.SetLayerName(PlayerDamageLayer, "PlayerDamage");
+            Physics2D.IgnoreLayerCollision(PlayerDamageLayer, PlayerLayers.Player);
             gameData.SinPool ??= new List<SinSCO>();
 
             gameData.SinPool.Add(Sin(ESin.Lust, Lust));
@@ -64,7 +68,8 @@ namespace Host
                 Payload<Laser>("Laser", box: new Vector2(0.5f, 10)));
             Weapon<PlayerWeaponHolySword>("Holy Sword", EPlayerWeaponType.SledgehammerJustice, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Melee,
                 Stats((W.Damage, 12), (W.Lifetime, 1), (W.Area, 1.5f), (W.Knockback, 2), (W.CritChance, 10), (W.CritDamage, 2)),
-                Payload<HolySword>("Holy Sword", box: new Vector2(1, 3)));
+                Payload<HolySword>("Holy Sword", box: new Vector2(1, 3)), (w, go) =>
+                    w.AddUpgrade(go.Add<WeaponBuffByLevel>(("_target", go.GetComponent<InitialStats>()), ("_displayHeader", Term("Per level")), ("_statUpgrades", Upgrades(W.Damage, 0, 1))))); // +1 damage each level-up
             Passive<PheromonesPassive>("Pheromones", EPlayerPassiveType.Pheromones, (p, _) => p.Set("_damageReference", Previewed<PreviewedAOEForSetTime>("Pheromones Zone")));
             Passive<ScramPassive>("Scram", EPlayerPassiveType.Scram, (p, _) => p.Set("_damageReference", Previewed<PreviewedAOE>("Scram Blast")));
             Passive<LikeAVillainPassive>("Like A Villain", EPlayerPassiveType.LikeAVillain, (p, _) => p.Set("_tag", EPlayerWeaponTags.Weapon).Set("_header", Term("Like A Villain")));
@@ -87,6 +92,9 @@ namespace Host
             Weapon<PlayerWeaponTargetedMortar>("Accurate Strike", EPlayerWeaponType.AccurateStrike, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.AOE,
                 Stats((W.Damage, 10), (W.ProjectileCount, 1), (W.Area, 1.5f), (W.Lifetime, 0.5f), (W.Knockback, 1)),
                 Explosion<DamageAOEWithKnockback>("Accurate Strike"));
+            Weapon<PlayerWeaponAura>("Expunge", EPlayerWeaponType.Expunge, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.AOE | EPlayerWeaponTags.Poison,
+                Stats((W.Damage, 5), (W.Area, 2), (W.Lifetime, 0.5f)),
+                Explosion<StatusBurstArea>("Expunge", a => a.Set("_statusToBurst", EStatusType.Poison))); // poison is burst at once, as damage
             Passive<AfterImagePassive>("Afterimage", EPlayerPassiveType.AfterImage, (p, go) =>
             {
                 var evade = go.Add<BuffOnEvade>(("_linkedPassive", p), ("_buffChanges", new Dictionary<ECharacterStatType, BaseStatUpgrade> { [ECharacterStatType.MovementSpeed] = new BaseStatUpgrade(0, 1, 0.3f) }));
@@ -135,6 +143,14 @@ namespace Host
             Weapon<PlayerWeaponMortar>("Ice Queen", EPlayerWeaponType.IceQueen, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.AOE | EPlayerWeaponTags.Slow,
                 Stats((W.Damage, 8), (W.ProjectileCount, 1), (W.Area, 1), (W.Lifetime, 3), (W.StatusTypes, (int)EStatusType.Frozen), (W.StatusStacks, 1)),
                 Explosion<IceQueenAttack>("Ice Queen", p => p.Set("_coneAttack", Payload<DamageWithKnockbackOnTriggerEnter>("Ice Queen Cone", c => c.Set("_ignoreLifeTime", true)))), (w, _) => w.Set("_spawnRange", 4f));
+            // clay figures stand around the hero; a main weapon note breaks one into a pushing burst and a shard flung away from the note
+            Weapon<PlayerWeaponMortar>("Clayman", EPlayerWeaponType.Clayman, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.AOE,
+                Stats((W.Damage, 12), (W.ProjectileCount, 1), (W.ProjectileSpeed, 10), (W.Area, 1.5f), (W.Lifetime, 2), (W.Knockback, 3)),
+                Clayman(Explosion<KnockBackAOE>("Clayman Burst"), Projectile<Projectile>("Clayman Shard")), (w, _) => w.Set("_spawnRange", 3f));
+            // a gale about the hero that keeps pushing what is in it away for its set time
+            Weapon<PlayerWeaponAura>("Blow Me Away", EPlayerWeaponType.BlowMeAway, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Melee | EPlayerWeaponTags.AOE,
+                Stats((W.Area, 2), (W.HitInterval, 0.5f), (W.Knockback, 2)),
+                Payload<ContinuousKnockbackAOEForSetTime>("Blow Me Away"));
             Passive<DeathGrowlPassive>("Death Growl", EPlayerPassiveType.DeathGrowl);
             Passive<StAngerPassive>("St. Anger", EPlayerPassiveType.StAnger, (p, _) => p.Set("_statsToTryBuff", new List<ECharacterStatType> { ECharacterStatType.Damage }).Set("_displayHeader", Term("St. Anger")));
             Passive<WreckingBallPassive>("Wrecking Ball", EPlayerPassiveType.WreckingBall, (p, _) => p.Set("_wreckingBallDamage", Projectile<ContinuousPushingProjectile>("Wrecking Ball", q => q.Set("_targetingType", EProjectileTargeting.StayAtPosition))));
@@ -147,6 +163,12 @@ namespace Host
                 Stats((W.Damage, 9), (W.ProjectileCount, 1), (W.ProjectileSpeed, 11), (W.Lifetime, 4), (W.Area, 0.4f), (W.ProjectilePierce, 3)),
                 Projectile<ShriningProjectile>("Money Shot", p => p.Set("_minAreaPercentage", 0.5f).Set("_minDamagePercentage", 0.5f)),
                 (w, _) => w.Set("_sequenceType", EProjectileSequenceType.MouseFan).Set("_spawnType", EProjectileSpawnType.PlayerPos));
+            // the fist grabs the EXP and coins it passes and sends them to the hero
+            Weapon<PlayerProjectileWeapon>("Sink Fist", EPlayerWeaponType.SinkFist, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Ranged,
+                Stats((W.Damage, 8), (W.ProjectileCount, 1), (W.ProjectileSpeed, 8), (W.Lifetime, 3), (W.Area, 0.5f), (W.ProjectilePierce, 2)),
+                Projectile<Projectile>("Sink Fist", p => p.gameObject.Add<PlayerRemotePickupCollector>(("_pickupLayer", PlayerLayers.PickupMask),
+                    ("_targetDropTypes", new List<EDropType> { EDropType.EXP, EDropType.CurrencySmall, EDropType.CurrencyMedium, EDropType.CurrencyLarge }))),
+                (w, _) => w.Set("_sequenceType", EProjectileSequenceType.MouseFan).Set("_spawnType", EProjectileSpawnType.PlayerPos));
             Ability<PaidPlayerActive>("Seeing Red", EPlayerWeaponType.SeeingRed, EPlayerWeaponTags.Ability | EPlayerWeaponTags.Buff, Stats(), (a, go) =>
             {
                 a.Set("_percentileCost", 0.1f).Set("_currenciesToPay", new List<ECurrencyType> { ECurrencyType.Currency });
@@ -154,7 +176,8 @@ namespace Host
             });
             Ability<PlayerWeaponDynamicBuff>("Green Vision", EPlayerWeaponType.GreenVision, EPlayerWeaponTags.Ability | EPlayerWeaponTags.Buff, Stats(), (a, go) =>
                 a.AddBuff(Buff<HealthBasedSubWeaponBuff>(go, EBuffType.Dynamic, Around, (W.Damage, 0), (W.Area, 0.1f))));
-            Passive<GlitzkriegPassive>("Glitzkrieg", EPlayerPassiveType.Glitzkrieg, (p, _) => p.Set("_relatedDrop", new List<EDropType> { EDropType.EXP }).Set("_pooledProjectiles", Projectile<Projectile>("Glitzkrieg Coin", q => q.Set("_targetingType", EProjectileTargeting.MoveToTarget))));
+            Passive<GlitzkriegPassive>("Glitzkrieg", EPlayerPassiveType.Glitzkrieg, (p, _) => p.Set("_relatedDrop", new List<EDropType> { EDropType.EXP }).Set("_pooledProjectiles", Projectile<Projectile>("Glitzkrieg Coin", q =>
+                q.Set("_targetingType", EProjectileTargeting.MoveToTarget).gameObject.Add<SpawnOnTargetReached>(("_objectToSpawn", Explosion<DamageAOEWithKnockback>("Glitzkrieg Burst"))))));
             Passive<ImpermenencePassive>("Impermanence", EPlayerPassiveType.Impermancence, (p, _) => p.Set("_activatorDrops", new List<EDropType> { EDropType.EXP }).Set("_maxReductionByRarity", ByRarity(r => 0.05f * (int)r)).Set("_displayHeader", Term("Impermanence")));
             Passive<UsefulSacrificePassive>("Useful Sacrifice", EPlayerPassiveType.UsefulSacrifice, (p, _) =>
             {
@@ -225,7 +248,13 @@ namespace Host
         {
             Weapon<PlayerWeaponAura>("Inhuman Rampage", EPlayerWeaponType.InhumanRampage, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Melee | EPlayerWeaponTags.AOE,
                 Stats((W.Damage, 8), (W.Area, 2.5f), (W.Lifetime, 0.5f), (W.Knockback, 4), (W.CritDamage, 2)),
-                Explosion<DamageAOEWithKnockback>("Inhuman Rampage"));
+                Explosion<DamageAOEWithKnockback>("Inhuman Rampage"), (w, go) =>
+                {
+                    // the hero runs faster the more grid buffs the rampage receives (its own share and one more per buff)
+                    var up = go.Add<PlayerStatUpgradesByBuffAmount>(("_linkedActive", w));
+                    up.Set("_statUpgrades", new Dictionary<ECharacterStatType, BaseUpgrade> { [ECharacterStatType.MovementSpeed] = Upgrade(0, 0.5f) });
+                    w.AddUpgrade(up);
+                });
             Ability<PlayerAbilityBondedByBlood>("Bonded By Blood", EPlayerWeaponType.BondedByBlood, EPlayerWeaponTags.Ability | EPlayerWeaponTags.Buff, Stats((W.Damage, 2), (W.Healing, 0)), (a, go) =>
                 a.AddBuff(Buff<SubWeaponBuff>(go, EBuffType.Static, Around, (W.Damage, 5))));
             Ability<PlayerWeaponDynamicBuff>("Free Hate", EPlayerWeaponType.FreeHate, EPlayerWeaponTags.Ability | EPlayerWeaponTags.Buff, Stats(), (a, go) =>
@@ -362,7 +391,7 @@ namespace Host
         {
             var prefab = Make.Prefab(name, go =>
             {
-                go.layer = 0;
+                go.layer = PlayerDamageLayer;
                 var mi = go.Add<ManuallyInitialized>();
                 if (body) go.Ensure<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
                 if (box.HasValue) go.Ensure<BoxCollider2D>(("m_IsTrigger", true), ("m_Size", box.Value));
@@ -387,6 +416,21 @@ namespace Host
         static PoolableObjectReference Previewed<T>(string name, Action<T> fill = null) where T : PreviewedAOE =>
             Payload<T>(name, a => { a.Set("_previewArea", a.gameObject.Child("Preview").Add<SpriteRenderer>(("m_Sprite", Make.Blank)).gameObject); fill?.Invoke(a); });
 
+        /// <summary>A clay figure that a main weapon note breaks: it then spawns its burst and its shard (ClaymanBreakable), or crumbles after a while.</summary>
+        static PoolableObjectReference Clayman(PoolableObjectReference burst, PoolableObjectReference shard)
+        {
+            var prefab = Make.Prefab("Clayman", go =>
+            {
+                go.layer = PlayerDamageLayer;
+                go.Add<ManuallyInitialized>();
+                go.Add<SpriteRenderer>(("m_Sprite", Make.Blank));
+                go.Ensure<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 0.5f));
+                go.Add<ClaymanBreakable>(("_aoeObjectToSpawn", burst), ("_projectileObjectToSpawn", shard));
+                go.Add<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(16, true)));
+            });
+            return Make.Poolable("Skills/Payload/Clayman", prefab, 10);
+        }
+
         /// <summary>A pooled particle effect that plays once and goes back to its pool.</summary>
         static PoolableObjectReference VFX(string name) => Make.Poolable($"Skills/VFX/{name}", Make.Prefab(name, go => go.Add<VFXObject>().gameObject
             .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(0.5f, false)))), 4);
@@ -407,15 +451,15 @@ namespace Host
             return d;
         }
 
-        /// <summary>An additive upgrade that grows by the given step per rarity above Common.</summary>
-        static BaseUpgrade Upgrade(float step)
+        /// <summary>An additive upgrade of the given amount at Common that grows by the given step per rarity above it.</summary>
+        static BaseUpgrade Upgrade(float step, float common = 0)
         {
             object u = new BaseUpgrade { ValueScalingMethod = EValueScalingMethod.Additive };
-            u.Set("_upgradesByRarity", ByRarity(r => new UpgradeData(step * ((int)r - 1))));
+            u.Set("_upgradesByRarity", ByRarity(r => new UpgradeData(common + step * ((int)r - 1))));
             return (BaseUpgrade)u;
         }
 
-        static Dictionary<W, BaseUpgrade> Upgrades(W stat, float step) => new() { [stat] = Upgrade(step) };
+        static Dictionary<W, BaseUpgrade> Upgrades(W stat, float step, float common = 0) => new() { [stat] = Upgrade(step, common) };
 
         static L Term(string text)
         {

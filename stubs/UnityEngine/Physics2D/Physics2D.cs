@@ -1,6 +1,7 @@
 // Stand-in for Unity's Physics2D (UnityEngine): overlap queries and ray intersection over the enabled colliders, with
 // layer masks and ContactFilter2D; on each fixed step it moves the bodies, then raises OnTrigger*2D / OnCollision*2D
-// on both sides (and on each side's Rigidbody2D object) when collider pairs begin, keep or stop overlapping.
+// on both sides (and on each side's Rigidbody2D object) when collider pairs begin, keep or stop overlapping, unless the
+// host's layer collision matrix keeps their layers apart.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,6 +65,14 @@ namespace UnityEngine
         /// <summary>When false (Unity's default), queries see transforms as of the last step, frame or collider change.</summary>
         public static bool autoSyncTransforms;
         public static void SyncTransforms() => _world = null;
+
+        static readonly HashSet<(int, int)> _ignoredLayers = new HashSet<(int, int)>();
+        /// <summary>Host hook: the layer collision matrix of the project's Physics 2D settings (pairs of layers whose colliders never touch).</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            var pair = (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
+            if (ignore) _ignoredLayers.Add(pair); else _ignoredLayers.Remove(pair);
+        }
 
         internal static readonly HashSet<Collider2D> _colliders = new HashSet<Collider2D>();
         internal static readonly HashSet<Rigidbody2D> _bodies = new HashSet<Rigidbody2D>();
@@ -167,6 +176,8 @@ namespace UnityEngine
                     if (B.s.c.x - B.e.x > maxX) break;
                     if (Math.Abs(A.s.c.y - B.s.c.y) > A.e.y + B.e.y) continue;
                     if (A.rb is null && B.rb is null || ReferenceEquals(A.rb, B.rb)) continue;
+                    int la = A.c.gameObject.layer, lb = B.c.gameObject.layer;
+                    if (_ignoredLayers.Contains((Math.Min(la, lb), Math.Max(la, lb)))) continue;
                     bool trigger = A.c.isTrigger || B.c.isTrigger;
                     if (!trigger && A.rb?.bodyType != RigidbodyType2D.Dynamic && B.rb?.bodyType != RigidbodyType2D.Dynamic) continue;
                     if (!Shape2D.Overlap(A.s, B.s)) continue;
