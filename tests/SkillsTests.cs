@@ -272,7 +272,7 @@ namespace Tests
             var enemy = EnemySpawner.Instance.SpawnedEnemies[0].GetComponent<Enemy>();
             enemy.transform.position = Hero.Instance.transform.position + Vector3.right;
             AddWeapon("Blow Me Away", 0);
-            Assert.True(RunUntil(() => Serialized.Get<KnockbackData>(enemy.GetComponent<EnemyMovement>(), "_knockback") != null, 4), "the gale gave the enemy no push");
+            Assert.True(RunUntil(() => Serialized.Get<KnockbackData>(enemy.GetComponent<EnemyMovement>(), "_knockback")?.SqrMagnitude() >= 4f, 4), "the gale gave the enemy no push"); // its force of 2 (a note's is 1)
             Skills_.RemoveWeapon(0);
             Vector2 at = enemy.transform.position;
             enemy.Health.Kill(null);
