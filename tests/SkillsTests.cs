@@ -252,7 +252,7 @@ namespace Tests
             Assert.True(RunUntil(() => Object.FindObjectsOfType<AOE>().Any(a => a.name.StartsWith("Poison Burst") && a.gameObject.activeInHierarchy), 10), "no burst");
         }
 
-        [Fact] // jobs 27, 36, 38: a main weapon note breaks a Clayman into its burst and shard; Blow Me Away's gale pushes an enemy;
+        [Fact] // jobs 27, 36, 38: a main weapon note breaks a Clayman into its burst and a shard that bursts where it lands; Blow Me Away's gale pushes an enemy;
                // Sink Fist's fist sends the EXP it passes to the hero
         public void ClaymenBreakGalesPushAndFistsFetch()
         {
@@ -264,6 +264,7 @@ namespace Tests
             clay.transform.position = Hero.Instance.transform.position; // in the way of the next note
             Assert.True(RunUntil(() => StatisticsHelper.GetInt(StatisticsHelper.CLAYMAN_BREAKABLES_BROKEN_KEY) > broken, 4), "no note broke the Clayman");
             Assert.True(RunUntil(() => Object.FindObjectsOfType<Projectile>().Any(p => p.name.StartsWith("Clayman Shard") && p.enabled), 1), "no shard flew off");
+            Assert.True(RunUntil(() => Object.FindObjectsOfType<AOE>().Any(a => a.name.StartsWith("Clayman Shard Burst") && a.enabled), 1), "the shard did not burst where it landed");
             Skills_.RemoveWeapon(0);
 
             EnemySpawner.Instance.SpawningEnabled = true;

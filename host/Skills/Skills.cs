@@ -143,10 +143,12 @@ namespace Host
             Weapon<PlayerWeaponMortar>("Ice Queen", EPlayerWeaponType.IceQueen, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.AOE | EPlayerWeaponTags.Slow,
                 Stats((W.Damage, 8), (W.ProjectileCount, 1), (W.Area, 1), (W.Lifetime, 3), (W.StatusTypes, (int)EStatusType.Frozen), (W.StatusStacks, 1)),
                 Explosion<IceQueenAttack>("Ice Queen", p => p.Set("_coneAttack", Payload<DamageWithKnockbackOnTriggerEnter>("Ice Queen Cone", c => c.Set("_ignoreLifeTime", true)))), (w, _) => w.Set("_spawnRange", 4f));
-            // clay figures stand around the hero; a main weapon note breaks one into a pushing burst and a shard flung away from the note
+            // clay figures stand around the hero; a main weapon note breaks one into a pushing burst and a shard flung away from the note,
+            // which bursts again where it reaches the point it was flung at
             Weapon<PlayerWeaponMortar>("Clayman", EPlayerWeaponType.Clayman, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.AOE,
                 Stats((W.Damage, 12), (W.ProjectileCount, 1), (W.ProjectileSpeed, 10), (W.Area, 1.5f), (W.Lifetime, 2), (W.Knockback, 3)),
-                Clayman(Explosion<KnockBackAOE>("Clayman Burst"), Projectile<Projectile>("Clayman Shard")), (w, _) => w.Set("_spawnRange", 3f));
+                Clayman(Explosion<KnockBackAOE>("Clayman Burst"), Projectile<Projectile>("Clayman Shard", p => p.Set("_destroyOnMaxPiercePassed", false).Set("_destroyOnTargetReached", true)
+                    .gameObject.Add<SpawnOnTargetReached>(("_objectToSpawn", Explosion<DamageAOEWithKnockback>("Clayman Shard Burst"))))), (w, _) => w.Set("_spawnRange", 3f));
             // a gale about the hero that keeps pushing what is in it away for its set time
             Weapon<PlayerWeaponAura>("Blow Me Away", EPlayerWeaponType.BlowMeAway, EPlayerWeaponTags.Weapon | EPlayerWeaponTags.Melee | EPlayerWeaponTags.AOE,
                 Stats((W.Area, 2), (W.HitInterval, 0.5f), (W.Knockback, 2)),
@@ -176,8 +178,7 @@ namespace Host
             });
             Ability<PlayerWeaponDynamicBuff>("Green Vision", EPlayerWeaponType.GreenVision, EPlayerWeaponTags.Ability | EPlayerWeaponTags.Buff, Stats(), (a, go) =>
                 a.AddBuff(Buff<HealthBasedSubWeaponBuff>(go, EBuffType.Dynamic, Around, (W.Damage, 0), (W.Area, 0.1f))));
-            Passive<GlitzkriegPassive>("Glitzkrieg", EPlayerPassiveType.Glitzkrieg, (p, _) => p.Set("_relatedDrop", new List<EDropType> { EDropType.EXP }).Set("_pooledProjectiles", Projectile<Projectile>("Glitzkrieg Coin", q =>
-                q.Set("_targetingType", EProjectileTargeting.MoveToTarget).gameObject.Add<SpawnOnTargetReached>(("_objectToSpawn", Explosion<DamageAOEWithKnockback>("Glitzkrieg Burst"))))));
+            Passive<GlitzkriegPassive>("Glitzkrieg", EPlayerPassiveType.Glitzkrieg, (p, _) => p.Set("_relatedDrop", new List<EDropType> { EDropType.EXP }).Set("_pooledProjectiles", Projectile<Projectile>("Glitzkrieg Coin", q => q.Set("_targetingType", EProjectileTargeting.MoveToTarget))));
             Passive<ImpermenencePassive>("Impermanence", EPlayerPassiveType.Impermancence, (p, _) => p.Set("_activatorDrops", new List<EDropType> { EDropType.EXP }).Set("_maxReductionByRarity", ByRarity(r => 0.05f * (int)r)).Set("_displayHeader", Term("Impermanence")));
             Passive<UsefulSacrificePassive>("Useful Sacrifice", EPlayerPassiveType.UsefulSacrifice, (p, _) =>
             {
