@@ -120,7 +120,7 @@ namespace Host
                 Stats((W.Damage, 5), (W.Area, 2), (W.Lifetime, 0.5f), (W.Knockback, 3), (W.CritDamage, 2)),
                 Explosion<DamageAOEWithKnockback>("Thrash"), (w, go) =>
                 {
-                    var burst = VFX("Thrash Burst");
+                    var burst = Scenes.PooledVFX("Skills/VFX/Thrash Burst", 0.5f);
                     go.Add<PlayFXOnSkillActivate>(("_onActivateVFX", burst));
                     go.Add<LevelPoolUpdater>(("_poolObjectReferences", new List<PoolableObjectReference> { burst }));
                 });
@@ -431,10 +431,6 @@ namespace Host
             });
             return Make.Poolable("Skills/Payload/Clayman", prefab, 10);
         }
-
-        /// <summary>A pooled particle effect that plays once and goes back to its pool.</summary>
-        static PoolableObjectReference VFX(string name) => Make.Poolable($"Skills/VFX/{name}", Make.Prefab(name, go => go.Add<VFXObject>().gameObject
-            .Ensure<SoftDestroyAfterTime>(("_totalLifeTime", new BeatSecondVariable(0.5f, false)))), 4);
 
         // ---------------------------------------------------------------- data
 

@@ -68,11 +68,7 @@ namespace UnityEngine
 
         static readonly HashSet<(int, int)> _ignoredLayers = new HashSet<(int, int)>();
         /// <summary>Host hook: the layer collision matrix of the project's Physics 2D settings (pairs of layers whose colliders never touch).</summary>
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            var pair = (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
-            if (ignore) _ignoredLayers.Add(pair); else _ignoredLayers.Remove(pair);
-        }
+        public static void IgnoreLayerCollision(int layer1, int layer2) => _ignoredLayers.Add((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
 
         internal static readonly HashSet<Collider2D> _colliders = new HashSet<Collider2D>();
         internal static readonly HashSet<Rigidbody2D> _bodies = new HashSet<Rigidbody2D>();
