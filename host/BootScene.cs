@@ -42,7 +42,7 @@ namespace Host
                 overlay.Add<OnScreenLogGUI>();
                 overlay.Add<DisableByBuildType>(("_disableConfiguration", EBuildType.Retail));
                 MakeInput(root);
-                root.Child("PooledObjects").Add<PooledObjects>();
+                root.Child("PooledObjects").Add<PooledObjects>(("_startingPools", new System.Collections.Generic.List<PoolableObjectReference> { HudParts.FloatingText() }));
                 root.Child("FMOD Banks").Add<FMODAddressableBankLoader>(
                     ("_masterBank", Make.AddressableAsset("Bank/Master", new TextAsset("Master.bank"))),
                     ("_masterStringBank", Make.AddressableAsset("Bank/Master.strings", new TextAsset("Master.strings.bank"))),

@@ -1,7 +1,9 @@
 // A session of the game as the host starts it, in a data folder of its own; the engine is global, so tests run one at a time.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Host;
 using Peldedex.UI;
 using StandIn;
 using UnityEngine;
@@ -54,6 +56,24 @@ namespace Tests
             SceneLoader.LoadScene(ESceneType.Gamescene);
             Assert.True(RunUntil(() => Arrived(ESceneType.Gamescene)), "the run did not start");
             Assert.Equal(Hero.Instance.HeroHealth.MaxHealth, Hero.Instance.HeroHealth.CurrentHealth);   // nothing waiting in a pool hurt him
+        }
+
+        /// <summary>Sturdy targets on the enemies' layer, next to the hero; records the hits they take (origin name, amount, crit).</summary>
+        protected static List<(string origin, float amount, bool crit)> TargetNextToHero(params Vector2[] offsets)
+        {
+            var hits = new List<(string, float, bool)>();
+            using (Engine.BuildingScene())
+            foreach (var offset in offsets)
+            {
+                var go = new GameObject("Target") { layer = Skills.EnemyLayer };
+                go.transform.position = Hero.Instance.transform.position + (Vector3)offset;
+                go.Add<Rigidbody2D>(("bodyType", RigidbodyType2D.Kinematic));
+                go.Add<CircleCollider2D>(("m_Radius", 0.5f));
+                var stats = go.Add<CharacterStats>(("_baseStats", new Dictionary<ECharacterStatType, BaseStat> { [ECharacterStatType.MaxHealth] = new BaseStat(1e7f) }));
+                var health = go.Add<Health>(("_linkedStats", stats), ("_renderers", new List<SpriteRenderer>()));
+                health.OnDamaged += (amount, crit, _, origin) => hits.Add((origin != null ? origin.name : "", amount, crit));
+            }
+            return hits;
         }
 
         protected static UIWindow Top => UICanvas.GetCanvasWindowStack(ECanvasType.Main)?.TopWindow;

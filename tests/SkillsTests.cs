@@ -47,24 +47,6 @@ namespace Tests
             return Assert.IsType<T>(Skills_.Passives.Last());
         }
 
-        /// <summary>Sturdy targets on the enemies' layer, next to the hero; records the hits they take (origin name, amount, crit).</summary>
-        static List<(string origin, float amount, bool crit)> TargetNextToHero(params Vector2[] offsets)
-        {
-            var hits = new List<(string, float, bool)>();
-            using (Engine.BuildingScene())
-            foreach (var offset in offsets)
-            {
-                var go = new GameObject("Target") { layer = Skills.EnemyLayer };
-                go.transform.position = Hero.Instance.transform.position + (Vector3)offset;
-                go.Add<Rigidbody2D>(("bodyType", RigidbodyType2D.Kinematic));
-                go.Add<CircleCollider2D>(("m_Radius", 0.5f));
-                var stats = go.Add<CharacterStats>(("_baseStats", new Dictionary<ECharacterStatType, BaseStat> { [ECharacterStatType.MaxHealth] = new BaseStat(1e7f) }));
-                var health = go.Add<Health>(("_linkedStats", stats), ("_renderers", new List<SpriteRenderer>()));
-                health.OnDamaged += (amount, crit, _, origin) => hits.Add((origin != null ? origin.name : "", amount, crit));
-            }
-            return hits;
-        }
-
         /// <summary>The first of the given slots that PlayerSkills did not draw as empowered (an empowered slot scales the buffs it receives).</summary>
         static int Plain(params int[] slots) => slots.First(i => !Skills_.IsEmpowered(i));
 
@@ -85,6 +67,19 @@ namespace Tests
             Assert.True(RunUntil(() => fired.Count >= 1, 4));
             Assert.Equal(3, fired[0]);
 
+            // the mouse, auto-aim off: the main weapon's notes head for the cursor, which stays on the screen below and beside the hero
+            Vector2 shot = default;
+            Skills_.MainWeapon.OnUse += (_, position, _) => shot = position - (Vector2)Hero.Instance.transform.position;
+            foreach (var way in new[] { Vector2.down, Vector2.left, Vector2.right })
+            {
+                Vector2 cursor = Camera.main.WorldToScreenPoint(Hero.Instance.transform.position + (Vector3)(way * 3));
+                Assert.True(new Rect(0, 0, Screen.width, Screen.height).Contains(cursor), $"the cursor {way} of the hero is off the screen at {cursor}");
+                InputDevices.SetValue("Player/Point", cursor);
+                shot = default;
+                Assert.True(RunUntil(() => shot != default, 2), "the main weapon did not fire");
+                Assert.True(Vector2.Angle(way, shot) < 10f, $"the shot went {shot}, the cursor is {way}");
+            }
+
             // auto-aim: Player/AutoAim turns the setting on, then the main weapon's shots head for the nearest enemy
             InputDevices.Press("Player/AutoAim");
             Engine.Step();
@@ -92,12 +87,10 @@ namespace Tests
             Assert.True(BootScene.AutoAim.CurrentValue, "Player/AutoAim did not turn auto-aim on");
             EnemySpawner.Instance.SpawningEnabled = true;
             Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count > 0, 10), "no enemy came");
-            Vector2 hero = Hero.Instance.transform.position, toEnemy = default, shot = default;
+            Vector2 hero = Hero.Instance.transform.position, toEnemy = default;
+            shot = default;
             Skills_.MainWeapon.OnUse += (_, position, _) => // the shot leaves the hero on its way
-            {
                 toEnemy = (Vector2)EnemySpawner.Instance.SpawnedEnemies.OrderBy(e => ((Vector2)e.position - hero).sqrMagnitude).First().position - hero;
-                shot = position - hero;
-            };
             Assert.True(RunUntil(() => shot != default, 2), "the main weapon did not fire");
             Assert.True(Vector2.Angle(toEnemy, shot) < 10f, $"the shot went {shot}, the nearest enemy is at {toEnemy}");
         }
@@ -259,9 +252,10 @@ namespace Tests
             Run();
             AddWeapon("Clayman", 0);
             ClaymanBreakable clay = null;
-            Assert.True(RunUntil(() => (clay = Object.FindObjectsOfType<ClaymanBreakable>().FirstOrDefault(c => c.gameObject.activeInHierarchy)) != null, 4), "no Clayman");
+            Assert.True(RunUntil(() => (clay = Object.FindObjectsOfType<ClaymanBreakable>().FirstOrDefault(c => Serialized.Get<InitializationContext>(c, "_initializationContext") != null)) != null, 4), "no Clayman");
             int broken = StatisticsHelper.GetInt(StatisticsHelper.CLAYMAN_BREAKABLES_BROKEN_KEY);
-            clay.transform.position = Hero.Instance.transform.position; // in the way of the next note
+            InputDevices.SetValue("Player/Point", (Vector2)Camera.main.WorldToScreenPoint(Hero.Instance.transform.position + Vector3.left * 12)); // the notes fly left
+            clay.transform.position = Hero.Instance.transform.position + Vector3.left * 2; // in the way of the next note
             Assert.True(RunUntil(() => StatisticsHelper.GetInt(StatisticsHelper.CLAYMAN_BREAKABLES_BROKEN_KEY) > broken, 4), "no note broke the Clayman");
             Assert.True(RunUntil(() => Object.FindObjectsOfType<Projectile>().Any(p => p.name.StartsWith("Clayman Shard") && p.enabled), 1), "no shard flew off");
             Assert.True(RunUntil(() => Object.FindObjectsOfType<AOE>().Any(a => a.name.StartsWith("Clayman Shard Burst") && a.enabled), 1), "the shard did not burst where it landed");
@@ -275,6 +269,7 @@ namespace Tests
             AddWeapon("Blow Me Away", 0);
             Assert.True(RunUntil(() => Serialized.Get<KnockbackData>(enemy.GetComponent<EnemyMovement>(), "_knockback")?.SqrMagnitude() >= 4f, 4), "the gale gave the enemy no push"); // its force of 2 (a note's is 1)
             Skills_.RemoveWeapon(0);
+            enemy.transform.position = Hero.Instance.transform.position + Vector3.right * 5; // out of the hero's reach
             Vector2 at = enemy.transform.position;
             enemy.Health.Kill(null);
             ExpDrop drop = null;

@@ -122,6 +122,7 @@ namespace Tests
         public void TabShowsTheRunOverview()
         {
             InSafeRun();
+            TargetNextToHero(Vector2.right);
             Hero.Instance.PlayerSkills.AddWeapon(Host.Skills.Weapons["Thrash"], true, 0, ERarity.Common); // as the level-up places it
             Assert.True(RunUntil(() => GameDataTouchpoint.Instance.RunStats.TryGetFloat("WeaponDamage" + (int)EPlayerWeaponType.Thrash, out _)), "no damage recorded for Thrash");
             Press("Global/Tab");

@@ -83,6 +83,16 @@ namespace Host
             return go.Add<UIResourceShakeTween>(("_shakeTarget", go.GetComponent<RectTransform>()), ("_amountText", go.UiText("Amount", null, "0")), ("_unscaledTime", true));
         }
 
+        /// <summary>The floating numbers' pool. The boot scene's PooledObjects pregenerates it as its first pool, which waits at
+        /// the origin, so that no level's pool waits where the hero starts.</summary>
+        public static PoolableObjectReference FloatingText() => Make.Poolable("UI/FloatingText", Make.Prefab("Floating Text", go =>
+        {
+            var text = go.Add<TextMeshProUGUI>();
+            go.Ensure<CanvasGroup>();
+            go.Ensure<ManuallyInitialized>();
+            go.Ensure<FadeInAndOutUITextPooled>(("_text", text), ("_visibleDuration", 0.5f), ("_useUnscaledTime", false));
+        }, typeof(RectTransform)), 30);
+
         /// <summary>Everything the game and tutorial scenes show around the run.</summary>
         public static void Build(Rig rig)
         {
@@ -155,17 +165,10 @@ namespace Host
                 ("_enragedIcons", enragedIcons));
 
             // world-space numbers: a canvas in the world, the text displayer and its pooled text
-            var numbers = Make.Prefab("Floating Text", go =>
-            {
-                var text = go.Add<TextMeshProUGUI>();
-                go.Ensure<CanvasGroup>();
-                go.Ensure<ManuallyInitialized>();
-                go.Ensure<FadeInAndOutUITextPooled>(("_text", text), ("_visibleDuration", 0.5f), ("_useUnscaledTime", false));
-            }, typeof(RectTransform));
             var world = rig.Root.Child("World Space Canvas", typeof(RectTransform));
             world.Add<Canvas>(("renderMode", RenderMode.WorldSpace), ("sortingOrder", -10));
             world.Add<WorldSpaceCanvas>();
-            world.Add<TextDisplayer>(("_makeInstance", true), ("_template", Make.Poolable("UI/FloatingText", numbers, 30)));
+            world.Add<TextDisplayer>(("_makeInstance", true), ("_template", FloatingText()));
 
             if (rig.SceneType == ESceneType.Gamescene)
                 StartOfRunHints(rig);

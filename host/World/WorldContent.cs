@@ -479,7 +479,8 @@ namespace Host
         {
             World.Make();
             // The run's camera looks down at a tilt: the chunk grid stretches by 1/sin(tilt) and movement follows it.
-            rig.Camera.Set("_rotation", 30f);
+            // It stands 10 below the floor, so its view's centre meets the floor 10 / tan(30) above it: the offset puts the hero there.
+            rig.Camera.Set("_rotation", 30f).Set("_offset", new Vector3(0, -17.32f, 0));
             var root = new GameObject("World");
             root.Add<StatusCollection>(("_statusEffects", new List<StatusEffectSco>(World.Statuses)));
             root.Child("DropSpawner").Add<DropSpawner>(("_dropReferences", new Dictionary<EDropType, PoolableObjectReference>(World.Drops)));
