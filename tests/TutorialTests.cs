@@ -51,10 +51,13 @@ namespace Tests
         }
 
         // Job 63: after the intro the dash objective counts the hero's dashes; done, it closes and the next section opens;
-        // the sections after it (kill, EXP and its level-up, survive) lead to the completion window and back to the hub.
+        // the sections after it (beat and EXP, the EXP that brings a level-up with its grid placement, kill, survive) come
+        // in that order, the grid tutorial closed by its Close, and lead to the completion window and back to the hub.
         [Fact]
         public void ObjectivesRunThroughAndLeadBackToTheHub()
         {
+            var errors = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, _, type) => { if (type == LogType.Exception) errors.Add(message); };
             InTutorial();
             UIInput.Click("Next");
             UIInput.Click("Next");
@@ -70,8 +73,11 @@ namespace Tests
             Assert.Null(TopOf(ECanvasType.Tutorial));
 
             InputDevices.SetValue(Host.BootScene.MoveAction, Vector2.zero);
+            var sections = new[] { "fire on the beat", "Enemies drop EXP", "Collect EXP", "Level Up!", "Place the new weapon", "Defeat the enemy", "survive the horde" };
+            var seen = new System.Collections.Generic.List<string>();
             bool completed = false, pointed = false;
-            for (int i = 0; i < 90 && !(completed = UIInput.Click("Back to Hub")); i++)
+            bool Note() { seen.AddRange(sections.Where(s => Shows(s) && !seen.Contains(s))); return false; }
+            for (int i = 0; i < 90 && !Note() && !(completed = UIInput.Click("Back to Hub")); i++)
             {
                 if (Shows("Place the new weapon"))                                   // job 64: the grid tutorial points at its slot; closed, it goes
                 {
@@ -81,13 +87,12 @@ namespace Tests
                 if (Ready(Top) && Top is LevelUpWindow w)                           // the level-ups that the EXP brings: a card, then a slot
                     _ = UIInput.Click(w.GetComponentsInChildren<LockInSkillButton>().FirstOrDefault(b => b.name.StartsWith("Slot") && b.Button.interactable)) || UIInput.Click("Card 1");
                 _ = UIInput.Click("Continue") || UIInput.Click("Next");
-                var exp = Shows("Collect EXP") ? Object.FindObjectsByType<ExpDrop>(FindObjectsSortMode.None)   // walks to the EXP it is to collect
-                    .OrderBy(e => Vector2.Distance(e.transform.position, Hero.Instance.transform.position)).First() : null;
-                InputDevices.SetValue(Host.BootScene.MoveAction, exp != null ? (Vector2)(exp.transform.position - Hero.Instance.transform.position).normalized : Vector2.zero);
-                Engine.Run(0.5f);
+                RunUntil(Note, 0.5f);
             }
             Assert.True(completed, "the tutorial did not complete: " + string.Join(" | ", UIInput.Look()));
+            Assert.Equal(sections, seen);
             Assert.True(pointed, "the grid tutorial did not point at the slot");
+            Assert.Empty(errors);
             InHub();
         }
     }

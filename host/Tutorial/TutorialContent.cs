@@ -1,6 +1,7 @@
 // The tutorial scene's own objects, as the editor holds them (jobs 63, 64): the Tutorial component on the GameData
 // object with its sequence of sections, one TutorialCreator per section (pop-ups on the main canvas, objectives on the
-// tutorial canvas, alternating so that one window closes on one stack while the next opens on the other), the
+// tutorial canvas, alternating so that one window closes on one stack while the next opens on the other; the EXP
+// objective, done when the level-up's window opens, opens the next once the level-up is over), the
 // TutorialSpawner, the HUD highlights and slot blockers, the completion window, the start-of-run control hints, and the
 // grid tutorial of the level-up flow.
 using System.Collections.Generic;
@@ -32,7 +33,7 @@ namespace Host
             Term("Tutorial/Header/Objective", "Objective");
             Term("Tutorial/Objective/Dash", "Dash {[Objective]}");
             Term("Tutorial/Objective/Kill", "Defeat the enemy {[Objective]}");
-            Term("Tutorial/Objective/Exp", "Collect EXP {[Objective]}");
+            Term("Tutorial/Objective/Exp", "Collect EXP to level up");
             Term("Tutorial/Objective/Survive", "Survive {[Objective]}");
             Term("Tutorial/Complete/Title", "Tutorial complete");
             Term("Tutorial/Complete/Hub", "Back to Hub");
@@ -122,10 +123,9 @@ namespace Host
             TutorialCreator ObjectiveCreator(string name, string term, string method) { var c = Creator(creators, name, Goal, Objective, Header); c.Set("_pages", new List<TutorialPage> { Page(term, tutorial, method, c.gameObject) }); return c; }
             var intro = Creator(creators, "Intro", Popup, Main, Welcome, Page("Tutorial/Page/Move"), Page("Tutorial/Page/Dash"));
             var dashGoal = ObjectiveCreator("Dash Objective", "Tutorial/Objective/Dash", "PerformMultipleDashes");
-            var beatPopup = Creator(creators, "Beat", Popup, Main, Welcome, Page("Tutorial/Page/Beat"));
+            var beatPopup = Creator(creators, "Beat", Popup, Main, Welcome, Page("Tutorial/Page/Beat"), Page("Tutorial/Page/Exp"));
+            var expGoal = ObjectiveCreator("Exp Objective", "Tutorial/Objective/Exp", "OpenALevelupWindow");   // done when the level-up's window opens
             var killGoal = ObjectiveCreator("Kill Objective", "Tutorial/Objective/Kill", "KillOneEnemy");
-            var expPopup = Creator(creators, "Exp", Popup, Main, Welcome, Page("Tutorial/Page/Exp"));
-            var expGoal = ObjectiveCreator("Exp Objective", "Tutorial/Objective/Exp", "CollectExp");
             var survivePopup = Creator(creators, "Survive", Popup, Main, Welcome, Page("Tutorial/Page/Survive"));
             var surviveGoal = ObjectiveCreator("Survive Objective", "Tutorial/Objective/Survive", "SurviveGivenTime");
 
@@ -135,10 +135,10 @@ namespace Host
             {
                 Section(intro, 2, Calls(tutorial, (null, "HighlightDash", null)), Calls(tutorial, (null, "EnableMovement", null), (null, "OpenNext", null))),
                 Section(dashGoal, 1, new UnityEvent(), Calls(tutorial, (null, "HideDashHighlight", null), (null, "OpenNext", null))),
-                Section(beatPopup, 1, Calls(tutorial, (null, "HighlightBeat", null)), Calls(tutorial, (null, "HideBeatHighlight", null), (null, "PreviewBeat", null), (null, "OpenNext", null))),
-                Section(killGoal, 1, Calls(tutorial, (spawner, "SpawnImmoblileEnemy", 4f)), Calls(tutorial, (null, "OpenNext", null))),
-                Section(expPopup, 1, Calls(tutorial, (null, "HighlightExp", null)), Calls(tutorial, (null, "HideExpHighlight", null), (null, "OpenNext", null))),
+                Section(beatPopup, 2, Calls(tutorial, (null, "HighlightBeat", null), (null, "HighlightExp", null)),
+                    Calls(tutorial, (null, "HideBeatHighlight", null), (null, "HideExpHighlight", null), (null, "PreviewBeat", null), (null, "OpenNext", null))),
                 Section(expGoal, 1, Calls(tutorial, (spawner, "SpawnExp", 3f)), Calls(tutorial, (null, "OpenNextOnResume", null))),   // after the level-up it brings
+                Section(killGoal, 1, Calls(tutorial, (spawner, "SpawnImmoblileEnemy", 4f)), Calls(tutorial, (null, "OpenNext", null))),   // its EXP comes after the EXP section's
                 Section(survivePopup, 1, new UnityEvent(), Calls(tutorial, (null, "ActivateSpawner", null), (null, "OpenNext", null))),
                 Section(surviveGoal, 1, new UnityEvent(), Calls(tutorial, (null, "Complete", null))),
             };
@@ -171,6 +171,7 @@ namespace Host
             var tutorial = rig.GameData.GetComponent<Tutorial>();
             var grid = Creator(rig.Root, "Grid Tutorial", UIWindows.TutorialObjective, ECanvasType.Tutorial, "Tutorial/Header/Welcome",
                 Page("Tutorial/Page/Grid", tutorial, nameof(Tutorial.ForceSelectWeaponSlot)));
+            Serialized.Get<List<TutorialPage>>(grid, "_pages")[0].OnOpen.AddPersistentListener(tutorial, nameof(Tutorial.EquipASkill), grid.gameObject);   // done once the weapon is placed
             grid.Set("_completedStatisticKey", "GridTutorialComplete");
             xp.Set("_gridTutorial", grid);
             tutorial.Set("_uixpController", xp);

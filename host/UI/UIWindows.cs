@@ -329,8 +329,11 @@ namespace Host
             var next = go.UiButton("Next", "UI/Tutorial/Next");
             if (!scrolls)   // the pop-up's Next answers the tutorial's Continue input too
                 next.gameObject.Add<LinkInputToButton>(("_selectedAction", "TutorialUI/Continue"), ("_inputAsset", BootScene.Input));
-            if (scrolls)
+            if (scrolls)   // an objective: it goes at once, so the next objective can open on its canvas
+            {
                 description.LocalizeEvent.AddPersistentListener(description.gameObject.Add<ScrollingText>(("_parentRect", go.GetComponent<RectTransform>())), nameof(ScrollingText.OnHover));
+                w.Set("_closeDuration", 0f);
+            }
             w.Set("_headerDisplay", go.UiText("Header").gameObject.Add<Localize>()).Set("_descriptionDisplay", description)
              .Set("_pageDisplay", go.UiText("Page")).Set("_imageDisplay", go.UiImg("Image"))
              .Set("_nextButton", next).Set("_previousButton", go.UiButton("Previous", "UI/Tutorial/Previous"))
