@@ -16,8 +16,8 @@ namespace Tests
         static PlayerSkills Skills_ => Hero.Instance.PlayerSkills;
 
         /// <summary>In a quiet run: the hero kept alive by the console's invincibility (true damage still hurts), auto-aim off,
-        /// the waves held and cleared as during a boss fight; the run's first level-up is clicked through (first card, first
-        /// free slot) and what it placed is discarded from the grid, so the grid starts empty and nothing pauses the beats.</summary>
+        /// the waves held and cleared as during a boss fight; the run's first level-up (the console's) is clicked through (first
+        /// card, first free slot) and what it placed is discarded from the grid, so the grid starts empty and nothing pauses the beats.</summary>
         static void Run()
         {
             InRun();
@@ -26,6 +26,7 @@ namespace Tests
             BootScene.AutoAim.CurrentValue = false;
             EnemySpawner.Instance.SpawningEnabled = false;
             EnemySpawner.Instance.DestoyAllEnemies();
+            Cheats.LevelUp();
             ThroughLevelUps();
             for (int i = 0; i < PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT; i++)
                 if (Skills_.ActiveWeapons[i] != null) Skills_.RemoveWeapon(i); // the HUD's discard
@@ -214,12 +215,19 @@ namespace Tests
         }
 
         [Fact] // job 23
-        public void ScramBlastsTheTargetsAroundTheHero()
+        public void ScramBlastsTheTargetsAroundTheHeroAndAfterimageSpeedsAnEvade()
         {
             Run();
             var hits = TargetNextToHero(new Vector2(0.5f, 0));
             AddPassive<ScramPassive>("Scram");
             Assert.True(RunUntil(() => hits.Any(h => h.origin.StartsWith("Scram")), 10), "no Scram blast hit");
+
+            AddPassive<AfterImagePassive>("Afterimage");
+            var stats = Hero.Instance.PlayerStats;
+            float speed = stats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount();
+            stats.UpdateStaticStatBuff(ECharacterStatType.Evasion, new BaseStatUpgrade(EValueScalingMethod.Additive, 100f));
+            Assert.Equal(0f, Hero.Instance.HeroHealth.TakeDamage(new DamageData { PhysicalDamage = 10 })); // evaded
+            Assert.True(stats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount() > speed, "no evade buff");
         }
 
         [Fact] // job 24

@@ -123,12 +123,16 @@ namespace Tests
         {
             InSafeRun();
             Hero.Instance.PlayerSkills.AddWeapon(Host.Skills.Weapons["Thrash"], true, 0, ERarity.Common); // as the level-up places it
+            Assert.True(RunUntil(() => EnemySpawner.Instance.SpawnedEnemies.Count > 0), "no enemy came");
+            var enemy = EnemySpawner.Instance.SpawnedEnemies[0];
+            enemy.position = Hero.Instance.transform.position + Vector3.right; // into Thrash's reach, too sturdy for the main weapon to kill first
+            enemy.GetComponent<CharacterStats>().UpdateStaticStatBuff(ECharacterStatType.MaxHealth, new BaseStatUpgrade(EValueScalingMethod.Additive, 1e6f));
             Assert.True(RunUntil(() => GameDataTouchpoint.Instance.RunStats.TryGetFloat("WeaponDamage" + (int)EPlayerWeaponType.Thrash, out _)), "no damage recorded for Thrash");
             Press("Global/Tab");
-            Assert.True(RunUntil(() => Ready(Top) && Object.FindAnyObjectByType<SkillRunStats>() != null), "no overview");
+            Assert.True(RunUntil(() => Ready(Top) && Regex.IsMatch(string.Join(" | ", UIInput.Look()), @"Pulse \| \d+ \| \d+ \| \d\d:\d\d .*Thrash \| \d+ \| \d+ \| \d\d:\d\d")),
+                "no overview: " + string.Join(" | ", UIInput.Look())); // their DPS, damage and time held
             Assert.True(Paused);
             Assert.True(Shows("Run Overview"));
-            Assert.Matches(@"Pulse \| \d+ \| \d+ \| \d\d:\d\d .*Thrash \| \d+ \| \d+ \| \d\d:\d\d", string.Join(" | ", UIInput.Look())); // their DPS, damage and time held
 
             Assert.True(UIInput.Click("Resume")); // and the run-end window, after the run
             Cheats.DamagePlayer(100000f);

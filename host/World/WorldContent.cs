@@ -485,11 +485,12 @@ namespace Host
             root.Child("DropSpawner").Add<DropSpawner>(("_dropReferences", new Dictionary<EDropType, PoolableObjectReference>(World.Drops)));
             root.Child("EnemySpawner").Add<EnemySpawner>(("_spawnPeriods", new List<EnemySpawnPeriod>(World.Waves)))
                 .gameObject.Add<SpawnerDifficultyModifiers>(("_enemySpawnModifiers", World.PerDifficulty(d => d)));   // and a quarter more enemies
-            var pools = new List<PoolableObjectReference>(World.Enemies.Values);
+            var pools = new List<PoolableObjectReference> { World.EnemyPuff };   // the first pool waits where the hero starts (ActivePool's offset 0): an effect, not enemies
+            pools.AddRange(World.Enemies.Values);
             pools.AddRange(World.Drops.Values);
             pools.AddRange(new[] { World.Chunk, World.Breakable, World.MultiBreakable, World.EnemyShot, World.EnemyBlast, World.Shrine, World.Altar, World.HealConstruction, World.MagnetConstruction });
             pools.AddRange(new[] { World.PaymentShrine, World.ChanceShrine, World.DelayedShrine });
-            pools.AddRange(new[] { World.EnemyPuff, World.ConstructionGlow, World.ConstructionBurst, World.BlastSmoke, World.BlastEmbers });
+            pools.AddRange(new[] { World.ConstructionGlow, World.ConstructionBurst, World.BlastSmoke, World.BlastEmbers });
             root.Child("LevelPools").Add<LevelPoolUpdater>(("_poolObjectReferences", pools));
             root.Child("Chunks").Add<ChunkManager>(("_chunkReferences", new List<PoolableObjectReference> { World.Chunk }),
                 ("_constructions", new List<PoolableObjectReference> { World.HealConstruction, World.MagnetConstruction }),

@@ -1,5 +1,6 @@
 // Stand-in for Addressables' operation handles (UnityEngine.ResourceManagement.AsyncOperations): an operation completes
-// on the next frame (or at once with WaitForCompletion), raises Completed, and can be yielded from a coroutine.
+// on the next frame (or at once with WaitForCompletion), raises Completed, and can be yielded from a coroutine (which goes
+// on past an instantiation a frame later, once the new instance has had its Start, as in Unity).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,6 +16,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal readonly string DebugName, Key;
         internal readonly int Frame = StandIn.Engine.Frame;
         internal readonly bool IsInstance;
+        internal int DoneFrame;
         readonly Func<object> _work;
         readonly List<(Delegate key, Action run)> _completed = new List<(Delegate, Action)>();
         internal object Result;
@@ -31,6 +33,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         {
             if (Done) return;
             Done = true;
+            DoneFrame = StandIn.Engine.Frame;
             StandIn.AddressableCatalog.Pending.Remove(this);
             try { Result = _work(); Status = AsyncOperationStatus.Succeeded; }
             catch (Exception e) { Status = AsyncOperationStatus.Failed; Debug.LogError($"{e.Message} ({DebugName})"); }
@@ -46,6 +49,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             if (Done) StandIn.AddressableCatalog.Defer(run);
             else _completed.Add((key, run));
         }
+
+        /// <summary>Whether a coroutine yielding on it still waits.</summary>
+        internal bool Waiting => !Done || IsInstance && DoneFrame == StandIn.Engine.Frame;
 
         internal void RemoveCompleted(Delegate key) => _completed.RemoveAll(c => c.key == key);
 
@@ -81,7 +87,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> h) => new AsyncOperationHandle(h.Op);
 
         object IEnumerator.Current => null;
-        bool IEnumerator.MoveNext() => !IsDone;
+        bool IEnumerator.MoveNext() => Op != null && Op.Waiting;
         void IEnumerator.Reset() { }
     }
 
@@ -106,7 +112,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         }
 
         object IEnumerator.Current => null;
-        bool IEnumerator.MoveNext() => !IsDone;
+        bool IEnumerator.MoveNext() => Op != null && Op.Waiting;
         void IEnumerator.Reset() { }
     }
 }
