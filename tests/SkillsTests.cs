@@ -16,8 +16,8 @@ namespace Tests
         static PlayerSkills Skills_ => Hero.Instance.PlayerSkills;
 
         /// <summary>In a quiet run: the hero kept alive by the console's invincibility (true damage still hurts), auto-aim off,
-        /// the waves held and cleared as during a boss fight; the run's first level-up is clicked through (first card, first
-        /// free slot) and what it placed is discarded from the grid, so the grid starts empty and nothing pauses the beats.</summary>
+        /// the waves held and cleared as during a boss fight; the run's first level-up (the console's) is clicked through (first
+        /// card, first free slot) and what it placed is discarded from the grid, so the grid starts empty and nothing pauses the beats.</summary>
         static void Run()
         {
             InRun();
@@ -26,6 +26,7 @@ namespace Tests
             BootScene.AutoAim.CurrentValue = false;
             EnemySpawner.Instance.SpawningEnabled = false;
             EnemySpawner.Instance.DestoyAllEnemies();
+            Cheats.LevelUp();
             ThroughLevelUps();
             for (int i = 0; i < PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT; i++)
                 if (Skills_.ActiveWeapons[i] != null) Skills_.RemoveWeapon(i); // the HUD's discard
@@ -45,6 +46,24 @@ namespace Tests
             Skills_.AddPassive(Skills.Passives[name]);
             Assert.True(RunUntil(() => Skills_.Passives.Count > count, 2), name + " was not added");
             return Assert.IsType<T>(Skills_.Passives.Last());
+        }
+
+        /// <summary>Sturdy targets on the enemies' layer, next to the hero; records the hits they take (origin name, amount, crit).</summary>
+        static List<(string origin, float amount, bool crit)> TargetNextToHero(params Vector2[] offsets)
+        {
+            var hits = new List<(string, float, bool)>();
+            using (Engine.BuildingScene())
+            foreach (var offset in offsets)
+            {
+                var go = new GameObject("Target") { layer = Skills.EnemyLayer };
+                go.transform.position = Hero.Instance.transform.position + (Vector3)offset;
+                go.Add<Rigidbody2D>(("bodyType", RigidbodyType2D.Kinematic));
+                go.Add<CircleCollider2D>(("m_Radius", 0.5f));
+                var stats = go.Add<CharacterStats>(("_baseStats", new Dictionary<ECharacterStatType, BaseStat> { [ECharacterStatType.MaxHealth] = new BaseStat(1e7f) }));
+                var health = go.Add<Health>(("_linkedStats", stats), ("_renderers", new List<SpriteRenderer>()));
+                health.OnDamaged += (amount, crit, _, origin) => hits.Add((origin != null ? origin.name : "", amount, crit));
+            }
+            return hits;
         }
 
         /// <summary>The first of the given slots that PlayerSkills did not draw as empowered (an empowered slot scales the buffs it receives).</summary>
@@ -207,12 +226,19 @@ namespace Tests
         }
 
         [Fact] // job 23
-        public void ScramBlastsTheTargetsAroundTheHero()
+        public void ScramBlastsTheTargetsAroundTheHeroAndAfterimageSpeedsAnEvade()
         {
             Run();
             var hits = TargetNextToHero(new Vector2(0.5f, 0));
             AddPassive<ScramPassive>("Scram");
             Assert.True(RunUntil(() => hits.Any(h => h.origin.StartsWith("Scram")), 10), "no Scram blast hit");
+
+            AddPassive<AfterImagePassive>("Afterimage");
+            var stats = Hero.Instance.PlayerStats;
+            float speed = stats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount();
+            stats.UpdateStaticStatBuff(ECharacterStatType.Evasion, new BaseStatUpgrade(EValueScalingMethod.Additive, 100f));
+            Assert.Equal(0f, Hero.Instance.HeroHealth.TakeDamage(new DamageData { PhysicalDamage = 10 })); // evaded
+            Assert.True(stats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount() > speed, "no evade buff");
         }
 
         [Fact] // job 24

@@ -86,7 +86,7 @@ namespace Tests
                 }
                 if (Ready(Top) && Top is LevelUpWindow w)                           // the level-ups that the EXP brings: a card, then a slot
                     _ = UIInput.Click(w.GetComponentsInChildren<LockInSkillButton>().FirstOrDefault(b => b.name.StartsWith("Slot") && b.Button.interactable)) || UIInput.Click("Card 1");
-                _ = UIInput.Click("Continue") || UIInput.Click("Next");
+                _ = UIInput.Click("Continue") || UIInput.Click("Next") || UIInput.Click("Skip");    // Skip: the chest an elite drops
                 RunUntil(Note, 0.5f);
             }
             Assert.True(completed, "the tutorial did not complete: " + string.Join(" | ", UIInput.Look()));
