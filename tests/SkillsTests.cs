@@ -102,7 +102,8 @@ namespace Tests
             Assert.True(Vector2.Angle(toEnemy, shot) < 10f, $"the shot went {shot}, the nearest enemy is at {toEnemy}");
         }
 
-        [Fact] // jobs 18, 26, 27: every weapon fires; the areas (Expunge's status burst too), Dead Weight's tiles and Ice Queen's cone hurt the targets in them
+        [Fact] // jobs 18, 26, 27: every weapon fires; the areas (Expunge's status burst too), Dead Weight's tiles and Ice Queen's cone hurt the targets in them;
+               // payloads waiting in their pools hurt nothing and go back to them once
         public void EveryAttackWeaponFiresItsPayload()
         {
             Run();
@@ -126,6 +127,21 @@ namespace Tests
             }
             foreach (var payload in payloads)
                 Assert.True(Hurt(payload), payload + " hurt no target");
+
+            // a target that walks over the payloads waiting in their pools (at the start point, where runtime pools make them, and
+            // where they were spent) takes nothing from them, and none goes back to its pool twice
+            var pools = Serialized.Get<Dictionary<PoolableObjectReference, ActivePool>>(PooledObjects.Instance, "_activePools").Values
+                .Select(p => Serialized.Get<Queue<ManuallyInitialized>>(p, "_availableObjects")).Where(q => q.Any(m => m.GetComponent<Damage>())).ToList();
+            var walker = Object.FindObjectsOfType<Health>().First(h => h.name == "Target");
+            var fromWaiting = new List<string>();
+            walker.OnDamaged += (_, _, _, origin) => { if (origin == null || origin.TryGetComponent(out Damage d) && !d.enabled) fromWaiting.Add(origin?.name); };
+            foreach (var spot in pools.SelectMany(q => q).Select(m => (Vector2)m.transform.position).Distinct().ToList())
+            {
+                walker.transform.position = spot;
+                RunUntil(() => false, 0.05f);
+            }
+            Assert.Empty(fromWaiting);
+            Assert.All(pools, waiting => Assert.Equal(waiting.Count, waiting.Distinct().Count()));
         }
 
         [Fact] // job 19

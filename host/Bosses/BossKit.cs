@@ -101,13 +101,14 @@ namespace Host
 
         public static EnemyAnimation Animation(GameObject go) => go.GetComponentInChildren<EnemyAnimation>();
 
-        /// <summary>A pooled damage prefab: ManuallyInitialized and the damage component aimed at the hero's layer.</summary>
-        public static PoolableObjectReference Damage<T>(string key, Action<GameObject, T> fill = null, float radius = 1f, int pool = 4) where T : Damage
+        /// <summary>A pooled damage prefab: ManuallyInitialized and the damage component aimed at the hero's layer (its collider on its
+        /// Hit child, off while it waits in its pool, when hit is set).</summary>
+        public static PoolableObjectReference Damage<T>(string key, Action<GameObject, T> fill = null, float radius = 1f, int pool = 4, bool hit = false) where T : Damage
         {
             var prefab = Make.Prefab(key, go =>
             {
                 var mi = go.Ensure<ManuallyInitialized>();
-                go.Add<CircleCollider2D>(("m_Radius", radius), ("m_IsTrigger", true));
+                (hit ? Skills.Hit(go) : go).Add<CircleCollider2D>(("m_Radius", radius), ("m_IsTrigger", true));
                 var d = go.Add<T>(("_enemyLayer", PlayerMask), ("_manuallyInitialized", mi));
                 fill?.Invoke(go, d);
             });
@@ -118,10 +119,9 @@ namespace Host
         public static PoolableObjectReference Projectile<T>(string key, Action<GameObject, T> fill = null, int pool = 12) where T : Projectile =>
             Damage<T>(key, (go, p) =>
             {
-                go.Add<Rigidbody2D>(("bodyType", RigidbodyType2D.Kinematic));
                 p.Set("_targetingType", EProjectileTargeting.MoveInTargetDirection).Set("_destroyOnTargetReached", false);
                 fill?.Invoke(go, p);
-            }, 0.4f, pool);
+            }, 0.4f, pool, hit: true);
 
         /// <summary>An area that previews then explodes (PreviewedAOE and subclasses): a preview child, scaled over the lifetime.</summary>
         public static GameObject Preview(GameObject go, string name = "Preview")

@@ -224,13 +224,14 @@ namespace Host
             var projectile = Make.Prefab("PulseProjectile", go =>
             {
                 go.Add<Rigidbody2D>(("gravityScale", 0f), ("bodyType", RigidbodyType2D.Kinematic));
-                go.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 0.5f));
+                var hit = Skills.Hit(go);
+                hit.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 0.5f));
                 go.Add<SpriteRenderer>(("m_Sprite", Make.Blank));
                 var init = go.Add<ManuallyInitialized>();
                 go.Add<Projectile>(("_enemyLayer", PlayerLayers.EnemyMask), ("_manuallyInitialized", init),
                     ("_targetingType", EProjectileTargeting.MoveInTargetDirection), ("_faceMoveDirection", true));
                 go.Add<UpdateDamageDone>(("_weaponType", EPlayerWeaponType.Guitar));
-                go.Add<MainWeaponDamage>();                        // what a Clayman breaks on
+                hit.Add<MainWeaponDamage>();                       // what a Clayman breaks on (it looks on the collider it meets)
                 go.Add<PlayFXOnSpawn>(("_onActivateVFX", flash), ("_linkedScaleAndPosition", go.transform));
                 go.Add<PlayFXOnHit>(("_onActivateVFX", spark));
             });

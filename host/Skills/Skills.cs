@@ -387,16 +387,17 @@ namespace Host
 
         // ---------------------------------------------------------------- pooled payloads
 
-        /// <summary>A pooled damage object: ManuallyInitialized + the Damage subclass aimed at enemies + a trigger collider.</summary>
-        static PoolableObjectReference Payload<T>(string name, Action<T> fill = null, float radius = 0.5f, Vector2? box = null, bool body = false) where T : Damage
+        /// <summary>A pooled damage object: ManuallyInitialized + the Damage subclass aimed at enemies + a trigger collider (on its Hit child,
+        /// but a DamagingArea requires it on its own object, where it only lists the targets it hurts while enabled).</summary>
+        static PoolableObjectReference Payload<T>(string name, Action<T> fill = null, float radius = 0.5f, Vector2? box = null) where T : Damage
         {
             var prefab = Make.Prefab(name, go =>
             {
                 go.layer = PlayerDamageLayer;
                 var mi = go.Add<ManuallyInitialized>();
-                if (body) go.Ensure<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-                if (box.HasValue) go.Ensure<BoxCollider2D>(("m_IsTrigger", true), ("m_Size", box.Value));
-                else go.Ensure<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", radius));
+                var hit = typeof(DamagingArea).IsAssignableFrom(typeof(T)) ? go : Hit(go);
+                if (box.HasValue) hit.Ensure<BoxCollider2D>(("m_IsTrigger", true), ("m_Size", box.Value));
+                else hit.Ensure<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", radius));
                 var d = go.Add<T>(("_enemyLayer", (LayerMask)EnemyMask), ("_manuallyInitialized", mi));
                 fill?.Invoke(d);
             });
@@ -409,7 +410,18 @@ namespace Host
             {
                 if (Serialized.Get<EProjectileTargeting>(p, "_targetingType") == EProjectileTargeting.Invalid) p.Set("_targetingType", EProjectileTargeting.MoveInTargetDirection);
                 fill?.Invoke(p);
-            }, radius: 0.5f, body: true);
+            }, radius: 0.5f);
+
+        /// <summary>The child that holds a pooled payload's hit collider: SetEnabledInPool switches it off while the payload waits in its pool
+        /// (where trigger messages would still reach its disabled scripts), the kinematic body on the root hands its trigger messages to them.</summary>
+        public static GameObject Hit(GameObject go)
+        {
+            go.Ensure<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            var hit = go.Child("Hit");
+            hit.layer = go.layer;
+            go.Add<SetEnabledInPool>(("_target", hit), ("_earlyInitialize", true));
+            return hit;
+        }
 
         static PoolableObjectReference Explosion<T>(string name, Action<T> fill = null) where T : AOE => Payload(name, fill, radius: 0.5f);
 

@@ -218,14 +218,15 @@ namespace Host
 
         static void MakeEnemies()
         {
-            GameObject Shot(string name, Action<GameObject> fill) => Host.Make.Prefab(name, go =>
+            // the shot's collider is off while it waits in its pool (Skills.Hit); the blast's DamagingArea requires its collider on its own object
+            GameObject Shot(string name, bool hit, Action<GameObject> fill) => Host.Make.Prefab(name, go =>
             {
                 go.layer = WorldLayers.Enemy;
                 var mi = go.Add<ManuallyInitialized>(("_collectManualInitializes", true));
-                go.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 0.3f));
+                (hit ? Skills.Hit(go) : go).Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 0.3f));
                 fill(go);
             });
-            EnemyShot = Host.Make.Poolable("World/Enemy/Shot", Shot("EnemyShot", go =>
+            EnemyShot = Host.Make.Poolable("World/Enemy/Shot", Shot("EnemyShot", true, go =>
             {
                 var shot = go.Add<Projectile>(("_enemyLayer", (LayerMask)WorldLayers.Mask(WorldLayers.Player)),
                     ("_manuallyInitialized", go.GetComponent<ManuallyInitialized>()), ("_targetingType", EProjectileTargeting.MoveInTargetDirection));
@@ -235,7 +236,7 @@ namespace Host
                 art.Add<Animator>();
                 art.Add<ProjectileAnimation>(("_projectile", shot));
             }), 20);
-            EnemyBlast = Host.Make.Poolable("World/Enemy/Blast", Shot("EnemyBlast", go =>
+            EnemyBlast = Host.Make.Poolable("World/Enemy/Blast", Shot("EnemyBlast", false, go =>
             {
                 go.Add<SpriteRenderer>(("m_Sprite", Host.Make.Blank));
                 go.Add<DamagingArea>(("_enemyLayer", (LayerMask)WorldLayers.Mask(WorldLayers.Player)), ("_manuallyInitialized", go.GetComponent<ManuallyInitialized>()));
@@ -283,7 +284,7 @@ namespace Host
             {
                 go.layer = WorldLayers.Player;
                 go.Add<ManuallyInitialized>(("_collectManualInitializes", true));
-                go.Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 0.3f));
+                Skills.Hit(go).Add<CircleCollider2D>(("m_IsTrigger", true), ("m_Radius", 0.3f));   // off while it waits in its pool
                 var sprite = go.Add<SpriteRenderer>(("m_Sprite", Host.Make.Blank));
                 go.Add<Animator>();
                 go.Add<SpeggProjectile>(("_enemyLayer", (LayerMask)WorldLayers.Mask(WorldLayers.Enemy)), ("_manuallyInitialized", go.GetComponent<ManuallyInitialized>()),
@@ -485,9 +486,11 @@ namespace Host
             root.Child("DropSpawner").Add<DropSpawner>(("_dropReferences", new Dictionary<EDropType, PoolableObjectReference>(World.Drops)));
             root.Child("EnemySpawner").Add<EnemySpawner>(("_spawnPeriods", new List<EnemySpawnPeriod>(World.Waves)))
                 .gameObject.Add<SpawnerDifficultyModifiers>(("_enemySpawnModifiers", World.PerDifficulty(d => d)));   // and a quarter more enemies
-            var pools = new List<PoolableObjectReference>(World.Enemies.Values);
+            // the first pool's elements wait at the start point (ActivePool places them at (10,10) * its index): the shots, off while they wait
+            var pools = new List<PoolableObjectReference> { World.EnemyShot };
+            pools.AddRange(World.Enemies.Values);
             pools.AddRange(World.Drops.Values);
-            pools.AddRange(new[] { World.Chunk, World.Breakable, World.MultiBreakable, World.EnemyShot, World.EnemyBlast, World.Shrine, World.Altar, World.HealConstruction, World.MagnetConstruction });
+            pools.AddRange(new[] { World.Chunk, World.Breakable, World.MultiBreakable, World.EnemyBlast, World.Shrine, World.Altar, World.HealConstruction, World.MagnetConstruction });
             pools.AddRange(new[] { World.PaymentShrine, World.ChanceShrine, World.DelayedShrine });
             pools.AddRange(new[] { World.EnemyPuff, World.ConstructionGlow, World.ConstructionBurst, World.BlastSmoke, World.BlastEmbers });
             root.Child("LevelPools").Add<LevelPoolUpdater>(("_poolObjectReferences", pools));

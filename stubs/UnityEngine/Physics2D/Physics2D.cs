@@ -1,7 +1,7 @@
 // Stand-in for Unity's Physics2D (UnityEngine): overlap queries and ray intersection over the enabled colliders, with
 // layer masks and ContactFilter2D; on each fixed step it moves the bodies, then raises OnTrigger*2D / OnCollision*2D
 // on both sides (and on each side's Rigidbody2D object) when collider pairs begin, keep or stop overlapping, unless the
-// host's layer collision matrix keeps their layers apart.
+// host's layer collision matrix keeps their layers apart or a message earlier in the step switched one of the pair off.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -196,6 +196,7 @@ namespace UnityEngine
 
         static void Notify(Contact k, string stage)
         {
+            if (stage != "Exit" && !(k.a.Simulated(out _) && k.b.Simulated(out _))) return;   // switched off by an earlier message of the step
             string message = (k.trigger ? "OnTrigger" : "OnCollision") + stage + "2D";
             Tell(message, k.a, k.ra, k.b, k.rb, k.trigger);
             Tell(message, k.b, k.rb, k.a, k.ra, k.trigger);
