@@ -84,9 +84,14 @@ namespace Tests
                     pointed |= UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.name == "Slot 1-1";
                     UIInput.Click(TopOf(ECanvasType.Tutorial).transform.Find("Close"));
                 }
+                if (Shows("Survive 0/"))   // the horde held: a level-up whose anticipation meets the survive objective's end closes the
+                {                          // complete window with its own (both on the main stack; the game's, noted)
+                    EnemySpawner.Instance.SpawningEnabled = false;
+                    EnemySpawner.Instance.DestoyAllEnemies();
+                }
                 if (Ready(Top) && Top is LevelUpWindow w)                           // the level-ups that the EXP brings: a card, then a slot
                     _ = UIInput.Click(w.GetComponentsInChildren<LockInSkillButton>().FirstOrDefault(b => b.name.StartsWith("Slot") && b.Button.interactable)) || UIInput.Click("Card 1");
-                _ = UIInput.Click("Continue") || UIInput.Click("Next") || UIInput.Click("Skip");    // Skip: the chest an elite drops
+                _ = UIInput.Click("Continue") || UIInput.Click("Next");
                 RunUntil(Note, 0.5f);
             }
             Assert.True(completed, "the tutorial did not complete: " + string.Join(" | ", UIInput.Look()));
