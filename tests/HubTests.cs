@@ -259,6 +259,28 @@ namespace Tests
             Assert.Equal(rest, display.localPosition.y, 1f);
         }
 
+        // Job 76: a setting's label longer than its row scrolls left by its overflow while the row is selected (a click),
+        // after the start delay, holds and scrolls back; moving on to the next row (keys) puts it back at once.
+        [Fact]
+        public void LongSettingLabelsScrollWhileTheirRowIsSelected()
+        {
+            InHub();
+            OpenSettings();
+            var label = (RectTransform)GameObject.Find("Damage numbers").transform.Find("Label");
+            float start = label.anchoredPosition.x, end = start - (label.GetComponent<TMPro.TMP_Text>().preferredWidth - label.parent.GetComponent<RectTransform>().rect.width);
+            Click("Damage numbers");
+            Engine.Run(1.5f);
+            Assert.Equal(start, label.anchoredPosition.x);
+            Assert.True(RunUntil(() => label.anchoredPosition.x <= end, 5f), "the label did not scroll by its overflow");
+            Engine.Run(1.5f);
+            Assert.Equal(end, label.anchoredPosition.x);
+            Assert.True(RunUntil(() => label.anchoredPosition.x >= start, 5f), "the label did not scroll back");
+            Assert.True(RunUntil(() => label.anchoredPosition.x < start, 5f), "the label did not scroll again");
+            Assert.True(UIInput.Move(UnityEngine.EventSystems.MoveDirection.Down));
+            Assert.Equal("Healing numbers", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
+            Assert.Equal(start, label.anchoredPosition.x);
+        }
+
         // Job 52: the altar is locked until a difficulty was won; then the chosen difficulty is kept for the run.
         [Fact]
         public void AltarSetsTheDifficultyForTheRun()

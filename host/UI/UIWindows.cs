@@ -38,7 +38,7 @@ namespace Host
             MakeShrineWindow();
             UIParts.Window<UIWindow>(BossDefeated, "Boss Defeated Display", (go, w) => { w.Set("_closeDuration", 0f); go.UiText("Title", "UI/BossDefeated/Title"); });
             MakeTutorialWindow<TutorialWindow>(Tutorial, "Tutorial Window");
-            MakeTutorialWindow<TutorialObjectiveWindow>(TutorialObjective, "Tutorial Objective Window", scrolls: true);
+            MakeTutorialWindow<TutorialObjectiveWindow>(TutorialObjective, "Tutorial Objective Window", objective: true);
         }
 
         static void AddTerms()
@@ -321,19 +321,15 @@ namespace Host
              .Set("_informationDisplays", displays);
         });
 
-        /// <summary>A tutorial window; the objective's, shown while the game runs, scrolls a description too long for its box
-        /// each time the description is set.</summary>
-        static void MakeTutorialWindow<T>(string key, string name, bool scrolls = false) where T : TutorialWindow => UIParts.Window<T>(key, name, (go, w) =>
+        /// <summary>A tutorial window: a pop-up or, shown while the game runs, an objective.</summary>
+        static void MakeTutorialWindow<T>(string key, string name, bool objective = false) where T : TutorialWindow => UIParts.Window<T>(key, name, (go, w) =>
         {
             var description = go.UiText("Description").gameObject.Add<Localize>();
             var next = go.UiButton("Next", "UI/Tutorial/Next");
-            if (!scrolls)   // the pop-up's Next answers the tutorial's Continue input too
+            if (!objective)   // the pop-up's Next answers the tutorial's Continue input too
                 next.gameObject.Add<LinkInputToButton>(("_selectedAction", "TutorialUI/Continue"), ("_inputAsset", BootScene.Input));
-            if (scrolls)   // an objective: it goes at once, so the next objective can open on its canvas
-            {
-                description.LocalizeEvent.AddPersistentListener(description.gameObject.Add<ScrollingText>(("_parentRect", go.GetComponent<RectTransform>())), nameof(ScrollingText.OnHover));
+            if (objective)   // it goes at once, so the next objective can open on its canvas
                 w.Set("_closeDuration", 0f);
-            }
             w.Set("_headerDisplay", go.UiText("Header").gameObject.Add<Localize>()).Set("_descriptionDisplay", description)
              .Set("_pageDisplay", go.UiText("Page")).Set("_imageDisplay", go.UiImg("Image"))
              .Set("_nextButton", next).Set("_previousButton", go.UiButton("Previous", "UI/Tutorial/Previous"))
