@@ -150,7 +150,7 @@ namespace Tests
             foreach (var spot in pools.SelectMany(q => q).Select(m => (Vector2)m.transform.position).Distinct().ToList())
             {
                 walker.transform.position = spot;
-                RunUntil(() => false, 0.05f);
+                Engine.Run(0.05f);
             }
             Assert.Empty(fromWaiting);
             Assert.All(pools, waiting => Assert.Equal(waiting.Count, waiting.Distinct().Count()));

@@ -259,10 +259,10 @@ namespace Host
         {
             var go = parent.Child(name, typeof(RectTransform));
             var toggle = go.Add<Toggle>();
-            var label = go.Label("Label", name).gameObject.Add<ScrollingText>(("_parentRect", (RectTransform)go.transform));
+            var scrolling = go.Label("Label", name).gameObject.Add<ScrollingText>(("_parentRect", (RectTransform)go.transform));
             var element = go.Add<UIElement>();      // a label longer than its row scrolls while the row is selected
-            element.OnSelected.AddPersistentListener(label, nameof(ScrollingText.OnHover));
-            element.OnDeselected.AddPersistentListener(label, nameof(ScrollingText.OnUnhover));
+            element.OnSelected.AddPersistentListener(scrolling, nameof(ScrollingText.OnHover));
+            element.OnDeselected.AddPersistentListener(scrolling, nameof(ScrollingText.OnUnhover));
             go.Add<BoolToggleSetting>(("_linkedSetting", setting), ("_toggle", toggle));
             return toggle;
         }

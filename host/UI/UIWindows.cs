@@ -328,7 +328,7 @@ namespace Host
             var next = go.UiButton("Next", "UI/Tutorial/Next");
             if (!objective)   // the pop-up's Next answers the tutorial's Continue input too
                 next.gameObject.Add<LinkInputToButton>(("_selectedAction", "TutorialUI/Continue"), ("_inputAsset", BootScene.Input));
-            if (objective)   // it goes at once, so the next objective can open on its canvas
+            else             // an objective goes at once, so the next objective can open on its canvas
                 w.Set("_closeDuration", 0f);
             w.Set("_headerDisplay", go.UiText("Header").gameObject.Add<Localize>()).Set("_descriptionDisplay", description)
              .Set("_pageDisplay", go.UiText("Page")).Set("_imageDisplay", go.UiImg("Image"))
