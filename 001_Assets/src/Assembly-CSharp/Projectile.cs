@@ -96,6 +96,7 @@ public class Projectile : Damage
         _moveSpeed = 0f;
         _additionalMoveSpeed = 0f;
         _target = null;
+        _area = 1f;
         _lifeTime = new BeatSecondVariable();
         _initialLifeTime = new BeatSecondVariable();
         _lastDistance = HIGH_BASE_VALUE;
@@ -432,7 +433,7 @@ public class Projectile : Damage
 
             if (_targetingType == EProjectileTargeting.MoveToTarget || _targetingType == EProjectileTargeting.MoveToTargetMaxRotation)
             {
-                if (distance < DISTANCE_EPSYLON * _targetReachedLeniencyModifier)
+                if (_target != null && distance < DISTANCE_EPSYLON * _targetReachedLeniencyModifier)
                 {
                     _rigidbody2D.MovePosition(_target.position);
                     OnTargetReached?.Invoke();
