@@ -180,16 +180,18 @@ public class BossSpawner : SerializedMonoBehaviour
     {
         yield return new WaitUntil(() => !Hero.Instance.HeroXPController.IsLevelingUp);
 
+        // Stop if data is null or doesn't exists.
+        if (bossSpawnData.BossToSpawn == null || bossSpawnData.BossToSpawn.Count == 0)
+        {
+            yield return null;
+            _spawnRoutine = null;
+            yield break;
+        }
+
         OnBossFightActivated?.Invoke(index);
         PaceController.Instance.PauseGame(false);
 
         IsSpawning = true;
-
-        // Stop if data is null or doesn't exists.
-        if (bossSpawnData.BossToSpawn == null || bossSpawnData.BossToSpawn.Count == 0)
-        {
-            yield break;
-        }
 
         // Randomise boss.    
         int randomIndex;
