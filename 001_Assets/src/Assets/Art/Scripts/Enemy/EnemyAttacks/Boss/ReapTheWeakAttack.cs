@@ -91,12 +91,22 @@ public class ReapTheWeakAttack : VanishAttack
         if (_coreRoutine != null)
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_coreRoutine);
+            _coreRoutine = null;
+
+            // Stop and release the reaping loop SFX if it is still running
+            if (_reapingLoopSFXReference.isValid())
+            {
+                _reapingLoopSFXReference.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+                _reapingLoopSFXReference.release();
+                _reapingLoopSFXReference.clearHandle();
+            }
         }
 
         // Cancel the intro coroutine if present
         if (_introRoutine != null)
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_introRoutine);
+            _introRoutine = null;
         }
 
         // Unbind the on enemy killed method from the enemy spawner
