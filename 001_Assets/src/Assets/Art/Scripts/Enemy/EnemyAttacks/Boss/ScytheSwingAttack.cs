@@ -117,6 +117,7 @@ public class ScytheSwingAttack : VanishAttack
         if (_coreRoutine != null)
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_coreRoutine);
+            _coreRoutine = null;
         }
 
         // Re-apply rotation locking and cleanup target for the next attack instance
