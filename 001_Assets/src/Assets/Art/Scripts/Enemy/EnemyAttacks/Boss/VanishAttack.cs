@@ -76,6 +76,7 @@ public abstract class VanishAttack : BossAttack
         if(_routine != null)
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_routine);
+            _routine = null;
             _boss.gameObject.SetActive(true);
 
             if (PaceController.Instance != null)
