@@ -44,6 +44,7 @@ public class EliteLifetimeOffscreen : LifetimeOffscreen
             else
             {
                 base.DestroyNotKilled();
+                return transform.position;
             }
         }
         float num = 0f;
