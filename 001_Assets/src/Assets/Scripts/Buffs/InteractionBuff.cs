@@ -51,6 +51,7 @@ public class InteractionBuff
 
         foreach (KeyValuePair<ECharacterStatType, BaseStatUpgrade> pair in _buffChanges)
         {
+            if (pair.Value == null) continue;
             _invertedBuffChanges.Add(pair.Key,
                 new BaseStatUpgrade(-pair.Value.BaseAmount,
                     pair.Value.MultiplyAmount == 0f ? pair.Value.MultiplyAmount : 1f / pair.Value.MultiplyAmount,
@@ -97,6 +98,7 @@ public class InteractionBuff
         
         foreach (var buffChange in BuffChanges)
         {
+            if (buffChange.Value == null) continue;
             if(buffChange.Value.BaseAmount != 0f)
             {
                 masterLocManager.SetParameterValue(buffChange.Key.ToString(),
