@@ -33,6 +33,7 @@ public class MainWeaponBuffApplicationCountBased : MainWeaponBuff
         }
 
         CalculateShape(ref _shapeIndices, ownerIndex);
+        _buffsIndices.Clear();
 
         foreach(int i in _shapeIndices)
         {
