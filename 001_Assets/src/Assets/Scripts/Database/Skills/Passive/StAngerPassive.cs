@@ -98,13 +98,37 @@ public class StAngerPassive : StackingPlayerPassive
 			EnemySpawner.Instance.OnEnemyKilled -= AddBuff;
 		}
 
-		RemoveBuff(0, false, EStatusType.None, null);
+		do
+		{
+			RemoveBuff(0, false, EStatusType.None, null);
+		}
+		while (_currentApplications > 0);
 		OnRarityChanged -= RarityChanged;
 	}
 
 	private void RarityChanged(ERarity oldRarity, ERarity newRarity)
     {
+		int applications = _currentApplications;
+		while (_currentApplications > 0)
+		{
+			RemoveBuff(0, false, EStatusType.None, null);
+		}
+
 		CalculateBuffs();
+
+		for (int i = 0; i < applications; i++)
+		{
+			foreach (KeyValuePair<ECharacterStatType, BaseStatUpgrade> pair in _upgrades)
+			{
+				if (_playerStats != null)
+				{
+					_playerStats.UpdateStaticStatBuff(pair.Key, pair.Value);
+				}
+			}
+		}
+
+		_currentApplications = applications;
+		OnStackCountChanged?.Invoke(_currentApplications);
 	}
 
 	private void AddBuff(Enemy enemy)
