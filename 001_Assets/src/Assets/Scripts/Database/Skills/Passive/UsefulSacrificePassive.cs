@@ -115,7 +115,7 @@ public class UsefulSacrificePassive : PlayerPassive
 	{
 		string result = base.GetUpgradeDescription(newRarity, oldRarity);
 
-		if (!_currencyAmountPerRarity.ContainsKey(newRarity))
+		if (!_currencyAmountPerRarity.ContainsKey(newRarity) || !_currencyAmountPerRarity.ContainsKey(oldRarity))
         {
 			return result;
         }
