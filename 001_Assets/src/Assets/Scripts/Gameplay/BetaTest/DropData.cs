@@ -15,8 +15,8 @@ public class DropData
     public Vector3 PositionOffset { get
         {
             Vector3 result = (Vector3)Random.insideUnitCircle;
-            result.x = Mathf.LerpUnclamped(_minPositionOffset.x, _maxPositionOffset.x, result.x);
-            result.y = Mathf.LerpUnclamped(_minPositionOffset.y, _maxPositionOffset.y, result.y);
+            result.x = Mathf.LerpUnclamped(_minPositionOffset.x, _maxPositionOffset.x, (result.x + 1f) * 0.5f);
+            result.y = Mathf.LerpUnclamped(_minPositionOffset.y, _maxPositionOffset.y, (result.y + 1f) * 0.5f);
             result.z = 0;
             return result;
         } }
