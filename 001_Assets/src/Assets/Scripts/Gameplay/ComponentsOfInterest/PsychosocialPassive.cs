@@ -163,8 +163,6 @@ public class PsychosocialPassive : StackingPlayerPassive
                 FMODUnity.RuntimeManager.PlayOneShot(_onReachMaxStackSFX, transform.position);
             }
 
-            ApplyAllBuffs();
-
             _remainingUpTime = _maxTimeBetweenSlows;
         }
         else if(_currentApplications >= _maxAmountOfApplications && status.HasFlag(_relatedStatusType))
