@@ -46,6 +46,10 @@ public class ReignInBloodPassive : PlayerPassive
 
     public override void DeactivatePassive()
     {
+        if (EnemySpawner.Instance != null)
+        {
+            EnemySpawner.Instance.AdditionalMinimalEnemyModifier -= _additionalMinimalEnemyModifier[Rarity];
+        }
         IsActive = false;
     }
 
