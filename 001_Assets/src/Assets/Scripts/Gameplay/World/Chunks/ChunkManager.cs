@@ -498,7 +498,7 @@ public class ChunkManager : SerializedMonoBehaviour
             yidx += n * _chunkRows;
         }
 
-        xidx *= _chunkCollumns;
+        xidx = (xidx % _chunkCollumns) * _chunkRows;
         yidx %= _chunkRows;
 
         res = (_startChunkOffset + yidx + xidx) % _chunkReferences.Count;
