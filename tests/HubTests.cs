@@ -176,6 +176,15 @@ namespace Tests
             Assert.Equal(1000 - buyPrice + sellPrice, StatisticsHelper.GetInt(StatisticsHelper.CURRENCY_KEY));
             Assert.Equal(3, StatisticsHelper.GetInt(StatisticsHelper.META_BASS_KEY));
 
+            var errors = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, _, type) => { if (type == LogType.Exception) errors.Add(message); };
+            var amount = GameObject.Find("Sell BassExtract").transform.Find("Amount").GetComponent<TMPro.TMP_InputField>();
+            amount.text = "3";                                       // the whole stack: the field goes back to 1 of none
+            Click("Sell BassExtract");
+            Assert.Equal(0, StatisticsHelper.GetInt(StatisticsHelper.META_BASS_KEY));
+            Assert.Equal("1", amount.text);
+            Assert.Empty(errors);
+
             var order = broker.GetComponentsInChildren<BrokerOrderItemSlot>().First();
             int orderPrice = int.Parse(order.transform.Find("Price").GetComponent<TMPro.TMP_Text>().text);
             int before = StatisticsHelper.GetInt(StatisticsHelper.CURRENCY_KEY);

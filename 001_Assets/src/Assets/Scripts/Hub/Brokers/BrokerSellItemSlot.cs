@@ -5,6 +5,7 @@ using System.Collections;
 using FMODUnity;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
@@ -90,9 +91,18 @@ public class BrokerSellItemSlot : MonoBehaviour
 		DisableEnterBuy("");
 	}
 
+	private void OnEnable()
+	{
+		if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == _amountToSellField.gameObject)
+		{
+			EnableEnterBuy("");
+		}
+	}
+
 	private void OnDisable()
 	{
 		UnsubscribeInputDistributor();
+		DisableEnterBuy("");
 	}
 
 	public void OnButtonSelected()
@@ -141,8 +151,9 @@ public class BrokerSellItemSlot : MonoBehaviour
 			_metaStat.OnStatChanged += UpdateVisilbity;
 		}
 		
-		UpdateVisilbity(_metaStat.ValueReached);
-		ChangeTextfield(_metaStat.ValueReached, true);
+		int valueReached = _metaStat != null ? _metaStat.ValueReached : 0;
+		UpdateVisilbity(valueReached);
+		ChangeTextfield(valueReached, true);
 	}
 	
 	private void InternalSell(InputAction.CallbackContext obj)
@@ -281,7 +292,7 @@ public class BrokerSellItemSlot : MonoBehaviour
 
 	private void ChangeTextfield(int amount, bool forceOne = false)
 	{
-		if (_metaStat != null && amount != 0 && !forceOne)
+		if (_metaStat != null && _metaStat.ValueReached > 0 && amount != 0 && !forceOne)
 		{
 			_amountToSell = Math.Clamp(amount, 1, _metaStat.ValueReached);
 		}
