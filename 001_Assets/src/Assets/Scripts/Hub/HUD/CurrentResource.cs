@@ -17,12 +17,12 @@ public class CurrentResource : MonoBehaviour
 			_metaStat.OnStatChanged += UpdateText;
 		}
 		
-		_shakeTween.SetAmount(_metaStat.ValueReached);
+		if (_metaStat != null) _shakeTween.SetAmount(_metaStat.ValueReached);
 	}
 
 	private void OnDestroy()
 	{
-		_metaStat.OnStatChanged -= UpdateText;
+		if (_metaStat != null) _metaStat.OnStatChanged -= UpdateText;
 	}
 
 	private void UpdateText(int newValue)
