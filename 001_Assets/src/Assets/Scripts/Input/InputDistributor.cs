@@ -253,6 +253,7 @@ public class InputDistributor : MonoBehaviour
         _tutorialActionMap = _inputActionAsset.FindActionMap(_tutorialActionMapString, false);
 
         _currentControlScheme = _input ? ConvertControlStringToEnum(_input.currentControlScheme) : EControlScheme.None;
+        if (_currentControlScheme == EControlScheme.Gamepad) SetGamepadScheme(_input);
     }
 
     private EControlScheme ConvertControlStringToEnum(string controlScheme)
