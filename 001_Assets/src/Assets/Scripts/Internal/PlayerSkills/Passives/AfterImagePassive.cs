@@ -163,7 +163,7 @@ public class AfterImagePassive : StackingPlayerPassive
     /// <returns>Current stack count.</returns>
     public override int GetStackCount()
     {
-        if (_linkedEffect == null && _playerHealth != null && _playerHealth.AffectedByStatus(_statusApplier.StatusTypes))
+        if (_playerHealth != null && _playerHealth.AffectedByStatus(_statusApplier.StatusTypes))
         {
             EStatusType flags = _statusApplier.StatusTypes;
             foreach (EStatusType entryValue in System.Enum.GetValues(typeof(EStatusType)))
