@@ -122,7 +122,7 @@ public class KickstartMyHeartPassive : StackingPlayerPassive
 
                 if(!_kmhParameterDescription.guid.IsNull)
                 {
-                    RuntimeManager.StudioSystem.setParameterByID(_kmhParameterDescription.id, (float)(_currentApplications / _maxAmountOfApplications));
+                    RuntimeManager.StudioSystem.setParameterByID(_kmhParameterDescription.id, (float)_currentApplications / _maxAmountOfApplications);
                 }
 
                 if (_maxAmountOfApplications > _currentApplications)
