@@ -42,8 +42,8 @@ public class EnemyMoveToArea : EnemyCooldownAttack
             return transform.position;
         }
 
-        float a = (_moveDistance * _moveDistance - _minDistanceFromTarget * _minDistanceFromTarget + d * d) / (2 * d);
-        float h = Mathf.Sqrt(_moveDistance * _moveDistance - a * a);
+        float a = Mathf.Clamp((_moveDistance * _moveDistance - _minDistanceFromTarget * _minDistanceFromTarget + d * d) / (2 * d), -_moveDistance, _moveDistance);
+        float h = Mathf.Sqrt(Mathf.Max(0f, _moveDistance * _moveDistance - a * a));
 
         float x0 = transform.position.x, y0 = transform.position.y;
         float x1 = center.x, y1 = center.y;
