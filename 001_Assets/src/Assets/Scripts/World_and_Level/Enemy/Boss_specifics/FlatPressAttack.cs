@@ -110,7 +110,7 @@ public class FlatPressAttack : BossAttack
         flyUpDuration *= flyUpDuration;
         var elapsedTime = 0f;
 
-        while (elapsedTime < flyUpDuration && _windupFlyDuration != 0)
+        while (elapsedTime * elapsedTime < flyUpDuration && _windupFlyDuration != 0)
         {
             yield return null;
             elapsedTime += Time.deltaTime;
@@ -256,20 +256,31 @@ public class FlatPressAttack : BossAttack
         if (_summonRoutine != null)
         {
             StopCoroutine(_summonRoutine);
+            _summonRoutine = null;
         }
         if (_pickupRoutine != null)
         {
             StopCoroutine(_pickupRoutine);
+            _pickupRoutine = null;
+            _pickupSFXReference.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+            _pickupSFXReference.release();
+            _pickupSFXReference.clearHandle();
         }
         
         if (_coroutine != null)
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_coroutine);
+            _coroutine = null;
+            _fallingSFXReference.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+            _fallingSFXReference.release();
+            _fallingSFXReference.clearHandle();
         }
 
         if (_flatPressAttackDamage != null)
         {
             _flatPressAttackDamage.SoftDestroy();
+            _boss.gameObject.SetActive(true);
+            _boss.SetMeggyCollisionEnabled(true);
         }
 
         _animation.SetAnimations(true);
