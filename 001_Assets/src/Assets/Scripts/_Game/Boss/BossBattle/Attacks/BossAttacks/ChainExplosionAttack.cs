@@ -71,6 +71,7 @@ public class ChainExplosionAttack : VanishAttack
         if(_coreRoutine != null)
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_coreRoutine);
+            _coreRoutine = null;
         }
         
         if(_spawnedAttack != null)
