@@ -46,6 +46,7 @@ public class GrandioseDashAttack : VanishAttack
     private Vector2 _targetPosition = Vector2.zero;
     private VFXObject _spawnedVFX;
     private Quaternion _initialRotation = Quaternion.identity;
+    private Vector3? _originalLocalPos;
 
     // --------------------------------------------
 
@@ -73,6 +74,13 @@ public class GrandioseDashAttack : VanishAttack
         if(_coreRoutine != null)
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_coreRoutine);
+            _coreRoutine = null;
+        }
+
+        if(_originalLocalPos.HasValue)
+        {
+            _animation.transform.localPosition = _originalLocalPos.Value;
+            _originalLocalPos = null;
         }
 
         if(_dashStats != null)
@@ -162,6 +170,7 @@ public class GrandioseDashAttack : VanishAttack
 
         _animation.PlayAnimation(DASH_LOOP, false);
         Vector3 originalLocalPos = _animation.transform.localPosition;
+        _originalLocalPos = originalLocalPos;
         _animation.transform.localPosition += (Vector3)_spriteOffset;
         _initialMovement = _boss.Movement.MovementPattern;
 
@@ -186,6 +195,7 @@ public class GrandioseDashAttack : VanishAttack
         
         ResetVisualRotation();
         _animation.transform.localPosition = originalLocalPos;
+        _originalLocalPos = null;
         _boss.Movement.ChangeMovementType(_initialMovement);
         _initialMovement = EMovementPattern.Invalid;
         _animation.PlayAnimation(DASH_OUTRO, false);
