@@ -52,6 +52,7 @@ public class MoveToTargetAttack : BossAttack
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_moveRoutine);
         }
+        _moveRoutine = null;
         
         if(_initialPattern != EMovementPattern.Invalid)
         {
