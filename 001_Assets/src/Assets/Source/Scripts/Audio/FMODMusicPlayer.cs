@@ -165,18 +165,10 @@ public class FMODMusicPlayer : MonoBehaviour
                     {
                         if (Instance.BPM == Mathf.RoundToInt(prop.properties.tempo))
                         {
-                            if (Instance._currentNestedEvent.Equals(prop.eventid))
-                            {
-                                return FMOD.RESULT.OK;
-                            }
                             Instance._currentNestedEvent = prop.eventid;
                         }
                         else
                         {
-                            if (Instance._currentNestedEvent.Equals(prop.eventid))
-                            {
-                                return FMOD.RESULT.OK;
-                            }
                             Instance.BPM = Mathf.RoundToInt(prop.properties.tempo);
                             Instance.OnBPMChanged?.Invoke(Instance.BPM);
                             Instance._currentNestedEvent = prop.eventid;
