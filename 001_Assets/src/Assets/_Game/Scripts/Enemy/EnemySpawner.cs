@@ -167,11 +167,13 @@ public class EnemySpawner : SerializedMonoBehaviour
 
                 _timeSinceLastSpawn = 0f;
 
+                _initialized = true;
                 DoSpawning();
             }
             else
             {
                 _initialized = false;
+                return;
             }
         }
 
@@ -214,6 +216,7 @@ public class EnemySpawner : SerializedMonoBehaviour
 
                 _timeSinceLastSpawn = 0f;
 
+                _initialized = true;
                 DoSpawning();
             }
             else
