@@ -104,7 +104,7 @@ public class EnemySpawnerBoss : MonoBehaviour, IUseManualInitialization
                     _currentSpawnPeriod = _spawnPeriods[_waveIndex];
                     remainingTime = _currentSpawnPeriod.WaveDuration;
                     _waveIndex++;
-                    yield return new WaitForSeconds(remainingTime);
+                    continue;
                 }
 
                 if (_spawnPeriods.Count > _waveIndex)
