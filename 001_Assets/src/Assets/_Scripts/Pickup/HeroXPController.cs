@@ -903,7 +903,7 @@ public class HeroXPController : Sirenix.OdinInspector.SerializedMonoBehaviour
                     _isNew = true;
                     selected = GameDataTouchpoint.Instance.GameData.SinPool.Find(delegate (SinSCO sin)
                     {
-                        if (sin != null && !_sinsInProgress.Contains(sin.Sin) && sin.Sin != CurrentSin && newSinIndexModifiable-- <= 0)
+                        if (sin != null && !_sinsInProgress.Contains(sin.Sin) && !_completedSins.Contains(sin.Sin) && sin.Sin != CurrentSin && newSinIndexModifiable-- <= 0)
                         {
                             return true;
                         }
@@ -922,7 +922,7 @@ public class HeroXPController : Sirenix.OdinInspector.SerializedMonoBehaviour
 
                         return GameDataTouchpoint.Instance.GameData.SinPool.Find(delegate (SinSCO sin)
                         {
-                            if (sin != null && !_sinsInProgress.Contains(sin.Sin) && newSinIndexModifiable-- <= 0)
+                            if (sin != null && !_sinsInProgress.Contains(sin.Sin) && !_completedSins.Contains(sin.Sin) && newSinIndexModifiable-- <= 0)
                             {
                                 return true;
                             }
