@@ -10,6 +10,7 @@ using TMPro;
 using UnityEngine.InputSystem;
 using FMODUnity;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using Peldedex;
 using Peldedex.Achievements;
 
@@ -100,9 +101,18 @@ public class BrokerBuyItemSlot : MonoBehaviour
         DisableEnterBuy("");
     }
 
+    private void OnEnable()
+    {
+        if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == _amountToBuyField.gameObject)
+        {
+            EnableEnterBuy("");
+        }
+    }
+
     private void OnDisable()
     {
         UnsubscribeInputDistributor();
+        DisableEnterBuy("");
     }
 
     public void OnButtonSelected()
