@@ -67,6 +67,9 @@ public class LightIntensityWithBeatTween : MonoBehaviour, ITween
     {
         StopTween();
 
+        if (GameDataTouchpoint.Instance != null)
+            GameDataTouchpoint.Instance.OnStartGame -= OnStartGame;
+
         if(_startRoutine != null)
         {
             StopCoroutine(_startRoutine);
@@ -76,10 +79,19 @@ public class LightIntensityWithBeatTween : MonoBehaviour, ITween
 
     private System.Collections.IEnumerator DelayedStart()
     {
-        yield return new WaitUntil(() => GameDataTouchpoint.Instance != null);
+        yield return new WaitUntil(() => GameDataTouchpoint.Instance != null && PaceController.Instance != null);
 
-        GameDataTouchpoint.Instance.OnStartGame -= OnStartGame;
-        GameDataTouchpoint.Instance.OnStartGame += OnStartGame;
+        if (!GameDataTouchpoint.Instance.IsPreGame)
+        {
+            StartTween();
+            PaceController.Instance.OnBPMChanged -= BpmChanged;
+            PaceController.Instance.OnBPMChanged += BpmChanged;
+        }
+        else
+        {
+            GameDataTouchpoint.Instance.OnStartGame -= OnStartGame;
+            GameDataTouchpoint.Instance.OnStartGame += OnStartGame;
+        }
 
         _startRoutine = null;
     }
@@ -128,6 +140,7 @@ public class LightIntensityWithBeatTween : MonoBehaviour, ITween
     private System.Collections.IEnumerator StartDelayed()
     {
         yield return new WaitForBeatSeconds(new BeatSecondVariable(0.5f));
+        PaceController.Instance.OnBPMChanged -= BpmChanged;
         PaceController.Instance.OnBPMChanged += BpmChanged;
         StartTween();
         _startRoutine = null;
@@ -291,6 +304,12 @@ public class LightIntensityWithBeatTween : MonoBehaviour, ITween
     private void OnBecameVisible()
     {
         StartTween();
+
+        if (PaceController.Instance)
+        {
+            PaceController.Instance.OnBPMChanged -= BpmChanged;
+            PaceController.Instance.OnBPMChanged += BpmChanged;
+        }
     }
 
     private void OnBecameInvisible()
