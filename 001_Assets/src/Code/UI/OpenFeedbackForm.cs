@@ -52,6 +52,7 @@ public class OpenFeedbackForm : MonoBehaviour, IToggleFormInput
 
     private void OnToggle(InputAction.CallbackContext ctx)
     {
+        if (SceneLoader.CurrentLoadingState is not (EInitializationStep.Complete or default(EInitializationStep))) return;
         if(GameDataTouchpoint.Instance != null && !GameDataTouchpoint.Instance.IsPreGame)
         {
             if (form.IsOpen)
@@ -71,6 +72,7 @@ public class OpenFeedbackForm : MonoBehaviour, IToggleFormInput
     }
     private void OnOpen(InputAction.CallbackContext ctx)
     {
+        if (SceneLoader.CurrentLoadingState is not (EInitializationStep.Complete or default(EInitializationStep))) return;
         if (!form.IsOpen)
         {
             if (GameDataTouchpoint.Instance != null && !GameDataTouchpoint.Instance.IsPreGame)
