@@ -15,6 +15,8 @@ public class HoverTween : MonoBehaviour, ITween
         {
             _hoverSequence.Kill();
             _hoverSequence = null;
+            if (_hoverObject != null)
+                _hoverObject.localPosition = _initialPosition;
         }
     }
 
