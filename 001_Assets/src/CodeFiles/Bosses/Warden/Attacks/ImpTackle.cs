@@ -275,6 +275,11 @@ public class ImpTackle : EnemyCooldownAttack
         _elapsedBeats = 0;
         _isEven = false;
         _airborn = false;
+        _summonRoutine = null;
+        _cooldownRoutine = null;
+        _windupRoutine = null;
+        _recoveryRoutine = null;
+        _impTackleDamage = null;
     }
 
     public override bool IsAvailable()
