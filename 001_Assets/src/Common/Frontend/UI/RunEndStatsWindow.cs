@@ -211,15 +211,15 @@ public class RunEndStatsWindow : UIWindow
 		{
 			statTracker.SetFloat("CritsTriggered" + playerKey, value3);
 		}
-		bool flag = false;
+		bool flag = true;
 		var activeWeapons = Hero.Instance.PlayerSkills.ActiveWeapons;
-		foreach (PlayerActive playerActive in activeWeapons)
+		for (int i = 0; i < PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT; i++)
 		{
-			if (playerActive == null)
+			if (activeWeapons[i] == null)
 			{
+				flag = false;
 				break;
 			}
-			flag = true;
 		}
 		if (flag)
 		{
