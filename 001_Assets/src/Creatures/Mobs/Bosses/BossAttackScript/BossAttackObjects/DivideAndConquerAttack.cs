@@ -96,6 +96,7 @@ public class DivideAndConquerAttack : BossAttack
                 _animation.PlayAnimation(IDLE, false);
             }
             CoroutinesForNonBehaviours.StopThisCoroutine(_coreRoutine);
+            _coreRoutine = null;
         }
         if (_dashStats != null)
         {
