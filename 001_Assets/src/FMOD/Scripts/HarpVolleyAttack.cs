@@ -27,6 +27,7 @@ public class HarpVolleyAttack : BossAttack
     private BeatSecondVariable _elapsedDuration = new(0);
     private Transform _target;
     private Coroutine _coroutine;
+    private bool _isAttacking;
     private int _difficulty;
     private EventInstance _eventInstance;
     
@@ -48,7 +49,7 @@ public class HarpVolleyAttack : BossAttack
         if (_coroutine == null)
         {
             _animation.PlayAnimation(HARP_VOLLEY_START, false);
-            _coroutine = StartCoroutine(DelayedStart());
+            _coroutine = CoroutinesForNonBehaviours.StartThisCoroutine(DelayedStart());
             PostEvent(_onWindupFX);
         }
     }
@@ -64,6 +65,7 @@ public class HarpVolleyAttack : BossAttack
     private void StartAttack_Internal()
     {
         _elapsedDuration = new BeatSecondVariable(0);
+        _isAttacking = true;
         PostEvent(_onAttackStartSFX, true);
 
         if (_difficulty == MIN_DIFFICULTY)
@@ -90,7 +92,7 @@ public class HarpVolleyAttack : BossAttack
 
     private void Update()
     {
-        if (_elapsedDuration < _attackDuration.GetSeconds())
+        if (_isAttacking && _elapsedDuration < _attackDuration.GetSeconds())
         {
             _elapsedDuration += Time.deltaTime;
 
@@ -150,6 +152,7 @@ public class HarpVolleyAttack : BossAttack
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_coroutine);
         }
+        _coroutine = null;
             
         
         
@@ -167,6 +170,7 @@ public class HarpVolleyAttack : BossAttack
         _difficulty = MIN_DIFFICULTY;
         _target = null;
         _elapsedDuration = new BeatSecondVariable();
+        _isAttacking = false;
     }
 
     private void PostEvent(EventReference sfxEvent, bool keepTrack = false)
