@@ -50,6 +50,7 @@ public class IdleAttack : BossAttack
         if (CoroutinesForNonBehaviours.Instance != null && _idleRoutine != null)
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_idleRoutine);
+            _idleRoutine = null;
         }
     }
 
