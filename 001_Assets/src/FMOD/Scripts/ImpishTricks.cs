@@ -197,6 +197,7 @@ public class ImpishTricks : EnemyMoveToArea
             return;
         
         base.OnDestroy();
+        _movement.OnTargetReached -= MoveToTarget;
         _movement.SpeedIntensity = 1;
 
         if (_animation)
@@ -218,6 +219,7 @@ public class ImpishTricks : EnemyMoveToArea
             CoroutinesForNonBehaviours.StopThisCoroutine(_stopRoutine);
         }
         
+        _movement.OnTargetReached -= MoveToTarget;
         _movement.ChangeMovementType(EMovementPattern.StandStill);
         _movement.SpeedIntensity = 1;
 
