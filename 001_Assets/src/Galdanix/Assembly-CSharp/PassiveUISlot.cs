@@ -74,6 +74,10 @@ public class PassiveUISlot : SerializedMonoBehaviour
 		if (!(LinkedPassive == null))
 		{
 			LinkedPassive.OnRarityChanged -= OnRarityChanged;
+			if (LinkedPassive is StackingPlayerPassive stackingPlayerPassive)
+			{
+				stackingPlayerPassive.OnStackCountChanged -= OnStackCountChanged;
+			}
 			_image.sprite = _defaultSprite;
 			LinkedPassive = null;
 		}
