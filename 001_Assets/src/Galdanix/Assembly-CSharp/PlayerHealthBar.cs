@@ -19,6 +19,10 @@ public class PlayerHealthBar : MonoBehaviour
 		{
 			GameDataTouchpoint.Instance.OnPreStartGame += PreGameStart;
 		}
+		if (Hero.Instance != null)
+		{
+			PreGameStart();
+		}
 	}
 
 	private void OnDestroy()
@@ -46,9 +50,12 @@ public class PlayerHealthBar : MonoBehaviour
 		}
 		if (_linkedHealth != null)
 		{
+			_linkedHealth.OnDamaged -= HealthChanged;
+			_linkedHealth.OnHealed -= HealthChanged;
 			_linkedHealth.OnDamaged += HealthChanged;
 			_linkedHealth.OnHealed += HealthChanged;
 		}
+		Hero.Instance.PlayerStats.OnStatChanged -= OnStatChanged;
 		Hero.Instance.PlayerStats.OnStatChanged += OnStatChanged;
 		HealthChanged();
 	}
