@@ -279,6 +279,7 @@ public class SeismicFistDamage : PreviewedAOE
 		if (_destroyRoutine != null)
 		{
 			StopCoroutine(_destroyRoutine);
+			_destroyRoutine = null;
 		}
 		_tickBack = false;
 		_activationCount = -1;
