@@ -58,7 +58,7 @@ public class SpawnOnTargetReached : MonoBehaviour, IUseManualInitialization
 			PooledObjects.Instance.AcquireObject(_objectToSpawn, new DamageContext(base.gameObject, base.transform.position, Quaternion.identity, null, damageContext.LinkedStats, damageContext.DynamicStats), OnSpawn);
 			return;
 		}
-		Vector2 direction = base.transform.position;
+		Vector2 direction = _projectile.MoveDirection;
 		if (_projectile.Target != null)
 		{
 			direction = ((Vector2)base.transform.position - (Vector2)_projectile.Target.position).normalized;
