@@ -59,12 +59,12 @@ public class ContinuousPushingProjectile : Projectile
                 if ((_enemyLayer.value & (1 << collision.gameObject.layer)) != 0 && 
                     collision.TryGetComponent<IDamageable>(out var damageable))
                 {
-                    TryDamage(collision, damageable);
-
                     if(!_damageTargets.ContainsKey(collision))
                     {
                         _damageTargets.Add(collision, damageable);
                     }
+
+                    TryDamage(collision, damageable);
                 }
             }
         }
@@ -118,9 +118,14 @@ public class ContinuousPushingProjectile : Projectile
             
             _objectsToRemove.Clear();
 
-            foreach(var kv in _damageTargets)
+            foreach(var kv in new List<KeyValuePair<Collider2D, IDamageable>>(_damageTargets))
             {
                 TryDamage(kv.Key, kv.Value);
+
+                if(_damageTargets.Count == 0)
+                {
+                    break;
+                }
             }
         }
 }
