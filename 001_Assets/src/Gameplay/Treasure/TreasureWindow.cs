@@ -621,7 +621,9 @@ public class TreasureWindow : UIWindow
       _activeRoutine = null;
     }
 
-    _onRoutineComplete?.Invoke();
+    UnityAction onRoutineComplete = _onRoutineComplete;
+    _onRoutineComplete = null;
+    onRoutineComplete?.Invoke();
   }
 
   private IEnumerator PlayAllAnimations()
