@@ -1,3 +1,4 @@
+using DG.Tweening;
 using UnityEngine;
 
 public class PreviewedAOEForSetTime : PreviewedAOE
@@ -8,5 +9,8 @@ public class PreviewedAOEForSetTime : PreviewedAOE
 	{
 		base.Initialize(context);
 		_lifeTime = _forcedLifeTime.GetSeconds();
+		_scaleSequence.Kill();
+		_scaleSequence = DOTween.Sequence();
+		_scaleSequence.Append(_previewArea.transform.DOScale(_goalScale, (float)_lifeTime));
 	}
 }
