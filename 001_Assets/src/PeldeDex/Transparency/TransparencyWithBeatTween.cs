@@ -137,6 +137,7 @@ public class TransparencyWithBeatTween : MonoBehaviour, ITween
 	private IEnumerator StartDelayed()
 	{
 		yield return new WaitForBeatSeconds(new BeatSecondVariable(0.5f));
+		PaceController.Instance.OnBPMChanged -= BpmChanged;
 		PaceController.Instance.OnBPMChanged += BpmChanged;
 		StartTween();
 		_startRoutine = null;
@@ -287,6 +288,12 @@ public class TransparencyWithBeatTween : MonoBehaviour, ITween
 	private void OnBecameVisible()
 	{
 		StartTween();
+
+		if (PaceController.Instance)
+		{
+			PaceController.Instance.OnBPMChanged -= BpmChanged;
+			PaceController.Instance.OnBPMChanged += BpmChanged;
+		}
 	}
 
 	private void OnBecameInvisible()
