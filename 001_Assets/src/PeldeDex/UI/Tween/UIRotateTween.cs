@@ -69,6 +69,7 @@ public class UIRotateTween : MonoBehaviour, ITween
 		{
 			_rotateSequence.Kill();
 			_rotationTarget.localRotation = _initialRotation;;
+			_rotateSequence = null;
 		}
 	}
 }
