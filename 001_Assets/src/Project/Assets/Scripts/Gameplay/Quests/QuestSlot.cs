@@ -73,12 +73,23 @@ public class QuestSlot : SerializedMonoBehaviour
 
     private void Start()
     {
+        EnsureIconMaterial();
+    }
+
+    private void EnsureIconMaterial()
+    {
+        if (_iconMaterial != null)
+        {
+            return;
+        }
+
         _iconMaterial = Instantiate(_iconImage.material);
         _iconImage.material = _iconMaterial;
     }
 
     public void Initialize(Quest quest, bool withFX = false)
     {
+        EnsureIconMaterial();
         _linkedQuest = quest;
 
         if (quest.IsUnlocked() && quest.HasUnlocked)
