@@ -80,6 +80,11 @@ public class QuestTab : MonoBehaviour
 
     public void GoTab(int tab)
     {
+        if (_updateQuestCoroutine != null)
+        {
+            return;
+        }
+
         _currentTab = tab;
         ShowCurrentTab();
     }
