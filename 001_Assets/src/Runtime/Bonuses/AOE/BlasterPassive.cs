@@ -54,6 +54,11 @@ public class AddBuffOnRarityChanged : SerializedMonoBehaviour, IUpgradeStats
     {
         string baseString = (string)_displayHeader == null ? string.Empty : _displayHeader.ToString();
 
+        if (!_buffs.ContainsKey(newRarity))
+        {
+            return string.Empty;
+        }
+
         if(oldRarity == ERarity.Common)
         {
             if (_buffs[newRarity].Count == 0)
@@ -66,14 +71,14 @@ public class AddBuffOnRarityChanged : SerializedMonoBehaviour, IUpgradeStats
                 baseString += buffUpgrade.Buff.GetDescriptionString(newRarity, new List<IUpgradeStats>() { buffUpgrade.Upgrade });
             }
             return baseString;
-        } else if(_buffs[newRarity] == _buffs[oldRarity])
+        } else if(_buffs.ContainsKey(oldRarity) && _buffs[newRarity] == _buffs[oldRarity])
         {
             return string.Empty;
         }
 
         foreach (var buffUpgrade in _buffs[newRarity])
         {
-            if (!_buffs[oldRarity].Contains(buffUpgrade))
+            if (!_buffs.ContainsKey(oldRarity) || !_buffs[oldRarity].Contains(buffUpgrade))
             {
                 baseString += buffUpgrade.Buff.GetDescriptionString(newRarity, null);
             }
