@@ -159,6 +159,7 @@ public class SunKillerAttack : BossAttack
                 _animation.PlayAnimation(IDLE);
             }
             CoroutinesForNonBehaviours.StopThisCoroutine(_coreRoutine);
+            _coreRoutine = null;
         }
 
         _shouldLockRotation = false;
@@ -252,10 +253,10 @@ public class SunKillerAttack : BossAttack
         else if (timeUntilChannelOutro - timeUntilDashPreview < 0f)
         {
             yield return new WaitForBeatSeconds(timeUntilChannelOutro);
-            timeUntilChannelOutro.Duration = -1f; // Mark as no longer valid to avoid double triggering
             _animation.PlayAnimation(CHANNEL_OUTRO);
             // extra delay to sync with lifetime timing
             yield return new WaitForBeatSeconds(timeUntilDashPreview - timeUntilChannelOutro);
+            timeUntilChannelOutro.Duration = -1f; // Mark as no longer valid to avoid double triggering
         }
         else
         {
@@ -356,6 +357,7 @@ public class SunKillerAttack : BossAttack
 
         _shouldLockRotation = _animation.FacePlayer;
         _animation.LockRotation = true;
+        _targetDirection = (Vector2)_target.position - (Vector2)transform.position;
         _animation.SetMirror(_targetDirection.x > 0f);
         _animation.PlayAnimation(SWING);
 
