@@ -142,6 +142,7 @@ public class TheComingStorm : MoveToTargetAttack
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_cooldownRoutine);
         }
+        _cooldownRoutine = null;
 
         _boss.Movement.SpeedIntensity = 1f;
         if (_createdDamage != null)
