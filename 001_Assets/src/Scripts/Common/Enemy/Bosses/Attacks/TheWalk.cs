@@ -103,6 +103,7 @@ public class TheWalk : EnemyCooldownAttack
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_cooldownRoutine);
         }
+        _cooldownRoutine = null;
         if (_attackRoutine != null)
         {
             StopCoroutine(_attackRoutine);
