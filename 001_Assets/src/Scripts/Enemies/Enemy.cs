@@ -107,8 +107,16 @@ public class Enemy : SerializedMonoBehaviour, IUseManualInitialization
 
         TryGetComponent(out _collider);
 
+        if (_health == null)
+        {
+            _health = GetComponentInChildren<Health>();
+        }
+
         _characterStats.OnStatChanged += OnStatsChanged;
-        _health.OnDeath += OnDeath;
+        if (_health != null)
+        {
+            _health.OnDeath += OnDeath;
+        }
     }
 
     protected virtual void OnDestroy()
