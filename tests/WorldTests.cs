@@ -245,7 +245,7 @@ namespace Tests
             Assert.False(crate.GetComponent<Collider2D>().enabled);
             Assert.Equal(1, StatisticsHelper.GetInt("BreakablesBroken"));
             var at = crate.transform.position;
-            Assert.True(ChunkManager.Instance.GetBrokenBreakables(new Vector2Int((int)at.x * 10, (int)at.y * 10)));
+            Assert.True(ChunkManager.Instance.GetBrokenBreakables(new Vector2Int((int)(at.x * 10), (int)(at.y * 10))));
         }
 
         static float Stat(ECharacterStatType stat) => Hero.Instance.PlayerStats.GetBuffedStat(stat).GetAmount();

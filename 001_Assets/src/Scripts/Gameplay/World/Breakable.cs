@@ -37,7 +37,7 @@ public class Breakable : MonoBehaviour
 
     public void Initialize()
     {
-        _gridPosition = new Vector2Int((int)transform.position.x * GRID_POS_MODIFIER, (int)transform.position.y * GRID_POS_MODIFIER);
+        _gridPosition = new Vector2Int((int)(transform.position.x * GRID_POS_MODIFIER), (int)(transform.position.y * GRID_POS_MODIFIER));
         if(_health == null)
         {
             _health = GetComponent<Health>();
