@@ -148,7 +148,7 @@ public class PaceController : MonoBehaviour
     public static float ConvertSecondsToBeat(float secondAmount)
     {
         if (secondAmount == 0) { return 0; }
-        return Instance.TimeBetweenBeats / secondAmount;
+        return secondAmount / Instance.TimeBetweenBeats;
     }
 
     public void ChangeGameTime(float diffInSeconds)
