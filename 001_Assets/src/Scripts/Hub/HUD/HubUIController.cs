@@ -32,6 +32,7 @@ public class HubUIController : MonoBehaviour
 		if (dialogueOption.DialogueString == null)
 		{
 			//No dialogue for this NPC.
+			gameObject.SetActive(true);
 			OpenInteractableWindow();
 		}
 		else
