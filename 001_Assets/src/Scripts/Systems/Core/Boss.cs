@@ -132,7 +132,7 @@ public class Boss : Enemy
         float moveDuration = _spawnMoveDuration.GetSeconds().Duration;
         moveDuration *= moveDuration;
         float elapsedTime = 0;
-        while (elapsedTime < moveDuration && _spawnMoveDuration != 0f)
+        while (elapsedTime * elapsedTime < moveDuration && _spawnMoveDuration != 0f)
         {
             // Yield over frames untill completion
             yield return null;
@@ -209,7 +209,7 @@ public class Boss : Enemy
         float moveUpDuration = _deathMoveDuration.GetSeconds().Duration;
         moveUpDuration *= moveUpDuration;
         float elapsedTime = 0;
-        while (elapsedTime < moveUpDuration && _deathMoveDuration != 0f)
+        while (elapsedTime * elapsedTime < moveUpDuration && _deathMoveDuration != 0f)
         {
             // Yield over frames untill completion
             yield return null;
