@@ -97,7 +97,7 @@ public class SkillRunStats : MonoBehaviour
 
             if (_timeOwnedText != null)
             {
-                if (useFullTime || (PaceController.Instance != null && runStatTracker.TryGetFloat(_timeKey, out startTime)))
+                if (PaceController.Instance != null && (useFullTime || runStatTracker.TryGetFloat(_timeKey, out startTime)))
                 {
                     startTime = PaceController.Instance.TimeSinceStart - startTime;
 
