@@ -50,6 +50,17 @@ namespace Tests
             Assert.False(Shows("Dash with Space"));
         }
 
+        // Job 64: Close shuts the pop-up at once, on whichever page, and the tutorial goes on to its first objective.
+        [Fact]
+        public void PopupClosesAtOnceByItsClose()
+        {
+            var window = InTutorial();
+            Assert.True(UIInput.Click("Close"));
+            Assert.True(RunUntil(() => window == null), "the pop-up did not close");
+            Assert.True(RunUntil(() => Shows("Dash 0/3")), "the dash objective did not open: " + string.Join(" | ", UIInput.Look()));
+            Assert.False(Shows("2 / 2"));
+        }
+
         // Job 63: after the intro the dash objective counts the hero's dashes; done, it closes and the next section opens;
         // the sections after it (beat and EXP, the EXP that brings a level-up with its grid placement, kill, survive) come
         // in that order, the grid tutorial closed by its Close, and lead to the completion window and back to the hub.

@@ -34,6 +34,7 @@ public class TutorialWindow : UIWindow
         _nextButton.OnPressed.AddListener(NextSlide);
         _previousButton.OnPressed.AddListener(PreviousSlide);
 
+        _closeButton.OnPressed.AddListener(Close);
         _closeButton.OnPressed.AddListener(OnClose);
     }
 
@@ -43,8 +44,6 @@ public class TutorialWindow : UIWindow
         _tutorialPages = tutorialPages;
         _currentPage = startPage;
         _onTutorialClosed = onTutorialClosed;
-
-        _closeButton.OnPressed.AddListener(NextSlide);
 
         if (startPage < _tutorialPages.Count)
         {
@@ -68,6 +67,7 @@ public class TutorialWindow : UIWindow
         _nextButton.OnPressed.RemoveListener(NextSlide);
         _previousButton.OnPressed.RemoveListener(PreviousSlide);
 
+        _closeButton.OnPressed.RemoveListener(Close);
         _closeButton.OnPressed.RemoveListener(OnClose);
     }
 
