@@ -196,7 +196,10 @@ public class WeaponsUIController : MonoBehaviour
     {
         foreach (WeaponUISubSlotController slot in _weaponSlots)
         {
-            slot.DraggableWeapon.CanBeDragged = enabled;
+            if (slot.DraggableWeapon != null)
+            {
+                slot.DraggableWeapon.CanBeDragged = enabled;
+            }
         }
     }
 
