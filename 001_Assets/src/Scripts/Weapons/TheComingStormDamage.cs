@@ -100,6 +100,7 @@ public class TheComingStormDamage : Damage
             linkedCollider.OnTriggerExit -= ExitArea;
         }        
 
+        _hitTargets.Clear();
         _timeUntilNextHit = 0;
         _hitInterval = 0;
         _allowOrbiting = false;
