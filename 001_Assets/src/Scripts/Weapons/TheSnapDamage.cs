@@ -360,6 +360,7 @@ public class TheSnapDamage : PreviewedAOE
         if (_destroyRoutine != null)
         {
             StopCoroutine(_destroyRoutine);
+            _destroyRoutine = null;
         }
 
         _targetAngle = 0;
