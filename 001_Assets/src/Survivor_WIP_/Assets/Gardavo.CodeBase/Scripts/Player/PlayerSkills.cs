@@ -371,6 +371,7 @@ public class PlayerSkills : SerializedMonoBehaviour
             OnMainWeaponChanged?.Invoke();
         }
 
+        OnPreWeaponsChanged?.Invoke();
         OnPostWeaponsChanged?.Invoke();
         OnPostWeaponsEquiped?.Invoke();
     }
@@ -384,7 +385,8 @@ public class PlayerSkills : SerializedMonoBehaviour
     {
         foreach (var item in ActiveWeapons)
         {
-            item.SetActive(value);
+            if (item != null)
+                item.SetActive(value);
         }
     }
 
