@@ -35,14 +35,15 @@ public class BuffSelectionOnInteract : BuffOnInteract
 
     protected override IEnumerator RemoveBuff()
     {
-        if (_selectedBuff == null)
+        var buff = _selectedBuff;
+        if (buff == null)
         {
             yield break;
         }
 
-        yield return new WaitForBeatSeconds(_selectedBuff.Duration);
+        yield return new WaitForBeatSeconds(buff.Duration);
 
-        foreach (var changes in _selectedBuff.InvertedBuffChanges)
+        foreach (var changes in buff.InvertedBuffChanges)
         {
             _playerStats.UpdateStaticStatBuff(changes.Key, changes.Value);
             if (changes.Value.IsDebuff())
@@ -106,13 +107,19 @@ public class BuffSelectionOnInteract : BuffOnInteract
             _buffOptions.Add(_interactionBuffs[firstIndex]);
             _interactionBuffs.RemoveAt(firstIndex);
 
-            var secondIndex = Random.Range(0, _interactionBuffs.Count);
-            _buffOptions.Add(_interactionBuffs[secondIndex]);
-            _interactionBuffs.RemoveAt(secondIndex);
+            if (_interactionBuffs.Count > 0)
+            {
+                var secondIndex = Random.Range(0, _interactionBuffs.Count);
+                _buffOptions.Add(_interactionBuffs[secondIndex]);
+                _interactionBuffs.RemoveAt(secondIndex);
+            }
 
-            var thirdIndex = Random.Range(0, _interactionBuffs.Count);
-            _buffOptions.Add(_interactionBuffs[thirdIndex]);
-            _interactionBuffs.RemoveAt(thirdIndex);
+            if (_interactionBuffs.Count > 0)
+            {
+                var thirdIndex = Random.Range(0, _interactionBuffs.Count);
+                _buffOptions.Add(_interactionBuffs[thirdIndex]);
+                _interactionBuffs.RemoveAt(thirdIndex);
+            }
 
             shrineWindow.Initialize(_linkedInteractable.InteractableName, _buffOptions, SelectBuff);
         }
@@ -133,6 +140,7 @@ public class BuffSelectionOnInteract : BuffOnInteract
         var durationString = _selectedBuff.Duration > 0;
         foreach (var changes in _selectedBuff.BuffChanges)
         {
+            if (changes.Value == null) continue;
             _playerStats.UpdateStaticStatBuff(changes.Key, changes.Value);
             if (durationString)
             {
