@@ -72,6 +72,11 @@ public class ScaleWithBeatTween : MonoBehaviour, ITween
     {
         if(GameDataTouchpoint.Instance == null)
         {
+            if (_startRoutine != null)
+            {
+                StopCoroutine(_startRoutine);
+                _startRoutine = null;
+            }
             return;
         }
 
@@ -201,6 +206,7 @@ public class ScaleWithBeatTween : MonoBehaviour, ITween
 
         yield return new WaitForBeatSeconds(new BeatSecondVariable(0.5f));
 
+        PaceController.Instance.OnBPMChanged -= BpmChanged;
         PaceController.Instance.OnBPMChanged += BpmChanged;
         StartScale();
 
