@@ -81,6 +81,10 @@ public class VANPassive : StackingPlayerPassive
         OnRarityChanged += RarityChanged;
         
         CalculateBuffs();
+        for (var i = 0; i < _currentApplications; i++)
+        {
+            ApplyAllBuffs();
+        }
     }
     
     private void OnSummonDied()
