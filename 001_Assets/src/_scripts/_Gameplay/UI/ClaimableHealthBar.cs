@@ -81,14 +81,18 @@ public class ClaimableHealthBar : MonoBehaviour
 
     public bool TryClaimHealthBar(Health health, LocalizedString name, bool force = false, Boss boss = null)
     {
-        if(boss != null)
-        {
-            _linkedBoss = boss;
-            _linkedBoss.OnEnragedStatGained += AddStack;
-        }
-
         if (_linkedHealth == null || force)
         {
+            if(boss != null)
+            {
+                if (_linkedBoss != null)
+                {
+                    _linkedBoss.OnEnragedStatGained -= AddStack;
+                }
+                _linkedBoss = boss;
+                _linkedBoss.OnEnragedStatGained += AddStack;
+            }
+
             // Claim it
             _linkedHealth = health;
 
