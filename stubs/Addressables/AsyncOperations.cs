@@ -104,6 +104,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public string DebugName => Op?.DebugName ?? "InvalidHandle";
         public object WaitForCompletion() { Op?.Complete(); return Result; }
         public void Release() => Op?.Release();
+        public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>(Op);
 
         public event Action<AsyncOperationHandle> Completed
         {

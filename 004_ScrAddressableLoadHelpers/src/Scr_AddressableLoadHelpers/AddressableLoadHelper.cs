@@ -54,6 +54,12 @@ namespace Peldedex.Addressables
             }
         }
 
+        //Request load operation, or reuse the one the reference already holds
+        private static AsyncOperationHandle<T> LoadAssetAsync<T>(AssetReferenceT<T> assetReference) where T : Object
+        {
+            return assetReference.OperationHandle.IsValid() ? assetReference.OperationHandle.Convert<T>() : assetReference.LoadAssetAsync();
+        }
+
         /// <summary>
         /// Callback style loading method for loading addressables with callbacks. Returns a wrapper for coroutines the user can manage on their own.
         /// </summary>
@@ -62,7 +68,7 @@ namespace Peldedex.Addressables
         public static IEnumerator LoadAddressable<T>(AddressableWrapper<T> wrapper) where T : UnityEngine.Object
         {
             //Request load operation
-            var addressableLoadOperationHandle = wrapper.WrappedReference.LoadAssetAsync();
+            var addressableLoadOperationHandle = LoadAssetAsync(wrapper.WrappedReference);
             yield return addressableLoadOperationHandle;
             //Result is wrapped into the addressable wrapper, so the user can grab that after
             wrapper.Result = addressableLoadOperationHandle.Result;
@@ -87,7 +93,7 @@ namespace Peldedex.Addressables
         private static IEnumerator LoadAddressable_Internal<T>(AssetReferenceT<T> assetReference, UnityAction<T> callback) where T : Object
         {
             //Request load operation
-            var addressableLoadOperationHandle = assetReference.LoadAssetAsync();
+            var addressableLoadOperationHandle = LoadAssetAsync(assetReference);
             yield return addressableLoadOperationHandle;
             callback?.Invoke(addressableLoadOperationHandle.Result);
         }
@@ -95,7 +101,7 @@ namespace Peldedex.Addressables
         private static IEnumerator LoadAddressableIndexedCallback<T>(AssetReferenceT<T> assetReference, UnityAction<T, int> callback, int index) where T : Object
         {
             //Request load operation
-            var addressableLoadOperationHandle = assetReference.LoadAssetAsync();
+            var addressableLoadOperationHandle = LoadAssetAsync(assetReference);
             yield return addressableLoadOperationHandle;
             callback?.Invoke(addressableLoadOperationHandle.Result, index);
         }
@@ -110,7 +116,7 @@ namespace Peldedex.Addressables
             //Return new entries in order by awaiting the ordered result
             foreach (AssetReferenceT<T> wrappedReference in listWrapper.WrappedReferences)
             {
-                var awaitedOperationHandle = wrappedReference.LoadAssetAsync();
+                var awaitedOperationHandle = LoadAssetAsync(wrappedReference);
                 yield return awaitedOperationHandle;
                 listWrapper.ResultList.Add(awaitedOperationHandle.Result);
             }
@@ -132,7 +138,7 @@ namespace Peldedex.Addressables
             var resultList = new List<T>();
             foreach (AssetReferenceT<T> wrappedReference in assetReferences)
             {
-                var awaitedOperationHandle = wrappedReference.LoadAssetAsync();
+                var awaitedOperationHandle = LoadAssetAsync(wrappedReference);
                 yield return awaitedOperationHandle;
                 resultList.Add(awaitedOperationHandle.Result);
             }
