@@ -144,7 +144,7 @@ namespace Peldedex.IO
       foreach (FileInfo file in files)
         File.Delete(file.FullName);
 
-      Directory.Delete(info.FullName);
+      Directory.Delete(info.FullName, true);
     }
 
     public override void GetAllFileNamesInDirectory(string directory, bool searchSubDirectories, UnityAction<bool, List<string>> onDirectorySearchComplete)
