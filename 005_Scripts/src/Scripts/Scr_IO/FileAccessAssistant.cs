@@ -10,7 +10,7 @@ namespace Peldedex.IO
     #region Data Members
     private static PlatformFileAccess _fileAccess;
     public static CultureInfo DefaultCultureInfo { get { return _serializationCultureInfo; } }
-    private static CultureInfo _serializationCultureInfo = new CultureInfo("en-UK");
+    private static CultureInfo _serializationCultureInfo = new CultureInfo("en-GB");
     
     // Random Markers
     public const char IDENTIFIER_SEPARATOR = '>';
