@@ -38,8 +38,9 @@ namespace Peldedex.Logs
 
         private void AddLog(string log, string stackTrace, LogType type)
         {
-            var logGUI = new LogGUI(DetermineColour(type), log, stackTrace, type == LogType.Error);
-            if (type == LogType.Error)
+            var isError = type == LogType.Error || type == LogType.Exception;
+            var logGUI = new LogGUI(isError ? ERROR_COLOUR : DetermineColour(type), log, stackTrace, isError);
+            if (isError)
             {
                 _visibleErrors.Add(logGUI);
             }
