@@ -27,6 +27,7 @@ public abstract class EnemyCooldownAttack : EnemyAttack
         if (CoroutinesForNonBehaviours.Instance != null && _cooldownRoutine != null)
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_cooldownRoutine);
+            _cooldownRoutine = null;
         }
     }
 }

@@ -150,6 +150,7 @@ public class MetalFingers : EnemyCooldownAttack
         if (CoroutinesForNonBehaviours.Instance != null && _cooldownRoutine != null)
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_cooldownRoutine);
+            _cooldownRoutine = null;
         }
 
         if (_attackRoutine != null)

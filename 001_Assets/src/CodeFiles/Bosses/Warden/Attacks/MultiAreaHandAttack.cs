@@ -203,6 +203,7 @@ public class MultiAreaHandAttack : EnemyCooldownAttack
         if (CoroutinesForNonBehaviours.Instance != null && _cooldownRoutine != null)
         {
             CoroutinesForNonBehaviours.StopThisCoroutine(_cooldownRoutine);
+            _cooldownRoutine = null;
         }
 
         if (_attackRoutine != null)
