@@ -29,6 +29,7 @@ public class ChanceBuffSelectionOnInteract : BuffSelectionOnInteract
         var durationString = _selectedBuff.Duration > 0;
         foreach (var changes in _selectedBuff.BuffChanges)
         {
+            if (changes.Value == null) continue;
             _playerStats.UpdateStaticStatBuff(changes.Key, changes.Value);
             if (durationString)
             {

@@ -18,6 +18,7 @@ public class DelayedBuffSelectionOnInteract : BuffSelectionOnInteract
 
         foreach (var changes in debuffer.BuffChanges)
         {
+            if (changes.Value == null) continue;
             _playerStats.UpdateStaticStatBuff(changes.Key, changes.Value);
         }
     }
