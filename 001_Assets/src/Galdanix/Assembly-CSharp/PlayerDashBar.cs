@@ -31,11 +31,11 @@ public class PlayerDashBar : MonoBehaviour
 
 	private void Update()
 	{
-		if (_isRecharging && !(_linkedMovement == null) && _linkedMovement.MaxDashAmount != 0)
+		if (_isRecharging && _linkedMovement != null && _linkedMovement.MaxDashAmount != 0)
 		{
-			float num = _linkedMovement.CurrentDashAmount / _linkedMovement.MaxDashAmount;
-			_dashBar.value = num;
-			if (num >= 1f)
+			float fill = _linkedMovement.CurrentDashAmount / _linkedMovement.MaxDashAmount;
+			_dashBar.value = fill;
+			if (fill >= 1f)
 			{
 				_isRecharging = false;
 			}
@@ -62,8 +62,7 @@ public class PlayerDashBar : MonoBehaviour
 	{
 		if (_linkedMovement.MaxDashAmount != 0)
 		{
-			float num = (_linkedMovement.CurrentDashAmount - 1f) / _linkedMovement.MaxDashAmount;
-			_dashBar.value = num;
+			_dashBar.value = (_linkedMovement.CurrentDashAmount - 1f) / _linkedMovement.MaxDashAmount;
 			_isRecharging = true;
 		}
 	}
@@ -100,8 +99,7 @@ public class PlayerDashBar : MonoBehaviour
 		}
 		if (dashes == 0)
 		{
-			float num = (_linkedMovement.CurrentDashAmount - 1f) / _linkedMovement.MaxDashAmount;
-			_dashBar.value = num;
+			_dashBar.value = (_linkedMovement.CurrentDashAmount - 1f) / _linkedMovement.MaxDashAmount;
 		}
 	}
 }

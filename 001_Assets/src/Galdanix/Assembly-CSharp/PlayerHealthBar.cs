@@ -72,16 +72,15 @@ public class PlayerHealthBar : MonoBehaviour
 	{
 		if (_linkedHealth.MaxHealth != 0f)
 		{
-			float num = _linkedHealth.CurrentHealth / _linkedHealth.MaxHealth;
-			_healthBar.value = num;
+			_healthBar.value = _linkedHealth.CurrentHealth / _linkedHealth.MaxHealth;
 			if (_healthText != null)
 			{
-				float num2 = Mathf.Clamp(_linkedHealth.CurrentHealth, 0f, _linkedHealth.MaxHealth);
-				if (num2 < 1f && num2 > 0f)
+				float shownHealth = Mathf.Clamp(_linkedHealth.CurrentHealth, 0f, _linkedHealth.MaxHealth);
+				if (shownHealth < 1f && shownHealth > 0f)
 				{
-					num2 = 1f;
+					shownHealth = 1f;
 				}
-				_healthText.SetText(Mathf.RoundToInt(num2).ToString() + " / " + Mathf.RoundToInt(_linkedHealth.MaxHealth));
+				_healthText.SetText(Mathf.RoundToInt(shownHealth).ToString() + " / " + Mathf.RoundToInt(_linkedHealth.MaxHealth));
 			}
 		}
 	}

@@ -207,24 +207,24 @@ public class SeismicFistDamage : PreviewedAOE
 		{
 			return;
 		}
-		int num = 0;
+		int nextIndex = 0;
 		if (_targetArea.IsValid)
 		{
 			_targetArea.FullArea.SetActive(false);
 			_targetArea.Mask.SetActive(false);
 			_targetArea.PreviewArea.transform.localScale = Vector2.zero;
-			num = _seismicFistAreas.IndexOf(_targetArea);
-			num++;
+			nextIndex = _seismicFistAreas.IndexOf(_targetArea);
+			nextIndex++;
 		}
-		if (_seismicFistAreas.Count > num)
+		if (_seismicFistAreas.Count > nextIndex)
 		{
-			_targetArea = _seismicFistAreas[num];
+			_targetArea = _seismicFistAreas[nextIndex];
 		}
 		else if (_tickBack)
 		{
-			num = 0;
+			nextIndex = 0;
 			_seismicFistAreas.Sort((SeismicFistArea left, SeismicFistArea right) => right.Radius.y - left.Radius.y);
-			_targetArea = _seismicFistAreas[num];
+			_targetArea = _seismicFistAreas[nextIndex];
 		}
 		_lifeTime += _initialLifeTime;
 		if (_targetArea.IsValid)

@@ -25,14 +25,14 @@ public class ShriningProjectile : Projectile
 
 	protected void DoShrink(float amount)
 	{
-		float value = 1f - _minAreaPercentage;
-		value *= amount;
-		value += _minAreaPercentage;
-		_area = _initialArea * value;
-		float value2 = 1f - _minDamagePercentage;
-		value2 *= amount;
-		value2 += _minDamagePercentage;
-		_damageData.PhysicalDamage = _initialDamage * value2;
+		float areaPercentage = 1f - _minAreaPercentage;
+		areaPercentage *= amount;
+		areaPercentage += _minAreaPercentage;
+		_area = _initialArea * areaPercentage;
+		float damagePercentage = 1f - _minDamagePercentage;
+		damagePercentage *= amount;
+		damagePercentage += _minDamagePercentage;
+		_damageData.PhysicalDamage = _initialDamage * damagePercentage;
 		if (!_ignoreArea)
 		{
 			base.transform.localScale = new Vector3(_area * 2f, _area * 2f, 1f);
@@ -44,8 +44,8 @@ public class ShriningProjectile : Projectile
 		if (_totalPierceCount >= 0 && _remainingPierceCount >= 0 && ((int)_enemyLayer & (1 << collision.gameObject.layer)) != 0 && collision.TryGetComponent<IDamageable>(out var component))
 		{
 			OnPreHit?.Invoke(collision.ClosestPoint(base.transform.position));
-			float obj = component.TakeDamage(_damageData);
-			OnHit?.Invoke(obj);
+			float damageDone = component.TakeDamage(_damageData);
+			OnHit?.Invoke(damageDone);
 			_remainingPierceCount--;
 			if (_totalPierceCount != 0)
 			{

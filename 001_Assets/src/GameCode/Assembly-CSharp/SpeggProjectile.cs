@@ -112,24 +112,22 @@ public class SpeggProjectile : Projectile
 
 	protected Transform GetClosestTarget(Vector2 position)
 	{
-		Collider2D[] array = Physics2D.OverlapCircleAll(position, _targetingRange, _enemyLayer);
-		GameObject gameObject = null;
-		float num = float.MaxValue;
-		Collider2D[] array2 = array;
-		foreach (Collider2D collider2D in array2)
+		Collider2D[] targets = Physics2D.OverlapCircleAll(position, _targetingRange, _enemyLayer);
+		GameObject closest = null;
+		float closestSqrDistance = float.MaxValue;
+		foreach (Collider2D collider2D in targets)
 		{
-			GameObject gameObject2 = collider2D.gameObject;
 			float sqrMagnitude = (collider2D.transform.position - base.transform.position).sqrMagnitude;
-			if (sqrMagnitude < num)
+			if (sqrMagnitude < closestSqrDistance)
 			{
-				num = sqrMagnitude;
-				gameObject = gameObject2;
+				closestSqrDistance = sqrMagnitude;
+				closest = collider2D.gameObject;
 			}
 		}
-		if (!(gameObject != null))
+		if (closest == null)
 		{
 			return null;
 		}
-		return gameObject.transform;
+		return closest.transform;
 	}
 }

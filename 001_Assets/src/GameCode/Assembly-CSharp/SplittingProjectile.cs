@@ -128,9 +128,9 @@ public class SplittingProjectile : Projectile
 		{
 			return base.transform.position + (Vector3)moveDirectionOld * 5f;
 		}
-		float num = _splitHalfAngleBetween * 2f / (float)(_amountToSpawnOnHit - 1);
-		Vector3 vector = Quaternion.Euler(0f, 0f, num * (float)index - _splitHalfAngleBetween) * moveDirectionOld;
-		return base.transform.position + vector.normalized * 5f;
+		float angleBetween = _splitHalfAngleBetween * 2f / (_amountToSpawnOnHit - 1);
+		Vector3 direction = Quaternion.Euler(0f, 0f, angleBetween * index - _splitHalfAngleBetween) * moveDirectionOld;
+		return base.transform.position + direction.normalized * 5f;
 	}
 
 	private void Fire(ManuallyInitialized manuallyInitialized)

@@ -87,12 +87,12 @@ public class ApplyStatusEffect : MonoBehaviour, IApplyBuffs
 
     protected void OnPreShoot(PlayerActive active, StatModifications<EWeaponStatType> statChanges)
     {
-        bool flag = true;
+        bool conditionMet = true;
         if (this._activationCondition != null)
         {
-            flag = this._activationCondition();
+            conditionMet = this._activationCondition();
         }
-        if (!flag)
+        if (!conditionMet)
         {
             return;
         }

@@ -15,13 +15,13 @@ public class SpawnerDifficultyModifiers : SerializedMonoBehaviour
     private void Awake()
     {
         this._linkedSpawner = base.GetComponent<EnemySpawner>();
-        int num;
-        if (!StatisticsHelper.TryGetInt("CurrentDificulty", out num, true))
+        int difficulty;
+        if (!StatisticsHelper.TryGetInt("CurrentDificulty", out difficulty, true))
         {
-            num = 0;
+            difficulty = 0;
         }
         BaseStat baseStat = new BaseStat(1f, 1f, -1f);
-        for (int i = 0; i <= num; i++)
+        for (int i = 0; i <= difficulty; i++)
         {
             if (this._enemySpawnModifiers.ContainsKey(i))
             {

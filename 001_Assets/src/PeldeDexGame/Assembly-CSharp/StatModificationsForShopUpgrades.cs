@@ -21,16 +21,16 @@ public class StatModificationsForShopUpgrades : SerializedMonoBehaviour
 
     private void Start()
     {
-        int num;
-        if (SaveData.TryGetInt("UnlockCharacterStat" + ((int)this._merchantTier).ToString(), out num))
+        int unlockedUpgrades;
+        if (SaveData.TryGetInt("UnlockCharacterStat" + ((int)this._merchantTier).ToString(), out unlockedUpgrades))
         {
             foreach (KeyValuePair<int, Dictionary<ECharacterStatType, BaseStatUpgrade>> keyValuePair in this._statModifications)
             {
-                if ((num & 1 << keyValuePair.Key) != 0)
+                if ((unlockedUpgrades & 1 << keyValuePair.Key) != 0)
                 {
-                    foreach (KeyValuePair<ECharacterStatType, BaseStatUpgrade> keyValuePair2 in keyValuePair.Value)
+                    foreach (KeyValuePair<ECharacterStatType, BaseStatUpgrade> statModification in keyValuePair.Value)
                     {
-                        this._linkedStats.UpdateStaticStatBuff(keyValuePair2.Key, keyValuePair2.Value);
+                        this._linkedStats.UpdateStaticStatBuff(statModification.Key, statModification.Value);
                     }
                 }
             }

@@ -149,21 +149,21 @@ public struct StatisticsHelper
     {
         if (isTracked)
         {
-            int num = Peldedex.SaveData.GetInt(key);
+            int value = Peldedex.SaveData.GetInt(key);
             TrackedStat trackedStat;
-            if (Stats.Instance.TryGetStat(key, out trackedStat) && trackedStat.ValueReached != num)
+            if (Stats.Instance.TryGetStat(key, out trackedStat) && trackedStat.ValueReached != value)
             {
-                if (trackedStat.ValueReached > num)
+                if (trackedStat.ValueReached > value)
                 {
-                    num = trackedStat.ValueReached;
-                    Peldedex.SaveData.SetInt(key, num);
+                    value = trackedStat.ValueReached;
+                    Peldedex.SaveData.SetInt(key, value);
                 }
                 else
                 {
-                    trackedStat.ValueReached = num;
+                    trackedStat.ValueReached = value;
                 }
             }
-            return num;
+            return value;
         }
         return Peldedex.SaveData.GetInt(key);
     }
@@ -172,11 +172,11 @@ public struct StatisticsHelper
     {
         if (isTracked)
         {
-            bool flag = Peldedex.SaveData.TryGetInt(key, out result);
+            bool found = Peldedex.SaveData.TryGetInt(key, out result);
             TrackedStat trackedStat;
-            if (Stats.Instance.TryGetStat(key, out trackedStat) && (!flag || flag && trackedStat.ValueReached != result))
+            if (Stats.Instance.TryGetStat(key, out trackedStat) && (!found || found && trackedStat.ValueReached != result))
             {
-                flag = true;
+                found = true;
                 if (trackedStat.ValueReached > result)
                 {
                     result = trackedStat.ValueReached;
@@ -187,7 +187,7 @@ public struct StatisticsHelper
                     trackedStat.ValueReached = result;
                 }
             }
-            return flag;
+            return found;
         }
         return Peldedex.SaveData.TryGetInt(key, out result);
     }

@@ -45,8 +45,7 @@ public class ToggleActiveByRarity : SerializedMonoBehaviour
 
     private void OnDestroy()
     {
-        bool flag = this._linkedWeapon != null;
-        if (flag)
+        if (this._linkedWeapon != null)
         {
             this._linkedWeapon.OnRarityChanged -= this.OnRarityChanged;
         }

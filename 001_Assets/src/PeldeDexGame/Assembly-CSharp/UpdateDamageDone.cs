@@ -69,25 +69,25 @@ public class UpdateDamageDone : MonoBehaviour
     {
         if (!string.IsNullOrEmpty(this._saveKey) && this._runStatTracker != null)
         {
-            float num = amount;
-            float num2;
-            if (this._runStatTracker.TryGetFloat(this._saveKey, out num2))
+            float total = amount;
+            float stored;
+            if (this._runStatTracker.TryGetFloat(this._saveKey, out stored))
             {
-                num += num2;
+                total += stored;
             }
-            this._runStatTracker.SetFloat(this._saveKey, num);
-            num = amount;
-            if (this._runStatTracker.TryGetFloat(StatisticsHelper.TOTAL_DAMAGE_KEY, out num2))
+            this._runStatTracker.SetFloat(this._saveKey, total);
+            total = amount;
+            if (this._runStatTracker.TryGetFloat(StatisticsHelper.TOTAL_DAMAGE_KEY, out stored))
             {
-                num += num2;
+                total += stored;
             }
-            this._runStatTracker.SetFloat(StatisticsHelper.TOTAL_DAMAGE_KEY, num);
-            float v;
-            if (!this._runStatTracker.TryGetFloat(this._highestHitSaveKey, out v))
+            this._runStatTracker.SetFloat(StatisticsHelper.TOTAL_DAMAGE_KEY, total);
+            float highestHit;
+            if (!this._runStatTracker.TryGetFloat(this._highestHitSaveKey, out highestHit))
             {
-                v = 0f;
+                highestHit = 0f;
             }
-            if (v < amount)
+            if (highestHit < amount)
             {
                 this._runStatTracker.SetFloat(this._highestHitSaveKey, amount);
             }

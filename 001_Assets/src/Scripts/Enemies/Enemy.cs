@@ -336,9 +336,9 @@ public class Enemy : SerializedMonoBehaviour, IUseManualInitialization
 
         foreach (var item in _statModifications)
         {
-            foreach (InitialStats item2 in _initialWeaponStats)
+            foreach (InitialStats weaponStats in _initialWeaponStats)
             {
-                item2.UpdateStaticStatBuff(PlayerSkills.CharacterToWeaponStat(item.Key), item.Value);
+                weaponStats.UpdateStaticStatBuff(PlayerSkills.CharacterToWeaponStat(item.Key), item.Value);
             }
         }
 

@@ -23,7 +23,7 @@ public class ShrineWindow : UIWindow
 		}
 		int i = 0;
 		int count = buffs.Count;
-		for (int count2 = _informationDisplays.Count; i < count2; i++)
+		for (int displayCount = _informationDisplays.Count; i < displayCount; i++)
 		{
 			if (i >= count)
 			{

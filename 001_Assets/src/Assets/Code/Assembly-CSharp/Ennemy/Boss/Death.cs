@@ -90,15 +90,15 @@ public class Death : Boss
             {
                 PaceController.Instance.BeatEvent.RemoveListener(OnBeat);
             }
-            bool flag = Vector2.Distance(base.transform.position, _target.position) < _attackDistance;
-            List<EDeathState> list = new List<EDeathState>();
-            if (flag)
+            bool isClose = Vector2.Distance(base.transform.position, _target.position) < _attackDistance;
+            List<EDeathState> availableStates = new List<EDeathState>();
+            if (isClose)
             {
                 foreach (KeyValuePair<EDeathState, BossAttack> closeRangeAttack in _closeRangeAttacks)
                 {
                     if (closeRangeAttack.Key != _lastState && closeRangeAttack.Value.IsAvailable())
                     {
-                        list.Add(closeRangeAttack.Key);
+                        availableStates.Add(closeRangeAttack.Key);
                     }
                 }
             }
@@ -108,15 +108,15 @@ public class Death : Boss
                 {
                     if (longRangeAttack.Key != _lastState && longRangeAttack.Value.IsAvailable())
                     {
-                        list.Add(longRangeAttack.Key);
+                        availableStates.Add(longRangeAttack.Key);
                     }
                 }
             }
-            if (list.Count > 0)
+            if (availableStates.Count > 0)
             {
-                int index = Random.Range(0, list.Count);
-                _lastState = list[index];
-                if (flag)
+                int index = Random.Range(0, availableStates.Count);
+                _lastState = availableStates[index];
+                if (isClose)
                 {
                     _closeRangeAttacks[_lastState].StartAttack(_target, ShouldVanish(_lastState) ? 1 : 0);
                     _closeRangeAttacks[_lastState].OnBossAttackComplete += OnAttackComplete;

@@ -47,16 +47,16 @@ public class EliteLifetimeOffscreen : LifetimeOffscreen
                 return transform.position;
             }
         }
-        float num = 0f;
+        float angle = 0f;
         if (_minimalSqrMagnitude > _playerMovement.MoveInputValue.sqrMagnitude)
         {
-            num = Random.Range(0f, Mathf.PI * 2f);
+            angle = Random.Range(0f, Mathf.PI * 2f);
         }
         else
         {
-            float num2 = Vector2.SignedAngle(Vector2.right, _playerMovement.MoveInputValue.normalized) * (Mathf.PI / 180f);
-            num = Random.Range(num2 - _calculatedBias, num2 + _calculatedBias);
+            float moveAngle = Vector2.SignedAngle(Vector2.right, _playerMovement.MoveInputValue.normalized) * Mathf.Deg2Rad;
+            angle = Random.Range(moveAngle - _calculatedBias, moveAngle + _calculatedBias);
         }
-        return new Vector2(Mathf.Cos(num) * _spawnDistance, Mathf.Sin(num) * _spawnDistance) + (Vector2)Hero.Instance.transform.position;
+        return new Vector2(Mathf.Cos(angle) * _spawnDistance, Mathf.Sin(angle) * _spawnDistance) + (Vector2)Hero.Instance.transform.position;
     }
 }

@@ -100,12 +100,12 @@ public class PlayerSkills : SerializedMonoBehaviour
     {
         for (int i = 0; i < _amountOfEmpoweredSlots; i++)
         {
-            int rningIndex = UnityEngine.Random.Range(0, MAX_ACTIVE_WEAPON_AMOUNT);
-            while (_empoweredSlots.Contains(rningIndex) && _empoweredSlots.Count < MAX_ACTIVE_WEAPON_AMOUNT)
+            int slot = UnityEngine.Random.Range(0, MAX_ACTIVE_WEAPON_AMOUNT);
+            while (_empoweredSlots.Contains(slot) && _empoweredSlots.Count < MAX_ACTIVE_WEAPON_AMOUNT)
             {
-                rningIndex = UnityEngine.Random.Range(0, MAX_ACTIVE_WEAPON_AMOUNT);
+                slot = UnityEngine.Random.Range(0, MAX_ACTIVE_WEAPON_AMOUNT);
             }
-            _empoweredSlots.Add(rningIndex);
+            _empoweredSlots.Add(slot);
         }
     }
 
@@ -614,9 +614,9 @@ public class PlayerSkills : SerializedMonoBehaviour
     {
         foreach (var item in _createdSkills)
         {
-            foreach (var item2 in item.Value)
+            foreach (var instance in item.Value)
             {
-                item.Key.ReleaseInstance(item2);
+                item.Key.ReleaseInstance(instance);
             }
             if (item.Key != null) { item.Key.ReleaseAsset(); }
         }
