@@ -20,7 +20,7 @@ public class EventCollider : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
-        if ((bool)collision && ((int)_interactingLayers & (1 << collision.gameObject.layer)) != 0)
+        if (collision && ((int)_interactingLayers & (1 << collision.gameObject.layer)) != 0)
         {
             this.OnTriggerEnter?.Invoke(collision);
         }
@@ -28,7 +28,7 @@ public class EventCollider : MonoBehaviour
 
     private void OnTriggerExit2D(Collider2D collision)
     {
-        if ((bool)collision && ((int)_interactingLayers & (1 << collision.gameObject.layer)) != 0)
+        if (collision && ((int)_interactingLayers & (1 << collision.gameObject.layer)) != 0)
         {
             this.OnTriggerExit?.Invoke(collision);
         }

@@ -112,7 +112,7 @@ public class OpenGameplayWindow : MonoBehaviour
 
     private void Start()
     {
-        if ((bool)GameDataTouchpoint.Instance)
+        if (GameDataTouchpoint.Instance)
         {
             GameDataTouchpoint.Instance.OnPreStartGame += PreGameStart;
         }
@@ -120,28 +120,28 @@ public class OpenGameplayWindow : MonoBehaviour
 
     private void OnDestroy()
     {
-        if ((bool)InputDistributor.Instance)
+        if (InputDistributor.Instance)
         {
             InputDistributor.Instance.OnTabPerformed -= OnTabPerformed;
             InputDistributor.Instance.OnPausePerformed -= OnPausePerformed;
             InputDistributor.Instance.OnGamepadDeviceLost -= OnPausePerformed;
         }
-        if ((bool)Hero.Instance)
+        if (Hero.Instance)
         {
             Hero.Instance.HeroHealth.OnDeath -= OnGameOverPerformed;
             Hero.Instance.HeroXPController.OnTreasureAquired -= OnLootingInitiated;
             Hero.Instance.HeroXPController.OnExpModified -= OnXPModified;
         }
-        if ((bool)BossSpawner.Instance)
+        if (BossSpawner.Instance)
         {
             BossSpawner.Instance.OnFinalBossFightDeactivated -= OnGameCompletePerformed;
         }
-        if ((bool)PauseOnOverlayOpened.Instance)
+        if (PauseOnOverlayOpened.Instance)
         {
             PauseOnOverlayOpened pauseOnOverlayOpened = PauseOnOverlayOpened.Instance;
             pauseOnOverlayOpened.OnOverlayOpened = (UnityAction)Delegate.Remove(pauseOnOverlayOpened.OnOverlayOpened, new UnityAction(OnPausePerformed));
         }
-        if ((bool)_windowStack)
+        if (_windowStack)
         {
             UIWindowStack windowStack = _windowStack;
             windowStack.OnWindowClosed = (UIWindowStack.WindowStackEvent)Delegate.Remove(windowStack.OnWindowClosed, new UIWindowStack.WindowStackEvent(OnTabWindowClosed));
@@ -150,27 +150,27 @@ public class OpenGameplayWindow : MonoBehaviour
             UIWindowStack windowStack3 = _windowStack;
             windowStack3.OnLastWindowClosed = (UIWindowStack.WindowStackEvent)Delegate.Remove(windowStack3.OnLastWindowClosed, new UIWindowStack.WindowStackEvent(OpenPauseDelayed));
         }
-        if (_prepareTab && _loadedTabWindow != null && (bool)_loadedTabWindow.Result)
+        if (_prepareTab && _loadedTabWindow != null && _loadedTabWindow.Result)
         {
             AddressableLoadHelper.ReleaseAddressable(_loadedTabWindow.Result);
         }
-        if (_preparePause && _loadedPauseWindow != null && (bool)_loadedPauseWindow.Result)
+        if (_preparePause && _loadedPauseWindow != null && _loadedPauseWindow.Result)
         {
             AddressableLoadHelper.ReleaseAddressable(_loadedPauseWindow.Result);
         }
-        if (_prepareGameOver && _loadedGameOverWindow != null && (bool)_loadedGameOverWindow.Result)
+        if (_prepareGameOver && _loadedGameOverWindow != null && _loadedGameOverWindow.Result)
         {
             AddressableLoadHelper.ReleaseAddressable(_loadedGameOverWindow.Result);
         }
-        if (_prepareGameComplete && _loadedGameCompleteWindow != null && (bool)_loadedGameCompleteWindow.Result)
+        if (_prepareGameComplete && _loadedGameCompleteWindow != null && _loadedGameCompleteWindow.Result)
         {
             AddressableLoadHelper.ReleaseAddressable(_loadedGameCompleteWindow.Result);
         }
-        if (_prepareTreasure && _loadedTreasureWindow != null && (bool)_loadedTreasureWindow.Result)
+        if (_prepareTreasure && _loadedTreasureWindow != null && _loadedTreasureWindow.Result)
         {
             AddressableLoadHelper.ReleaseAddressable(_loadedTreasureWindow.Result);
         }
-        if ((bool)GameDataTouchpoint.Instance)
+        if (GameDataTouchpoint.Instance)
         {
             GameDataTouchpoint.Instance.OnPreStartGame -= PreGameStart;
             GameDataTouchpoint.Instance.OnStartGame -= LinkInputDistributorSubscribes;
@@ -182,7 +182,7 @@ public class OpenGameplayWindow : MonoBehaviour
 
     private void PreGameStart()
     {
-        if ((bool)InputDistributor.Instance)
+        if (InputDistributor.Instance)
         {
             LinkInputDistributorSubscribes();
         }
@@ -190,7 +190,7 @@ public class OpenGameplayWindow : MonoBehaviour
         {
             GameDataTouchpoint.Instance.OnStartGame += LinkInputDistributorSubscribes;
         }
-        if ((bool)Hero.Instance)
+        if (Hero.Instance)
         {
             LinkHeroSubscribes();
         }
@@ -198,7 +198,7 @@ public class OpenGameplayWindow : MonoBehaviour
         {
             GameDataTouchpoint.Instance.OnStartGame += LinkHeroSubscribes;
         }
-        if ((bool)BossSpawner.Instance)
+        if (BossSpawner.Instance)
         {
             LinkBossspawnerSubscribes();
         }
@@ -206,7 +206,7 @@ public class OpenGameplayWindow : MonoBehaviour
         {
             GameDataTouchpoint.Instance.OnStartGame += LinkBossspawnerSubscribes;
         }
-        if ((bool)PauseOnOverlayOpened.Instance)
+        if (PauseOnOverlayOpened.Instance)
         {
             LinkOverlaySubscribes();
         }
@@ -218,7 +218,7 @@ public class OpenGameplayWindow : MonoBehaviour
 
     private void LinkInputDistributorSubscribes()
     {
-        if ((bool)InputDistributor.Instance)
+        if (InputDistributor.Instance)
         {
             InputDistributor.Instance.OnTabPerformed += OnTabPerformed;
             InputDistributor.Instance.OnPausePerformed += OnPausePerformed;
@@ -228,7 +228,7 @@ public class OpenGameplayWindow : MonoBehaviour
 
     private void LinkHeroSubscribes()
     {
-        if ((bool)Hero.Instance)
+        if (Hero.Instance)
         {
             Hero.Instance.HeroHealth.OnDeath += OnGameOverPerformed;
             Hero.Instance.HeroXPController.OnTreasureAquired += OnLootingInitiated;
@@ -238,7 +238,7 @@ public class OpenGameplayWindow : MonoBehaviour
 
     private void LinkBossspawnerSubscribes()
     {
-        if ((bool)BossSpawner.Instance)
+        if (BossSpawner.Instance)
         {
             BossSpawner.Instance.OnFinalBossFightDeactivated += OnGameCompletePerformed;
         }
@@ -246,7 +246,7 @@ public class OpenGameplayWindow : MonoBehaviour
 
     private void LinkOverlaySubscribes()
     {
-        if ((bool)PauseOnOverlayOpened.Instance)
+        if (PauseOnOverlayOpened.Instance)
         {
             PauseOnOverlayOpened pauseOnOverlayOpened = PauseOnOverlayOpened.Instance;
             pauseOnOverlayOpened.OnOverlayOpened = (UnityAction)Delegate.Combine(pauseOnOverlayOpened.OnOverlayOpened, new UnityAction(OnPausePerformed));
@@ -266,7 +266,7 @@ public class OpenGameplayWindow : MonoBehaviour
 
     private void OnTabPerformed()
     {
-        if (!_isGameOver && !_isEscaping && !_isTabbed && (!QuantumConsole.Instance || !QuantumConsole.Instance.IsActive) && (bool)PaceController.Instance && !PaceController.Instance.IsPaused && _expPercentage < 1f && SceneLoader.SceneType != ESceneType.HUB)
+        if (!_isGameOver && !_isEscaping && !_isTabbed && (!QuantumConsole.Instance || !QuantumConsole.Instance.IsActive) && PaceController.Instance && !PaceController.Instance.IsPaused && _expPercentage < 1f && SceneLoader.SceneType != ESceneType.HUB)
         {
             UIWindowStack windowStack = _windowStack;
             windowStack.OnWindowClosed = (UIWindowStack.WindowStackEvent)Delegate.Combine(windowStack.OnWindowClosed, new UIWindowStack.WindowStackEvent(OnTabWindowClosed));
@@ -291,15 +291,15 @@ public class OpenGameplayWindow : MonoBehaviour
 
     private void OnGameOverPerformed(GameObject lastOrigin)
     {
-        bool flag = (bool)_windowStack && ((bool)_windowStack.TopWindow || _windowStack.HasOperation());
-        if (!_isGameOver && (bool)PaceController.Instance && !flag)
+        bool windowStackBusy = _windowStack && (_windowStack.TopWindow || _windowStack.HasOperation());
+        if (!_isGameOver && PaceController.Instance && !windowStackBusy)
         {
             UIWindowStack windowStack = _windowStack;
             windowStack.OnWindowClosed = (UIWindowStack.WindowStackEvent)Delegate.Combine(windowStack.OnWindowClosed, new UIWindowStack.WindowStackEvent(OnGameOverWindowClosed));
             _isGameOver = true;
             UIWindow.Open(_gameOverWindowReference, _gameOverHidesOtherWindows);
         }
-        else if (flag)
+        else if (windowStackBusy)
         {
             StartCoroutine(DelayedOpenGameOverWindow());
         }
@@ -326,7 +326,7 @@ public class OpenGameplayWindow : MonoBehaviour
 
     private void OnGameCompletePerformed(int bossIndex)
     {
-        if (!_isGameComplete && !_isEscaping && !_isGameOver && (bool)PaceController.Instance)
+        if (!_isGameComplete && !_isEscaping && !_isGameOver && PaceController.Instance)
         {
             UIWindowStack windowStack = _windowStack;
             windowStack.OnWindowClosed = (UIWindowStack.WindowStackEvent)Delegate.Combine(windowStack.OnWindowClosed, new UIWindowStack.WindowStackEvent(OnGameCompleteWindowClosed));
@@ -356,7 +356,7 @@ public class OpenGameplayWindow : MonoBehaviour
 
     private void OnLootingInitiated(ChestData data)
     {
-        if (!_isGameOver && !_isLooting && (bool)PaceController.Instance && !PaceController.Instance.IsPaused && _expPercentage < 1f)
+        if (!_isGameOver && !_isLooting && PaceController.Instance && !PaceController.Instance.IsPaused && _expPercentage < 1f)
         {
             UIWindowStack windowStack = _windowStack;
             windowStack.OnWindowClosed = (UIWindowStack.WindowStackEvent)Delegate.Combine(windowStack.OnWindowClosed, new UIWindowStack.WindowStackEvent(OnTreasureWindowClosed));
@@ -397,10 +397,10 @@ public class OpenGameplayWindow : MonoBehaviour
         {
             return;
         }
-        bool flag = (bool)_windowStack && ((bool)_windowStack.TopWindow || _windowStack.HasOperation());
+        bool windowStackBusy = _windowStack && (_windowStack.TopWindow || _windowStack.HasOperation());
         if (!QuantumConsole.Instance || !QuantumConsole.Instance.IsActive)
         {
-            if ((bool)PaceController.Instance && (!PaceController.Instance.IsPaused || _isTabbed) && !flag)
+            if (PaceController.Instance && (!PaceController.Instance.IsPaused || _isTabbed) && !windowStackBusy)
             {
                 _isEscaping = true;
                 OpenEscapeWindow();

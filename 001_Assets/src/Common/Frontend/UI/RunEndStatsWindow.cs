@@ -54,25 +54,25 @@ public class RunEndStatsWindow : UIWindow
 			TimeSpan timeSpan = TimeSpan.FromSeconds(PaceController.Instance.TimeSinceStart);
 			_timeWastedText.text = $"{timeSpan.Minutes:D2}:{timeSpan.Seconds:D2}";
 		}
-		int value2 = runStats.GetValue("TotalDeathsKilled");
-		value2 += runStats.GetValue("TotalMaggysKilled");
-		value2 += runStats.GetValue("TotalCarlosesKilled");
-		value2 += runStats.GetValue("TotalBrutusesKilled");
-		value2 += runStats.GetValue("TotalFlappysKilled");
-		value2 += runStats.GetValue("TotalDrumsnailsKilled");
-		value2 += runStats.GetValue("TotalGuitarcasesKilled");
-		value2 += runStats.GetValue("TotalImpsKilled");
-		value2 += runStats.GetValue("TotalSpeggsKilled");
-		value2 += runStats.GetValue("TotalBigDudesKilled");
-		value2 += runStats.GetValue("TotalFishKilled");
-		value2 += runStats.GetValue("TotalFlappysKilledElite");
-		value2 += runStats.GetValue("TotalImpsKilledElite");
-		value2 += runStats.GetValue("TotalSpeggsKilledElite");
-		value2 += runStats.GetValue("TotalBigDudesKilledElite");
-		UpdateEnemiesKilled(playerKey, value2);
+		int enemiesKilled = runStats.GetValue("TotalDeathsKilled");
+		enemiesKilled += runStats.GetValue("TotalMaggysKilled");
+		enemiesKilled += runStats.GetValue("TotalCarlosesKilled");
+		enemiesKilled += runStats.GetValue("TotalBrutusesKilled");
+		enemiesKilled += runStats.GetValue("TotalFlappysKilled");
+		enemiesKilled += runStats.GetValue("TotalDrumsnailsKilled");
+		enemiesKilled += runStats.GetValue("TotalGuitarcasesKilled");
+		enemiesKilled += runStats.GetValue("TotalImpsKilled");
+		enemiesKilled += runStats.GetValue("TotalSpeggsKilled");
+		enemiesKilled += runStats.GetValue("TotalBigDudesKilled");
+		enemiesKilled += runStats.GetValue("TotalFishKilled");
+		enemiesKilled += runStats.GetValue("TotalFlappysKilledElite");
+		enemiesKilled += runStats.GetValue("TotalImpsKilledElite");
+		enemiesKilled += runStats.GetValue("TotalSpeggsKilledElite");
+		enemiesKilled += runStats.GetValue("TotalBigDudesKilledElite");
+		UpdateEnemiesKilled(playerKey, enemiesKilled);
 		if (_enemiesKilledText != null)
 		{
-			_enemiesKilledText.text = value2.ToString();
+			_enemiesKilledText.text = enemiesKilled.ToString();
 		}
 		int elitesSlain = runStats.GetValue("TotalFlappysKilledElite");
 		elitesSlain += runStats.GetValue("TotalImpsKilledElite");
@@ -84,7 +84,7 @@ public class RunEndStatsWindow : UIWindow
 		bossesKilled += runStats.GetValue("TotalCarlosesKilled");
 		bossesKilled += runStats.GetValue("TotalBrutusesKilled");
 		UpdateTierBossesKilled(runStats, bossesKilled);
-		if (_levelsEarnedText != null && Hero.Instance != null && (bool)Hero.Instance.HeroXPController)
+		if (_levelsEarnedText != null && Hero.Instance != null && Hero.Instance.HeroXPController)
 		{
 			_levelsEarnedText.text = Hero.Instance.HeroXPController.CurrentLevel.ToString();
 		}
@@ -110,23 +110,23 @@ public class RunEndStatsWindow : UIWindow
 		}
 		if (_difficultyText != null)
 		{
-			if (!StatisticsHelper.TryGetInt("CurrentDificulty", out var value3, isTracked: true))
+			if (!StatisticsHelper.TryGetInt("CurrentDificulty", out var difficulty, isTracked: true))
 			{
-				value3 = 0;
+				difficulty = 0;
 			}
 			if (runStats.AddedDifficulty)
 			{
-				value3--;
-				runStats.SetFloat("FinishedDificulty", value3);
+				difficulty--;
+				runStats.SetFloat("FinishedDificulty", difficulty);
 			}
-			_difficultyText.text = value3.ToString();
+			_difficultyText.text = difficulty.ToString();
 		}
 		if (_interactablesUsedText != null)
 		{
-			int value4 = runStats.GetValue("ConstructionsVisited");
-			value4 += runStats.GetValue("AltarsVisited");
-			value4 += runStats.GetValue("ShrinesVisited");
-			_interactablesUsedText.text = value4.ToString();
+			int interactablesUsed = runStats.GetValue("ConstructionsVisited");
+			interactablesUsed += runStats.GetValue("AltarsVisited");
+			interactablesUsed += runStats.GetValue("ShrinesVisited");
+			_interactablesUsedText.text = interactablesUsed.ToString();
 		}
 		UpdateCharacterKills(runStats, playerKey);
 		UpdateStatusEffectApplications(runStats);
@@ -178,13 +178,13 @@ public class RunEndStatsWindow : UIWindow
 		UpdateStat(statTracker, text + 8);
 		UpdateStat(statTracker, text + 16);
 		UpdateStat(statTracker, text + 32);
-		string text2 = "StatusDamage";
-		UpdateStat(statTracker, text2 + 1);
-		UpdateStat(statTracker, text2 + 2);
-		UpdateStat(statTracker, text2 + 4);
-		UpdateStat(statTracker, text2 + 8);
-		UpdateStat(statTracker, text2 + 16);
-		UpdateStat(statTracker, text2 + 32);
+		string statusDamageKey = "StatusDamage";
+		UpdateStat(statTracker, statusDamageKey + 1);
+		UpdateStat(statTracker, statusDamageKey + 2);
+		UpdateStat(statTracker, statusDamageKey + 4);
+		UpdateStat(statTracker, statusDamageKey + 8);
+		UpdateStat(statTracker, statusDamageKey + 16);
+		UpdateStat(statTracker, statusDamageKey + 32);
 	}
 
 	private void UpdateTime(RunStatTracker statTracker, string playerKey)
@@ -203,25 +203,25 @@ public class RunEndStatsWindow : UIWindow
 		int value = statTracker.GetValue("LevelsAquired");
 		StatisticsHelper.SetMaxInt("LevelsAquired" + playerKey, value, isTracked: true);
 		statTracker.SetFloat("LevelsAquired" + playerKey, value);
-		if (statTracker.TryGetFloat("DashesUsed", out var value2))
+		if (statTracker.TryGetFloat("DashesUsed", out var dashesUsed))
 		{
-			statTracker.SetFloat("DashesUsed" + playerKey, value2);
+			statTracker.SetFloat("DashesUsed" + playerKey, dashesUsed);
 		}
-		if (statTracker.TryGetFloat("CritsTriggered", out var value3))
+		if (statTracker.TryGetFloat("CritsTriggered", out var critsTriggered))
 		{
-			statTracker.SetFloat("CritsTriggered" + playerKey, value3);
+			statTracker.SetFloat("CritsTriggered" + playerKey, critsTriggered);
 		}
-		bool flag = true;
+		bool filledInventory = true;
 		var activeWeapons = Hero.Instance.PlayerSkills.ActiveWeapons;
 		for (int i = 0; i < PlayerSkills.MAX_ACTIVE_WEAPON_AMOUNT; i++)
 		{
 			if (activeWeapons[i] == null)
 			{
-				flag = false;
+				filledInventory = false;
 				break;
 			}
 		}
-		if (flag)
+		if (filledInventory)
 		{
 			statTracker.SetFloat("FilledInventory", 1f);
 			if (Hero.Instance.PlayerSkills.PassiveCount == 7)
@@ -229,9 +229,9 @@ public class RunEndStatsWindow : UIWindow
 				statTracker.SetFloat("FullyFilledInventory", 1f);
 			}
 		}
-		if (statTracker.TryGetFloat("NoHitTime", out var value4))
+		if (statTracker.TryGetFloat("NoHitTime", out var noHitTime))
 		{
-			statTracker.SetFloat("NoHitTime" + playerKey, value4);
+			statTracker.SetFloat("NoHitTime" + playerKey, noHitTime);
 		}
 	}
 

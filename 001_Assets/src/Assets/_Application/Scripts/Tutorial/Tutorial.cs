@@ -253,7 +253,7 @@ public class Tutorial : MonoBehaviour
 
     public void Levelup()
     {
-        if ((bool)Hero.Instance && Hero.Instance.HeroXPController != null)
+        if (Hero.Instance && Hero.Instance.HeroXPController != null)
         {
             Hero.Instance.HeroXPController.LevelUp(1);
         }
