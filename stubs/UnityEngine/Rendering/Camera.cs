@@ -35,7 +35,7 @@ namespace UnityEngine
         public float aspect => pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
 
         /// <summary>Half the view's height at distance z in front of the camera.</summary>
-        float HalfHeight(float z) => orthographic ? orthographicSize : z * MathF.Tan(fieldOfView * 0.5f * MathF.PI / 180f);
+        float HalfHeight(float z) => orthographic ? orthographicSize : z * MathF.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
