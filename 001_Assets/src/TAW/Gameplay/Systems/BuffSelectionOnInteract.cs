@@ -137,12 +137,12 @@ public class BuffSelectionOnInteract : BuffOnInteract
         }
 
         _selectedBuff = _buffOptions[index];
-        var durationString = _selectedBuff.Duration > 0;
+        var hasDuration = _selectedBuff.Duration > 0;
         foreach (var changes in _selectedBuff.BuffChanges)
         {
             if (changes.Value == null) continue;
             _playerStats.UpdateStaticStatBuff(changes.Key, changes.Value);
-            if (durationString)
+            if (hasDuration)
             {
                 if (changes.Value.IsDebuff())
                 {
@@ -168,7 +168,7 @@ public class BuffSelectionOnInteract : BuffOnInteract
             _responseLocalize.OnLocalize(true);
         }
 
-        if (durationString)
+        if (hasDuration)
         {
             _runningRoutine = CoroutinesForNonBehaviours.StartThisCoroutine(RemoveBuff());
         }

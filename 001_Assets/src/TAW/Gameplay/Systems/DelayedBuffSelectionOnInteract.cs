@@ -43,11 +43,11 @@ public class DelayedBuffSelectionOnInteract : BuffSelectionOnInteract
             return;
         }
 
-        var durationString = debuffer.DebuffDuration > 0;
+        var hasDuration = debuffer.DebuffDuration > 0;
         foreach (var changes in debuffer.DebuffChanges)
         {
             _playerStats.UpdateStaticStatBuff(changes.Key, changes.Value);
-            if (durationString)
+            if (hasDuration)
             {
                 _playerStats.AddTemporaryStatDebuff(changes.Key);
             }
@@ -66,7 +66,7 @@ public class DelayedBuffSelectionOnInteract : BuffSelectionOnInteract
             ResponseLocalize.OnLocalize(true);
         }
 
-        if (durationString)
+        if (hasDuration)
         {
             _runningRoutine = CoroutinesForNonBehaviours.StartThisCoroutine(SwapDebuffWithBuff(debuffer));
         }
