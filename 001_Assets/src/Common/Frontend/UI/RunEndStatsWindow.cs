@@ -171,13 +171,13 @@ public class RunEndStatsWindow : UIWindow
 
 	private void UpdateStatusEffectApplications(RunStatTracker statTracker)
 	{
-		string text = "ApplicationStatus";
-		UpdateStat(statTracker, text + 1);
-		UpdateStat(statTracker, text + 2);
-		UpdateStat(statTracker, text + 4);
-		UpdateStat(statTracker, text + 8);
-		UpdateStat(statTracker, text + 16);
-		UpdateStat(statTracker, text + 32);
+		string applicationStatusKey = "ApplicationStatus";
+		UpdateStat(statTracker, applicationStatusKey + 1);
+		UpdateStat(statTracker, applicationStatusKey + 2);
+		UpdateStat(statTracker, applicationStatusKey + 4);
+		UpdateStat(statTracker, applicationStatusKey + 8);
+		UpdateStat(statTracker, applicationStatusKey + 16);
+		UpdateStat(statTracker, applicationStatusKey + 32);
 		string statusDamageKey = "StatusDamage";
 		UpdateStat(statTracker, statusDamageKey + 1);
 		UpdateStat(statTracker, statusDamageKey + 2);
