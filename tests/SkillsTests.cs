@@ -257,10 +257,27 @@ namespace Tests
             Assert.True(stats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount() > speed, "no evade buff");
         }
 
-        [Fact] // job 24
-        public void TerminalVelocityStacksWhileTheHeroMoves()
+        [Fact] // job 24: Appetite for Destruction stacks per crate broken, Impermanence per drop and holds while they come,
+               // Terminal Velocity while the hero moves
+        public void StackingPassivesGrowWithTheirEvents()
         {
             Run();
+            var appetite = AddPassive<AppetiteForDestructionPassive>("Appetite For Destruction");
+            float walking = Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount();
+            var crate = Object.FindObjectsOfType<Breakable>().First(b => b.GetComponent<Collider2D>().enabled);
+            crate.GetComponent<Health>().TakeDamage(new DamageData { PhysicalDamage = 100 });
+            Assert.Equal(1, appetite.GetStackCount());
+            Assert.True(Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount() > walking, "breaking a crate gave no speed");
+            Assert.True(RunUntil(() => appetite.GetStackCount() == 0, 1), "the stack outlived its idle time");
+            Assert.Equal(walking, Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount(), 3);
+
+            var impermanence = AddPassive<ImpermenencePassive>("Impermanence");
+            for (int i = 0; i < 6; i++) DropSpawner.Instance.OnDropCollected(EDropType.EXP);   // as a collected drop reports itself
+            Assert.Equal(5, impermanence.GetStackCount());
+            RunUntil(() => false, 5);
+            DropSpawner.Instance.OnDropCollected(EDropType.EXP);
+            Assert.False(RunUntil(() => impermanence.GetStackCount() == 0, 5), "the stacks ran out while drops still came");
+
             var velocity = AddPassive<TerminalVelocityPassive>("Terminal Velocity");
             float speed = Hero.Instance.PlayerStats.GetBuffedStat(ECharacterStatType.MovementSpeed).GetAmount();
             RunUntil(() => false, 2);

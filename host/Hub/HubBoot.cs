@@ -123,6 +123,7 @@ namespace Host
                 Stat(StatisticsHelper.SHOP_UPGRADES_BOUGHT_KEY, ShopStat, (FirstPurchaseAchievement, 1)),
                 Stat(StatisticsHelper.BROKER_ORDERS_BOUGHT_KEY, "STAT_BROKER_ORDERS"),
                 Stat(StatisticsHelper.ENEMIES_SLAIN, "STAT_ENEMIES_SLAIN", ("ACH_SLAYER", 100)),
+                Stat(StatisticsHelper.BREAKABLES_BROKEN_KEY, "STAT_BREAKABLES_BROKEN"),
                 Stat(StatisticsHelper.MAX_DIFFICULTY_KEY, "STAT_MAX_DIFFICULTY", ("ACH_DIFFICULTY_5", 5)),
             };
         }

@@ -95,6 +95,11 @@ public class AppetiteForDestructionPassive : StackingPlayerPassive
     public override void ActivatePassive()
     {
         IsActive = true;
+        if (Hero.Instance != null)
+        {
+            _playerStats = Hero.Instance.PlayerStats;
+        }
+
         if (Stats.Instance.TryGetStat("BreakablesBroken", out _breakableStat))
         {
             _breakableStat.OnStatChanged += AddBuff;

@@ -89,6 +89,12 @@ public class ImpermenencePassive : StackingPlayerPassive
 
     private void OnDropCollected(EDropType dropType)
     {
+        if (_activatorDrops != null && _activatorDrops.Contains(dropType) && _currentApplications >= _maxAmountOfApplications)
+        {
+            // At max stacks, only the time without money is reset.
+            _remainingWealthyTime = _maxTimeWithoutMoney;
+        }
+
         if (_activatorDrops != null && _activatorDrops.Contains(dropType) && _currentApplications < _maxAmountOfApplications)
         {
             ApplyAllBuffs();
