@@ -278,7 +278,7 @@ namespace Tests
         }
 
         [Fact] // job 39: each shrine of the chunks offers its buffs in the window and the choice buffs the hero, then the run resumes
-               // (a plain one; one for 10 health; one with a small buff beside the big one; one that slows first); an altar buffs at once
+               // (a plain one; one for 10 health; one with a small buff beside the big one; one that slows first, then buffs for a while); an altar buffs at once
         public void ShrineAndAltarBuffOnInteract()
         {
             InSafeRun();
@@ -308,6 +308,7 @@ namespace Tests
             Assert.Equal(speed - 2f, Stat(ECharacterStatType.MovementSpeed), 3);
             Assert.True(RunUntil(() => Stat(ECharacterStatType.MovementSpeed) > speed - 1f, 4f), "the slow did not turn into the buff");
             Assert.Equal(gains + 20f, Gains(), 3);
+            Assert.True(RunUntil(() => Mathf.Abs(Gains() - gains) < 0.01f, 10f), "the timed buff did not end");
 
             var altar = Live<InstantBuffOnInteract>().FirstOrDefault(a => a.transform.parent != null);
             Assert.True(altar != null, "no altar in the chunks around the hero");

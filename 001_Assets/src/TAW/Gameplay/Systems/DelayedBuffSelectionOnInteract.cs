@@ -16,10 +16,27 @@ public class DelayedBuffSelectionOnInteract : BuffSelectionOnInteract
             _playerStats.RemoveTemporaryStatDebuff(changes.Key);
         }
 
+        var hasDuration = debuffer.Duration > 0;
         foreach (var changes in debuffer.BuffChanges)
         {
             if (changes.Value == null) continue;
             _playerStats.UpdateStaticStatBuff(changes.Key, changes.Value);
+            if (hasDuration)
+            {
+                if (changes.Value.IsDebuff())
+                {
+                    _playerStats.AddTemporaryStatDebuff(changes.Key);
+                }
+                else
+                {
+                    _playerStats.AddTemporaryStatBuff(changes.Key);
+                }
+            }
+        }
+
+        if (hasDuration)
+        {
+            yield return RemoveBuff();
         }
     }
 
