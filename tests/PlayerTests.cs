@@ -43,7 +43,7 @@ namespace Tests
             Assert.Same(Hero.transform, MainCamera.Instance.Target);
         }
 
-        // Job 9: the move and dash actions reach the hero through the InputDistributor.
+        // Job 9: the move and dash actions reach the hero through the InputDistributor; letting go of the aim is no dash.
         [Fact]
         public void MoveAndDashInputsMoveTheHero()
         {
@@ -62,6 +62,12 @@ namespace Tests
             InputDevices.SetValue(Host.BootScene.MoveAction, Vector2.zero);
             Engine.Run(1f);
             Assert.Equal(MovementState.Idle, Hero.HeroMovement.MoveState);
+
+            bool dashCanceled = false;
+            InputDistributor.Instance.OnPlayerDashCanceled += () => dashCanceled = true;
+            InputDevices.SetValue("Player/Point", new Vector2(10, 10));
+            InputDevices.SetValue("Player/Point", Vector2.zero);   // the aim let go
+            Assert.False(dashCanceled, "letting go of the aim canceled a dash");
         }
 
         // Job 11: with auto-aim off, the aim arrow shows for a gamepad (along the stick's aim) and, by setting, for the

@@ -117,6 +117,7 @@ public class InputDistributor : MonoBehaviour
     public InputIntValueEvent OnPlayerSlotSelectPerformed;
     public EmptyInputEvent OnPlayerCycleQuickAccesPerformed;
     public InputVector2ValueEvent OnPlayerLookPerformed;
+    public EmptyInputEvent OnPlayerLookCanceled;
     public InputVector2ValueEvent OnPlayerPointPerformed;
 
     public EmptyInputEvent OnPausePerformed;
@@ -542,7 +543,7 @@ public class InputDistributor : MonoBehaviour
 
     private void PlayerPointCanceled(InputAction.CallbackContext a)
     {
-        OnPlayerDashCanceled?.Invoke();
+        OnPlayerLookCanceled?.Invoke();
     }
 
     private void PlayerDashPerformed(InputAction.CallbackContext a)
