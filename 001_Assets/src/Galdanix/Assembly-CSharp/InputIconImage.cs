@@ -36,8 +36,8 @@ public class InputIconImage : MonoBehaviour
 			}
 			_inputDistributor.OnRebindPerformed += ShowRebind;
 			_inputDistributor.OnControlsChanged += ShowRebind;
+			ShowRebind();
 		}
-		ShowRebind();
 	}
 
 	private void OnDestroy()

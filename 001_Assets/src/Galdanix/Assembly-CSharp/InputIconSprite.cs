@@ -35,8 +35,8 @@ public class InputIconSprite : MonoBehaviour
 			}
 			_inputDistributor.OnRebindPerformed += ShowRebind;
 			_inputDistributor.OnControlsChanged += ShowRebind;
+			ShowRebind();
 		}
-		ShowRebind();
 	}
 
 	private void OnDestroy()
