@@ -56,7 +56,7 @@ namespace Host
                 else beats[i / 3].Add(go.Add<Animator>());
             }
             controller.Set("_weaponSlots", slots).Set("_passiveSlots", PassiveSlots(grid, passives)).Set("_mainWeaponSlot", MainSlot(grid));
-            grid.Add<WeaponUIBeatAnimaitons>(("_beat1Animators", beats[0]), ("_beat2Animators", beats[1]), ("_beat3Animators", beats[2]), ("_beat4Animators", beats[3]),
+            grid.Add<WeaponUIBeatAnimations>(("_beat1Animators", beats[0]), ("_beat2Animators", beats[1]), ("_beat3Animators", beats[2]), ("_beat4Animators", beats[3]),
                 ("_emptySprite", Make.Blank));
             return controller;
         }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class WeaponUIBeatAnimaitons : MonoBehaviour
+public class WeaponUIBeatAnimations : MonoBehaviour
 {
     private const string BEAT_TRIGGER = "BeatTrigger";
 
