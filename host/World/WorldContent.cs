@@ -467,7 +467,7 @@ namespace Host
         static PaymentInteractionBuff Paid(PaymentInteractionBuff buff) => buff.Set("_healthSpent", 10)
             .Set("_healthCostString", Term("World/Shrine/HealthCost", "{0} health")).Set("_currencyCostString", Term("World/Shrine/CurrencyCost", "{0} coins"));
 
-        /// <summary>A delayed shrine's buff: 2 less speed for 4 beats, then 20 more of the stat for good.</summary>
+        /// <summary>A delayed shrine's buff: 2 less speed for 4 beats, then 20 more of the stat for 8 beats.</summary>
         static InteractionDebuffIntoBuff SlowFirst(ECharacterStatType stat) => MakeBuff<InteractionDebuffIntoBuff>(stat, 20f, 8f)
             .Set("_debuffChanges", new Dictionary<ECharacterStatType, BaseStatUpgrade> { [ECharacterStatType.MovementSpeed] = new BaseStatUpgrade(EValueScalingMethod.Additive, -2f) })
             .Set("_debuffDuration", new BeatSecondVariable(4f, true)).Set("_buffDebuffSeparationString", Term("World/Shrine/DebuffThenBuff", "{0}, then {1}"));
